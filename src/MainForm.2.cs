@@ -1,0 +1,490 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Windows.Forms;
+
+using log4net;
+
+using GARRETRA.EG.Options;
+using GARRETRA.EG.ProjectElements;
+using GARRETRA.EG.ProjectElementViews;
+using GARRETRA.EG.Utilities;
+using GARRETRA.EG.JalraLin.Forms;
+using GARRETRA.EG.SDS.Dialogs;
+using GARRETRA.SharedImages;
+	
+namespace GARRETRA.EG.JalraLin
+{
+	/// <summary>
+	/// EG application main form.
+	/// </summary>
+	public sealed partial class MainForm : Form
+	{
+		#region Main Menu
+
+		// This function loads the main menu...
+		private void _LoadMenu ()
+		{
+			// Create the Primary Menu listing...
+       
+			tsbFile =               new ToolStripMenuItem( _MenuText( "File" ) );
+			tsbEdit =				new ToolStripMenuItem( _MenuText( "Edit" ) );
+			tsbView =				new ToolStripMenuItem( _MenuText( "View" ) );
+			tsbTasks =              new ToolStripMenuItem( _MenuText( "Tasks" ) );
+			tsbProgram =			new ToolStripMenuItem( _MenuText( "Program" ) );
+			tsbTools =				new ToolStripMenuItem( _MenuText( "Tools" ) );
+			tsbHelp =				new ToolStripMenuItem( _MenuText( "Help" ) );
+			
+			tsbNew =				new ToolStripDropDownButton( _MenuText( "New" ) );	
+			tsbOpen =				new ToolStripDropDownButton( _MenuText( "Open" ) );	
+			tsbSaveProject =		new ToolStripButton( _MenuText( "SaveProject" ) );
+
+			tsbPrint =				new ToolStripButton( _MenuText( "Print" ) );
+			tsbCut =				new ToolStripButton( _MenuText( "Cut" ) );
+			tsbCopy =				new ToolStripButton( _MenuText( "Copy" ) );
+			tsbPaste =				new ToolStripButton( _MenuText( "Paste" ) );
+			tsbDelete =				new ToolStripButton( _MenuText( "Delete" ) );
+			tsbUndo =				new ToolStripButton( _MenuText( "Undo" ) );
+			tsbRedo =				new ToolStripButton( _MenuText( "Redo" ) );
+			tsbWorkspaceLayout =	new ToolStripDropDownButton( _MenuText( "WorkspaceLayout" ) );
+			tsbProcessFlow =		new ToolStripSplitButton( _MenuText( "ProcessFlow" ) );
+
+			tsbFile.DisplayStyle = ToolStripItemDisplayStyle.Text;
+			tsbFile.Overflow = ToolStripItemOverflow.AsNeeded;
+			tsbFile.DropDownOpening += new EventHandler( this._OnFileDropDownOpening );
+
+			tsbEdit.DisplayStyle = ToolStripItemDisplayStyle.Text;
+			tsbEdit.Overflow = ToolStripItemOverflow.AsNeeded ;
+			tsbEdit.DropDownOpening += new EventHandler( this._OnEditDropDownOpening );
+
+			tsbView.DisplayStyle = ToolStripItemDisplayStyle.Text;
+			tsbView.Overflow = ToolStripItemOverflow.AsNeeded;
+			tsbView.DropDownOpening += new EventHandler( this._OnViewDropDownOpening );
+
+			tsbTasks.DisplayStyle = ToolStripItemDisplayStyle.Text;
+			tsbTasks.Overflow = ToolStripItemOverflow.AsNeeded;
+
+			tsbProgram.DisplayStyle = ToolStripItemDisplayStyle.Text;
+			tsbProgram.Overflow = ToolStripItemOverflow.AsNeeded;
+			tsbProgram.DropDownOpening += new EventHandler( this._OnProgramDropDownOpening );
+
+			tsbTools.DisplayStyle = ToolStripItemDisplayStyle.Text;
+			tsbTools.Overflow = ToolStripItemOverflow.AsNeeded;
+			tsbTools.DropDownOpening += new EventHandler( this._OnToolsDropDownOpening );
+
+			tsbHelp.DisplayStyle = ToolStripItemDisplayStyle.Text;
+			tsbHelp.Margin = new Padding( tsbHelp.Margin.Left, tsbHelp.Margin.Top, tsbHelp.Padding.Left, tsbHelp.Margin.Bottom );
+			tsbHelp.Overflow = ToolStripItemOverflow.AsNeeded;
+
+
+			tsbNew.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
+			tsbNew.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.FILE_NEW, 16 , 16);
+			tsbNew.Name = "FileNew";
+            tsbNew.ShowDropDownArrow = true;
+			tsbNew.ToolTipText = tsbNew.Text;
+
+			tsbOpen.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
+			tsbOpen.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.FILE_OPEN, 16 , 16);
+            tsbOpen.ShowDropDownArrow = true;
+			tsbOpen.ToolTipText = tsbOpen.Text;
+
+			tsbSaveProject.DisplayStyle = ToolStripItemDisplayStyle.Image  ;
+			tsbSaveProject.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.PROJECT_SAVE, 16 , 16);
+			tsbSaveProject.Name = "FileSaveProject";
+			tsbSaveProject.ToolTipText = tsbSaveProject.Text;
+			tsbSaveProject.Click += new EventHandler( OnFileSaveProject );
+
+			tsbPrint.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
+			tsbPrint.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.FILE_PRINT, 16 , 16);
+			tsbPrint.Name = "FilePrint";
+			tsbPrint.ToolTipText = tsbPrint.Text;
+			tsbPrint.Click += new EventHandler( OnFilePrint );
+
+			tsbCut.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
+			tsbCut.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.CUT, 16 , 16);
+			tsbCut.Name = "EditCut";
+			tsbCut.ToolTipText = tsbCut.Text;
+			tsbCut.Click += new EventHandler( OnEditCut );
+
+			tsbCopy.DisplayStyle  = ToolStripItemDisplayStyle.Image ;
+			tsbCopy.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.COPY, 16 , 16);
+			tsbCopy.Name = "EditCopy";
+			tsbCopy.ToolTipText = tsbCopy.Text;
+			tsbCopy.Click += new EventHandler( OnEditCopy );	
+
+			tsbPaste.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
+			tsbPaste.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.PASTE, 16 , 16);
+			tsbPaste.Name = "EditPaste";
+			tsbPaste.ToolTipText = tsbPaste.Text;
+			tsbPaste.Click += new EventHandler( OnEditPaste );
+
+			tsbDelete.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
+			tsbDelete.Image =  (Image) Images.GetIconAsBitmap( Images.IMAGEID.EDIT_DELETE, 16 , 16);
+			tsbDelete.Name = "EditDelete";
+			tsbDelete.ToolTipText = tsbDelete.Text;
+			tsbDelete.Click += new EventHandler( OnEditDelete );
+
+			tsbUndo.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			tsbUndo.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.UNDO, 16 , 16);
+			tsbUndo.Name = "EditUndo";
+			tsbUndo.ToolTipText = tsbUndo.Text;
+			tsbUndo.Click += new EventHandler( OnEditUndo );
+
+			tsbRedo.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			tsbRedo.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.REDO, 16 , 16);
+			tsbRedo.Name = "EditRedo";
+			tsbRedo.ToolTipText = tsbRedo.Text;
+			tsbRedo.Click += new EventHandler( OnEditRedo );	
+			 
+			tsbWorkspaceLayout.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			tsbWorkspaceLayout.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_ONE, 16 , 16);  
+			tsbWorkspaceLayout.Name = "TileWindow";
+			tsbWorkspaceLayout.ToolTipText = tsbWorkspaceLayout.Text;
+            tsbWorkspaceLayout.ShowDropDownArrow = true;
+
+			tsbProcessFlow.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsbProcessFlow.ToolTipText = _MenuText( "ProcessFlow.TooltipShortcut" );
+			tsbProcessFlow.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.PROCESS_FLOW, 16, 16 );
+			tsbProcessFlow.ButtonClick += new EventHandler( OnProcessFlowItemClicked );
+
+			msMainMenu.Items.AddRange( new ToolStripItem[] {
+				tsbFile,
+				tsbEdit,
+				tsbView,
+				tsbTasks,
+				tsbProgram,
+				tsbTools,	
+				tsbHelp,
+				_Separator,
+				tsbNew,
+				tsbOpen,
+				tsbSaveProject,
+				_Separator,
+				tsbPrint,
+				tsbCut,
+				tsbCopy,
+				tsbPaste,
+				tsbDelete,
+				_Separator,
+				tsbUndo,
+				tsbRedo,
+				_Separator,
+				tsbWorkspaceLayout,  
+				_Separator,
+				tsbProcessFlow } );
+
+			// Insert the customized top level add ins menu - if one was requested.
+			const string addinSettingName = "CustomTopLevelAddinsMenu" ;
+
+			string addinMenuSettings = System.Configuration.ConfigurationManager.AppSettings[addinSettingName] ;
+
+			if (addinMenuSettings != null)
+			{
+				string[] settings = addinMenuSettings.Split( ';' ) ;
+
+				string name = settings[0] ;
+				int position = 4 ;  // The default position for this add in menu is the 4th menu, just before the Tasks menu.
+
+				if (settings.Length > 1)
+				{
+					try
+					{
+						position = Convert.ToInt32( settings[1], CultureInfo.InvariantCulture ) ;
+					}
+					catch (FormatException e)
+					{
+						_logger.Error(
+							string.Format(
+								"Value \"{0}\" for config file option \"{1}\" is not in expected format.  Expecting a name and an integer position, separated by a semi-colon.  For example, \"My Addins;4\".",
+								addinMenuSettings,
+								addinSettingName ),
+							e ) ;
+					}
+				}
+
+				// Convert the position to an array index, and ensure it's a valid index.
+				position = Math.Min(Math.Max( 0, position - 1 ), msMainMenu.Items.Count ) ;
+
+				tsbTopLevelAddins = new ToolStripMenuItem( name ) ;
+				tsbTopLevelAddins.DisplayStyle = ToolStripItemDisplayStyle.Text ;
+				tsbTopLevelAddins.Overflow = ToolStripItemOverflow.AsNeeded ;
+
+
+				msMainMenu.Items.Insert( position, tsbTopLevelAddins ) ;
+			}
+			
+			_CreateNewDropDownItems();
+			_CreateOpenDropDownItems();
+			_CreateTileDropDownItems();
+			_CreateFileMenuItems();
+			_CreateEditMenuItems();
+			_CreateViewMenuItems();
+			_CreateTasksMenuItems();
+			_CreateProgramMenuItems();
+			_CreateToolsMenuItems();
+			_CreateHelpMenuItems();
+		}
+
+		// This function loads drop down menu for the New button on the tool bar
+		private void _CreateNewDropDownItems()
+		{
+			tsiNewProject = new ToolStripMenuItem();
+			tsiNewProject.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiNewProject.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.PROJECT, 16 , 16);
+			tsiNewProject.Name = "FileNewProject";
+			tsiNewProject.Text = _MenuText("File.New.Project"); ;  
+			tsiNewProject.Click += new EventHandler( OnNewProject );
+
+			tsiNewData = new ToolStripMenuItem();
+			tsiNewData.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiNewData.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.DATA, 16 , 16);
+			tsiNewData.Name = "FileNewData";
+			tsiNewData.Text = _MenuText("File.New.Data"); ;  
+			tsiNewData.Click += new EventHandler( OnNewData );
+
+			tsiNewProgram = new ToolStripMenuItem();
+			tsiNewProgram.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiNewProgram.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.CODE, 16 , 16);
+			tsiNewProgram.Name = "FileNewCode";
+			tsiNewProgram.Text = _MenuText( "File.New.Program"); ;  
+			tsiNewProgram.Click += new EventHandler( OnNewCode );
+
+			tsiNewReport = new ToolStripMenuItem();
+			tsiNewReport.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiNewReport.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.REPORT, 16 , 16);
+			tsiNewReport.Name = "FileNewReport";
+			tsiNewReport.Text = _MenuText("File.New.Report"); ;  
+			tsiNewReport.Click += new EventHandler( OnNewReport );
+
+			tsiNewStoredProcess = new ToolStripMenuItem();
+			tsiNewStoredProcess.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiNewStoredProcess.Image = ( Image ) Images.GetIconAsBitmap( Images.IMAGEID.STOREDPROCESS, 16, 16 );
+			tsiNewStoredProcess.Name = "Stored Process";
+			tsiNewStoredProcess.Text = _MenuText( "File.New.StoredProcess" ); ;
+			tsiNewStoredProcess.Click += new EventHandler( OnFileNewStoredProcess );
+
+			tsiNewNote = new ToolStripMenuItem();
+			tsiNewNote.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiNewNote.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.NOTE, 16 , 16);
+			tsiNewNote.Name = "FileNewNote";
+			tsiNewNote.Text = _MenuText("File.New.Note"); ;  
+			tsiNewNote.Click += new EventHandler( OnNewNote );
+
+			tsiNewProcessFlow = new ToolStripMenuItem();
+			tsiNewProcessFlow.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiNewProcessFlow.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.PROCESS_FLOW_NEW, 16 , 16);
+			tsiNewProcessFlow.Name = "Process Flow";
+			tsiNewProcessFlow.Text = _MenuText("File.New.ProcessFlow"); ;  
+			tsiNewProcessFlow.Click += new EventHandler ( OnFileNewProcessFlow );
+
+			tsiNewOrderedList = new ToolStripMenuItem();
+			tsiNewOrderedList.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiNewOrderedList.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.LIST, 16 , 16);
+			tsiNewOrderedList.Name = "ToolsOrderedList";
+			tsiNewOrderedList.Text = _MenuText("File.New.OrderedList"); ;  
+			tsiNewOrderedList.Click += new EventHandler( OnCreateOrderedList );
+
+			tsbNew.DropDownItems.AddRange( new ToolStripItem[] {
+				tsiNewProject,
+				_Separator,
+				tsiNewData,
+				tsiNewProgram,
+				tsiNewReport,
+				tsiNewStoredProcess,
+				_Separator,
+				tsiNewNote,
+				tsiNewProcessFlow,
+				tsiNewOrderedList } );
+		}
+		
+		// This function loads drop down menu for the Open button on the tool bar
+		private void _CreateOpenDropDownItems()
+		{
+			tsiOpenProject = new ToolStripMenuItem();
+			tsiOpenProject.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiOpenProject.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.PROJECT_OPEN, 16 , 16);
+			tsiOpenProject.Name = "FileOpen";
+			tsiOpenProject.Text = _MenuText("File.Open.Project"); ;
+			tsiOpenProject.Click += new EventHandler( OnFileOpenProject );
+
+			tsiOpenData = new ToolStripMenuItem();
+			tsiOpenData.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiOpenData.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.DATA_OPEN, 16 , 16);
+			tsiOpenData.Name = "FileOpenData";
+			tsiOpenData.Text = _MenuText( "File.Open.Data"); ;
+			tsiOpenData.Click += new EventHandler( OnFileOpenData );
+
+			tsiOpenProgram = new ToolStripMenuItem();
+			tsiOpenProgram.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiOpenProgram.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.CODE_OPEN, 16 , 16);
+			tsiOpenProgram.Name = "FileOpenCode";
+			tsiOpenProgram.Text =_MenuText( "File.Open.Program"); ;
+			tsiOpenProgram.Click += new EventHandler( OnFileOpenCode );
+
+			tsiOpenReport = new ToolStripMenuItem();
+			tsiOpenReport.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiOpenReport.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.REPORT_OPEN, 16 , 16);
+			tsiOpenReport.Name = "FileOpenReport";
+			tsiOpenReport.Text = _MenuText( "File.Open.Report"); ;
+			tsiOpenReport.Click += new EventHandler( OnFileOpenReport );
+
+			tsiOpenStoredProcess = new ToolStripMenuItem();
+			tsiOpenStoredProcess.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiOpenStoredProcess.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.STOREDPROCESS_OPEN, 16, 16 );
+			tsiOpenStoredProcess.Name = "FileOpenStoredProcess";
+			tsiOpenStoredProcess.Text = _MenuText( "File.Open.StoredProcess" ); ;
+			tsiOpenStoredProcess.Click += new EventHandler( OnFileOpenStoredProcess );
+
+			tsiOpenOlapCube = new ToolStripMenuItem();
+			tsiOpenOlapCube.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiOpenOlapCube.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.OLAP_CUBE, 16 , 16);
+			tsiOpenOlapCube.Name = "OLAP Cube";
+			tsiOpenOlapCube.Text = _MenuText( "File.Open.OlapCube"); ;
+			tsiOpenOlapCube.Click += new EventHandler( OnFileOpenOLAPCube );
+
+			tsiOpenInformationMap = new ToolStripMenuItem();
+			tsiOpenInformationMap.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiOpenInformationMap.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.IMFOMAP, 16 , 16);
+			tsiOpenInformationMap.Name = "Information Map";
+			tsiOpenInformationMap.Text = _MenuText( "File.Open.InformationMap"); ;
+			tsiOpenInformationMap.Click += new EventHandler( OnFileOpenInfomap );
+
+			tsiOpenExchange = new ToolStripMenuItem();
+			tsiOpenExchange.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiOpenExchange.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.EXCHANGE, 16 , 16);
+			tsiOpenExchange.Name = "Exchange";
+			tsiOpenExchange.Text = _MenuText( "File.Open.Exchange"); ;
+			tsiOpenExchange.Click += new EventHandler( OnFileOpenFromExchange );
+
+			tsiOpenOledb = new ToolStripMenuItem();
+			tsiOpenOledb.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiOpenOledb.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.OLEDB_OPEN, 16 , 16);
+			tsiOpenOledb.Name = "OLEDB";
+			tsiOpenOledb.Text = _MenuText( "File.Open.Oledb"); ;
+			tsiOpenOledb.Click += new EventHandler( OnFileOpenFromOLEDB );
+
+			tsiOpenOdbc = new ToolStripMenuItem();
+			tsiOpenOdbc.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiOpenOdbc.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.ODBC_OPEN, 16 , 16);
+			tsiOpenOdbc.Name = "ODBC";
+			tsiOpenOdbc.Text = _MenuText( "File.Open.Odbc"); ;
+			tsiOpenOdbc.Click += new EventHandler( OnFileOpenFromODBC );
+
+			tsiOpenOther = new ToolStripMenuItem();
+			tsiOpenOther.DisplayStyle = ToolStripItemDisplayStyle.Text;              
+			tsiOpenOther.Name = "Local file";
+			tsiOpenOther.Text = _MenuText( "File.Open.Other"); ;
+			tsiOpenOther.Click += new EventHandler( OnFileOpenOther );
+
+			tsbOpen.DropDownItems.AddRange( new ToolStripItem[] {
+				tsiOpenProject,
+				_Separator,
+				tsiOpenData,
+				tsiOpenProgram,
+				_Separator,
+				tsiOpenReport,
+				tsiOpenStoredProcess,
+				tsiOpenOlapCube,
+				tsiOpenInformationMap,
+				tsiOpenExchange,
+				tsiOpenOledb,
+				tsiOpenOdbc,
+				_Separator,
+				tsiOpenOther } );
+		}
+
+		// This function loads drop down menu for the Tile button on the tool bar
+		private void _CreateTileDropDownItems()
+		{
+			// Add the window tile button and drop down items...
+			tsiTileSingle = new ToolStripMenuItem();
+			tsiTileSingle.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiTileSingle.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_ONE, 16 , 16);
+			tsiTileSingle.Name = "TileSingle";
+			tsiTileSingle.Text = _MenuText( "TileSingle" ); 
+			tsiTileSingle.Click += new EventHandler( OnWindowTileSingle );
+			tsiTileSingle.Checked = true;
+			tsiTileSingle.CheckOnClick = false;
+
+			tsiTileSideBySide = new ToolStripMenuItem();
+			tsiTileSideBySide.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiTileSideBySide.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_HORZ, 16 , 16);
+			tsiTileSideBySide.Name = "WindowTileHorizontally";
+			tsiTileSideBySide.Text = _MenuText( "TileSideBySide"); 
+			tsiTileSideBySide.Click += new EventHandler( OnWindowTileSideBySide );
+			tsiTileSideBySide.CheckOnClick = false;
+
+			tsiTileStacked= new ToolStripMenuItem();
+			tsiTileStacked.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiTileStacked.Image = (Image) Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_VERT, 16 , 16);
+			tsiTileStacked.Name = "WindowTileVertically";
+			tsiTileStacked.Text = _MenuText( "TileStacked"); 
+			tsiTileStacked.Click += new EventHandler( OnWindowTileStacked );
+			tsiTileStacked.CheckOnClick = false;
+
+			tsbWorkspaceLayout.DropDownItems.AddRange( new ToolStripItem[] {
+				tsiTileSingle,
+				tsiTileStacked,
+				tsiTileSideBySide } );
+		}
+
+		// This function updates the process flow toolbar button
+		private void _UpdateProcessFlowDropDown()
+		{
+			tsbProcessFlow.Text = _MenuText( "ProcessFlow" ) ;
+			tsbProcessFlow.DropDownItems.Clear();
+
+			if (this.project == null)
+			{
+				tsbProcessFlow.Enabled = false;
+				return;
+			}
+
+			tsbProcessFlow.Enabled = true;
+
+			// Process flows are listed last...
+			var projectContainers = new List<ContainerElement>();  // Standard project containers
+			var processFlowContainers = new List<ContainerElement>();  // Process Flow containers
+			foreach (ContainerElement ce in project.ContainerList)
+			{
+				if (ce.TypeOfContainer == ContainerType.PRO)
+					projectContainers.Add( ce );
+				else
+					processFlowContainers.Add( ce );
+			}
+
+			// Add the project containers...
+			foreach (ContainerElement ce in projectContainers)
+			{
+				ToolStripItem item = new ToolStripMenuItem( ce.Label, ce.IconSmall.ToBitmap() );
+				item.Tag = ce;
+				item.Click += new EventHandler( OnProcessFlowItemClicked );
+				tsbProcessFlow.DropDownItems.Add( item );
+			}
+
+			// Add the process flow containers...
+			foreach (ContainerElement ce in processFlowContainers)
+			{
+				ToolStripItem item = new ToolStripMenuItem( ce.Label, ce.IconSmall.ToBitmap() ) ;
+				item.Tag = ce;
+				item.Click += new EventHandler( OnProcessFlowItemClicked );
+				tsbProcessFlow.DropDownItems.Add( item );
+			}
+
+			if (pcsFlowView != null && pcsFlowView.ActiveFlow != null)
+			{
+				tsbProcessFlow.Text = pcsFlowView.ActiveFlow.Label;
+				tsbProcessFlow.Tag = pcsFlowView.ActiveFlow;  // Default for quick-launch button
+			}
+		}
+
+		#endregion
+
+	}  // End MainForm...
+}  // End namespace...
