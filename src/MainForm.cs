@@ -19,7 +19,6 @@ using GARRETRA.EG.Utilities;
 using GARRETRA.EG.JobManagement;
 using GARRETRA.EG.Options;
 using GARRETRA.EG.Controls;
-using GARRETRA.EG.AddIns.Consumers;
 using GARRETRA.EG.Controls.EGProjectTreeView;
 using GARRETRA.EG.JalraLin.Forms;
 using GARRETRA.EG.SDS.Views;
@@ -27,10 +26,8 @@ using GARRETRA.EG.DataAccess;
 using GARRETRA.EG.DataAccess.Credentials;
 using GARRETRA.EG.SDS.Dialogs;
 using GARRETRA.Shared.FileSelectionDialogs;
-using GARRETRA.Shared.AddIns.Management;
 using GARRETRA.Shared.AddIns;
 using log4net;
-using GARRETRA.Shared.Query;
 
 namespace GARRETRA.EG.JalraLin
 {

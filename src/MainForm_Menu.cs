@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using GARRETRA.EG.Controls.TaskStatusView;
 using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.SDS.Model;
 using GARRETRA.EG.Options;
@@ -11,7 +10,6 @@ using GARRETRA.EG.JalraLin.Forms;
 using GARRETRA.EG.SDS.Views;
 using GARRETRA.Shared.AddIns;
 using GARRETRA.SharedImages;
-using GARRETRA.EG.AddIns.Consumers;
 
 namespace GARRETRA.EG.JalraLin
 {

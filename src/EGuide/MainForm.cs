@@ -21,7 +21,6 @@ using GARRETRA.EG.Utilities.TaskScheduler;
 using GARRETRA.SharedImages;
 using GARRETRA.Shared;
 using GARRETRA.Shared.Parameters;
-using GARRETRA.ParameterPrompting.DesignTime;
 using GARRETRA.Tasks.ImportData;
 
 namespace GARRETRA.EG.JalraLin

@@ -6,58 +6,25 @@ using System.Text;
 using GARRETRA.SharedUI;
 using GARRETRA.Shared.MSOffice;
 
-using GARRETRA.EG.Forms;
 using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.JobManagement;
 using GARRETRA.EG.Controls;
-using GARRETRA.EG.Controls.EGSystemControls;
-using GARRETRA.EG.Controls.ProcessFlowView;
 using GARRETRA.EG.Controls.EGProjectTreeView;
-using GARRETRA.EG.Controls.EGCommandControls;
-using GARRETRA.EG.Controls.Filmstrip;
-using GARRETRA.EG.Help;
-using GARRETRA.EG.License;
 using GARRETRA.EG.Utilities;
-using GARRETRA.EG.SDS.ManageMetadata;
 using SE = GARRETRA.EG.JalraLin;
 using GARRETRA.EG.JalraLin;
 using GARRETRA.Shared;
-using GARRETRA.SharedMru;
-using GARRETRA.Shared.Modules;
-using GARRETRA.Shared.Helpers;
-using GARRETRA.CommonUI.Controls;
-using GARRETRA.OMR.Admin.Debuggers;
 using GARRETRA.EG.ProjectElementViews;
 using System.Drawing;
-using GARRETRA.SharedUI.ControlLib;
-using GARRETRA.Shared.Jobs.JobEditor;
-using GARRETRA.Shared.EditorLanguage.Adxs;
-using GARRETRA.Shared.InformationMaps;
-using GARRETRA.EG.AddIns.Consumers.EGCollector;
-using GARRETRA.EG.AddIns.Consumers;
-using GARRETRA.EG.ProjectElementViews.ViewEvents;
-using GARRETRA.EG.Regions;
 
 using GARRETRA.SharedPrompting;
-using GARRETRA.EG.Common;
 using GARRETRA.EG.DataAccess.DataModel;
 using GARRETRA.EG.StoredProcessAuthoring;
-using GARRETRA.EG.Help.Tooltips;
-using GARRETRA.Shared.ADXEvents;
-using GARRETRA.EG.Help.HelpMenu;
-using GARRETRA.Shared.EventArguments;
-using GARRETRA.Shared.ExecutionContext;
-using GARRETRA.EG.ProjectElementViews.ProcessFlowCommands;
 using GARRETRA.EG.SDS;
-using GARRETRA.EG.SDS.TaskExtensions;
 using GARRETRA.EG.SDS.Dialogs;
-using GARRETRAReports;
 using GARRETRA.Report.Viewer;
 using GARRETRA.Shared.FileSelectionDialogs;
-using GARRETRA.Shared.Query;
 using GARRETRA.Tasks.ImportData;
-using GARRETRA.EG.Controls.ProcessFlowView.ViewEvents;
-using GARRETRA.EG.Options.UI;
 
 namespace GARRETRA.EG.JalraLin {
     /// <summary>

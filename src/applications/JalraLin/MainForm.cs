@@ -8,14 +8,9 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using Microsoft.Win32;
 using log4net;
-using DataTransformation = GARRETRA.EG.ProjectElements.DataTransformationTask;
 using GARRETRA.SharedImages;
 
-using GARRETRA.Shared.GARRETRAShell;
-using SASUITools = GARRETRA.Shared.UI.Tools;
 using GARRETRA.Shared;
-using GARRETRA.Shared.Options;
-using GARRETRA.Shared.Utilities;
 
 using GARRETRA.EG;
 using GARRETRA.EG.Controls;
@@ -23,27 +18,12 @@ using GARRETRA.EG.Options;
 using GARRETRA.EG.Utilities;
 using GARRETRA.EG.DataAccess.DataModel;
 using GARRETRA.EG.DataAccess.OpenDialogs;
-using ProjIds = GARRETRA.EG.Shared.EGGuids;
-using GARRETRA.EG.Tasks;
-using GARRETRA.EG.Shared;
-using GARRETRA.EG.Shared.UI;
-using GARRETRA.EG.Shared.UI.Tools;
-using GARRETRA.EG.Shared.Interop;
 using GARRETRA.EG.JalraLin;
 using GARRETRA.EG.JalraLin.Forms;
 using GARRETRA.Shared.AddIns;
 using GARRETRA.Shared.AddIns.Consumers;
-using GARRETRA.Shared.AddIns.Management;
-using GARRETRA.Shared.UnhandledExceptions;
-using Package = Xceed.Zip.Singular.Package;
-using IOracle = GARRETRA.Report.Models.IOracle;
-using ServerFeedbackException = GARRETRA.RBACOMInterop.ServerFeedbackException;
-using Util = GARRETRA.EG.DataAccess.Credentials.Util;
 using GARRETRA.SharedUI;
-using GARRETRA.EG.DataAccess.Logins;
-using GARRETRA.EG.StepWizards;
 
-using esEgGlobalOptions = GARRETRA.EG.GlobalOptions;
 
 namespace GARRETRA.EG.JalraLin
 {

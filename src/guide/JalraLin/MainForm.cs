@@ -18,11 +18,7 @@ using GARRETRA.EG.Utilities;
 using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.ProjectElements.Forms;
 using GARRETRA.EG.Controls.EGProjectTreeView;
-using GARRETRA.EG.Controls.ProcessFlowView;
-using GARRETRA.EG.Controls.TaskStatusView;
-using GARRETRA.EG.Controls.EGProjectTreeView.Commands;
 using GARRETRA.EG.Controls.StyleEditor;
-using GARRETRA.EG.AddIns.Consumers;
 using GARRETRA.EG.JobManagement;
 using GARRETRA.EG.DataAccess.Credentials;
 using GARRETRA.EG.SDS.Metadata;
@@ -32,31 +28,16 @@ using GARRETRA.EG.SDS.Dialogs;
 using GARRETRA.EG.JalraLin.Forms;
 using GARRETRA.EG.StoredProcessAuthoring;
 using GARRETRA.EG.DataAccess.DataModel;
-using GARRETRA.EG.JobManagement.DataModel;
-using GARRETRA.EG.JobManagement.Exceptions;
-using GARRETRA.EG.SDS.UserAttributes;
 using GARRETRA.Shared;
-using GARRETRA.Shared.Prompting;
 using GARRETRA.Shared.AddIns;
-using GARRETRA.Shared.Joins;
 using GARRETRA.Shared.FileSelectionDialogs;
 using GARRETRA.Shared.FileSelectionDialogs.Utilities;
-using GARRETRA.Shared.InformationMaps;
-using GARRETRA.Shared.Broker;
-using GARRETRA.Shared.AddIns.LauncherInterfaces;
 
-using GARRETRA.Shared.UI;
 
-using GARRETRA.Shared.UI.WPF;
 
-using DotNetMagic.Docking;
-using DotNetMagic.Controls;
-using GARRETRA.EG.OptionsUI;
-using UserContext;
 
 using log4net;
 
-using Xceed.Zip;
 
 using GARRETRA.SharedImages;
 using GARRETRA.EG.DataAccess.OpenDialogs;
@@ -69,14 +50,12 @@ using System.Reflection;
 
 using System.Text;
 
-using DotNetMagic.Common;
 
 
 
 using System.Runtime.InteropServices;
 
 using System.Runtime.Serialization.Formatters.Soap;
-using GARRETRA.EG.DataAccess.Credentials.Dialog;
 
 #endregion 
 

@@ -30,10 +30,8 @@ namespace GARRETRA.EG.JalraLin
     using GARRETRA.EG.Utilities;
     using GARRETRA.Shared;
     using GARRETRA.Shared.AddIns;
-    using GARRETRA.Shared.AddIns.Management;
     using GARRETRA.Shared.FileSelectionDialogs;
     using GARRETRA.Shared.FileSelectionDialogs.Filespaces;
-    using GARRETRA.Shared.InformationMaps;
     using GARRETRA.Shared.MSOffice;
 
     using EGTask = GARRETRA.EG.ProjectElements.EGTask;

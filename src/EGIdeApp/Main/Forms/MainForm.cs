@@ -12,36 +12,24 @@ using System.Windows.Forms;
 
 using GARRETRA.Shared;
 using GARRETRA.Shared.AddIns;
-using GARRETRA.Shared.AddIns.Management;
-using GARRETRA.Shared.Query;
 using GARRETRA.Shared.Parameters;
 using GARRETRA.Shared.FileSelectionDialogs;
-using GARRETRA.Shared.FileSelectionDialogs.SDSOpenFileDialog;
 using GARRETRA.Shared.FileSelectionDialogs.Utilities;
-using GARRETRA.Shared.InformationMaps;
 
 using GARRETRA.EG.JalraLin.Forms;
 using GARRETRA.EG.Options;
 using GARRETRA.EG.ProjectElements;
-using GARRETRA.EG.Services;
 using GARRETRA.EG.Utilities;
 using GARRETRA.EG.Controls.EGProjectTreeView;
-using GARRETRA.EG.Controls.ProcessFlowView;
 using GARRETRA.EG.SDS;
-using GARRETRA.EG.SDS.DataProviders;
-using GARRETRA.EG.SDS.ViewerObjects;
 using GARRETRA.EG.DataAccess;
 using GARRETRA.EG.DataAccess.DataModel;
 using GARRETRA.EG.DataAccess.OpenDialogs;
-using GARRETRA.EG.AddIns.Consumers;
-using GARRETRA.EG.AddIns.Consumers.Layouts;
-using GARRETRA.EG.AddIns.Consumers.Neos;
 using GARRETRA.EG.StoredProcessAuthoring;
 using GARRETRA.EG.Controls.Parameters;
 
 
 using Model = GARRETRA.EG.SDS.Model;
-using SEUIRK = GARRETRA.EG.SDS.Model.UIResourceKey;
 using Images = GARRETRA.SharedImages.Images;
 using AddIns=GARRETRA.Shared.AddIns;
 

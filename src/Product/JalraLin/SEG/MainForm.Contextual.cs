@@ -14,11 +14,7 @@ using GARRETRA.EG.Utilities;
 using GARRETRA.Report.Viewer;
 using GARRETRA.Shared.AddIns;
 using GARRETRA.Shared.AddIns.Consumers;
-using GARRETRA.Shared.AddIns.Consumers.Tasks;
-using GARRETRA.Shared.AddIns.Management;
-using GARRETRA.Shared.AddIns.ProgramEditor;
 using GARRETRA.SharedImages;
-using GARRETRA.EG.OptionsUI;
 using GARRETRA.EG.Controls;
 using GARRETRA.EG.Controls.StyleEditor;
 

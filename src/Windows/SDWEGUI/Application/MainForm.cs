@@ -6,13 +6,10 @@ namespace GARRETRA.EG.JalraLin
 	using GARRETRA.Shared;
 	using GARRETRA.Shared.AddIns;
 	using GARRETRA.Shared.AddIns.Consumers;
-	using GARRETRA.Shared.AddIns.Management;
 	using GARRETRA.Shared.Parameters;
 	using System.Text;
 	using GARRETRA.Shared.FileSelectionDialogs;
 	using GARRETRA.Shared.FileSelectionDialogs.Utilities;
-	using GARRETRA.Shared.FileSelectionDialogs.Utilities.Data;
-	using GARRETRA.SharedUI.WPF;
 	using GARRETRA.SharedPrompting;
 	using System.Diagnostics;
 	using System.Collections;
@@ -36,10 +33,8 @@ namespace GARRETRA.EG.JalraLin
 	using GARRETRA.EG.SDS.Dialogs;
 	using GARRETRA.EG.SDS.Dialogs.ProfileManager;
 	using GARRETRA.EG.SDS.Model;
-	using GARRETRA.EG.SDS.Model.Navigation;
 	using GARRETRA.EG.SDS.Model.Proxies;
 	using GARRETRA.EG.Utilities;
-	using GARRETRA.OCT.OlapAnalyzer;
 	using System.Windows.Forms;
 
     /// <summary>

@@ -18,7 +18,6 @@ using GARRETRA.EG.Utilities;
 using GARRETRA.Shared;
 using GARRETRA.Shared.Exceptions;
 using GARRETRA.Shared.FileSelectionDialogs;
-using GARRETRA.Shared.FileSelectionDialogs.Controls;
 using GARRETRA.Shared.FileSelectionDialogs.Utilities;
 
 using File = System.IO.File;

@@ -13,7 +13,6 @@ using GARRETRA.EnhancedEditor;
 using GARRETRA.Shared;
 using GARRETRA.Shared.AddIns;
 using GARRETRA.Shared.FileSelectionDialogs;
-using GARRETRA.SharedUI.Controls;
 using GARRETRA.Tasks.GARRETRACodeAnalyzer;
 using ListViewItem = System.Windows.Forms.ListViewItem;
 using MessageBox = System.Windows.Forms.MessageBox;

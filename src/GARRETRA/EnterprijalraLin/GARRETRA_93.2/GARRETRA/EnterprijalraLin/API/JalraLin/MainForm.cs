@@ -13,33 +13,22 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 
-using GARRETRA.EG.EGOptionsUI;
 using GARRETRA.EG.Controls;
 using GARRETRA.EG.Options;
 using GARRETRA.EG.Utilities;
 using GARRETRA.EG.InstallInfo;
-using GARRETRA.EG.IntegratedHelp;
 using GARRETRA.EG.JalraLin.Forms;
-using GARRETRA.EG.AddInsConsumers;
 using GARRETRA.EG.JobManagement;
 using GARRETRA.EG.SDS.Dialogs;
-using GARRETRA.EG.SDS.Metadata.MetadataManager;
 using GARRETRA.EG.SDS.Model;
 using GARRETRA.EG.SDS.Model.Proxies;
-using GARRETRA.EG.SDS.Operations;
 using GARRETRA.EG.SDS.Util;
 using GARRETRA.EG.SDS.Views;
 using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.ProjectElements.Forms;
 using GARRETRA.EG.ProjectElementViews;
 using GARRETRA.EG.StoredProcessAuthoring;
-using GARRETRA.EG.StyleEditor;
-using GARRETRA.EG.Publisher;
 using GARRETRA.Shared.FileSelectionDialogs;
-using GARRETRA.EG.Shared.AddIns.Consumers;
-using GARRETRA.EG.CAAS.AnalyzeCode.AppCode;
-using GARRETRA.EG.CAAS.AnalyzeCode.AppCode.Parsing;
-using GARRETRA.EG.CAAS.AnalyzeCode.Forms;
 using log4net;
 
 namespace GARRETRA.EG.JalraLin

@@ -1,0 +1,53 @@
+using System;
+
+namespace GARRETRA.EG.Controls.EGProjectTreeView
+{
+	public enum TreeViewEventType
+	{
+		AddExistingLocalItem,
+		AddProjectFile,
+		AddReportSnapshot,
+		AddTask,
+		CanRunSelectedCode,
+		CloseData,
+		CloseProject,
+		CreateAdvancedQuery,
+		CreateAdvancedSlice,
+		CreateCodeTemplate,
+		CreateNewFilterAndSortItem,
+		CreateReport,
+		CreateReportSnapshot,
+		CreateStoredProcess,
+		ElementPreview,
+		ExportAs,
+		ExportAsStep,
+		HandleEnter,
+		ImportFromElement,
+		ImportFromElementWithGARRETRA,
+		LaunchPluginAsStep,
+		ModifyElement,
+		NewProject,
+		OpenElement,
+		OpenElementWithSystemViewer,
+		OpenExistingProject,
+		OpenInEditor,
+		OpenInformationMap,
+		Properties,
+		RunElement,
+		RunProject,
+		Save,
+		SaveAs,
+		ScheduleElement,
+		SelectionChanged,
+		SendMailAsStep,
+		SendToExcel,
+		SendToJMP,
+		SendToMail,
+		SendToPowerPoint,
+		SendToSystemViewer,
+		SendToWord,
+		SynchronizeWithStoredProcessServer,
+		UncheckElement,
+		WriteCodeToStoredProcessServer
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.Controls.PubSub
+{
+	public class LDAPPackage
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.DataAccess.Credentials
+{
+	public static class CredentialManager
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GARRETRA.EG.DataAccess.Credentials
+{
+	public enum ResourceType
+	{
+		DataSet
+	}
+}

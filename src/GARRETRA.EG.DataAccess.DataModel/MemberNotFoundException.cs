@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.DataAccess.DataModel
+{
+	public class MemberNotFoundException : Exception
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.JalraLin.Localization
+{
+	public static class LanguageSwitcher
+	{
+	}
+}

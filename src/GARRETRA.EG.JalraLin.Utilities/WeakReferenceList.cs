@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.JalraLin.Utilities
+{
+	public class WeakReferenceList<T>
+	{
+	}
+}

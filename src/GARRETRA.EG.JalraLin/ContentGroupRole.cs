@@ -1,0 +1,14 @@
+using System;
+
+namespace GARRETRA.EG.JalraLin
+{
+	public enum ContentGroupRole
+	{
+		CONDITIONALLOG,
+		INPUTDATA,
+		LOG,
+		ODSRESULTS,
+		OUTPUTDATA,
+		UNKNOWN
+	}
+}

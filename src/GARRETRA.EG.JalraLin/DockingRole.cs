@@ -1,0 +1,11 @@
+using System;
+
+namespace GARRETRA.EG.JalraLin
+{
+	public enum DockingRole
+	{
+		Project,
+		Status,
+		Tools
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace GARRETRA.EG.JalraLin
+{
+	public enum WindowTileOrientation
+	{
+		SideBySide,
+		Single,
+		Stacked
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.JobManagement.Results
+{
+	public class CancelDownloadEventArgs : EventArgs
+	{
+	}
+}

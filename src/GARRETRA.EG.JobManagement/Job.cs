@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.JobManagement
+{
+	public class Job
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace GARRETRA.EG.JobManagement
+{
+	public enum MessageSource
+	{
+		StoredProcess,
+		Workspace
+	}
+}

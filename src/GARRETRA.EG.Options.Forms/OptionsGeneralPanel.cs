@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.Options.Forms
+{
+	public class OptionsGeneralPanel
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace GARRETRA.EG.Options
+{
+	public enum OpenImportableDataAction
+	{
+		CopyIntoProject,
+		OnlyOpenMetadataCompatable,
+		PromptUser
+	}
+}

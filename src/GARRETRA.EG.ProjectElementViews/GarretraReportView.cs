@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.ProjectElementViews
+{
+	public class GarretraReportView
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GARRETRA.EG.ProjectElements.Forms
+{
+	public enum AddDataNamespace
+	{
+		CreateNew
+	}
+}

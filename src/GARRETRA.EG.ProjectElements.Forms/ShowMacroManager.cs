@@ -1,0 +1,6 @@
+using System;
+
+namespace GARRETRA.EG.ProjectElements.Forms
+{
+	public delegate void ShowMacroManager(object sender, EventArgs e);
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace GARRETRA.EG.ProjectElements.Forms
+{
+	public delegate void ShowOptions(object sender, EventArgs e);
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.ProjectElements.Services
+{
+	public static class DecoderFactory
+	{
+	}
+}

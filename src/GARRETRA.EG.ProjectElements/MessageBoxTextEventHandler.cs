@@ -1,0 +1,6 @@
+using System;
+
+namespace GARRETRA.EG.ProjectElements
+{
+	public delegate void MessageBoxTextEventHandler(object sender, EventArgs e);
+}

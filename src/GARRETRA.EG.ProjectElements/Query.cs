@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.ProjectElements
+{
+	public class Query
+	{
+	}
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace GARRETRA.EG.SDS.Model
+{
+	public delegate void BrokerEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.SDS.Model
+{
+	public class OMDataset
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.SDS.Views
+{
+	public class View
+	{
+	}
+}

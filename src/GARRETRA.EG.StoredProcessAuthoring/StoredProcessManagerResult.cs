@@ -1,0 +1,11 @@
+using System;
+
+namespace GARRETRA.EG.StoredProcessAuthoring
+{
+	public enum StoredProcessManagerResult
+	{
+		Cancel,
+		Save_Close,
+		Save_Run
+	}
+}

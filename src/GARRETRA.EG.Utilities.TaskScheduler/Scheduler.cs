@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.Utilities.TaskScheduler
+{
+	public static class Scheduler
+	{
+	}
+}

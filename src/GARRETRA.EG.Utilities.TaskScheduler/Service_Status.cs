@@ -1,0 +1,9 @@
+using System;
+
+namespace GARRETRA.EG.Utilities.TaskScheduler
+{
+	public enum Service_Status
+	{
+		SERVICE_PAUSED
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GARRETRA.EG.Utilities
+{
+	public interface ICodeCommands
+	{
+	}
+}

@@ -1,0 +1,9 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.EnhancedEditor
+{
+	public class CaretPositionEventArgs : EventArgs
+	{
+	}
+}

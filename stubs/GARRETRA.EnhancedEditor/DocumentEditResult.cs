@@ -1,0 +1,10 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.EnhancedEditor
+{
+	public enum DocumentEditResult
+	{
+		ReadOnly
+	}
+}

@@ -1,0 +1,9 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.Report.Viewer
+{
+	public class GARRETRAReportView
+	{
+	}
+}

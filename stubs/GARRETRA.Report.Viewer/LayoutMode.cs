@@ -1,0 +1,11 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.Report.Viewer
+{
+	public enum LayoutMode
+	{
+		Normal,
+		Page
+	}
+}

@@ -1,0 +1,10 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.Shared.AddIns
+{
+	public enum ErrorType
+	{
+
+	}
+}

@@ -1,0 +1,9 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.Shared.AddIns
+{
+	public class GARRETRATaskDataDescriptor
+	{
+	}
+}

@@ -1,0 +1,10 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.Shared.MSOffice
+{
+	public enum OfficeVersion
+	{
+		UNKNOWN
+	}
+}

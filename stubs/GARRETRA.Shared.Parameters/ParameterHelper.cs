@@ -1,0 +1,9 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.Shared.Parameters
+{
+	public static class ParameterHelper
+	{
+	}
+}

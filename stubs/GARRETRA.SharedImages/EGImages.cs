@@ -1,0 +1,9 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.SharedImages
+{
+	public static class EGImages
+	{
+	}
+}

@@ -1,0 +1,9 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.SharedPrompting
+{
+	public interface ISupportPromptValues
+	{
+	}
+}

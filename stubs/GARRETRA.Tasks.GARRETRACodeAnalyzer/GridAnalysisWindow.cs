@@ -1,0 +1,9 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.Tasks.GARRETRACodeAnalyzer
+{
+	public class GridAnalysisWindow
+	{
+	}
+}

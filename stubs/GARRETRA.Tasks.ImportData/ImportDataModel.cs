@@ -1,0 +1,9 @@
+// SKELETON
+using System;
+
+namespace GARRETRA.Tasks.ImportData
+{
+	public static class ImportDataModel
+	{
+	}
+}

@@ -1,0 +1,9 @@
+// SKELETON
+using System;
+
+namespace com.garretra.prompts.definitions
+{
+	public interface PromptDefinitionInterface
+	{
+	}
+}
