@@ -1,9 +1,50 @@
-// SKELETON
+// Stand-in for the maker's GARRETRA.Shared library: GARRETRAFoldersFilespace, the folders of the metadata repository
+// (stored processes, information maps, data sets, projects), as the server model holds them.
 using System;
+using System.Collections.Generic;
+using GARRETRA.EG.SDS.Model;
 
 namespace GARRETRA.Shared.FileSelectionDialogs.Filespaces
 {
-	public class GARRETRAFoldersFilespace
+	/// <summary>
+	/// The metadata folders, showing the folders and the objects of the types asked for.
+	/// </summary>
+	public class GARRETRAFoldersFilespace : Filespace
 	{
+		private readonly Type[] m_TypesShown;
+
+		/// <summary>Creates the filespace showing objects of the given server-model types (e.g. typeof(StoredProcess)).</summary>
+		public GARRETRAFoldersFilespace(Type[] typesShown)
+		{
+			m_TypesShown = typesShown ?? new Type[0];
+			InformationMapTypesShown = new List<InformationMap.eDataType>();
+		}
+
+		/// <summary>"Folders".</summary>
+		public override string Name
+		{
+			get { return "Folders"; }
+		}
+
+		/// <summary>The kinds of information map shown; empty shows all.</summary>
+		public List<InformationMap.eDataType> InformationMapTypesShown { get; private set; }
+
+		/// <summary>The top folders, or the sub-folders and shown objects of a folder.</summary>
+		protected internal override IList<DNADecoder> GetItems(DNADecoder location)
+		{
+			List<DNADecoder> items = new List<DNADecoder>();
+			Collection children = location == null ? new Broker().Root.GetDeferredCollection(typeof(OMFolder)) : ((Base)location.CreateObject()).Children;
+			foreach (Base item in children)
+			{
+				InformationMap map = item as InformationMap;
+				bool shown = item is OMFolder || (Array.Exists(m_TypesShown, t => t.IsInstanceOfType(item))
+					&& (map == null || InformationMapTypesShown.Count == 0 || InformationMapTypesShown.Contains(map.DataType)));
+				if (shown)
+				{
+					items.Add(new DNADecoder(item.DNA));
+				}
+			}
+			return items;
+		}
 	}
 }
