@@ -2,5 +2,8 @@ using System;
 
 namespace GARRETRA.EG.SDS.Metadata
 {
-	public delegate void ProviderChangeDelegate(object sender, EventArgs e);
+	/// <summary>
+	/// Handles <see cref="MetadataConfiguration.ProviderChanging"/>.
+	/// </summary>
+	public delegate void ProviderChangeDelegate(object sender, ProviderChangeEventArgs e);
 }

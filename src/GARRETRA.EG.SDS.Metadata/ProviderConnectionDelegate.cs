@@ -2,5 +2,8 @@ using System;
 
 namespace GARRETRA.EG.SDS.Metadata
 {
-	public delegate void ProviderConnectionDelegate(object sender, EventArgs e);
+	/// <summary>
+	/// Handles <see cref="MetadataConfiguration.ProviderConnected"/>: <paramref name="provider"/> is the new active profile.
+	/// </summary>
+	public delegate void ProviderConnectionDelegate(object sender, Provider provider);
 }

@@ -2,6 +2,9 @@ using System;
 
 namespace GARRETRA.EG.SDS.Model.Proxies
 {
+	/// <summary>
+	/// The actions whose use the metadata repository may restrict (see <see cref="ActionProxy"/>); the name is the action's ID.
+	/// </summary>
 	public enum eProgID
 	{
 		ACTIVITYGROUPCREATE,

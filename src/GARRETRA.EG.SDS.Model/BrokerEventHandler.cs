@@ -1,6 +1,10 @@
 using System;
+using System.ComponentModel;
 
 namespace GARRETRA.EG.SDS.Model
 {
-	public delegate void BrokerEventHandler(object sender, EventArgs e);
+	/// <summary>
+	/// Handles <see cref="Broker.BeforeServerDisconnect"/>: set <c>args.Cancel</c> to keep the server connected.
+	/// </summary>
+	public delegate void BrokerEventHandler(object sender, CancelEventArgs args);
 }

@@ -2,7 +2,14 @@ using System;
 
 namespace GARRETRA.EG.SDS.Model
 {
-	public class EGProject
+	/// <summary>
+	/// A project kept in the metadata repository (work in progress).
+	/// </summary>
+	public class EGProject : MetadataObject
 	{
+		internal EGProject(string name, OMFolder folder)
+			: base(name, folder, OMFolder.ProjectType)
+		{
+		}
 	}
 }
