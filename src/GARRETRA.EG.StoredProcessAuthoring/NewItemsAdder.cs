@@ -1,6 +1,11 @@
 using System;
+using System.Windows.Forms;
+using GARRETRA.EG.DataAccess.OpenDialogs;
 
 namespace GARRETRA.EG.StoredProcessAuthoring
 {
-	public delegate void NewItemsAdder(object sender, EventArgs e);
+	/// <summary>
+	/// Lets the user choose code from <paramref name="source"/> (this computer, a server, the project) and returns it.
+	/// </summary>
+	public delegate DialogResult NewItemsAdder(IWin32Window owner, FODType source, out string code);
 }
