@@ -1,26 +1,27 @@
-using System;
-
 namespace GARRETRA.EG.ProjectElements
 {
+	/// <summary>
+	/// Why an element operation failed.
+	/// </summary>
 	public enum ElementExceptionType
 	{
+		Missing,
 		AlreadyInContainer,
 		AlreadyInProject,
-		CanceledConversion,
-		CodeTaskRequiresDataset,
-		DataPathInUse,
 		ElementAlreadyExists,
-		ErrorAssembleTaskCodeWithFileSystemServices,
-		ErrorOpeningProject,
-		ErrorOpeningProjectFromRepository,
+		SingleInstanceElementAlreadyExists,
+		DataPathInUse,
+		CanceledConversion,
+		UserCanceledDialog,
+		CodeTaskRequiresDataset,
+		TaskRequiresDataset,
 		ExpectingElementForParent,
 		ExpectingTaskForParent,
 		LocalGarretraRequired,
 		MaxTasksOrDisplaysOpen,
-		Missing,
-		OpenFileAsProjectFile,
-		SingleInstanceElementAlreadyExists,
-		TaskRequiresDataset,
-		UserCanceledDialog
+		ErrorAssembleTaskCodeWithFileSystemServices,
+		ErrorOpeningProject,
+		ErrorOpeningProjectFromRepository,
+		OpenFileAsProjectFile
 	}
 }

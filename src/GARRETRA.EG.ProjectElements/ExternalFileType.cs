@@ -1,19 +1,19 @@
-using System;
-
 namespace GARRETRA.EG.ProjectElements
 {
+	/// <summary>
+	/// The kind of content of an external file in the project.
+	/// </summary>
 	public enum ExternalFileType
 	{
-		CODE,
-		FORMATTED,
-		HTML_DUMP,
-		PDF,
 		PLAINTEXT,
-		PROGRAM,
+		CODE,
+		HTML_DUMP,
 		REPORT_DUMP,
+		PDF,
 		RTF,
+		FORMATTED,
+		PROGRAM,
 		VBATOOL,
-		VBScriptFile,
-		garretraReport
+		VBScriptFile
 	}
 }

@@ -1,6 +1,7 @@
-using System;
-
 namespace GARRETRA.EG.ProjectElements
 {
-	public delegate void MessageBoxTextEventHandler(object sender, EventArgs e);
+	/// <summary>
+	/// Handles a message the project asks the application to show.
+	/// </summary>
+	public delegate void MessageBoxTextEventHandler(object sender, MessageBoxTextEventArgs e);
 }

@@ -1,30 +1,17 @@
-using System;
-
 namespace GARRETRA.EG.ProjectElements
 {
+	/// <summary>
+	/// How a file added to the project is opened.
+	/// </summary>
 	public enum OpenAs
 	{
-		Auto,
-		Code,
-		Data,
-		DataTable,
 		Default,
-		Excel,
-		External,
 		File,
-		Frame,
-		HTML,
-		Html,
-		Note,
 		OpenAsData,
+		Frame,
+		External,
 		OpenAsOnDemandLog,
-		Pdf,
-		PowerPoint,
-		Project,
-		Query,
-		RichText,
-		Text,
-		VBScript,
-		Word
+		Excel,
+		HTML
 	}
 }

@@ -1,21 +1,20 @@
-using System;
-
 namespace GARRETRA.EG.ProjectElements
 {
+	/// <summary>
+	/// The kind of work a submitable element does.
+	/// </summary>
 	public enum TaskType
 	{
-		APPEND,
-		CODING,
+		/// <summary>A program the user writes (CodeTask).</summary>
 		Code,
-		EXPORTTASK,
-		Export,
-		GARRETRA,
+		/// <summary>An analysis task whose code is generated from its settings.</summary>
+		TASK,
 		GENERATEDCODING,
-		PUBLISH,
+		APPEND,
 		QUERY,
-		SENDTOTASK,
 		SIMPLEQUERY,
-		Script,
-		TASK
+		Export,
+		SENDTOTASK,
+		PUBLISH
 	}
 }
