@@ -1,8 +1,214 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Xml;
+using GARRETRA.EG.Controls.StyleEditor;
+using GARRETRA.EG.ProjectElements.Services;
+using GARRETRA.Shared;
+using GARRETRA.SharedImages;
 
 namespace GARRETRA.EG.ProjectElements
 {
-	public class ReportBuilderElement
+	/// <summary>
+	/// A report composed of results of the project, in order, with a style. A snapshot keeps the results as they
+	/// were; a report follows them. Flush writes the report definition (.srx) that publishing sends.
+	/// </summary>
+	public class ReportBuilderElement : Element, IFileElement
 	{
+		private readonly List<ReportBuilderItem> m_Items = new List<ReportBuilderItem>();
+		private string m_FilePath = string.Empty;
+
+		/// <summary>One result of the report.</summary>
+		public class ReportBuilderItem
+		{
+			private readonly ReportBuilderElement m_Report;
+
+			internal ReportBuilderItem(ReportBuilderElement report, string resultID)
+			{
+				m_Report = report;
+				ResultID = resultID;
+			}
+
+			/// <summary>The ID of the result.</summary>
+			public string ResultID { get; private set; }
+
+			/// <summary>The result; null when it is no longer in the project.</summary>
+			public ODSResult ODSResult
+			{
+				get { return m_Report.Project == null ? null : m_Report.Project.GetElement(ResultID) as ODSResult; }
+			}
+		}
+
+		/// <summary>Creates the element (used when reading a project file).</summary>
+		protected ReportBuilderElement()
+		{
+		}
+
+		/// <summary>Creates an empty report (or snapshot) in the given container.</summary>
+		public ReportBuilderElement(string label, string container, bool isSnapshot) : base(label, container)
+		{
+			IsSnapshot = isSnapshot;
+		}
+
+		/// <summary>Creates the element for a web report studio report file (an XML report of this computer or of a server).</summary>
+		public ReportBuilderElement(DNADecoder decoder, string container) : base(decoder == null ? string.Empty : decoder.Name, container)
+		{
+			m_FilePath = DecoderFactory.GetLocalPath(decoder) ?? string.Empty;
+		}
+
+		/// <summary>A report.</summary>
+		public override ElementType Type
+		{
+			get { return ElementType.ReportBuilderElement; }
+		}
+
+		/// <summary>The report or snapshot image.</summary>
+		protected override Images.IMAGEID IconID
+		{
+			get { return IsSnapshot ? Images.IMAGEID.ReportSnapshot : Images.IMAGEID.Report; }
+		}
+
+		/// <summary>True for a snapshot (the results as they were when it was made).</summary>
+		public bool IsSnapshot { get; private set; }
+
+		/// <summary>True when the report is a web report studio file, which this program shows but does not edit.</summary>
+		public bool IsWRSFile
+		{
+			get { return m_FilePath.Length > 0; }
+		}
+
+		/// <summary>The results of the report, in order.</summary>
+		public IList<ReportBuilderItem> Items
+		{
+			get { return m_Items; }
+		}
+
+		/// <summary>The style reference (URL or path) of the report; empty for the default style.</summary>
+		public string StyleReference { get; set; }
+
+		/// <summary>The style of the report, found among the known styles; null when it has none or it is unknown.</summary>
+		public StyleInfo Style
+		{
+			get
+			{
+				if (string.IsNullOrEmpty(StyleReference))
+				{
+					return null;
+				}
+				StyleFinder finder = new StyleFinder();
+				finder.BuiltInStylesPath = StyleLocations.BuiltInStylesFolder;
+				finder.BuildStyleList();
+				return finder.FindStyleByUrl(StyleReference);
+			}
+		}
+
+		/// <summary>The small icons of the results, by result ID.</summary>
+		public Hashtable IconHashtable
+		{
+			get
+			{
+				Hashtable icons = new Hashtable();
+				foreach (ReportBuilderItem item in m_Items)
+				{
+					ODSResult result = item.ODSResult;
+					if (result != null)
+					{
+						icons[item.ResultID] = result.IconSmall;
+					}
+				}
+				return icons;
+			}
+		}
+
+		/// <summary>The report file: the one it was opened from, or the definition Flush writes.</summary>
+		public string LocalFilePath
+		{
+			get { return m_FilePath.Length > 0 ? m_FilePath : Path.Combine(SharedEnvironment.ApplicationTempFolder, "Report_" + ID + ".srx"); }
+		}
+
+		/// <summary>The report file.</summary>
+		public StringCollection AllLocalFilePaths
+		{
+			get { return new StringCollection { LocalFilePath }; }
+		}
+
+		/// <summary>True: the report is kept in the project (unless it was opened from a file).</summary>
+		public bool Embedded
+		{
+			get { return m_FilePath.Length == 0; }
+		}
+
+		/// <summary>Adds a result at the end of the report.</summary>
+		public void AddItem(ODSResult result)
+		{
+			if (result == null)
+			{
+				throw new ArgumentNullException("result");
+			}
+			m_Items.Add(new ReportBuilderItem(this, result.ID));
+		}
+
+		/// <summary>Writes the report definition (title, style, and each result's file) to LocalFilePath; a report opened from a file is left as it is.</summary>
+		public void Flush()
+		{
+			if (!Embedded)
+			{
+				return;
+			}
+			Directory.CreateDirectory(Path.GetDirectoryName(LocalFilePath));
+			using (XmlWriter writer = XmlWriter.Create(LocalFilePath, new XmlWriterSettings { Indent = true }))
+			{
+				writer.WriteStartElement("Report");
+				writer.WriteAttributeString("Title", Label);
+				writer.WriteAttributeString("Style", StyleReference ?? string.Empty);
+				foreach (ReportBuilderItem item in m_Items)
+				{
+					ODSResult result = item.ODSResult;
+					if (result != null)
+					{
+						result.Flush();
+						writer.WriteStartElement("Item");
+						writer.WriteAttributeString("Label", result.Label);
+						writer.WriteAttributeString("File", result.LocalFilePath);
+						writer.WriteEndElement();
+					}
+				}
+				writer.WriteEndElement();
+			}
+		}
+
+		/// <summary>Writes the kind, style, file and results.</summary>
+		protected internal override void WriteXml(XmlWriter writer)
+		{
+			base.WriteXml(writer);
+			writer.WriteAttributeString("Snapshot", IsSnapshot ? "true" : "false");
+			writer.WriteAttributeString("Style", StyleReference ?? string.Empty);
+			writer.WriteAttributeString("File", m_FilePath);
+			foreach (ReportBuilderItem item in m_Items)
+			{
+				writer.WriteStartElement("Item");
+				writer.WriteAttributeString("ID", item.ResultID);
+				writer.WriteEndElement();
+			}
+		}
+
+		/// <summary>Reads what WriteXml wrote.</summary>
+		protected internal override void ReadXml(XmlNode node)
+		{
+			base.ReadXml(node);
+			IsSnapshot = ReadAttribute(node, "Snapshot", "false") == "true";
+			StyleReference = ReadAttribute(node, "Style", string.Empty);
+			m_FilePath = ReadAttribute(node, "File", string.Empty);
+			m_Items.Clear();
+			foreach (XmlNode child in node.ChildNodes)
+			{
+				if (child.Name == "Item")
+				{
+					m_Items.Add(new ReportBuilderItem(this, ReadAttribute(child, "ID", string.Empty)));
+				}
+			}
+		}
 	}
 }
