@@ -2,5 +2,8 @@ using System;
 
 namespace GARRETRA.EG.DataAccess.Credentials
 {
-	public delegate void DataSetPromptEventHandler(object sender, EventArgs e);
+	/// <summary>
+	/// Handler of <see cref="CredentialManager.DataSetPrompt"/>.
+	/// </summary>
+	public delegate void DataSetPromptEventHandler(object sender, DataSetPromptEventArgs e);
 }

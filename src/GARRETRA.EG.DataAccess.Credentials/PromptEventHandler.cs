@@ -2,5 +2,8 @@ using System;
 
 namespace GARRETRA.EG.DataAccess.Credentials
 {
-	public delegate void PromptEventHandler(object sender, EventArgs e);
+	/// <summary>
+	/// Handler of <see cref="CredentialManager.Prompt"/>.
+	/// </summary>
+	public delegate void PromptEventHandler(object sender, PromptEventArgs e);
 }

@@ -2,7 +2,120 @@ using System;
 
 namespace GARRETRA.EG.Utilities
 {
+	/// <summary>
+	/// OLAP menu commands of the view that has the focus (a cube view).
+	/// </summary>
 	public interface IMDDBCommands
 	{
+		/// <summary>OLAP command: drill down.</summary>
+		void DrillDown();
+
+		/// <summary>OLAP command: drill up.</summary>
+		void DrillUp();
+
+		/// <summary>OLAP command: expand.</summary>
+		void Expand();
+
+		/// <summary>OLAP command: collapse.</summary>
+		void Collapse();
+
+		/// <summary>OLAP command: book mark.</summary>
+		void BookMark();
+
+		/// <summary>OLAP command: pivot.</summary>
+		void Pivot();
+
+		/// <summary>OLAP command: layout.</summary>
+		void Layout();
+
+		/// <summary>OLAP command: filter.</summary>
+		void Filter();
+
+		/// <summary>OLAP command: view withmdx editor.</summary>
+		void ViewWithMDXEditor();
+
+		/// <summary>OLAP command: create measure.</summary>
+		void CreateMeasure();
+
+		/// <summary>OLAP command: view cube view manager.</summary>
+		void ViewCubeViewManager();
+
+		/// <summary>OLAP command: view graph.</summary>
+		void ViewGraph();
+
+		/// <summary>OLAP command: view table.</summary>
+		void ViewTable();
+
+		/// <summary>OLAP command: view bar chart.</summary>
+		void ViewBarChart();
+
+		/// <summary>OLAP command: view horizontal bar chart.</summary>
+		void ViewHorizontalBarChart();
+
+		/// <summary>OLAP command: view line chart.</summary>
+		void ViewLineChart();
+
+		/// <summary>OLAP command: view pie chart.</summary>
+		void ViewPieChart();
+
+		/// <summary>OLAP command: view area chart.</summary>
+		void ViewAreaChart();
+
+		/// <summary>OLAP command: view tile chart.</summary>
+		void ViewTileChart();
+
+		/// <summary>OLAP command: view scatter plot chart.</summary>
+		void ViewScatterPlotChart();
+
+		/// <summary>OLAP command: view intelligent chart.</summary>
+		void ViewIntelligentChart();
+
+		/// <summary>OLAP command: view explorer.</summary>
+		void ViewExplorer();
+
+		/// <summary>OLAP command: viewesri map.</summary>
+		void ViewESRIMap();
+
+		/// <summary>OLAP command: go back.</summary>
+		void GoBack();
+
+		/// <summary>OLAP command: go forward.</summary>
+		void GoForward();
+
+		/// <summary>OLAP command: view with view editor.</summary>
+		void ViewWithViewEditor();
+
+		/// <summary>OLAP command: sort.</summary>
+		void Sort();
+
+		/// <summary>OLAP command: view options.</summary>
+		void ViewOptions();
+
+		/// <summary>OLAP command: view data dimensions.</summary>
+		void ViewDataDimensions();
+
+		/// <summary>OLAP command: view customized items and sets.</summary>
+		void ViewCustomizedItemsAndSets();
+
+		/// <summary>OLAP command: view filters.</summary>
+		void ViewFilters();
+
+		/// <summary>OLAP command: view conditional highlights.</summary>
+		void ViewConditionalHighlights();
+
+		/// <summary>OLAP command: view bookmarks.</summary>
+		void ViewBookmarks();
+
+		/// <summary>OLAP command: desynchronize synchronize views (a menu click).</summary>
+		void DesynchronizeSynchronizeViews(object sender, EventArgs e);
+
+		/// <summary>OLAP command: view tile tab views (a menu click).</summary>
+		void ViewTileTabViews(object sender, EventArgs e);
+
+		/// <summary>OLAP command: create report as snapshot (a menu click).</summary>
+		void CreateReportAsSnapshot(object sender, EventArgs e);
+
+		/// <summary>OLAP command: save as report (a menu click).</summary>
+		void SaveAsReport(object sender, EventArgs e);
 	}
 }
