@@ -2,5 +2,8 @@ using System;
 
 namespace GARRETRA.EG.ProjectElementViews
 {
-	public delegate void CreateSliceHandler(object sender, EventArgs e);
+	/// <summary>
+	/// Called by an OLAP view when the user asks for a slice of the cube it shows.
+	/// </summary>
+	public delegate void CreateSliceHandler();
 }

@@ -2,5 +2,8 @@ using System;
 
 namespace GARRETRA.EG.ProjectElementViews
 {
-	public delegate void ElementViewEventHandler(object sender, EventArgs e);
+	/// <summary>
+	/// Handles the commands an element view asks the main window to carry out.
+	/// </summary>
+	public delegate void ElementViewEventHandler(object sender, ElementViewEventArgs e);
 }

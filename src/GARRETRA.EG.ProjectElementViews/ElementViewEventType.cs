@@ -2,6 +2,9 @@ using System;
 
 namespace GARRETRA.EG.ProjectElementViews
 {
+	/// <summary>
+	/// The commands an element view hands to the main window (see MainForm.OnElementViewEvent).
+	/// </summary>
 	public enum ElementViewEventType
 	{
 		ChangeServerForCodeTask,
