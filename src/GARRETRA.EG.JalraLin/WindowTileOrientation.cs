@@ -1,11 +1,12 @@
-using System;
-
 namespace GARRETRA.EG.JalraLin
 {
+	/// <summary>
+	/// How the content area is split into tiles (workspaces).
+	/// </summary>
 	public enum WindowTileOrientation
 	{
-		SideBySide,
 		Single,
+		SideBySide,
 		Stacked
 	}
 }

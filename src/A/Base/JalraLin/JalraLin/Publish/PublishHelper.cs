@@ -14,7 +14,9 @@ using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.ProjectElements.Forms;
 using GARRETRA.EG.ProjectElements.Services;
 using GARRETRA.EG.SDS.Model;
+using StoredProcess = GARRETRA.EG.ProjectElements.StoredProcess;
 using GARRETRA.EG.SDS.Model.Proxies;
+using File = System.IO.File;
 using GARRETRA.EG.Utilities;
 using GARRETRA.Shared;
 using GARRETRA.Report.Viewer;
@@ -66,7 +68,7 @@ namespace GARRETRA.EG.JalraLin
       /// <returns>True or false</returns>
       private static bool IsReportBuilder(Element element)
       {
-         return (element.Type == ElementType.ReportBuilder);
+         return (element.Type == ElementType.ReportBuilderElement);
       }
 
       /// <summary>
@@ -84,7 +86,7 @@ namespace GARRETRA.EG.JalraLin
          else if (element.Type == ElementType.ODSResult)
          {
             ODSResult result = (ODSResult)element;
-            if (result.ResultType == ODSResult.ODSResultTypes.report)
+            if (result.ResultType == ODSResult.ODSResultTypes.ODSPackage)
                flag = true;
          }
 
@@ -95,7 +97,7 @@ namespace GARRETRA.EG.JalraLin
       {
          bool flag = false;
 
-         if (element is ShortCutToFile && ((ShortCutToFile)element).ExternalFileType == ExternalFileType.garretraReport)
+         if (element is ShortCutToFile && ((ShortCutToFile)element).ExternalFileType == ExternalFileType.REPORT_DUMP)
             flag = true;
 
          return flag;
@@ -164,7 +166,7 @@ namespace GARRETRA.EG.JalraLin
 
                foreach (ReportBuilderElement.ReportBuilderItem item in report.Items)
                {
-                  Element[] element = item.ODSResult.GetParents();
+                  System.Collections.Generic.IList<Element> element = item.ODSResult.GetParents();
 
                   foreach (Element parent in element)
                   {
@@ -478,23 +480,23 @@ namespace GARRETRA.EG.JalraLin
 
                switch (odsResult.ResultType)
                {
-                  case ODSResult.ODSResultTypes.graph:
+                  case ODSResult.ODSResultTypes.Image:
                      fileType = PackageItem.eItemTypes.Graph_File;
                      break;
 
-                  case ODSResult.ODSResultTypes.html:
+                  case ODSResult.ODSResultTypes.HTML:
                      fileType = PackageItem.eItemTypes.HTML_File;
                      break;
 
-                  case ODSResult.ODSResultTypes.list:
+                  case ODSResult.ODSResultTypes.LST:
                      fileType = PackageItem.eItemTypes.List_File;
                      break;
 
-                  case ODSResult.ODSResultTypes.report:
+                  case ODSResult.ODSResultTypes.ODSPackage:
                      fileType = PackageItem.eItemTypes.Content;
                      break;
 
-                  case ODSResult.ODSResultTypes.pdf:
+                  case ODSResult.ODSResultTypes.PDF:
                      fileType = PackageItem.eItemTypes.PDF_File;
                      break;
                }
@@ -503,7 +505,7 @@ namespace GARRETRA.EG.JalraLin
             try
             {
 
-               if ((odsResult != null) && (odsResult.ResultType == ODSResult.ODSResultTypes.html))
+               if ((odsResult != null) && (odsResult.ResultType == ODSResult.ODSResultTypes.HTML))
                {
                   //inline css
                   string tempFile = @Path.GetTempFileName() + "." + odsResult.DefaultExtension;
@@ -547,7 +549,7 @@ namespace GARRETRA.EG.JalraLin
       public static DialogResult ShowAddCodeDialog(IWin32Window owner, FODType source, out string code)
       {
          // throw an exception if source is something other than FODType.LocalComputer, FODType.GARRETRAServerBinder or FODType.Project
-         if (source != FODType.LocalComputer && source != FODType.GARRETRAServerBinder && source != FODType.Project)
+         if (source != FODType.Local && source != FODType.Server && source != FODType.Project)
             throw new ArgumentException("source param for ShowAddCodeDialog must be one of LocalComputer, GARRETRAServerBinder, or Project.");
 
          code = String.Empty;
@@ -559,11 +561,11 @@ namespace GARRETRA.EG.JalraLin
             dlg = new GARRETRA.Shared.FileSelectionDialogs.FileOpenDialog(settingsFile);
 
             //create and add LocalFilespace
-            if ((source == FODType.LocalComputer) && (ActionProxy.IsAuthorized(eProgID.Files)))
+            if ((source == FODType.Local) && (ActionProxy.IsAuthorized(eProgID.Files)))
                dlg.Filespaces.Add(new LocalFilespace());
 
             //setup ServersFilespace, but only add it to the dialog if the server member is not set.
-            if (source == FODType.GARRETRAServerBinder && (ActionProxy.IsAuthorized(eProgID.Servers)))
+            if (source == FODType.Server && (ActionProxy.IsAuthorized(eProgID.Servers)))
             {
                ServersFilespace svr = new ServersFilespace();
                svr.CanNavigateLibraries = false;
