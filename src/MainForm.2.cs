@@ -28,6 +28,15 @@ namespace GARRETRA.EG.JalraLin
 	{
 		#region Main Menu
 
+		// Creates the main menu strip, fills it and puts it on the form.
+		private void CreateMainMenu()
+		{
+			msMainMenu = new EGMainMenuStrip();
+			_LoadMenu();
+			MainMenuStrip = msMainMenu;
+			Controls.Add(msMainMenu);
+		}
+
 		// This function loads the main menu...
 		private void _LoadMenu ()
 		{

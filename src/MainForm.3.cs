@@ -99,6 +99,25 @@ namespace GARRETRA.EG.JalraLin
 			LaunchTemplateManagerLoop();
 		}
 
+		// Opens the templates folder, where the user keeps the task templates, when the Template Manager was asked
+		// for (also after a task launched from it), then lists the templates anew in the Task Templates menu.
+		void LaunchTemplateManagerLoop()
+		{
+			if (!m_OpenTemplateManager)
+				return;
+			m_OpenTemplateManager = false;
+			try
+			{
+				System.Diagnostics.Process.Start(GARRETRA.Shared.TaskTemplateUtilities.TaskTemplatesDirectory);
+			}
+			catch (Exception ex)
+			{
+				_logger.Warn("LaunchTemplateManagerLoop() - the templates folder could not be opened.", ex);
+				App.ShowErrorMessage(this, ex.Message);
+			}
+			CreateTaskMenus(false, false, true);
+		}
+
 		void _CreateTasksDataMenuItems()
 		{
 			// Filter...

@@ -41,6 +41,11 @@ namespace GARRETRA.EG.JalraLin
         private const int RDW_INVALIDATE = 1;
         private const int RDW_ALLCHILDREN = 128;
 
+        internal static readonly ILog _logger = LogManager.GetLogger(typeof(MainForm));
+
+        /// <summary>The tiles of the content area, in the order they are laid out.</summary>
+        internal static readonly List<ContentPanel> AllContentPanels = new List<ContentPanel>();
+
         internal System.Resources.ResourceManager resMessages;
 
         private List<ToolStripItem> m_ContentHeaderDropDownMenu;
@@ -64,7 +69,7 @@ namespace GARRETRA.EG.JalraLin
         private GARRETRA.EG.ProjectElements.Element m_LastElementOnF4;
         private GARRETRA.EG.ProjectElements.Element m_LastBaseElementOnF4;
         private GARRETRA.EG.ProjectElements.Element activeElement;
-        private static EGStatusBar m_StatusBar;
+        private EGStatusBar m_StatusBar;
         private bool _weArePromptingSoDontMakeABlockingCallIntoBrokerExclamation = false;
 		#endregion
 
@@ -424,7 +429,32 @@ namespace GARRETRA.EG.JalraLin
         private IMDDBCommands m_iMDDBCommands;
         private Librarian m_Librarian;
 
+        /// <summary>The text of a menu, tool bar or tab item, by its dotted key ("File.New.Project").</summary>
+        private string _MenuText(string key)
+        {
+            if (_Resources == null)
+            {
+                _Resources = MenuStrings.ResourceManager;
+            }
+            return _Resources.GetString(key) ?? key;
+        }
+
+        /// <summary>A new separator on every read: one separator cannot sit in two places.</summary>
+        private ToolStripSeparator _Separator
+        {
+            get { return new ToolStripSeparator(); }
+        }
+
         #region Native methods
+        [StructLayout(LayoutKind.Sequential)]
+        private struct RECT
+        {
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
+        }
+
         [DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.Auto)]
         private static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, int lParam);
 

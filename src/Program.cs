@@ -481,7 +481,7 @@ namespace GARRETRA.EG.JalraLin
 
                 // Only ODS PDF Results are valid
                 if (result != null &&
-                    result.ResultType == ODSResult.ODSResultTypes.OdsPDF)
+                    result.ResultType == ODSResult.ODSResultTypes.PDF)
                 {
                     ToolStripMenuItem tmiCreateReport =
                         new ToolStripMenuItem(_MenuText("Contextual.CreateReport"));
@@ -853,6 +853,128 @@ namespace GARRETRA.EG.JalraLin
                     OnGarretraReportPageViewChanged(view, EventArgs.Empty);
                 }
             }
+        }
+
+        private void OnCreateReport(object sender, EventArgs e)
+        {
+            CreateReport(((ToolStripItem)sender).Tag as GARRETRA.EG.ProjectElements.Element);
+        }
+
+        private void OnCreateReportSnapshot(object sender, EventArgs e)
+        {
+            CreateReportSnapshot(((ToolStripItem)sender).Tag as GARRETRA.EG.ProjectElements.Element);
+        }
+
+        /// <summary>
+        /// A new report in the default process flow, opened: made of the result, a copy of the report, or empty (no element).
+        /// </summary>
+        private void CreateReport(GARRETRA.EG.ProjectElements.Element el)
+        {
+            CreateReport(el, false);
+        }
+
+        /// <summary>
+        /// A new report snapshot in the default process flow, opened: made of the result, of the report's results, or empty.
+        /// </summary>
+        private void CreateReportSnapshot(GARRETRA.EG.ProjectElements.Element el)
+        {
+            CreateReport(el, true);
+        }
+
+        /// <summary>
+        /// Adds a snapshot of the result or report to the project (the same as creating one).
+        /// </summary>
+        private void AddReportSnapshot(GARRETRA.EG.ProjectElements.Element el)
+        {
+            CreateReportSnapshot(el);
+        }
+
+        private void CreateReport(GARRETRA.EG.ProjectElements.Element source, bool isSnapshot)
+        {
+            ODSResult result = source as ODSResult;
+            ReportBuilderElement original = source as ReportBuilderElement;
+            GARRETRA.EG.ProjectElements.ContainerElement flow = GetDefaultProcessFlow();
+            if (flow == null
+                || (result != null && !(isSnapshot ? result.CanCreateReportSnapshot : result.CanCreateReport)))
+            {
+                return;
+            }
+
+            string label = original != null ? original.Label : (isSnapshot ? "Report Snapshot" : "Report");
+            ReportBuilderElement report = new ReportBuilderElement(project.GetUniqueName(label), flow.ID, isSnapshot);
+            if (result != null)
+            {
+                report.AddItem(result);
+            }
+            else if (original != null)
+            {
+                report.StyleReference = original.StyleReference;
+                foreach (ReportBuilderElement.ReportBuilderItem item in original.Items)
+                {
+                    if (item.ODSResult != null)
+                    {
+                        report.AddItem(item.ODSResult);
+                    }
+                }
+            }
+            project.AddElement(report);
+            OpenElementView(report);
+        }
+
+        private void OnEditReportContents(object sender, EventArgs e)
+        {
+            ShowReportCommandUnavailable(sender);
+        }
+
+        private void OnInsertText(object sender, EventArgs e)
+        {
+            ShowReportCommandUnavailable(sender);
+        }
+
+        private void OnInsertImage(object sender, EventArgs e)
+        {
+            ShowReportCommandUnavailable(sender);
+        }
+
+        private void OnRemoveAllPageBreaks(object sender, EventArgs e)
+        {
+            ShowReportCommandUnavailable(sender);
+        }
+
+        private void OnApplyReportStyleToAllItems(object sender, EventArgs e)
+        {
+            ShowReportCommandUnavailable(sender);
+        }
+
+        private void OnHeaderAndFooter(object sender, EventArgs e)
+        {
+            ShowReportCommandUnavailable(sender);
+        }
+
+        private void OnAdvancedReporting(object sender, EventArgs e)
+        {
+            ShowReportCommandUnavailable(sender);
+        }
+
+        /// <summary>
+        /// The commands that edit a report (its contents, text, images, page breaks, styles, header and footer,
+        /// advanced reporting) need the report builder, which is not installed with this program: the report (of the
+        /// item, of its toolbar, else the active element) is shown as it is and the user is told.
+        /// </summary>
+        private void ShowReportCommandUnavailable(object sender)
+        {
+            GARRETRA.EG.ProjectElements.Element report = null;
+            for (ToolStripItem item = sender as ToolStripItem; item != null && report == null; item = item.OwnerItem)
+            {
+                report = item.Tag as GARRETRA.EG.ProjectElements.Element
+                    ?? (item.Owner == null ? null : item.Owner.Tag as GARRETRA.EG.ProjectElements.Element);
+            }
+            report = report ?? ActiveElement;
+            if (report != null)
+            {
+                OpenElementView(report);
+            }
+            ShowNotInstalled(sender);
         }
 
         private void UpdateContextSensitiveRun()

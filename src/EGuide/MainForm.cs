@@ -13,6 +13,7 @@ using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.ProjectElements.Forms;
 using GARRETRA.EG.ProjectElementViews;
 using GARRETRA.EG.SDS.Model;
+using StoredProcess = GARRETRA.EG.ProjectElements.StoredProcess;
 using GARRETRA.EG.SDS.Model.Proxies;
 using GARRETRA.EG.SDS.Views;
 using GARRETRA.EG.JalraLin.Forms;
@@ -617,6 +618,42 @@ namespace GARRETRA.EG.JalraLin
             CreateSliceRequest();
         }
 
+        /// <summary>
+        /// Makes a slice of the cube of the focused cube view (else of the active cube) and shows its settings.
+        /// </summary>
+        private void CreateSliceRequest()
+        {
+            MDDBView view = this.ControlWithFocus as MDDBView;
+            if (view != null)
+            {
+                SelectElement(view.Element);
+            }
+            CreateCubeSliceFromActiveData();
+        }
+
+        /// <summary>
+        /// Makes a slice of the active cube (or of the cube a selected shortcut points to), next to it, and shows its
+        /// settings; it joins the project unless the dialog is cancelled.
+        /// </summary>
+        private void CreateCubeSliceFromActiveData()
+        {
+            Element active = ActiveElement;
+            ShortCutToElement shortcut = active as ShortCutToElement;
+            Cube cube = (shortcut != null ? shortcut.ReferenceElement : active) as Cube;
+            if (cube != null && project != null)
+            {
+                ShowGeneratedCodeTask(new CubeTask(cube, active.Container, project), true);
+            }
+        }
+
+        /// <summary>
+        /// Shows the settings of a cube slice of the project again.
+        /// </summary>
+        private void OpenExistingCubeTask(CubeTask task)
+        {
+            ShowGeneratedCodeTask(task, false);
+        }
+
         private void OnCubeViewOptions(object sender, EventArgs e)
         {
             IMDDBCommands commands = this.ActiveMDDBCommands;
@@ -757,6 +794,16 @@ namespace GARRETRA.EG.JalraLin
             clonedDbe.Dispose();
         }
 
+        private void OnEditDocument(object sender, EventArgs e)
+        {
+            ToolStripItem item = sender as ToolStripItem;
+            DocBuilderElement dbe = item == null ? null : item.Tag as DocBuilderElement;
+            if (dbe != null)
+            {
+                OnDocumentBuilderOpen(dbe);
+            }
+        }
+
         #endregion
 
         #region Scheduling Task Handlers
@@ -774,6 +821,14 @@ namespace GARRETRA.EG.JalraLin
             if (element != null)
             {
                 OnScheduleElement(element);
+            }
+        }
+
+        private void OnToolsScheduleProject(object sender, EventArgs e)
+        {
+            if (project != null)
+            {
+                OnScheduleElement(project);
             }
         }
 
@@ -816,7 +871,7 @@ namespace GARRETRA.EG.JalraLin
             if (StartScheduler())
             {
                 //Start the try and catch.
-                if ((ele.Type == ElementType.PROGRAM) || (ele.Type == ElementType.STOREDPROC))
+                if ((ele.Type == ElementType.ROOT) || (ele.Type == ElementType.ProcessFlow))
                 {
                     try
                     {
@@ -975,6 +1030,282 @@ namespace GARRETRA.EG.JalraLin
             ShowOptions(typeof(GARRETRA.EG.Options.Forms.OptionsGeneralPanel));
         }
 
+        /// <summary>
+        /// Shows the Options dialog, one tab per page of options, opened on the page of the given type.
+        /// OK writes the edited values into the options and saves them.
+        /// </summary>
+        private void ShowOptions(Type initialPanel)
+        {
+            using (Form dialog = new Form())
+            {
+                GARRETRA.EG.Options.Forms.OptionsGeneralPanel general = new GARRETRA.EG.Options.Forms.OptionsGeneralPanel(options);
+                DialogLayout.InitDialog(dialog, "Options", 600, 540);
+                TabControl pages = new TabControl();
+                pages.Dock = DockStyle.Fill;
+                foreach (UserControl panel in new UserControl[] { general })
+                {
+                    TabPage page = new TabPage(panel.Text);
+                    panel.Dock = DockStyle.Fill;
+                    page.Controls.Add(panel);
+                    pages.TabPages.Add(page);
+                    if (panel.GetType() == initialPanel)
+                    {
+                        pages.SelectedTab = page;
+                    }
+                }
+                dialog.Controls.Add(pages);
+                FlowLayoutPanel buttons = DialogLayout.AddButtonRow(dialog);
+                dialog.CancelButton = DialogLayout.AddButton(buttons, "Cancel", DialogResult.Cancel);
+                dialog.AcceptButton = DialogLayout.AddButton(buttons, "OK", DialogResult.OK);
+
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    general.Apply();
+                    SaveOptions();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The Options button of a dialog (the query builder): shows the Options dialog.
+        /// </summary>
+        private void ShowOptionsCallbackHandler(object sender, EventArgs e)
+        {
+            ShowOptions(typeof(GARRETRA.EG.Options.Forms.OptionsGeneralPanel));
+        }
+
+        #endregion
+
+        #region Tools and Help menu handlers
+
+        /// <summary>
+        /// Tools > Document Builder: a new document of the default process flow, which joins the project when the
+        /// dialog is closed with OK.
+        /// </summary>
+        private void OnShowDocumentBuilderDialog(object sender, EventArgs e)
+        {
+            ContainerElement flow = GetDefaultProcessFlow();
+            if (flow == null)
+            {
+                return;
+            }
+
+            DocBuilderElement dbe = new DocBuilderElement(project.GetDefaultElementName(ElementType.Document), flow.ID);
+            using (DocBuilderDialog dlgDocBuilder = new DocBuilderDialog(dbe, project))
+            {
+                if (DialogResult.OK == dlgDocBuilder.ShowDialog(this))
+                {
+                    project.AddElement(dbe);
+                    OpenElementView(dbe);
+                }
+                else
+                {
+                    dbe.Dispose();
+                }
+            }
+        }
+
+        private void OnShowStyleManagerDialog(object sender, EventArgs e)
+        {
+            ShowNotInstalled(sender);
+        }
+
+        private void OnToolsEGExplorer(object sender, EventArgs e)
+        {
+            ShowNotInstalled(sender);
+        }
+
+        /// <summary>
+        /// Tells the user that the command of the menu item needs a program that is not installed with this one.
+        /// </summary>
+        private void ShowNotInstalled(object sender)
+        {
+            ToolStripItem item = sender as ToolStripItem;
+            string command = item == null ? string.Empty : item.Text.Replace("&", string.Empty).TrimEnd('.');
+            EGMessageBox.Show(this, string.Format("\"{0}\" needs a component that is not installed with this program.", command),
+                appName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+
+        /// <summary>
+        /// Tools > Replace Server: the tasks of the project that run on one server are set to run on another.
+        /// </summary>
+        private void OnToolsProjectMaintenance(object sender, EventArgs e)
+        {
+            if (project == null)
+            {
+                return;
+            }
+
+            List<SubmitableElement> tasks = new List<SubmitableElement>();
+            ComboBox from = new ComboBox();
+            ComboBox to = new ComboBox();
+            from.DropDownStyle = to.DropDownStyle = ComboBoxStyle.DropDownList;
+            foreach (Element element in project.GetElementList())
+            {
+                SubmitableElement task = element as SubmitableElement;
+                if (task != null)
+                {
+                    tasks.Add(task);
+                    if (!from.Items.Contains(task.Server))
+                    {
+                        from.Items.Add(task.Server);
+                    }
+                }
+            }
+            foreach (Server server in new Broker().Root.Servers)
+            {
+                to.Items.Add(server.Name);
+            }
+            if (from.Items.Count == 0 || to.Items.Count == 0)
+            {
+                EGMessageBox.Show(this, "The project has no task that runs on a server, or no server is defined.", appName);
+                return;
+            }
+            from.SelectedIndex = 0;
+            to.SelectedIndex = 0;
+
+            string oldServer, newServer;
+            using (Form dialog = new Form())
+            {
+                DialogLayout.InitDialog(dialog, "Replace Server", 380, 110);
+                TableLayoutPanel grid = DialogLayout.AddGrid(dialog);
+                DialogLayout.AddRow(grid, "&Replace the server:", from, false);
+                DialogLayout.AddRow(grid, "&With the server:", to, false);
+                FlowLayoutPanel buttons = DialogLayout.AddButtonRow(dialog);
+                dialog.CancelButton = DialogLayout.AddButton(buttons, "Cancel", DialogResult.Cancel);
+                dialog.AcceptButton = DialogLayout.AddButton(buttons, "OK", DialogResult.OK);
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                oldServer = (string)from.SelectedItem;
+                newServer = (string)to.SelectedItem;
+            }
+
+            foreach (SubmitableElement task in tasks)
+            {
+                if (task.Server == oldServer)
+                {
+                    task.Server = newServer;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Tools > Add-In Manager: lists the installed add-ins, then builds the add-in menus again.
+        /// </summary>
+        private void OnToolsAddinManager(object sender, EventArgs e)
+        {
+            List<string> addIns = new List<string>();
+            if (taskReg != null)
+            {
+                foreach (GARRETRA.Shared.AddIns.AddIn addIn in taskReg.AddIns)
+                {
+                    addIns.Add(addIn.Name + " (" + addIn.Category + ")");
+                }
+            }
+            EGMessageBox.Show(this, addIns.Count == 0 ? "No add-ins are installed."
+                : "Installed add-ins:" + Environment.NewLine + string.Join(Environment.NewLine, addIns.ToArray()),
+                appName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            CreateTaskMenus(false, true, false);
+        }
+
+        private void OnShowHelp(object sender, EventArgs e)
+        {
+            OpenHelp(OnlineHelp.ShowHelp);
+        }
+
+        private void OnShowSyntaxHelp(object sender, EventArgs e)
+        {
+            OpenHelp(OnlineHelp.ShowSyntaxHelp);
+        }
+
+        /// <summary>
+        /// Help > Tutorial: opens the getting-started tutorial of the help folder.
+        /// </summary>
+        private void OnShowTutorial(object sender, EventArgs e)
+        {
+            OpenHelp(delegate
+            {
+                string path = Path.Combine(SharedEnvironment.HelpFolder, "Tutorial.chm");
+                if (!System.IO.File.Exists(path))
+                {
+                    throw new FileNotFoundException("The tutorial is not installed: " + path, path);
+                }
+                System.Diagnostics.Process.Start(path);
+            });
+        }
+
+        private void OnShowAboutDialog(object sender, EventArgs e)
+        {
+            EGMessageBox.Show(this, string.Format("{0}{1}Version {2}", appName, Environment.NewLine, Application.ProductVersion),
+                tsiHelpAbout.Text.Replace("&", string.Empty), MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+
+        private void OnShowEGHomeWebPage(object sender, EventArgs e)
+        {
+            OpenWebPage("WebPage.EGHome");
+        }
+
+        private void OnShowEGSupportWebPage(object sender, EventArgs e)
+        {
+            OpenWebPage("WebPage.EGSupport");
+        }
+
+        private void OnShowStatLibraryWebPage(object sender, EventArgs e)
+        {
+            OpenWebPage("WebPage.StatLibrary");
+        }
+
+        private void OnShowTechSupportWebPage(object sender, EventArgs e)
+        {
+            OpenWebPage("WebPage.TechSupport");
+        }
+
+        private void OnShowFeedBackWebPage(object sender, EventArgs e)
+        {
+            OpenWebPage("WebPage.Feedback");
+        }
+
+        private void OnShowUpdatesWebPage(object sender, EventArgs e)
+        {
+            OpenWebPage("WebPage.Updates");
+        }
+
+        private void OnShowHotfixesWebPage(object sender, EventArgs e)
+        {
+            OpenWebPage("WebPage.Hotfixes");
+        }
+
+        private void OnShowGARRETRAHomeWebPage(object sender, EventArgs e)
+        {
+            OpenWebPage("WebPage.GarretraHome");
+        }
+
+        /// <summary>
+        /// Opens the web page whose address is the SR string <paramref name="key"/>, with the system's browser.
+        /// </summary>
+        private void OpenWebPage(string key)
+        {
+            OpenHelp(() => System.Diagnostics.Process.Start(SR.GetString(key)));
+        }
+
+        /// <summary>
+        /// Opens a help file or web page; when it is not installed or nothing on this computer opens it, the user is told why.
+        /// </summary>
+        private void OpenHelp(System.Action open)
+        {
+            try
+            {
+                open();
+            }
+            catch (Exception ex) when (ex is FileNotFoundException || ex is System.ComponentModel.Win32Exception || ex is InvalidOperationException)
+            {
+                _logger.Warn("OpenHelp() - Cannot open the help.", ex);
+                App.ShowErrorMessage(this, ex.Message);
+            }
+        }
+
         #endregion
 
         #region Macro Manager Dialog
@@ -1008,6 +1339,41 @@ namespace GARRETRA.EG.JalraLin
             }
 
             mgr.ShowDialog((IWin32Window)parentWindow);
+        }
+
+        private void OnToolsMacroManager(object sender, EventArgs e)
+        {
+            ShowMacroManager(this, LoadValueOptionType.File | LoadValueOptionType.Server | LoadValueOptionType.Project);
+        }
+
+        /// <summary>
+        /// The values a prompt can take, read from a data set the user picks: a local file (imported first), a
+        /// server's data, or (for the project source) the project's data. Null when cancelled or unreadable.
+        /// </summary>
+        private System.Data.DataTable GetMacroManagerValues(IWin32Window owner, LoadValueOptionType source)
+        {
+            string openPath = string.Empty;
+            AddDataNamespace openMethod = AddDataNamespace.CreateNew;
+            List<string> labels;
+            string title = SR.GetString(source == LoadValueOptionType.Server ? "LoadValueOption.GARRETRAServer"
+                : source == LoadValueOptionType.Project ? "LoadValueOption.Project" : "FOD.OpenLocalFile.Title");
+            ICanBeInputData[] selections = FileDialogHelper.ShowFileOpenDialog(owner, null, source == LoadValueOptionType.Project ? project : null,
+                false, false, title, ref openPath, ref openMethod, "MacroManagerValues", ImportLocalFile, out labels);
+            if (selections == null)
+            {
+                return null;
+            }
+
+            try
+            {
+                DataSourceManager data = selections[0].DataModel as DataSourceManager;
+                return data == null ? null : data.GetData(-1);
+            }
+            catch (DataModelException ex)
+            {
+                App.ShowErrorMessage(owner, ex.Message);
+                return null;
+            }
         }
 
         /// <summary>

@@ -19,6 +19,7 @@ using GARRETRA.EG.DataAccess.DataModel;
 using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.ProjectElementViews;
 using GARRETRA.EG.SDS.Model;
+using StoredProcess = GARRETRA.EG.ProjectElements.StoredProcess;
 using GARRETRA.EG.SDS.Model.Proxies;
 using GARRETRA.EG.SDS.Util;
 using GARRETRA.EG.JalraLin.Forms;

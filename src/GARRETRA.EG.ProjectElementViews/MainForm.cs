@@ -10,6 +10,7 @@ using GARRETRA.EG.ProjectElements.Forms;
 using GARRETRA.EG.ProjectElementViews;
 using GARRETRA.EG.SDS.Dialogs;
 using GARRETRA.EG.SDS.Model;
+using StoredProcess = GARRETRA.EG.ProjectElements.StoredProcess;
 using GARRETRA.EG.SDS.Model.Proxies;
 using GARRETRA.EG.SDS.Util;
 using GARRETRA.EG.SDS.Views;
@@ -79,7 +80,7 @@ namespace GARRETRA.EG.JalraLin
                 {
                     activeTabID = element.LastActiveAssociatedElementID;
                 }
-                else if (element.Type == ElementType.Task || element.Type == ElementType.StoredProcessService)
+                else if (element.Type == ElementType.Task || element.Type == ElementType.StoredProcess)
                 {
                     activeTabID = string.Empty;
                 }
@@ -129,7 +130,7 @@ namespace GARRETRA.EG.JalraLin
                     Element parent = element.GetParent();
                     if (parent != null)
                     {
-                        if (parent.Type == ElementType.StoredProcessService || parent.Type == ElementType.Task)
+                        if (parent.Type == ElementType.StoredProcess || parent.Type == ElementType.Task)
                         {
                             // if the element belongs to a task, use the task
                             element = parent;
@@ -166,7 +167,7 @@ namespace GARRETRA.EG.JalraLin
                             Element el2 = parentList[0];
                             if (el2 != null)
                             {
-                                if (el2.Type == ElementType.StoredProcessService || el2.Type == ElementType.Task)
+                                if (el2.Type == ElementType.StoredProcess || el2.Type == ElementType.Task)
                                 {
                                     // replace this element with the task that produces it
                                     element = el2;
@@ -177,7 +178,7 @@ namespace GARRETRA.EG.JalraLin
                 }
 
 
-                if (element.Type == ElementType.StoredProcessService || element.Type == ElementType.Task || element.Type == ElementType.ExportTask)
+                if (element.Type == ElementType.StoredProcess || element.Type == ElementType.Task || element.Type == ElementType.ExportTask)
                 {
                     List<ContentViewPanel> cvps = new List<ContentViewPanel>();
 
@@ -213,7 +214,7 @@ namespace GARRETRA.EG.JalraLin
                     if (prog != null)
                     {
                         ContentViewPanel codeViewPanel = null;
-                        if (prog.TypeOfTask == TaskType.GARRETRA) // don't show code panel for custom tasks
+                        if (prog.TypeOfTask == TaskType.Code) // don't show code panel for custom tasks
                         {
                             // we want it to be editable
                             CodeTask codeTask = (CodeTask)prog;
@@ -721,7 +722,7 @@ namespace GARRETRA.EG.JalraLin
 
                 // see if it's a dataset, the 'preview' will create an HTML
                 // file using ODS
-                if (e.Type == ElementType.GARRETRADataSet)
+                if (e.Type == ElementType.Data)
                 {
                     ElementView elementView = new BrowserView(e);
 

@@ -225,6 +225,14 @@ namespace GARRETRA.EG.JalraLin
 				item.Checked = item.Name == value;
 		}
 
+		/// <summary>
+		/// Zooms the process flow to the percentage the clicked item is named after ("25" ... "200").
+		/// </summary>
+		private void OnContextSensitiveZoomClicked(object sender, EventArgs e)
+		{
+			((GraphicView)pcsFlowView.ProcessView).Zoom = int.Parse(((ToolStripItem)sender).Name) / 100.0;
+		}
+
 		void OnPfdRunDropDownOpening(object sender, EventArgs e)
 		{
 			var dropDownButton = sender as ToolStripDropDownButton;
@@ -252,7 +260,7 @@ namespace GARRETRA.EG.JalraLin
 			button = dropDownButton.DropDownItems[2];
 			var elementList = pcsFlowView.ProcessView.GetProcessList();
 			button.Enabled = elementList.Count > 0;
-			if (pcsFlowView.ActiveFlow.Type == ElementType.ContainerElement &&
+			if (pcsFlowView.ActiveFlow.Type == ElementType.ProcessFlow &&
 				((ContainerElement)pcsFlowView.ActiveFlow).TypeOfContainer == ContainerType.ProcessFlowConcurrent)
 			{
 				button.Enabled = project.GetAllElementsInContainer(pcsFlowView.ActiveFlow.ID).Count > 0;
@@ -426,6 +434,18 @@ namespace GARRETRA.EG.JalraLin
 			}
 			btn.Enabled = btn.HasDropDownItems;
 		}
+		// File->Export follows the active element and the active process flow.
+		private void _OnFileExportDropDownOpening(object sender, EventArgs e)
+		{
+			Element el = ActiveElement;
+			ContainerElement flow = pcsFlowView.ActiveFlow;
+			tsiFileExportExport.Enabled = el is IExportable;
+			tsiFileExportExportAsStep.Enabled = el is IExportable && el.CanExportAsStep;
+			tsiFileExportExportAllCodeInFlow.Tag = flow;
+			tsiFileExportExportAllCodeInFlow.Enabled = project != null && flow != null && project.CanExportAllCodeInContainer(flow.ID);
+			tsiFileExportExportAllCodeInProject.Enabled = project != null && project.CanExportAllCodeInProject;
+		}
+
 		void OnProcessFlowExportDropDownOpening(object sender, EventArgs e)
 		{
 			var dropDownButton = sender as ToolStripDropDownButton;

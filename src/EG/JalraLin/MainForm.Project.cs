@@ -14,7 +14,9 @@ using GARRETRA.EG.ProjectElementViews;
 using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.SDS;
 using GARRETRA.EG.SDS.Model;
+using StoredProcess = GARRETRA.EG.ProjectElements.StoredProcess;
 using GARRETRA.EG.SDS.Model.Proxies;
+using File = System.IO.File;
 using GARRETRA.EG.JalraLin.Forms;
 using GARRETRA.EG.Utilities;
 using GARRETRA.Shared;
@@ -95,7 +97,7 @@ namespace GARRETRA.EG.JalraLin
 
 			string filters = GetSaveAsFilters(e);
 			int selectedType;
-            FODType type = FODType.Save;
+            FODType type = FODType.Unknown;
             string[] saveDisplayNames;
             OpenAs[] ignoreOpenAs;
 
@@ -529,7 +531,7 @@ namespace GARRETRA.EG.JalraLin
         {
 			CaptureActiveTabBeforeRefresh(e);
 			
-            ShowResult result = ShowResult.CANCEL;
+            ShowResult result = ShowResult.Canceled;
             EGTask egTask = e as EGTask;
             if (egTask != null)
 			{
@@ -550,7 +552,7 @@ namespace GARRETRA.EG.JalraLin
 				    else
 					    result = ShowResult.Run;
 
-				    if (result != ShowResult.CANCEL) {
+				    if (result != ShowResult.Canceled) {
                         egTask.HasError = false;
                     }
 				
@@ -892,6 +894,124 @@ namespace GARRETRA.EG.JalraLin
         {
 			OpenItemsFromLocalOrServer(SR.GetString("File"), FODFilters.AllFileTypesFilters, null, FODFilters.AllOpenAsDisplayNames, FODFilters.AllOpenAsValues, true);
         }
+
+		private void OnFileOpenData(object sender, EventArgs e)
+		{
+			OpenItemsFromLocalOrServer(SR.GetString("FileOpenDlg.Title"), FODFilters.OpenDataFilters, new Type[] { typeof(OMDataset) }, new string[] { "Data" }, new OpenAs[] { OpenAs.OpenAsData }, true);
+		}
+
+		private void OnFileOpenCode(object sender, EventArgs e)
+		{
+			// Programs open as OpenAs.Default, which adds them through AddExistingCode (and the program MRU).
+			OpenItemsFromLocalOrServer(SR.GetString("FileOpenDlg.Title"), FODFilters.Filter(Filters.FileDisplayFilter, true), null, new string[] { "Program" }, new OpenAs[] { OpenAs.Default }, true);
+		}
+
+		private void OnFileOpenReport(object sender, EventArgs e)
+		{
+			OpenItemsFromLocalOrServer(SR.GetString("FileOpenDlg.Title"), ReportFilesFilter + "|" + FODFilters.Filter(Filters.All), null, new string[] { "Report" }, new OpenAs[] { OpenAs.Default }, true);
+		}
+
+		private void OnFileOpenOLAPCube(object sender, EventArgs e)
+		{
+			ShowDataProviderMissing("an OLAP server");
+		}
+
+		private void OnFileOpenFromExchange(object sender, EventArgs e)
+		{
+			ShowDataProviderMissing("Microsoft Exchange");
+		}
+
+		private void OnFileOpenFromOLEDB(object sender, EventArgs e)
+		{
+			ShowDataProviderMissing("an OLE DB provider");
+		}
+
+		private void OnFileOpenFromODBC(object sender, EventArgs e)
+		{
+			ShowDataProviderMissing("an ODBC data source");
+		}
+
+		/// <summary>
+		/// Tells the user that data from <paramref name="source"/> cannot be opened: its provider is not installed here.
+		/// </summary>
+		private void ShowDataProviderMissing(string source)
+		{
+			string msg = string.Format(CultureInfo.CurrentUICulture, "Opening data from {0} needs a data provider that is not installed on this computer.", source);
+			EGMessageBox.Show(this, msg, appName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+		}
+
+		/// <summary>
+		/// Shows the open dialog for project files (and, when the metadata server keeps work in progress, its projects)
+		/// and opens the chosen project in place of the current one.
+		/// </summary>
+		private void DoOpenProjectDialog()
+		{
+			Type[] folderTypes = MetadataHelper.IsActiveProviderConnected && MetadataHelper.ActiveProviderHasWIP ? new Type[] { typeof(EGProject) } : null;
+			List<DNADecoder> decoders = ChooseItemsToOpen(SR.GetString("FileOpenDlg.Title"), FODFilters.Filter(Filters.ProjectFile), folderTypes, false, "InitialSaveLocationForProjects");
+			if (decoders != null)
+			{
+				OpenExistingProject(decoders[0]);
+			}
+		}
+
+		private void OnNewProject(object sender, EventArgs e)
+		{
+			OpenNewProject();
+		}
+
+		private void OnNewData(object sender, EventArgs e)
+		{
+			AddNewData();
+		}
+
+		private void OnNewCode(object sender, EventArgs e)
+		{
+			AddNewCode();
+		}
+
+		private void OnNewNote(object sender, EventArgs e)
+		{
+			AddNewNote(ActiveElement);
+		}
+
+		private void OnFileNewProcessFlow(object sender, EventArgs e)
+		{
+			AddNewProcessFlow();
+		}
+
+		private void OnFileNewStoredProcess(object sender, EventArgs e)
+		{
+			AddNewStoredProcess();
+		}
+
+		/// <summary>
+		/// Adds an empty report to the default process flow and opens it.
+		/// </summary>
+		private void OnNewReport(object sender, EventArgs e)
+		{
+			ContainerElement flow = GetDefaultProcessFlow();
+			if (flow != null)
+			{
+				ReportBuilderElement report = new ReportBuilderElement(project.GetUniqueName("Report"), flow.ID, false);
+				project.AddElement(report);
+				OpenElementView(report);
+			}
+		}
+
+		private void OnFileSaveProject(object sender, EventArgs e)
+		{
+			SaveProject();
+		}
+
+		private void OnFileSaveProjectAs(object sender, EventArgs e)
+		{
+			SaveAsProject(false);
+		}
+
+		private void OnCloseProject(object sender, EventArgs e)
+		{
+			CloseProject();
+		}
         #endregion
 	}
 }

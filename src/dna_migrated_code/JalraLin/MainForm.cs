@@ -18,6 +18,7 @@ using GARRETRA.EG.Options;
 using GARRETRA.EG.JalraLin.Forms;
 using GARRETRA.EG.SDS;
 using GARRETRA.EG.SDS.Model;
+using StoredProcess = GARRETRA.EG.ProjectElements.StoredProcess;
 using GARRETRA.EG.SDS.Model.Proxies;
 using GARRETRA.EG.SDS.Util;
 using GARRETRA.SharedUI;
@@ -74,7 +75,7 @@ namespace GARRETRA.EG.JalraLin
                 return null;
 
             Element refEl = el;
-            if (el.Type == ElementType.SHORTCUTTOELEMENTTYPE)
+            if (el.Type == ElementType.ShortCutToElement)
             {
                 if (refEl is ShortCutToData)
                 {
@@ -109,10 +110,10 @@ namespace GARRETRA.EG.JalraLin
 
             // Show Error Message if the results are errors
             if (refEl.HasError && 
-                (refEl.Type != ElementType.DATA) &&
-                (refEl.Type != ElementType.SHORTCUTTOELEMENTTYPE) &&
-                (refEl.Type != ElementType.TASK) &&                
-                (refEl.Type != ElementType.EXTERNALFILE) )
+                (refEl.Type != ElementType.Data) &&
+                (refEl.Type != ElementType.ShortCutToElement) &&
+                (refEl.Type != ElementType.Task) &&                
+                (refEl.Type != ElementType.ExternalFile) )
             {
                 Exception ex = refEl.ErrorException;
                 if (ex != null)
@@ -197,14 +198,14 @@ namespace GARRETRA.EG.JalraLin
                         break;
                     }
                
-                case ElementType.TEXT:
+                case ElementType.Text:
                     theView = new RtfView(refEl);
                     break;
                 # endregion
 
                 # region LOG, RESULT (list)
                 case ElementType.RESULT:
-                case ElementType.LOG:
+                case ElementType.Log:
                     theView = CreateEditorView(refEl);
                     if (theView != null)
                     {
@@ -215,9 +216,9 @@ namespace GARRETRA.EG.JalraLin
                 # endregion
 
                 # region DATA, USERDATA, SHORTCUTTOELEMENTTYPE
-                case ElementType.DATA:
+                case ElementType.Data:
                 case ElementType.USERDATA:
-                case ElementType.SHORTCUTTOELEMENTTYPE:
+                case ElementType.ShortCutToElement:
                     try
                     {
                         theView = new DataView(refEl, this.Height);
@@ -229,7 +230,7 @@ namespace GARRETRA.EG.JalraLin
                         string caption = string.Format(SR.GetString("AppName"));
 
                         if ((refEl is ShortCutToData) &&
-                            (((ShortCutToData)refEl).LeafType == ShortCutDataLeafType.OUTPUT_WORK || ((ShortCutToData)refEl).LeafType == ShortCutDataLeafType.OUTPUT_LIB))
+                            (((ShortCutToData)refEl).LeafType == ShortCutDataLeafType.Output))
                         {
                             bool bExceptionFound = true;
                             for (Exception eo = ex ; eo != null ; eo = eo.InnerException)
@@ -258,14 +259,15 @@ namespace GARRETRA.EG.JalraLin
                 # endregion
 
                 # region REPORT, SHORTCUTTOREPORT
-                case ElementType.REPORT:
+                case ElementType.Report:
+                case ElementType.ReportBuilderElement:
                 case ElementType.SHORTCUTTOREPORT:
                     theView = CreateReportElementView(refEl);
                     break;
                 # endregion
 
                 # region ODSRESULT
-                case ElementType.ODSRESULT:
+                case ElementType.ODSResult:
                     {
                         ODSResult odsRes = refEl as ODSResult;
 
@@ -285,11 +287,11 @@ namespace GARRETRA.EG.JalraLin
                                 theView = CreateRtfElementView(refEl);
                                 break;
 
-                            case ODSResult.ODSResultTypes.GARRETRA_REPORT:
+                            case ODSResult.ODSResultTypes.ODSPackage:
                                 theView = CreateReportElementView(refEl);
                                 break;
 
-                            case ODSResult.ODSResultTypes.TXT:
+                            case ODSResult.ODSResultTypes.LST:
                                 theView = CreateEditorView(refEl);
                                 break;
 
@@ -310,10 +312,10 @@ namespace GARRETRA.EG.JalraLin
                 # endregion
 
                 # region TASK
-                case ElementType.TASK:
+                case ElementType.Task:
                     {
                         SubmitableElement elementAsSubmitable = refEl as SubmitableElement;
-                        if (elementAsSubmitable != null && elementAsSubmitable.TypeOfTask == TaskType.CODING)
+                        if (elementAsSubmitable != null && elementAsSubmitable.TypeOfTask == TaskType.Code)
                         {
                             theView = new EnhancedEditorView(refEl);
                         }
@@ -328,7 +330,7 @@ namespace GARRETRA.EG.JalraLin
                 # endregion
                 
                 # region EXTERNALFILE, VBSFile
-                case ElementType.EXTERNALFILE:
+                case ElementType.ExternalFile:
                     ExternalFile elementAsExternalFile = refEl as ExternalFile;
                     if (elementAsExternalFile != null)
                     {
@@ -413,7 +415,7 @@ namespace GARRETRA.EG.JalraLin
                 return false;
 
             Element refEl = el;
-            if (el.Type == ElementType.SHORTCUTTOELEMENTTYPE)
+            if (el.Type == ElementType.ShortCutToElement)
             {
                 refEl = ((ShortCutToElement)refEl).ReferenceElement;
             }
@@ -436,15 +438,15 @@ namespace GARRETRA.EG.JalraLin
 
             // Show Error Message if the results are errors
             if (refEl.HasError &&
-                (refEl.Type != ElementType.DATA) &&
-                (refEl.Type != ElementType.TASK) &&
+                (refEl.Type != ElementType.Data) &&
+                (refEl.Type != ElementType.Task) &&
                 (refEl.Type != ElementType.OM_DATA_MODEL_DATA) &&
-                (refEl.Type != ElementType.EXTERNALFILE))
+                (refEl.Type != ElementType.ExternalFile))
             { 
                 Exception ex = refEl.ErrorException;
                 if (ex != null)
                 {
-                    MainForm.App.ShowErrorMessage(this, ex.Message);
+                    App.ShowErrorMessage(this, ex.Message);
                     return true;
                 }
             }
@@ -469,7 +471,7 @@ namespace GARRETRA.EG.JalraLin
                 #endregion
 
                 #region TASK
-                case ElementType.TASK:
+                case ElementType.Task:
                     {
                         SubmitableElement elSubmitable = refEl as SubmitableElement;
 
@@ -490,7 +492,7 @@ namespace GARRETRA.EG.JalraLin
                                 OpenExistingFilter(elSubmitable as SimpleQuery);
                                 return true;
 
-                            case TaskType.EXPORTTASK:
+                            case TaskType.Export:
                         	{
                         		ExportTask exportTask = elSubmitable as ExportTask;
 								bool aborted = false;
@@ -694,7 +696,7 @@ namespace GARRETRA.EG.JalraLin
                     #endregion
 
                 # region EXTERNALFILE
-                case ElementType.EXTERNALFILE:
+                case ElementType.ExternalFile:
                     // If the element is a DB file, call the import wizard to update it
                     bool isDBFile = false;
                     DNADecoder decoder = ((ExternalFile)refEl).Decoder;
@@ -722,7 +724,7 @@ namespace GARRETRA.EG.JalraLin
                 # endregion
                 
                 #region STOREDPROCESS
-                case ElementType.STOREDPROCESS:
+                case ElementType.StoredProcess:
                     InvokeStoredProcessWizard((StoredProcess)refEl, string.Empty, null, null, null);
                     return true;
                 #endregion
@@ -735,7 +737,7 @@ namespace GARRETRA.EG.JalraLin
                 #endregion
 
                 #region INFOMAP
-                case ElementType.INFOMAP:
+                case ElementType.InformationMap:
                     // If the element is <any> ShortCutToInfoMap, we'll have to open the Import Wizard(Import task node)
                     if (el is ShortCutToInfoMap)
                     {
@@ -748,6 +750,149 @@ namespace GARRETRA.EG.JalraLin
 	        }
             return false;
         }
+
+		#region New steps (the create twins of ShowDialogForElement)
+
+		private void OnCreateOrderedList(object sender, EventArgs e)
+		{
+			CreateOrderedList();
+		}
+
+		/// <summary>
+		/// Creates an ordered list in the default process flow and edits it; Run runs its items. The list is added
+		/// before the dialog opens (the dialog offers the runnable items of the list's project) and removed on Cancel.
+		/// </summary>
+		private void CreateOrderedList()
+		{
+			ContainerElement flow = GetDefaultProcessFlow();
+			if (flow == null)
+				return;
+
+			OrderList list = new OrderList(project.GetDefaultElementName(ElementType.ORDEREDLIST), flow.ID);
+			project.AddElement(list);
+			using (OrderedListDialog dialog = new OrderedListDialog(list))
+			{
+				if (dialog.ShowDialog(this) != DialogResult.OK)
+				{
+					project.DeleteItemNoPrompt(list);
+				}
+				else if (dialog.DialogState == DialogStates.Normal)
+				{
+					OnRunProcessFlowEvent(dialog, new ProcessListEventArgs(list.GetProcessList()));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Adds a step that exports <paramref name="element"/> to a file, set up with the export wizard, and runs it.
+		/// </summary>
+		private void ExportElementAsStep(Element element)
+		{
+			if (element == null || project == null || !element.CanExportAsStep)
+				return;
+
+			ExportTask task = new ExportTask(element, StepContainer(element), project);
+			using (ExportWizard wizard = new ExportWizard(task))
+			{
+				wizard.AllowFileSystemNavigation = ActionProxy.IsAuthorized(eProgID.EXSTRFILE);
+				wizard.AllowGarretraServersNavigation = ActionProxy.IsAuthorized(eProgID.EXSAVEDATA);
+				if (wizard.ShowWizard(this) != DialogResult.OK)
+					return;
+			}
+			project.AddElement(task, false);	// not auto-opened: that would show the wizard again
+			SetupNewStep(task, () => task.SetupJobRecipe(project), true);
+		}
+
+		/// <summary>
+		/// Adds a step that mails <paramref name="element"/>, set up with the send-to wizard; it runs at once when the
+		/// user asked the wizard to send the mail now.
+		/// </summary>
+		private void SendMailAsStep(Element element)
+		{
+			if (element == null || project == null || !element.CanSendToAsStep)
+				return;
+
+			if (!ActionProxy.IsAuthorized(eProgID.EMSENDMAIL))
+			{
+				EGMessageBox.Show(this, "You are not authorized to send e-mail.", appName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return;
+			}
+			SendToTask task = new SendToTask(element, StepContainer(element), project);
+			using (SendToWizard wizard = new SendToWizard(task))
+			{
+				if (wizard.ShowWizard(this) != DialogResult.OK)
+					return;
+			}
+			project.AddElement(task, false);
+			SetupNewStep(task, () => task.SetupJobRecipe(project), task.SendMailNow);
+		}
+
+		/// <summary>
+		/// Writes the recipe of a step just added (links its source, makes its code) and runs it when asked.
+		/// </summary>
+		private void SetupNewStep(SubmitableElement task, System.Action setupJobRecipe, bool run)
+		{
+			try
+			{
+				setupJobRecipe();
+				task.OnUpdateView(EventArgs.Empty);
+				if (run)
+				{
+					RunSubmitableElement(task, false, null);
+				}
+			}
+			catch (InvalidOperationException ex)
+			{
+				EGMessageBox.Show(this, ex.Message, appName);
+			}
+		}
+
+		/// <summary>
+		/// The container a new step on <paramref name="element"/> goes to: the element's own, else the default process flow.
+		/// </summary>
+		private string StepContainer(Element element)
+		{
+			return string.IsNullOrEmpty(element.Container) ? GetDefaultProcessFlow().ID : element.Container;
+		}
+
+		private void OnShowPublishWizard(object sender, EventArgs e)
+		{
+			CreatePublisher((sender as ToolStripItem)?.Tag as Element ?? ActiveElement);
+		}
+
+		/// <summary>
+		/// Publishes <paramref name="element"/>: fills a publisher's package with it, lets the user edit it in the publish
+		/// wizard, then adds a publish step next to the element and runs it.
+		/// </summary>
+		private void CreatePublisher(Element element)
+		{
+			if (element == null || project == null || !ActionProxy.IsAuthorized(Broker.PublishingID))
+				return;
+
+			if (element is ProjectCollection)
+			{
+				App.ShowErrorMessage(this, SR.GetString("Publish.EG Project Error"));
+				return;
+			}
+			if (!element.CanPublish)
+				return;
+
+			Publisher publisher = new Publisher();
+			PublishHelper.AddElementsToPackage(publisher, new Element[] { element }, options);
+			using (PublishWizard wizard = new PublishWizard(ref publisher))
+			{
+				wizard.GetNewItemsCallback = PublishHelper.ShowAddItemsDialog;
+				if (wizard.ShowDialog(this) != DialogResult.OK)
+					return;
+			}
+			PublishAction action = new PublishAction(project.GetDefaultTaskName(TaskType.PUBLISH), StepContainer(element), publisher);
+			project.AddElement(action, false);
+			SelectElement(action);
+			RunSubmitableElement(action, false, null);
+		}
+
+		#endregion
+
         #endregion // Load Views for Components
 
         #region Close - Cached element
@@ -789,7 +934,7 @@ namespace GARRETRA.EG.JalraLin
                     if (ep.Element != null)
                     {
                         Element cachedElement = ep.Element;
-                        if (element.Type == ElementType.DATA && cachedElement.Type == ElementType.DATA)
+                        if (element.Type == ElementType.Data && cachedElement.Type == ElementType.Data)
                         {
                             Data data = element as Data;
                             Data cachedData = cachedElement as Data;

@@ -21,7 +21,9 @@ using GARRETRA.EG.Controls.EGProjectTreeView;
 using GARRETRA.EG.Controls.StyleEditor;
 using GARRETRA.EG.JobManagement;
 using GARRETRA.EG.DataAccess.Credentials;
+using GARRETRA.EG.SDS;
 using GARRETRA.EG.SDS.Metadata;
+using MetadataException = GARRETRA.EG.SDS.Metadata.MetadataException;
 using GARRETRA.EG.SDS.Model;
 using GARRETRA.EG.SDS.Views;
 using GARRETRA.EG.SDS.Dialogs;
@@ -84,7 +86,7 @@ namespace GARRETRA.EG.JalraLin {
 			// default behaviour is prompt, prompt to confirm re-running.
 			IList<Element> outputs = project.GetStoredProcessChildren(e);
 			DialogResult userResponse = DialogResult.Yes;
-			if (outputs.Count > 0 && this.options.ReplaceResults != ReplaceMode.Replace) {
+			if (outputs.Count > 0 && this.options.ReplaceResults != ReplaceMode.Always) {
 				if (promptToReplace) {
 					msg = SR.GetString("StoredProcessReRunPrompt");
 					userResponse = EGMessageBox.Show(msg, appName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
@@ -100,6 +102,146 @@ namespace GARRETRA.EG.JalraLin {
 			}
 
 			return e;
+		}
+
+		/// <summary>
+		/// Gets a task ready to run: stops when it is already running or when the user keeps its existing
+		/// results (asked only when promptToReplace), and clears its error flag. Returns the element to
+		/// submit, or null to abort.
+		/// </summary>
+		private SubmitableElement PrepareToRunElement(SubmitableElement se, bool promptToReplace, IWin32Window owner) {
+			if (null == se) {
+				throw new ArgumentNullException("se");
+			}
+
+			if (se.IsRunning) {
+				MessageBox.Show(string.Format(SR.GetString("Submitter.TaskAlreadyRunning"), se.Label), SR.GetString("SubmitterTitle"));
+				return null;
+			}
+
+			if (promptToReplace && !CanICloseNowCallback(se, owner ?? this)) {
+				return null;
+			}
+
+			if (se.HasError) {
+				se.HasError = false;
+			}
+			return se;
+		}
+
+		/// <summary>
+		/// Runs a task of the project.
+		/// </summary>
+		private void SubmitElement(SubmitableElement se) {
+			SubmitRunnable(se, true);
+		}
+
+		/// <summary>
+		/// Clears the output data panels of the content area and submits one runnable element of the
+		/// project; a job that cannot be queued is reported to the user.
+		/// </summary>
+		private void SubmitRunnable(IRunnable runnable, bool promptForParameters) {
+			foreach (ContentPanel panel in MainForm.AllContentPanels) {
+				panel.RemoveOutputDataPanels();
+			}
+
+			try {
+				Submitter.Submit(new List<ProcessObject> { new ProcessObject(runnable, project) }, project, promptForParameters);
+			}
+			catch (JobException ex) {
+				_logger.Error("SubmitRunnable() - The job could not be queued.", ex);
+				App.ShowErrorMessage(this, SR.GetString("JobSubmitError") + Environment.NewLine + ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// Runs a task, holding it while it gets ready and is submitted.
+		/// </summary>
+		private void RunSubmitableElement(SubmitableElement se, bool promptToReplace, IWin32Window owner) {
+			se.BeginTask();
+			try {
+				SubmitableElement runner = PrepareToRunElement(se, promptToReplace, owner);
+				if (runner != null) {
+					SubmitElement(runner);
+					if (!ReferenceEquals(runner, se)) {
+						runner.EndTask();
+					}
+				}
+			}
+			finally {
+				se.EndTask();
+			}
+		}
+
+		/// <summary>
+		/// Runs an element: a shortcut runs what it points to, a stored process runs with its prompts, a
+		/// task runs as itself; anything else is left alone. Errors are shown to the user.
+		/// </summary>
+		private void RunElement(Element el, bool promptToReplace) {
+			ShortCutToElement shortcut = el as ShortCutToElement;
+			if (shortcut != null) {
+				el = shortcut.ReferenceElement;
+			}
+
+			GARRETRA.EG.ProjectElements.StoredProcess sp = el as GARRETRA.EG.ProjectElements.StoredProcess;
+			SubmitableElement se = el as SubmitableElement;
+			try {
+				if (sp != null) {
+					RunStoredProcessElement(sp, promptToReplace, true);
+				}
+				else if (se != null) {
+					RunSubmitableElement(se, promptToReplace, null);
+				}
+			}
+			catch (ArgumentException ex) when (sp != null) {
+				_logger.Error("RunElement() - Error.", ex);
+				App.ShowErrorMessage(this, resMessages.GetString("DamagedStoredProcess"));
+			}
+			catch (AddInException ex) {
+				_logger.Error("RunElement() - Error.", ex);
+				if (ErrorType.DisplayAndReportException != ex.Type) {
+					App.ShowErrorMessage(this, ErrorType.Server == ex.Type && se != null
+						? string.Format(resMessages.GetString("ServerConnectionFailed"), se.Server) : ex.Message);
+				}
+			}
+			catch (Exception ex) {
+				_logger.Error("RunElement() - Error.", ex);
+				App.ShowErrorMessage(this, UtilityFunctions.ExtractGARRETRAMessage(ex.Message));
+			}
+		}
+
+		/// <summary>
+		/// Runs a stored process once it is ready (not running, its results may be replaced); the project
+		/// asks for the values of its prompts when promptForParameters is set.
+		/// </summary>
+		private void RunStoredProcessElement(GARRETRA.EG.ProjectElements.StoredProcess sp, bool promptToReplace, bool promptForParameters) {
+			if (PrepareToRunStoredProcess(sp, promptToReplace, promptForParameters) != null) {
+				SubmitRunnable(sp, promptForParameters);
+			}
+		}
+
+		/// <summary>
+		/// Connects to the server the task runs on unless it is connected; false when the user cancels the
+		/// login, or (and the user is told) when the server is unknown or the connection fails.
+		/// </summary>
+		private bool CheckServerConnnection(SubmitableElement se) {
+			Server server = new Broker().Root.Servers[se.Server] as Server;
+			try {
+				if (server != null) {
+					if (!server.IsConnected) {
+						server.GARRETRAWorkspace();
+					}
+					return true;
+				}
+			}
+			catch (SDSException ex) when (ex.ErrorCode == eErrorCodes.USER_CANCELLED) {
+				return false;
+			}
+			catch (SDSException ex) {
+				_logger.Warn("CheckServerConnnection() - The connection failed.", ex);
+			}
+			App.ShowErrorMessage(this, string.Format(resMessages.GetString("ServerConnectionFailed"), se.Server));
+			return false;
 		}
 
 		/// <summary>
@@ -415,6 +557,8 @@ namespace GARRETRA.EG.JalraLin {
 		}
 
 		private delegate void StatusUpdateDelegate(string message);
+		internal delegate void ServerDelegate(GARRETRA.EG.SDS.Model.Server server);
+		private delegate void SendToHandler(Element element);
 
 		private void MarshaledStatusUpdate(string message) {
 			if (message.Length > 0) {
@@ -582,7 +726,7 @@ namespace GARRETRA.EG.JalraLin {
 								}							
 							}
 							else {
-								App.Util.AddExistingItem(dec, OpenAs.DataTable, true);
+								App.Util.AddExistingItem(dec, OpenAs.OpenAsData, true);
 							}
 						}
 						else {
@@ -640,6 +784,20 @@ namespace GARRETRA.EG.JalraLin {
 				_logger.Error("AddSdsObjectToProject() - Error", ex);
 				string errorMessage = resMessages.GetString("Project.ErrorAddingSDSItem") + " " + UtilityFunctions.ExtractGARRETRAMessage(ex.Message);
 				App.ShowErrorMessage(errorMessage);
+			}
+		}
+
+		/// <summary>
+		/// Adds a web report studio report (an XML report file) to the default process flow and opens it.
+		/// </summary>
+		private void OpenWRSReport(DNADecoder d)
+		{
+			ContainerElement flow = GetDefaultProcessFlow();
+			if (flow != null)
+			{
+				ReportBuilderElement report = new ReportBuilderElement(d, flow.ID);
+				project.AddElement(report);
+				OpenElementView(report);
 			}
 		}
 
@@ -721,19 +879,19 @@ namespace GARRETRA.EG.JalraLin {
 					foreach (ContentViewPanel viewPanel in viewsCopy) {
 						if(viewPanel.Element != null) {
 							switch (viewPanel.Element.Type) {
-								case ElementType.DATA:
+								case ElementType.Data:
 									Data data = viewPanel.Element as Data;
 									if (data != null && data.Server == server.Name) {
 										viewPanel.Close();
 									}
 									break;
-								case ElementType.EXTERNAL_FILE:
+								case ElementType.ExternalFile:
 									ExternalFile extData = viewPanel.Element as ExternalFile;
 									if (extData != null && extData.HostLocation == server.Name) {
 										viewPanel.Close();
 									}
 									break;
-								case ElementType.SHORTCUT_TO_DATA:
+								case ElementType.ShortCutToElement:
 									ShortCutToData shortcut = viewPanel.Element as ShortCutToData;
 									if (shortcut != null && shortcut.Server == server.Name) {
 										viewPanel.Close();

@@ -295,6 +295,105 @@ namespace GARRETRA.EG.JalraLin
 
             return decoder;
         }
+
+		/// <summary>
+		/// Shows the open dialog over this computer and the servers, as the user's rights allow, and over the
+		/// metadata folders showing <paramref name="folderTypes"/> when they are given; null when nothing was chosen.
+		/// </summary>
+		private List<DNADecoder> ChooseItemsToOpen(string title, string filter, Type[] folderTypes, bool multiSelect, string locationKey)
+		{
+			using (FileOpenDialog ofd = new FileOpenDialog(SharedEnvironment.ApplicationDataFolder + "\\" + FileOpenDialog.SettingsFileName))
+			{
+				if (ActionProxy.IsAuthorized(eProgID.Action1) && !SharedEnvironment.OnDemandForProsMode)
+				{
+					ofd.Filespaces.Add(new LocalFilespace());
+				}
+				if (ActionProxy.IsAuthorized(eProgID.Action2))
+				{
+					ofd.Filespaces.Add(new ServersFilespace { CanNavigateFilesystem = true });
+				}
+				if (folderTypes != null)
+				{
+					ofd.Filespaces.Add(new GARRETRAFoldersFilespace(folderTypes));
+				}
+				if (ofd.Filespaces.Count == 0)
+				{
+					EGMessageBox.Show(this, SR.GetString("FOD.NotAuthorizedToOpenAnything"), appName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					return null;
+				}
+				ofd.Title = title;
+				ofd.Filter = filter;
+				ofd.FilterIndex = 0;
+				ofd.IgnoreSettings = eIgnoreSettings.Filters;
+				ofd.AllowMultipleSelection = multiSelect;
+				ofd.StartPosition = FormStartPosition.CenterParent;
+				ofd.InitialLocationKey = locationKey;
+				ofd.FileOk += HandleIsFileOpenOK;
+				bool chosen = ofd.ShowDialog(this) == DialogResult.OK && ofd.SelectedDNADecoders.Count > 0;
+				return chosen ? new List<DNADecoder>(ofd.SelectedDNADecoders) : null;
+			}
+		}
+
+		/// <summary>
+		/// Lets the user choose files or data sets and adds them to the project. The dialog has no "open as" choice, so the
+		/// first of <paramref name="openAsValues"/> is used (OpenAs.Default: each item as its kind says). Local data files
+		/// that can be imported go through AddExistingLocalItem (sheet choice or import, as the options say).
+		/// </summary>
+		private void OpenItemsFromLocalOrServer(string title, string filter, Type[] folderTypes, string[] openAsNames, OpenAs[] openAsValues, bool multiSelect)
+		{
+			List<DNADecoder> decoders = ChooseItemsToOpen(title, filter, folderTypes, multiSelect, "InitialOpenLocation");
+			if (decoders != null)
+			{
+				OpenElements(decoders.ToArray(), openAsValues != null && openAsValues.Length > 0 ? openAsValues[0] : OpenAs.Default, true);
+			}
+		}
+
+		/// <summary>
+		/// Adds the items to the project as <paramref name="openAs"/> says (OpenAs.Default: as each item's kind says):
+		/// a project file is opened in place of the project, a server XML report becomes a report, the rest is added
+		/// through App.Util.AddExistingItem. With <paramref name="importData"/>, local importable data files go through
+		/// AddExistingLocalItem.
+		/// </summary>
+		internal void OpenElements(DNADecoder[] decoders, OpenAs openAs, bool importData = false)
+		{
+			foreach (DNADecoder decoder in decoders)
+			{
+				OpenAs how = openAs == OpenAs.Default ? ExternalFileFilters.DetermineOpenAs(decoder) : openAs;
+				try
+				{
+					if (how == OpenAs.External && decoder.GetProperty(DNADecoder.eProperties.IMPLEMENTATION_TYPE) == "EGP")
+					{
+						OpenExistingProject(decoder);
+					}
+					else if (decoder.Type == DNADecoder.eTypes.GARRETRA_DF_XML)
+					{
+						OpenWRSReport(decoder);
+					}
+					else if (importData && decoder.Type == DNADecoder.eTypes.FILE_PC && IsAutomaticallyImportable(decoder, how))
+					{
+						AddExistingLocalItem(decoder);
+					}
+					else
+					{
+						App.Util.AddExistingItem(decoder, how, true);
+					}
+				}
+				catch (Exception ex) when (ex is ElementException || ex is SDSException || ex is System.IO.IOException)
+				{
+					_logger.Error("OpenElements() - Error adding " + decoder.DisplayName, ex);
+					App.ShowErrorMessage(this, ex.Message);
+				}
+			}
+		}
+
+		/// <summary>
+		/// True when the file, opened as data, is a database, spreadsheet or text file that can be imported.
+		/// </summary>
+		private bool IsAutomaticallyImportable(DNADecoder d, OpenAs openAs)
+		{
+			return openAs == OpenAs.OpenAsData && ExternalFileFilters.CanImport(d);
+		}
+
         private ICanBeInputData FindInputDataInContainer(ICanBeInputData ipdata, string containerID)
         {
             ArrayList filesInPFD = new ArrayList();
@@ -324,6 +423,44 @@ namespace GARRETRA.EG.JalraLin
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// The input data a new task takes in the active process flow: the data itself when it is there,
+        /// else the same data already placed there, else a new input shortcut to it there (also returned in
+        /// newElement, which the caller removes when the task is cancelled). Null when the element is not
+        /// data a task can read.
+        /// </summary>
+        private Element GetActiveInputData(Element inputData, out Element newElement)
+        {
+            newElement = null;
+            ICanBeInputData data = inputData as ICanBeInputData;
+            if (data == null || !(inputData is ITaskInput))
+            {
+                return null;
+            }
+
+            Element container = ActiveContainer;
+            if (!(container is ContainerElement) || inputData.Container == container.ID)
+            {
+                return inputData;
+            }
+
+            Element found = FindInputDataInContainer(data, container.ID) as Element;
+            if (found != null)
+            {
+                return found;
+            }
+
+            ShortCutToElement shortcut = inputData as ShortCutToElement;
+            Data source = (shortcut != null ? shortcut.ReferenceElement : inputData) as Data;
+            if (source == null)
+            {
+                return inputData;
+            }
+            newElement = new ShortCutToData(source, container.ID, ShortCutDataLeafType.Input, null);
+            project.AddElement(newElement);
+            return newElement;
         }
 
         private void AddImportInfoMapTask(Element inputData)
@@ -403,14 +540,14 @@ namespace GARRETRA.EG.JalraLin
                     //add the task to the tree
                     this.project.AddElement(task);
                     task.CanICloseNowCallback = new CanICloseNow(this.CanICloseNowCallback);
-                    ShowResult showRet = ShowResult.Cancel;
-                    if ((showRet = task.Show(this)) == ShowResult.Cancel)
+                    ShowResult showRet = ShowResult.Canceled;
+                    if ((showRet = task.Show(this)) == ShowResult.Canceled)
                     {
                         promptToBeDeleted = false;
                         this.project.DeleteItem(task);
                         promptToBeDeleted = true;
                     }
-                    else if (showRet == ShowResult.Submit)
+                    else if (showRet == ShowResult.Run)
                     {
                         SubmitElement(task);
                     }

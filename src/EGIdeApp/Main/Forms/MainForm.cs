@@ -164,7 +164,7 @@ namespace GARRETRA.EG.JalraLin
 						}
 						promptToBeDeleted = true;
 					} 
-					else if (showResult == ShowResult.RunNow) 
+					else if (showResult == ShowResult.Run) 
 					{
 						SubmitElement(task);
 					}
@@ -416,15 +416,15 @@ namespace GARRETRA.EG.JalraLin
             ArrayList getValuesOptions = new ArrayList(); 
 
 			System.Drawing.Icon getValuesIcon = Images.GetIcon(Images.IMAGEID.IMAGE_OPEN_16, 16, 16);
-			var getValueOptionLocal = new GetValuesOption(SR.GetString("FOD.OpenLocalFile.Title"), getValuesIcon, LoadValueOptionType.LoadFromLocalFile);
+			var getValueOptionLocal = new GetValuesOption(SR.GetString("FOD.OpenLocalFile.Title"), getValuesIcon, LoadValueOptionType.File);
 			getValuesOptions.Add(getValueOptionLocal);
 
 			getValuesIcon = Images.GetIcon(Images.IMAGEID.IMAGE_OPEN_REMOTE_16, 16, 16);
-			var getValueOptionRemote = new GetValuesOption(SR.GetString("LoadValueOption.GARRETRAServer"), getValuesIcon, LoadValueOptionType.LoadRemoteData);
+			var getValueOptionRemote = new GetValuesOption(SR.GetString("LoadValueOption.GARRETRAServer"), getValuesIcon, LoadValueOptionType.Server);
 			getValuesOptions.Add(getValueOptionRemote);
 
 			getValuesIcon = project.IconSmall;
-			GetValuesOption getValuesOptionProject = new GetValuesOption(SR.GetString("LoadValueOption.Project"), getValuesIcon, LoadValueOptionType.LoadFromProject);
+			GetValuesOption getValuesOptionProject = new GetValuesOption(SR.GetString("LoadValueOption.Project"), getValuesIcon, LoadValueOptionType.Project);
 			getValuesOptions.Add(getValuesOptionProject);
 
             return getValuesOptions;
@@ -767,6 +767,62 @@ namespace GARRETRA.EG.JalraLin
 				pcsFlowView.ActiveElement = newProcessFlow;
 				prjTreeView.ActiveElement = newProcessFlow;
 			}
+		}
+
+		/// <summary>
+		/// The process flow new elements go to: the active container when it is a process flow, else the
+		/// flow shown, else the project's first flow. A project without a flow gets one, which becomes the
+		/// active container. Null when no project is open.
+		/// </summary>
+		private ContainerElement GetDefaultProcessFlow()
+		{
+			if (project == null)
+			{
+				return null;
+			}
+
+			ContainerElement flow = ActiveContainer as PFD ?? pcsFlowView.ActiveFlow as PFD ?? (PFD)project.ContainerList.Find(c => c is PFD);
+			if (flow == null)
+			{
+				flow = project.AddContainer(ContainerType.Pfd);
+				activeContainer = flow;
+				pcsFlowView.ActiveElement = flow;
+			}
+			return flow;
+		}
+
+		/// <summary>
+		/// Makes the default process flow the active container when there is none; true when there is one.
+		/// </summary>
+		private bool CheckForDefaultActiveContainer()
+		{
+			if (ActiveContainer == null)
+			{
+				activeContainer = GetDefaultProcessFlow();
+			}
+			return ActiveContainer != null;
+		}
+
+		/// <summary>
+		/// Makes the element (null for none) the active one and selects it alone in the process flow and
+		/// the project tree, then refreshes the menus that depend on it.
+		/// </summary>
+		private void SelectElement(Element el)
+		{
+			pcsFlowView.SetState(null, false);
+			prjTreeView.SetState(null, false);
+
+			ActiveElement = el;
+			pcsFlowView.ActiveElement = el;
+			prjTreeView.ActiveElement = el;
+			if (el != null)
+			{
+				pcsFlowView.SetState(el, true);
+				prjTreeView.SetState(el, true);
+			}
+
+			_UpdateProgramItemsForActiveElement();
+			_UpdateFileItemsForActiveElement();
 		}
 
 		#endregion

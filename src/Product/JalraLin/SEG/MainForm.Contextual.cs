@@ -236,7 +236,7 @@ namespace GARRETRA.EG.JalraLin {
 			pageSetup.DisplayStyle = ToolStripItemDisplayStyle.Text;
 			pageSetup.ToolTipText = _MenuText("Contextual.PageSetup.Tooltip");
 			pageSetup.Tag = el;
-			pageSetup.Click += OnPageSetup;
+			pageSetup.Click += OnFilePageSetup;
 			return pageSetup;
 		}
 
@@ -374,6 +374,25 @@ namespace GARRETRA.EG.JalraLin {
 			logPreviousProblem.Image = Images.GetIconAsBitmap((Images.IMAGEID) 800, 16, 16);
 			logPreviousProblem.Click += OnLogPreviousProblem;
 			return logPreviousProblem;
+		}
+
+		private void OnLogNextProblem(object sender, EventArgs e) {
+			GoToLogProblem(sender, true);
+		}
+
+		private void OnLogPreviousProblem(object sender, EventArgs e) {
+			GoToLogProblem(sender, false);
+		}
+
+		/// <summary>
+		/// Selects the next (or previous) warning or error in the view of the button's log; beeps when there is none.
+		/// </summary>
+		private void GoToLogProblem(object sender, bool forward) {
+			ContentViewPanel panel = FindElementViewEx(((ToolStripItem)sender).Tag as Element);
+			GARRETRA.EG.ProjectElementViews.EnhancedEditorView view = panel == null ? null : panel.View as GARRETRA.EG.ProjectElementViews.EnhancedEditorView;
+			if (view != null && !view.GoToProblem(forward)) {
+				System.Media.SystemSounds.Beep.Play();
+			}
 		}
 
 		/// <summary>

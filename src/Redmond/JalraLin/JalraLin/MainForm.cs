@@ -38,6 +38,8 @@ namespace GARRETRA.EG.JalraLin
 		#endregion
 
 		#region MetadataConfiguration event handling
+		private delegate void DisplayDelegate(Collection items);
+
 		private void BeginFetchingSdsCollections()
 		{
 			_logger.Debug("MainForm.GetSDSCollections() - Entering.");
@@ -122,6 +124,9 @@ namespace GARRETRA.EG.JalraLin
 			}
 		}
 
+
+		private delegate void ProviderChangingDelegate(GARRETRA.EG.SDS.Metadata.ProviderChangeEventArgs e);
+		private delegate void HandleProviderChangeDelegate(bool providerIsConnected);
 
 		private void MetadataConfiguration_ProviderChanging(object sender, GARRETRA.EG.SDS.Metadata.ProviderChangeEventArgs e)
 		{
@@ -237,6 +242,20 @@ namespace GARRETRA.EG.JalraLin
 			}
 		}
 
+		// Shows only the main menu items the user's roles allow (the contextual tool bars are built with the same checks).
+		private void UpdateMenuItemsForUserRoles()
+		{
+			tsiFilePublish.Visible = ActionProxy.IsAuthorized(Broker.PublishingID);
+			tsiFileNewStoredProcess.Visible = ActionProxy.IsAuthorized(eProgID.kProgID_CreateStoredProcess);
+			tsiFileSchedule.Visible = ActionProxy.IsAuthorized(eProgID.ActionProjectScheduling);
+			tsiTasksDataAppendTable.Visible = ActionProxy.IsAuthorized(eProgID.AppendTables);
+			tsiFileSendToJmp.Visible = ActionProxy.IsAuthorized(eProgID.kProgID_SendToJmp);
+			tsiFileSendToEmail.Visible = ActionProxy.IsAuthorized(eProgID.EMSENDMAIL);
+			tsiProgramSelectServer.Visible = ActionProxy.IsAuthorized(Broker.JobExecutionID);
+			tsiFileSaveProject.Visible = ActionProxy.IsAuthorized(eProgID.ProjectSave) || ActionProxy.IsAuthorized(eProgID.ProjectSaveLocalCopy);
+			tsiFileSaveProjectAs.Visible = ActionProxy.IsAuthorized(eProgID.ProjectSaveAs) || ActionProxy.IsAuthorized(eProgID.ProjectSaveAsLocalCopy);
+		}
+
 		private void UpdateOptionsForUserRoles()
 		{
 
@@ -271,7 +290,7 @@ namespace GARRETRA.EG.JalraLin
 			}
 		}
 
-		private static void UpdateRepositoryInEGEnvironment()
+		private void UpdateRepositoryInEGEnvironment()
 		{
             bool isRestrictedUser = false;
             if (MetadataHelper.IsActiveProviderConnected)
@@ -353,6 +372,9 @@ namespace GARRETRA.EG.JalraLin
 				App.ShowErrorMessage(window, message + Environment.NewLine + Environment.NewLine);
 			}
 		}
+
+		private delegate void marshalJobManagerJobAddedHandler();
+		private delegate void marshalJobRemovedHandler();
 
 		private void JobManagerJobAdded(object sender, JobQueueEventArgs e)
 		{
@@ -812,6 +834,70 @@ namespace GARRETRA.EG.JalraLin
 				}
 			}
 			return retVal;
+		}
+
+		/// <summary>
+		/// Makes a query on the active data (in its process flow) and opens the query builder on it.
+		/// </summary>
+		private void CreateQueryFromActiveData()
+		{
+			if (project == null)
+			{
+				return;
+			}
+			Element data = ActiveData;
+			OpenNewQuery(new Query(project.GetDefaultTaskName(TaskType.QUERY), data != null ? data.Container : GetDefaultProcessFlow().ID, data as ITaskInput));
+		}
+
+		/// <summary>
+		/// Opens the query builder on a query of the project: OK keeps the changes, Cancel takes the old
+		/// settings back, Run keeps them and runs the query.
+		/// </summary>
+		private void OpenExistingQuery(Query q)
+		{
+			if (q == null)
+			{
+				return;
+			}
+
+			string savedState = ElementState.Capture(q);
+			bool runNow = false;
+			q.BeginTask();
+			try
+			{
+				using (QueryBuilder queryForm = new QueryBuilder(q, options))
+				{
+					queryForm.CanICloseNowCallback = new CanICloseNow(CanICloseNowCallback);
+					queryForm.ShowOptionsCallback = new ShowOptions(ShowOptionsCallbackHandler);
+					queryForm.ShowMacroManagerCallback = new ShowMacroManager(ShowMacroManager);
+					queryForm.AllowJoinTables = ActionProxy.IsAuthorized(eProgID.QryCreateSqlTasks);
+					queryForm.AllowModifyOutputData = ActionProxy.IsAuthorized(eProgID.QryAllowReplace);
+
+					if (queryForm.ShowDialog(this) == DialogResult.OK)
+					{
+						if (queryForm.NewQueryLabel != q.Label)
+						{
+							project.RenameElement(q, queryForm.NewQueryLabel);
+						}
+						runNow = queryForm.RunNow;
+					}
+					else
+					{
+						ElementState.Restore(q, savedState);
+						project.UpdateShortcutAssociations(q);
+					}
+					q.OnUpdateView(EventArgs.Empty);
+				}
+			}
+			finally
+			{
+				q.EndTask();
+			}
+
+			if (runNow)
+			{
+				RunSubmitableElement(q, false, null);
+			}
 		}
 		#endregion
 	}

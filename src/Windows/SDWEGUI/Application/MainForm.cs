@@ -61,10 +61,10 @@ namespace GARRETRA.EG.JalraLin
 				return false;
 			}
 
-			FODType saveType = FODType.ALLALLOWED;
+			FODType saveType = FODType.Local | FODType.Server | FODType.Project;
 			if (UseLocalPathOnly)
 			{
-				saveType = FODType.LOCALALLOWED;
+				saveType = FODType.Local;
 			}
 
 			string originalFileName;
@@ -491,7 +491,70 @@ namespace GARRETRA.EG.JalraLin
 			pc.MessageDialog -= new GARRETRA.EG.ProjectElements.MessageBoxTextEventHandler(this.HandleMessageDialog);
             pc.ShowPropertySheet -= new ProjectCollection.ShowPropertySheetEventHandler(this.ShowPropertySheet);
 		}
+
+		private void ShowPropertySheet(object sender, ProjectCollectionEventArgs ea)
+		{
+			ShowProperties(ea.element, this);
+		}
 		#endregion project collection event handling
+
+		#region properties
+
+		private void OnFileProperties(object sender, EventArgs e)
+		{
+			ShowProperties((sender as ToolStripItem)?.Tag as Element ?? ActiveElement, this);
+		}
+
+		private void OnFileProjectProperties(object sender, EventArgs e)
+		{
+			ShowProperties(project, this);
+		}
+
+		private void OnProcessFlowProperties(object sender, EventArgs e)
+		{
+			ShowProperties(pcsFlowView.ActiveFlow, this);
+		}
+
+		/// <summary>
+		/// Shows what the element offers about itself (name, kind, place; the items of a project or process flow,
+		/// the server of a task) in a read-only properties box. Nothing happens for null.
+		/// </summary>
+		private void ShowProperties(Element el, IWin32Window owner)
+		{
+			if (el == null)
+				return;
+
+			ProjectCollection pc = el as ProjectCollection;
+			List<string> lines = new List<string>();
+			lines.Add("Name: " + el.Label);
+			lines.Add("Type: " + (pc != null ? "Project" : el.Type.ToString()));
+			ContainerElement container = el.GetContainer();
+			if (container != null && container != el)
+				lines.Add("Process flow: " + container.Label);
+
+			DNADecoder decoder = pc != null ? pc.Decoder : el is CodeTask ? ((CodeTask)el).Decoder : el is Data ? ((Data)el).Decoder : null;
+			IFileElement file = el as IFileElement;
+			string location = decoder != null ? decoder.DisplayName : file != null && !file.Embedded ? file.LocalFilePath : null;
+			lines.Add("Location: " + (!string.IsNullOrEmpty(location) ? location : pc != null ? "(not saved yet)" : "(kept in the project)"));
+
+			if (pc != null)
+				lines.Add("Items: " + pc.GetElementList().Count);
+			else if (el is ContainerElement && project != null)
+				lines.Add("Items: " + project.GetAllElementsInContainer(el.ID).Count);
+			SubmitableElement task = el as SubmitableElement;
+			if (task != null)
+				lines.Add("Server: " + task.Server);
+
+			using (LargeMessageForm form = new LargeMessageForm())
+			{
+				form.Icon = this.Icon;
+				form.Text = el.Label + " Properties";
+				form.Message = string.Join(Environment.NewLine, lines.ToArray());
+				form.ShowDialog(owner);
+			}
+		}
+
+		#endregion properties
 
 		#endregion event handlers
 
@@ -505,6 +568,7 @@ namespace GARRETRA.EG.JalraLin
 
 			this.options = theOptions;
             ProjectCollection.AppOptions = options;
+			m_ProjectRecoveryManager = new GARRETRA.EG.Utilities.EGProjectRecoveryManager(options.ProjectRecoveryPath);
 			this.options.OptionEvent += new EGOptions.OptionEventHandler(OptionEventHandler);
 
 			_logger.Debug("MainForm.LoadOptions() - Leaving.");

@@ -12,7 +12,6 @@ using System.Web;
 using System.Windows.Forms;
 using log4net;
 using Microsoft.Win32;
-using Shell32;
 using GARRETRA.Shared;
 using GARRETRA.Shared.FileSelectionDialogs;
 using GARRETRA.SharedImages;
@@ -27,6 +26,7 @@ using GARRETRA.SharedPrompting;
 using GARRETRA.EG.Controls;
 using GARRETRA.EG.Controls.Parameters;
 using GARRETRA.EG.JobManagement;
+using GARRETRA.EG.SDS;
 using GARRETRA.EG.SDS.Metadata;
 using GARRETRA.EG.SDS.Util;
 using GARRETRA.EG.SDS.Views;
@@ -39,6 +39,7 @@ using GARRETRA.EG.JalraLin.Localization;
 using GARRETRA.EG.JalraLin.Utilities;
 using GARRETRA.EG.Utilities;
 using GARRETRA.EG.StoredProcessAuthoring;
+using GARRETRA.EG.Options;
 
 
 namespace GARRETRA.EG.JalraLin
@@ -241,6 +242,58 @@ namespace GARRETRA.EG.JalraLin
         {
         }
 
+        // The start-up work that needs the window on the screen: runs once, when the message loop first idles.
+        private void HandleFirstApplicationIdle(object sender, EventArgs e)
+        {
+            Application.Idle -= HandleFirstApplicationIdle;
+
+            LoadProjectMRU();
+            LoadProgramFiletMRU();
+            ConnectToRepository(null);
+            OpenNewProject();
+            foreach (DNADecoder recovered in m_ProjectRecoveryManager.OfferRecovery(this))
+            {
+                OpenExistingProject(recovered);
+            }
+            ReportTaskLoadErrors();
+
+            uiDone.Set();
+            _appLoaded = true;
+            if (_exitImmediately)
+            {
+                Close();
+            }
+        }
+
+        // Keeps what the user set up for the next session.
+        private void OnApplicationExit(object sender, EventArgs e)
+        {
+            Application.ApplicationExit -= OnApplicationExit;
+
+            TaskTemplateUtilities.CreateTemplateBasedOnTaskInProject -= TaskTemplateUtilities_CreateTemplateBasedOnTaskInProject;
+            TaskTemplateUtilities.OpenTemplateManager -= TaskTemplateUtilities_OpenTemplateManager;
+            TaskTemplateUtilities.SetTemplateManager -= TaskTemplateUtilities_SetTemplateManager;
+            TaskTemplateUtilities.TemplateFolderModified -= TaskTemplateUtilities_TemplatesModified;
+            TaskTemplateUtilities.IsTemplateAuthorized -= TaskTemplateUtilities_IsTemplateAuthorized;
+
+            if (m_ClipboardChainEnabled)
+            {
+                ChangeClipboardChain(this.Handle, m_NextClipboardViewerHandle);
+            }
+
+            DisableProjectRecovery();
+            SaveProjectMRU();
+            SaveProgramFileMRU();
+            SaveOptions();
+            SaveSettings();
+        }
+
+        private void OnHelpRequested(object sender, HelpEventArgs e)
+        {
+            OnShowHelp(sender, e);
+            e.Handled = true;
+        }
+
         private void ShowProcessFlow()
         {
             ShowProcessFlow(this.SelectedWorkspace);
@@ -293,7 +346,7 @@ namespace GARRETRA.EG.JalraLin
                     m_ProcessFlowViewPanel.Label = headerText;
                 }
 
-                AddToContentArea(contentArea, m_ProcessFlowViewPanel);
+                AddToContentArea(contentArea, m_ProcessFlowViewPanel, null);
             }
             finally
             {
@@ -423,6 +476,75 @@ namespace GARRETRA.EG.JalraLin
             Controls.Add(this.m_StatusBar);
         }
 
+        private void StatusBarDetailsPanelClicked(object sender, EventArgs e)
+        {
+            dockingManager.OpenDockingPanel(DockingRole.Status);
+        }
+
+        // Shows the functions the user's roles do not allow (the ones that make the user restricted).
+        private void StatusBarFunctionsPanelClicked(object sender, EventArgs e)
+        {
+            StringBuilder text = new StringBuilder(SR.GetString("StatusBar.Functions.Restricted"));
+            int restricted = 0;
+            foreach (GARRETRA.EG.SDS.Model.Action action in MetadataHelper.Broker.Root.Actions)
+            {
+                if (!action.Authorized)
+                {
+                    text.AppendLine().Append(action.Name);
+                    restricted++;
+                }
+            }
+            EGMessageBox.Show(this, restricted > 0 ? text.ToString() : SR.GetString("StatusBar.Functions.All"), appName);
+        }
+
+        private void StatusBarRepositoryPanelClicked(object sender, EventArgs e)
+        {
+            using (ProfileManagerDlg dialog = new ProfileManagerDlg())
+            {
+                dialog.ShowDialog(this);
+            }
+            ConnectToRepository(null);
+        }
+
+        private void TaskTemplateUtilities_OpenTemplateManager(object sender, EventArgs e)
+        {
+            OnTemplateManager_Click(sender, e);
+        }
+
+        // The template manager asks to be reopened once the task launched from it is done.
+        private void TaskTemplateUtilities_SetTemplateManager(object sender, EventArgs e)
+        {
+            m_OpenTemplateManager = true;
+        }
+
+        private void TaskTemplateUtilities_TemplatesModified(object sender, EventArgs e)
+        {
+            CreateTaskMenus(false, false, true);
+        }
+
+        private void TaskTemplateUtilities_IsTemplateAuthorized(TaskAuthorizationEventArgs e)
+        {
+            OnIsTaskAuthorized(e);
+        }
+
+        // Makes a template of the task selected in the project: its settings, kept in the templates folder.
+        private void TaskTemplateUtilities_CreateTemplateBasedOnTaskInProject(object sender, EventArgs e)
+        {
+            EGTask task = ActiveElement as EGTask;
+            if (task == null)
+            {
+                EGMessageBox.Show(this, SR.GetString("SelectATaskForTemplate"), appName);
+                return;
+            }
+            System.Xml.Linq.XElement template = new System.Xml.Linq.XElement("TaskTemplate",
+                new System.Xml.Linq.XAttribute("Name", task.Label),
+                new System.Xml.Linq.XAttribute("Clsid", task.TaskGuid.ToString("B").ToUpperInvariant()),
+                new System.Xml.Linq.XAttribute("TaskType", task.CurrentViewType.ToString()),
+                task.TemplateXML ?? string.Empty);
+            template.Save(Path.Combine(TaskTemplateUtilities.TaskTemplatesDirectory, task.ID + TaskTemplateUtilities.TemplateExtension));
+            CreateTaskMenus(false, false, true);
+        }
+
         private void InitializeTaskStatusView()
         {
             _logger.Debug("MainForm.InitializeTaskStatusView() - Initialize task status view.");
@@ -496,6 +618,24 @@ namespace GARRETRA.EG.JalraLin
             openInfomapGuid = new Guid("139E4531-39D0-4458-A1EC-897990CE8C0C");
         }
 
+        private void InitializeStdDataTasks()
+        {
+            // Standard Data Tasks the program runs itself: append, query builder and filter and sort.
+            dataAppendTableGuid = new Guid("5C1B4E2A-3D1F-4B8E-9F6A-2E7D0C4A91B3");
+            dataQueryBuilderGuid = new Guid("A0E93F47-6C2B-4D15-8B7E-51F2C9D8E604");
+            dataFilterSortGuid = new Guid("7F4D2C81-9A3E-4E60-B5D1-C8E2F0A7B359");
+
+            string category = _MenuText("Tasks.Data").Replace("&", string.Empty);
+            m_stdDataTasks = new List<TaskListView.StandardTaskEntry>();
+            m_stdDataTasks.Add(new TaskListView.StandardTaskEntry(dataFilterSortGuid, _MenuText("Tasks.Data.Filter"), category, Images.GetIcon(Images.IMAGEID.DATA_FILTER, 16, 16), false));
+            m_stdDataTasks.Add(new TaskListView.StandardTaskEntry(dataQueryBuilderGuid, _MenuText("Tasks.Data.AdvancedQuery"), category, Images.GetIcon(Images.IMAGEID.DATA_QUERY_ADVANCED, 16, 16), false));
+            if (ActionProxy.IsAuthorized(eProgID.AppendTables))
+            {
+                m_stdDataTasks.Add(new TaskListView.StandardTaskEntry(dataAppendTableGuid, _MenuText("Tasks.Data.AppendTable"), category, Images.GetIcon(Images.IMAGEID.DATA_APPEND, 16, 16), false));
+            }
+            taskListView.StandardTasks = m_stdDataTasks;
+        }
+
         private void InitializeTaskListView()
         {
             // Initialize task caches and standard tasks
@@ -505,6 +645,7 @@ namespace GARRETRA.EG.JalraLin
             taskListView.Name = "TaskListView";
             taskListView.Dock = DockStyle.Fill;
             taskListView.Mirrored = LanguageSwitcher.IsCurrentCultureRTL;
+            taskListView.TaskClicked += OnTaskListViewClick;
         }
 
         private void InitializePromptsListView()
@@ -663,6 +804,9 @@ namespace GARRETRA.EG.JalraLin
                 }
             }
         }
+
+        private delegate void BrokerCredentialsEventDelegate(object sender, Resource resource, Connectable.eLoginStyle style,
+                ref string user, ref string password, out bool fCanceled);
 
         private void OnDemandCredentialsNeeded(object sender, Resource resource, Connectable.eLoginStyle style,
                 ref string user, ref string password, out bool fCanceled)

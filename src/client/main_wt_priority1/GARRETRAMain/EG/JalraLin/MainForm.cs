@@ -810,6 +810,128 @@ namespace GARRETRA.EG.JalraLin
             return retValue;
         }
 
+		private const string ReportFilesFilter = "Report Files (*.srx)|*.srx";
+
+		/// <summary>
+		/// The file types an element can be saved or exported as, by its kind (a shortcut as the element it points to).
+		/// </summary>
+		private string GetSaveAsFilters(Element element)
+		{
+			if (element == null)
+				throw new ArgumentNullException("element");
+
+			ShortCutToElement shortcut = element as ShortCutToElement;
+			Element actual = shortcut != null && shortcut.ReferenceElement != null ? shortcut.ReferenceElement : element;
+			string text = GARRETRA.Shared.FODFilters.Filter(GARRETRA.Shared.Filters.TXT);
+			switch (actual.Type)
+			{
+				case ElementType.Task:
+					if (actual is CodeTask)
+						return GARRETRA.Shared.FODFilters.Filter(GARRETRA.Shared.Filters.FileDisplayFilter);
+					break;
+				case ElementType.Code:
+					return GARRETRA.Shared.FODFilters.Filter(GARRETRA.Shared.Filters.FileDisplayFilter);
+				case ElementType.Log:
+				case ElementType.ProjectLog:
+					return text + "|Log Files (*.log)|*.log";
+				case ElementType.Note:
+				case ElementType.StoredProcess:
+					return text;
+				case ElementType.Data:
+				case ElementType.DataSet:
+				case ElementType.View:
+				case ElementType.Table:
+				case ElementType.OM_DATA_MODEL_DATA:
+					return GARRETRA.Shared.FODFilters.GetDataSaveAsFilters(true);
+				case ElementType.Html:
+					return GARRETRA.Shared.FODFilters.Filter(GARRETRA.Shared.Filters.HTML);
+				case ElementType.Report:
+				case ElementType.ReportBuilderElement:
+					return ReportFilesFilter;
+				case ElementType.ODSResult:
+					switch (((ODSResult)actual).ResultType)
+					{
+						case ODSResult.ODSResultTypes.HTML:
+							return GARRETRA.Shared.FODFilters.Filter(GARRETRA.Shared.Filters.HTML);
+						case ODSResult.ODSResultTypes.LST:
+							return "Listing Files (*.lst)|*.lst|" + text;
+						case ODSResult.ODSResultTypes.PDF:
+							return "PDF Files (*.pdf)|*.pdf";
+						case ODSResult.ODSResultTypes.RTF:
+							return "Rich Text Files (*.rtf)|*.rtf";
+						case ODSResult.ODSResultTypes.ODSPackage:
+							return ReportFilesFilter;
+					}
+					break;
+			}
+			return GARRETRA.Shared.FODFilters.Filter(GARRETRA.Shared.Filters.All);
+		}
+
+		/// <summary>
+		/// The "open as" choices offered when saving an element: the data formats for data (Excel and HTML also ask for
+		/// the encoding in GetSaveAsPath); null and null for anything else.
+		/// </summary>
+		private void GetSaveAsOpenAsInfo(Element e, out string[] displayNames, out OpenAs[] values)
+		{
+			bool isData = e is ICanBeInputData;
+			displayNames = isData ? new string[] { "Data", "Microsoft Excel", "HTML" } : null;
+			values = isData ? new OpenAs[] { OpenAs.OpenAsData, OpenAs.Excel, OpenAs.HTML } : null;
+		}
+
+		/// <summary>
+		/// Saves a program to its file; one kept in the project is saved as a new file instead.
+		/// </summary>
+		private void SaveElement(Element element)
+		{
+			CodeTask code = element as CodeTask;
+			if (code == null)
+				return;
+
+			if (!code.CanSave)
+			{
+				SaveAsElement(element);
+				return;
+			}
+			try
+			{
+				code.SaveToFile();
+				programFileMru.Add(code.Decoder);
+				SaveProgramFileMRU();
+			}
+			catch (Exception ex)
+			{
+				_logger.Error("SaveElement() - Error saving element", ex);
+				App.ShowErrorMessage(this, SR.GetString("FileSaveError") + "\r\n" + ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// Saves a program to a file the user chooses, which becomes the program's file.
+		/// </summary>
+		private void SaveAsElement(Element element)
+		{
+			CodeTask code = element as CodeTask;
+			if (code == null || !code.CanSaveAs)
+				return;
+
+			FODType type = FODType.Unknown;
+			int filterIndex;
+			SaveAsPath path = GetSaveAsPath(GetSaveAsFilters(element), element.Label, element.ParentedLabel, false, false, false, true, false, ref type, out filterIndex, null, null);
+			if (path == null)
+				return;
+			try
+			{
+				code.SaveAs(path);
+				programFileMru.Add(code.Decoder);
+				SaveProgramFileMRU();
+			}
+			catch (Exception ex)
+			{
+				_logger.Error("SaveAsElement() - Error saving element", ex);
+				App.ShowErrorMessage(this, SR.GetString("FileSaveError") + "\r\n" + ex.Message);
+			}
+		}
+
         #endregion Save As
     }
 }

@@ -8,10 +8,14 @@ using System.Windows.Forms;
 using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.SDS.Model;
 using GARRETRA.EG.SDS.Model.Proxies;
+using File = System.IO.File;
 using GARRETRA.EG.JalraLin.Forms;
 using GARRETRA.SharedImages;
 using GARRETRA.Shared;
 using GARRETRA.Shared.AddIns.Consumers;
+using GARRETRA.Shared.MSOffice;
+using GARRETRA.EG.JobManagement;
+using GARRETRA.EG.Utilities;
 using IMAGEID = GARRETRA.SharedImages.Images.IMAGEID;
 
 #endregion Using Directives
@@ -546,6 +550,177 @@ namespace GARRETRA.EG.JalraLin
         #endregion
 
         #region Process toolstrip events
+
+        #region Menu state
+
+        private void _UpdatePrintCommands(IPrintCommands commands, bool toolbarOnly)
+            {
+            bool canPrint = commands != null;
+            tsbPrint.Enabled = canPrint;
+            if (toolbarOnly)
+                return;
+            tsiFilePageSetup.Enabled = canPrint;
+            tsiFilePrintPreview.Enabled = canPrint;
+            tsiFilePrint.Enabled = canPrint;
+            }
+
+        // Shows the Send To items that the active element (or the active view) can do.
+        private void _UpdateSendToCommands(ISendToCommands commands)
+            {
+            Element el = ActiveElement;
+            bool hasTarget = el != null || commands != null;
+            tsiFileSendToWord.Visible = hasTarget && (el == null || el.CanSendToWord) && OfficeEnvironment.Word.IsAvailable;
+            tsiFileSendToExcel.Visible = hasTarget && (el == null || el.CanSendToExcel) && OfficeEnvironment.Excel.IsAvailable;
+            tsiFileSendToPowerPoint.Visible = hasTarget && (el == null || el.CanSendToPowerPoint) && OfficeEnvironment.PowerPoint.IsAvailable;
+            tsiFileSendToSystemViewer.Visible = hasTarget && (el == null || el.CanSendToSystemViewer);
+            tsiFileSendToEmail.Visible = hasTarget && (el == null || el.CanSendToMailRecipient)
+                && SharedEnvironment.IsMailAvailable && ActionProxy.IsAuthorized(eProgID.FILE_SENDMAIL);
+            tsiFileSendToEmailAsStep.Visible = el != null && el.CanSendToAsStep;
+            tsiFileSendToJmp.Visible = (el is ShortCutToData || el is OMData) && ActionProxy.IsAuthorized(eProgID.kProgID_SendToJmp);
+            tsiFileSendToJmp.Enabled = JmpInstallation.IsJmpAvailable();
+            tsiFileSendToSendProjectAsEmail.Visible = project != null && SharedEnvironment.IsMailAvailable;
+            }
+
+        // The project-wide File items: they need an open project and the rights to save it.
+        private void _UpdateFileItems()
+            {
+            bool loaded = project != null;
+            bool canSaveProject = ActionProxy.IsAuthorized(eProgID.ProjectSave) || ActionProxy.IsAuthorized(eProgID.ProjectSaveLocalCopy);
+            bool canSaveProjectAs = ActionProxy.IsAuthorized(eProgID.ProjectSaveAs) || ActionProxy.IsAuthorized(eProgID.ProjectSaveAsLocalCopy);
+            string projectName = loaded ? project.Label : string.Empty;
+
+            tsiFileCloseProject.Enabled = loaded;
+            tsiFileSaveProject.Enabled = loaded && canSaveProject;
+            tsbSaveProject.Enabled = tsiFileSaveProject.Enabled;
+            tsiFileSaveProjectAs.Enabled = loaded && canSaveProjectAs;
+            tsiFileImportData.Enabled = loaded;
+            tsiFileRun.Enabled = loaded;
+            tsiFileRun.Text = string.Format(_MenuText("File.Run.Format"), projectName);
+            tsiFileSchedule.Enabled = loaded;
+            tsiFileSchedule.Text = string.Format(_MenuText("File.Schedule.Format"), projectName);
+            tsiFilePublish.Enabled = loaded;
+            tsiFileProjectProperties.Enabled = loaded;
+            tsiFileExport.Enabled = loaded;
+            tsiFileSendToSendProjectAsEmail.Enabled = loaded;
+            }
+
+        // The File items that act on the active element: save, save as, export and e-mail as a step.
+        private void _UpdateFileItemsForActiveElement()
+            {
+            Element el = ActiveElement;
+            ISaveable saveable = el as ISaveable;
+            tsiFileSave.Enabled = saveable != null && saveable.CanSave;
+            tsiFileSaveAs.Enabled = saveable != null && saveable.CanSaveAs;
+            tsiFileExportExport.Enabled = el is IExportable;
+            tsiFileExportExportAsStep.Enabled = el is IExportable && el.CanExportAsStep;
+            tsiFileSendToEmailAsStep.Enabled = el != null && el.CanSendToAsStep;
+            }
+
+        private void _UpdateProgramItemsForActiveElement()
+            {
+            tsiProgramRun.Enabled = CanRunAllCode();
+            tsiProgramRunSelection.Enabled = CanRunSelectedCode();
+            tsiProgramStop.Enabled = JobManager.ActiveJobCount > 0;
+            tsiProgramSelectServer.Enabled = ActiveElement is CodeTask;
+            tsiProgramAnalyze.Enabled = ActiveElement is CodeTask;
+            }
+
+        private void _UpdateProgramCommands(ICodeCommands commands)
+            {
+            bool hasCommands = commands != null;
+            tsiProgramMacrosRecordNew.Enabled = hasCommands && commands.CanRecordNewMacro;
+            tsiProgramMacrosStopRecording.Enabled = hasCommands && commands.CanStopRecordingMacro;
+            tsiProgramMacrosRunMacros.Enabled = hasCommands;
+            tsiProgramMacrosMacros.Enabled = hasCommands;
+            tsiProgramAddAbbreviation.Enabled = hasCommands;
+            tsiProgramShowKeyboardBindings.Enabled = hasCommands;
+            tsiProgramSplit.Enabled = hasCommands;
+            CodeCommandSplitStyle style = hasCommands ? commands.SplitStyle : CodeCommandSplitStyle.None;
+            tsiProgramSplitNone.Checked = style == CodeCommandSplitStyle.None;
+            tsiProgramSplitStacked.Checked = style == CodeCommandSplitStyle.Stacked;
+            tsiProgramSplitSideBySide.Checked = style == CodeCommandSplitStyle.SideBySide;
+            tsiProgramSplitBoth.Checked = style == CodeCommandSplitStyle.Both;
+            }
+
+        // The Edit menu and tool bar follow the focused view's command interfaces.
+        private void _UpdateAllEditCommands()
+            {
+            IEditCommands edit = ActiveEditCommands;
+            bool canEdit = edit != null;
+            foreach (ToolStripItem item in new ToolStripItem[] { tsiEditUndo, tsbUndo, tsiEditRedo, tsbRedo, tsiEditCut, tsbCut,
+                tsiEditCopy, tsbCopy, tsiEditDelete, tsbDelete, tsiEditSelectAll, tsiEditGoTo })
+                item.Enabled = canEdit;
+            tsiEditFind.Enabled = canEdit && edit.CanFind;
+            tsiEditReplace.Enabled = canEdit && edit.CanReplace;
+            tsiEditFormatCode.Enabled = canEdit && edit.CanFormatCode;
+
+            bool hasCode = ActiveCodeCommands != null;
+            tsiEditExpandAll.Enabled = hasCode;
+            tsiEditCollapseAll.Enabled = hasCode;
+
+            bool hasData = ActiveDataCommands != null;
+            tsiEditRows.Enabled = hasData;
+            tsiEditColumns.Enabled = hasData;
+            tsiEditProtectData.Enabled = hasData;
+
+            SubmitableElement se = ActiveElement as SubmitableElement;
+            bool hasCondition = se != null && project != null && project.DecisionManager.GetDecisionForElement(se) != null;
+            tsiEditCondition.Enabled = se != null;
+            tsiEditConditionAdd.Enabled = se != null && !hasCondition;
+            tsiEditConditionEdit.Enabled = hasCondition;
+            tsiEditConditionRemove.Enabled = hasCondition;
+            }
+
+        private void _UpdatePasteButton()
+            {
+            tsbPaste.Enabled = ActiveEditCommands != null;
+            tsiEditPaste.Enabled = tsbPaste.Enabled;
+            }
+
+        // The OLAP items work on the active cube view; the pairs show the state they switch to.
+        private void _UpdateCubeCommands(IMDDBCommands commands)
+            {
+            bool hasCube = commands != null;
+            foreach (ToolStripItem item in tsiTasksOlap.DropDownItems)
+                if (!(item is ToolStripSeparator))
+                    item.Enabled = hasCube;
+            tsiTasksOlapTileViews.Visible = true;
+            tsiTasksOlapTabViews.Visible = false;
+            tsiTasksOlapDesynchronizeViews.Visible = true;
+            tsiTasksOlapSynchronizeViews.Visible = false;
+            tsiTasksOlapCurrentView.Enabled = hasCube;
+            }
+
+        private void _UpdateNewViewCommands(IMDDBCommands commands)
+            {
+            foreach (ToolStripItem item in tsiTasksOlapNewView.DropDownItems)
+                item.Enabled = commands != null;
+            }
+
+        private void _UpdateEditViewCommands(IMDDBCommands commands)
+            {
+            tsiTasksOlapEditViewViewEditor.Enabled = commands != null;
+            tsiTasksOlapEditViewMDXEditor.Enabled = commands != null;
+            }
+
+        private void _UpdateReportCommands(IMDDBCommands commands)
+            {
+            tsiTasksOlapCreateReportSnapshot.Enabled = commands != null;
+            tsiTasksOlapSaveAsReport.Enabled = commands != null;
+            }
+
+        // The views to synchronize with are listed under the active cube view; without one, only the placeholder.
+        private void _UpdateSynchronizeViewsCommands(object sender, EventArgs e, IMDDBCommands commands)
+            {
+            ToolStripMenuItem menu = sender as ToolStripMenuItem;
+            if (menu == null)
+                return;
+            menu.DropDownItems.Clear();
+            menu.DropDownItems.Add(tsiTasksOlapHolder);
+            tsiTasksOlapHolder.Enabled = commands != null;
+            }
+
+        #endregion
 
         private void _OnFileDropDownOpening(object sender, System.EventArgs e)
             {

@@ -298,7 +298,7 @@ namespace GARRETRA.EG.JalraLin
 				switch (elementView.Element.Type)
 				{
 				case ElementType.Code:
-				case ElementType.CodeTask:
+				case ElementType.Task:
 				case ElementType.Table:
 				case ElementType.View:
 				case ElementType.TextList:
@@ -430,7 +430,7 @@ namespace GARRETRA.EG.JalraLin
 			fileOpenDialog.FilterIndex = 0;
 			GARRETRA.Shared.FileSelectionDialogs.Filespaces.GARRETRAFoldersFilespace item = new GARRETRA.Shared.FileSelectionDialogs.Filespaces.GARRETRAFoldersFilespace(new System.Type[]
 				{
-					typeof(StoredProcess)
+					typeof(GARRETRA.EG.SDS.Model.StoredProcess)
 				});
 			fileOpenDialog.Filespaces.Add(item);
 			fileOpenDialog.IgnoreSettings = eIgnoreSettings.Filters;
@@ -812,6 +812,113 @@ namespace GARRETRA.EG.JalraLin
 		private void OnDataAppendTable(object sender, EventArgs e)
 		{
 			this.CreateAppendTaskFromActiveData();
+		}
+
+		private void OnDataFilter(object sender, EventArgs e)
+		{
+			ToolStripItem toolStripItem = sender as ToolStripItem;
+			if (toolStripItem != null && toolStripItem.Tag is Element)
+			{
+				this.SelectElement((Element)toolStripItem.Tag);
+			}
+			this.CreateNewFilterAndSortItem();
+		}
+
+		private void OnDataAdvancedQuery(object sender, EventArgs e)
+		{
+			ToolStripItem toolStripItem = sender as ToolStripItem;
+			if (toolStripItem != null && toolStripItem.Tag is Element)
+			{
+				this.SelectElement((Element)toolStripItem.Tag);
+			}
+			this.CreateQueryFromActiveData();
+		}
+
+		/// <summary>
+		/// Makes a filter and sort task on the active data, next to it, and shows its settings.
+		/// </summary>
+		private void CreateNewFilterAndSortItem()
+		{
+			Element data = this.ActiveData;
+			if (project != null && data is ITaskInput)
+			{
+				this.ShowGeneratedCodeTask(new SimpleQuery((ITaskInput)data, data.Container, project), true);
+			}
+		}
+
+		/// <summary>
+		/// Makes an append task whose first table is the active data (when the user may append tables) and shows its settings.
+		/// </summary>
+		private void CreateAppendTaskFromActiveData()
+		{
+			if (project == null || !ActionProxy.IsAuthorized(eProgID.AppendTables))
+			{
+				return;
+			}
+			Element data = this.ActiveData;
+			this.OpenAppendTask(new AppendTask(data as ITaskInput, data != null ? data.Container : this.GetDefaultProcessFlow().ID, project), true);
+		}
+
+		/// <summary>
+		/// Shows the settings of an append task; a new one joins the project unless the dialog is cancelled.
+		/// </summary>
+		private void OpenAppendTask(AppendTask t, bool isNew)
+		{
+			this.ShowGeneratedCodeTask(t, isNew);
+		}
+
+		/// <summary>
+		/// Shows the settings of a filter and sort task of the project.
+		/// </summary>
+		private void OpenExistingFilter(SimpleQuery q)
+		{
+			this.ShowGeneratedCodeTask(q, false);
+		}
+
+		/// <summary>
+		/// Shows the settings of a data task whose code is generated (filter and sort, append, cube slice). A new task
+		/// joins the project while its dialog is open and leaves it on Cancel; an existing one takes its old settings
+		/// back on Cancel. Run runs the task.
+		/// </summary>
+		private void ShowGeneratedCodeTask(GeneratedCodeTask task, bool isNew)
+		{
+			if (task == null || project == null)
+			{
+				return;
+			}
+			ShowResult result = ShowResult.Canceled;
+			task.BeginTask();
+			try
+			{
+				if (isNew)
+				{
+					project.AddElement(task);
+				}
+				result = task.Show(this);
+			}
+			catch (ElementException ex)
+			{
+				App.ShowErrorMessage(this, ex.Message);
+			}
+			finally
+			{
+				task.EndTask();
+			}
+
+			if (result == ShowResult.Canceled)
+			{
+				if (isNew)
+				{
+					project.DeleteItemNoPrompt(task);
+					return;
+				}
+				task.RollBack(project);
+			}
+			task.OnUpdateView(EventArgs.Empty);
+			if (result == ShowResult.Run)
+			{
+				this.RunSubmitableElement(task, !isNew, null);
+			}
 		}
 		
 		#endregion

@@ -109,22 +109,22 @@ namespace GARRETRA.EG.JalraLin
             if (el == null)
                 return null;
             ElementType t = el.Type;
-            if (t == ElementType.Shortcut)
+            if (t == ElementType.ShortCutToElement)
                 t = ((ShortCutToElement)el).ReferenceElement.Type;
 
             switch (t)
             {
-                case ElementType.ODSOutput:
+                case ElementType.ODSResult:
                     return this._CreateToolStripForOdsResults(el);
-                case ElementType.GARRETRATable:
+                case ElementType.Data:
                 case ElementType.StandardTableDef:
                     return this._CreateToolStripForData(el);
-                case ElementType.GARRETRACode:
+                case ElementType.Code:
                 case ElementType.Log:
                     return this._CreateToolStripForCode(el);
                 case ElementType.ProjectLog:
                     return this._CreateToolStripForProjectLog(el);
-                case ElementType.CodeTask:
+                case ElementType.Task:
                     if (el is CodeTask)
                         return this._CreateToolStripForCodeTask(el);
                     break;
@@ -328,7 +328,7 @@ namespace GARRETRA.EG.JalraLin
 
             retVal.Items.Add(this._CreateContextualSendToButton(el));
 
-            if (parent != null && parent.Type == ElementType.CodeTask)
+            if (parent != null && parent.Type == ElementType.Task)
             {
                 ToolStripItem createbutton = this._CreateContextualCreateButton(parent);
                 if (createbutton != null)

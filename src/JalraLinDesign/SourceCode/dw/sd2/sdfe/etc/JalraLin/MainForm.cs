@@ -147,13 +147,13 @@ namespace GARRETRA.EG.JalraLin
                                     OpenElementView(element);
                                 }
                                 break;
-                            case ODSResult.ODSResultTypes.Picture:
+                            case ODSResult.ODSResultTypes.Image:
                                 if (options.AutoDisplayGeneratedDataOrResults && bUseAutoOpenSetting)
                                 {
                                     OpenElementView(element);
                                 }
                                 break;
-                            case ODSResult.ODSResultTypes.Html:
+                            case ODSResult.ODSResultTypes.HTML:
                                 if (options.AutoDisplayGeneratedDataOrResults && bUseAutoOpenSetting)
                                 {
                                     OpenElementView(element);
@@ -175,7 +175,7 @@ namespace GARRETRA.EG.JalraLin
                                 break;
                         }
                         break;
-                    case ElementType.Container:
+                    case ElementType.ProcessFlow:
                         this.ResetContentDropDown(true);
                         this.SelectElement(element);
                         break;
@@ -256,6 +256,22 @@ namespace GARRETRA.EG.JalraLin
                 ea.Cancel = this.PromptCancelDeleteElements(elementList);
             }
         }
+
+		/// <summary>
+		/// Asks whether the elements (the values of <paramref name="elements"/>) are to be deleted; true cancels the deletion.
+		/// </summary>
+		private bool PromptCancelDeleteElements(System.Collections.SortedList elements)
+		{
+			if (elements == null || elements.Count == 0)
+				return false;
+
+			StringBuilder text = new StringBuilder("Do you want to delete the following items?");
+			foreach (Element element in elements.Values)
+			{
+				text.AppendLine().Append("    ").Append(element.Label);
+			}
+			return DialogResult.Yes != EGMessageBox.Show(this, text.ToString(), appName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+		}
         /// <summary>
         /// Implements ProjectCollection.ElementRemovedHandler encapsulating behavior to be performed
         /// when an element is removed.
@@ -562,8 +578,8 @@ namespace GARRETRA.EG.JalraLin
 
                 project.AddElement(element);
 
-                ShowResult rslt = ShowResult.ShowResultCancel;
-                if ((rslt = element.Show(this)) == ShowResult.ShowResultCancel)
+                ShowResult rslt = ShowResult.Canceled;
+                if ((rslt = element.Show(this)) == ShowResult.Canceled)
                 {
                     this.promptToBeDeleted = false;
                     project.DeleteItem(element);
@@ -576,7 +592,7 @@ namespace GARRETRA.EG.JalraLin
                         // remove the error icon so if it fails we don't have a left over error icon
                         element.HasError = false;
                     }
-                    if (rslt == ShowResult.ShowResultSubmit)
+                    if (rslt == ShowResult.Run)
                     {
                         if (CheckServerConnnection(element))
                         {
@@ -623,7 +639,7 @@ namespace GARRETRA.EG.JalraLin
 
             if (IsAutomaticallyImportable(decoder, openAs))
             {
-                if (options.OpenImportableData == OpenImportableDataAction.PromptUser)
+                if (options.OpenImportableData == OpenImportableDataAction.CopyIntoProject)
                 {
                     using (SheetSelector ss = new SheetSelector(decoder))
                     {
