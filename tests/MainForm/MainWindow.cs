@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
+{
+	/// <summary>
+	/// The main window, started once through the program's own start (App.Start) for all the job tests,
+	/// with the start-up work that waits for the first idle moment done. A dialog opened modally while a
+	/// test runs is answered by <see cref="AnswerDialog"/> (by default Cancel) and its title recorded in
+	/// <see cref="ClosedDialogs"/>, so a test never hangs.
+	/// </summary>
+	public sealed class MainWindow : IDisposable
+	{
+		private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		private readonly Timer m_DialogCloser = new Timer();
+
+		public MainWindow()
+		{
+			// The test host may have read its configuration before this assembly's (App.config: EnableClipboardChain).
+			System.Configuration.ConfigurationManager.RefreshSection("appSettings");
+			Form = App.Start(new[] { "/noprofile" });
+			// Xvfb has no window manager to maximize the window: give it a screen's size, as maximized.
+			Form.WindowState = FormWindowState.Normal;
+			Form.Bounds = new System.Drawing.Rectangle(0, 0, 1200, 850);
+			Form.Show();
+			m_DialogCloser.Interval = 300;
+			m_DialogCloser.Tick += CloseModalDialogs;
+			m_DialogCloser.Start();
+			// Mono's DoEvents raises no Idle event: do the first-idle work as the message loop would.
+			Call("HandleFirstApplicationIdle", null, EventArgs.Empty);
+			Pump();
+		}
+
+		/// <summary>The main window.</summary>
+		public MainForm Form { get; private set; }
+
+		/// <summary>The titles of the modal dialogs closed while the tests ran (a test clears it as it needs).</summary>
+		public List<string> ClosedDialogs { get; } = new List<string>();
+
+		/// <summary>Fills in a modal dialog and gives the button to close it with; null: Cancel.</summary>
+		public Func<Form, DialogResult> AnswerDialog { get; set; }
+
+		/// <summary>Lets the window handle what is queued (events, idle work, jobs ending).</summary>
+		public void Pump()
+		{
+			for (int i = 0; i < 30; i++)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
+		}
+
+		/// <summary>Pumps until the condition holds (or the time is out), then says whether it holds.</summary>
+		public bool PumpUntil(Func<bool> condition, int seconds = 20)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!condition() && DateTime.Now < end)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(20);
+			}
+			return condition();
+		}
+
+		/// <summary>A field of the main window (a menu item, a view, the project...).</summary>
+		public T Field<T>(string name)
+		{
+			return (T)typeof(MainForm).GetField(name, Members).GetValue(Form);
+		}
+
+		/// <summary>Calls a member of the main window as its own handlers do.</summary>
+		public object Call(string name, params object[] args)
+		{
+			foreach (MethodInfo method in typeof(MainForm).GetMethods(Members))
+			{
+				if (method.Name == name && method.GetParameters().Length == args.Length)
+				{
+					return method.Invoke(method.IsStatic ? null : Form, args);
+				}
+			}
+			throw new MissingMethodException("MainForm", name);
+		}
+
+		/// <summary>Clicks a menu or tool bar item of the main window, as the user does.</summary>
+		public void Click(string itemField)
+		{
+			Field<ToolStripItem>(itemField).PerformClick();
+			Pump();
+		}
+
+		private void CloseModalDialogs(object sender, EventArgs e)
+		{
+			foreach (Form form in new List<Form>(Application.OpenForms.Cast<Form>()))
+			{
+				if (form.Modal)
+				{
+					ClosedDialogs.Add(form.Text);
+					form.DialogResult = AnswerDialog == null ? DialogResult.Cancel : AnswerDialog(form);
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			m_DialogCloser.Dispose();
+			Form.Close();
+			Form.Dispose();
+			// The program's window lives as long as the program; the other tests go on in this process, so
+			// its handlers leave the events of the program's shared objects (static, or held statically).
+			foreach (Type type in typeof(MainForm).Assembly.GetTypes())
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				{
+					if (!type.ContainsGenericParameters)
+						Unhook(field, null, 2);
+				}
+			}
+		}
+
+		private void Unhook(FieldInfo field, object owner, int depth)
+		{
+			object value = field.GetValue(owner);
+			Delegate handlers = value as Delegate;
+			if (handlers != null)
+			{
+				foreach (Delegate handler in handlers.GetInvocationList())
+				{
+					if (handler.Target == Form)
+						handlers = Delegate.Remove(handlers, handler);
+				}
+				field.SetValue(owner, handlers);
+			}
+			else if (value != null && depth > 0 && value.GetType().Assembly == typeof(MainForm).Assembly && !(value is Control))
+			{
+				foreach (FieldInfo inner in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+					Unhook(inner, value, depth - 1);
+			}
+		}
+	}
+
+	[CollectionDefinition("Main window")]
+	public class MainWindowCollection : ICollectionFixture<MainWindow>
+	{
+	}
+}

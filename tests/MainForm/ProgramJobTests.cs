@@ -1,0 +1,41 @@
+using System.Linq;
+using GARRETRA.EG.ProjectElements;
+using Xunit;
+
+namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
+{
+	[Collection("Main window")]
+	public class ProgramJobTests
+	{
+		private readonly MainWindow m_Window;
+
+		public ProgramJobTests(MainWindow window)
+		{
+			m_Window = window;
+			m_Window.Call("OpenNewProject");
+			m_Window.ClosedDialogs.Clear();
+		}
+
+		private ProjectCollection Project
+		{
+			get { return m_Window.Field<ProjectCollection>("project"); }
+		}
+
+		[Fact]
+		public void NewProgramThenRunPutsTheServersLogUnderTheProgram()
+		{
+			m_Window.Click("tsiFileNewProgram");
+			CodeTask program = Project.GetElementList().OfType<CodeTask>().Single();
+			program.SubmitString = "data a; x = 1; run;";
+
+			m_Window.Call("SelectElement", program);
+			m_Window.Click("tsiProgramRun");
+
+			Assert.True(m_Window.PumpUntil(() => Project.GetLog(program) != null));
+			string log = ((Log)Project.GetLog(program)).Text;
+			Assert.Contains("data a; x = 1; run;", log);
+			Assert.Contains("NOTE", log);
+			Assert.Empty(m_Window.ClosedDialogs);
+		}
+	}
+}
