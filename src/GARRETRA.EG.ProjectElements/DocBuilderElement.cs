@@ -4,7 +4,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
+using System.Net;
 using System.Xml;
 using GARRETRA.Shared;
 using GARRETRA.SharedImages;
@@ -101,7 +101,7 @@ namespace GARRETRA.EG.ProjectElements
 			{
 				throw new ArgumentNullException("project");
 			}
-			string title = HttpUtility.HtmlEncode(m_Title.Length > 0 ? m_Title : Label);
+			string title = WebUtility.HtmlEncode(m_Title.Length > 0 ? m_Title : Label);
 			StringBuilder html = new StringBuilder();
 			html.AppendFormat("<html><head><meta charset=\"utf-8\"><title>{0}</title></head><body><h1>{0}</h1>", title).AppendLine();
 			foreach (string id in m_ItemIDs)
@@ -109,7 +109,7 @@ namespace GARRETRA.EG.ProjectElements
 				Element item = project.GetElement(id);
 				if (item != null)
 				{
-					html.AppendFormat("<h2>{0}</h2>", HttpUtility.HtmlEncode(item.Label)).AppendLine();
+					html.AppendFormat("<h2>{0}</h2>", WebUtility.HtmlEncode(item.Label)).AppendLine();
 					html.AppendLine(ItemHtml(item));
 				}
 			}
@@ -130,14 +130,14 @@ namespace GARRETRA.EG.ProjectElements
 				}
 				if (result.IsImage)
 				{
-					return string.Format("<img src=\"{0}\" alt=\"{1}\">", new Uri(file).AbsoluteUri, HttpUtility.HtmlAttributeEncode(item.Label));
+					return string.Format("<img src=\"{0}\" alt=\"{1}\">", new Uri(file).AbsoluteUri, WebUtility.HtmlEncode(item.Label));
 				}
 				string content = File.ReadAllText(file);
 				Match body = s_Body.Match(content);
-				return body.Success ? body.Groups[1].Value : "<pre>" + HttpUtility.HtmlEncode(content) + "</pre>";
+				return body.Success ? body.Groups[1].Value : "<pre>" + WebUtility.HtmlEncode(content) + "</pre>";
 			}
 			string text = item is Note ? ((Note)item).Text : item is Log ? ((Log)item).Text : item is Code ? ((Code)item).Text : string.Empty;
-			return "<pre>" + HttpUtility.HtmlEncode(text) + "</pre>";
+			return "<pre>" + WebUtility.HtmlEncode(text) + "</pre>";
 		}
 
 		/// <summary>A copy of the element with the same settings (and ID), to roll back to.</summary>

@@ -20,8 +20,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 		public MainWindow()
 		{
-			// The test host may have read its configuration before this assembly's (App.config: EnableClipboardChain).
-			System.Configuration.ConfigurationManager.RefreshSection("appSettings");
+			// Mono's ConfigurationManager reads the test host's own configuration (and makes AppSettings anew at each
+			// read): point it at the program's (src/App.config, e.g. EnableClipboardChain), as the program has it.
+			object configSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			configSystem.GetType().GetField("cfg", Members).SetValue(configSystem, System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(App).Assembly.Location));
 			Form = App.Start(new[] { "/noprofile" });
 			// Xvfb has no window manager to maximize the window: give it a screen's size, as maximized.
 			Form.WindowState = FormWindowState.Normal;
@@ -90,6 +92,24 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			Field<ToolStripItem>(itemField).PerformClick();
 			Pump();
+		}
+
+		/// <summary>Opens the menus above a menu item (their DropDownOpening refreshers run), then clicks it, as the user does.</summary>
+		public void ClickMenu(string itemField)
+		{
+			Stack<ToolStripItem> menus = new Stack<ToolStripItem>();
+			for (ToolStripItem owner = Field<ToolStripItem>(itemField).OwnerItem; owner != null; owner = owner.OwnerItem)
+				menus.Push(owner);
+			foreach (ToolStripItem menu in menus)
+				typeof(ToolStripDropDownItem).GetMethod("OnDropDownShow", Members).Invoke(menu, new object[] { EventArgs.Empty });
+			Click(itemField);
+		}
+
+		/// <summary>The text a message box shows (Mono's message box paints it rather than holding it in a label).</summary>
+		public static string MessageOf(Form box)
+		{
+			FieldInfo text = box.GetType().GetField("msgbox_text", Members);
+			return text == null ? box.Text : (string)text.GetValue(box);
 		}
 
 		private void CloseModalDialogs(object sender, EventArgs e)
