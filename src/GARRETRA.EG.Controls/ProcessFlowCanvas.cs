@@ -23,7 +23,7 @@ namespace GARRETRA.EG.Controls
 		internal const int BoxHeight = 44;
 		internal const int ColumnStep = 170;
 		internal const int RowStep = 76;
-		internal const int Margin = 24;
+		internal const int BoxMargin = 24;
 		private const string LayoutTag = "ProcessFlowLayout";
 
 		private ProjectCollection m_Project;
@@ -333,7 +333,7 @@ namespace GARRETRA.EG.Controls
 
 		#region Layout
 
-		private float Scale
+		private float ZoomScale
 		{
 			get { return Math.Max(0.1f, (float)this.Zoom); }
 		}
@@ -348,7 +348,7 @@ namespace GARRETRA.EG.Controls
 			if (!this.m_Positions.TryGetValue(element.ID, out position))
 			{
 				int column = this.Level(element, new HashSet<Element>());
-				position = new Point(Margin + column * ColumnStep, Margin);
+				position = new Point(BoxMargin + column * ColumnStep, BoxMargin);
 				while (this.IsTaken(position))
 				{
 					position.Y += RowStep;
@@ -393,7 +393,7 @@ namespace GARRETRA.EG.Controls
 		/// </summary>
 		internal Element HitTest(Point point)
 		{
-			PointF p = new PointF(point.X / this.Scale, point.Y / this.Scale);
+			PointF p = new PointF(point.X / this.ZoomScale, point.Y / this.ZoomScale);
 			IList<Element> elements = this.FlowElements;
 			for (int i = elements.Count - 1; i >= 0; i--)
 			{
@@ -414,10 +414,10 @@ namespace GARRETRA.EG.Controls
 			foreach (Element element in this.FlowElements)
 			{
 				Rectangle bounds = this.GetBounds(element);
-				width = Math.Max(width, bounds.Right + Margin);
-				height = Math.Max(height, bounds.Bottom + Margin);
+				width = Math.Max(width, bounds.Right + BoxMargin);
+				height = Math.Max(height, bounds.Bottom + BoxMargin);
 			}
-			this.m_PaintedZoom = this.Scale;
+			this.m_PaintedZoom = this.ZoomScale;
 			Size size = new Size((int)(width * this.m_PaintedZoom), (int)(height * this.m_PaintedZoom));
 			if (this.Parent != null)
 			{
@@ -437,18 +437,18 @@ namespace GARRETRA.EG.Controls
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
-			if (this.Scale != this.m_PaintedZoom)
+			if (this.ZoomScale != this.m_PaintedZoom)
 			{
 				this.BeginInvoke(new MethodInvoker(this.UpdateExtent));
 			}
 			Graphics g = e.Graphics;
 			g.SmoothingMode = SmoothingMode.AntiAlias;
-			g.ScaleTransform(this.Scale, this.Scale);
+			g.ScaleTransform(this.ZoomScale, this.ZoomScale);
 			IList<Element> elements = this.FlowElements;
 			if (elements.Count == 0)
 			{
 				string text = this.m_Flow == null ? "No process flow" : "This process flow is empty";
-				g.DrawString(text, this.Font, SystemBrushes.GrayText, Margin, Margin);
+				g.DrawString(text, this.Font, SystemBrushes.GrayText, BoxMargin, BoxMargin);
 				return;
 			}
 			using (Pen arrow = new Pen(SystemColors.ControlDarkDark, 1.5f))
@@ -550,8 +550,8 @@ namespace GARRETRA.EG.Controls
 			{
 				return;
 			}
-			int dx = (int)((e.X - this.m_DragFrom.X) / this.Scale);
-			int dy = (int)((e.Y - this.m_DragFrom.Y) / this.Scale);
+			int dx = (int)((e.X - this.m_DragFrom.X) / this.ZoomScale);
+			int dy = (int)((e.Y - this.m_DragFrom.Y) / this.ZoomScale);
 			if (dx == 0 && dy == 0)
 			{
 				return;
@@ -704,7 +704,7 @@ namespace GARRETRA.EG.Controls
 			{
 				Text = element.Label,
 				Tag = element,
-				Bounds = new Rectangle((int)(box.X * this.Scale), (int)(box.Bottom * this.Scale), (int)(box.Width * this.Scale), 20)
+				Bounds = new Rectangle((int)(box.X * this.ZoomScale), (int)(box.Bottom * this.ZoomScale), (int)(box.Width * this.ZoomScale), 20)
 			};
 			this.m_RenameBox.KeyDown += (s, e) =>
 			{

@@ -11,7 +11,7 @@ namespace GARRETRA.EG.DataAccess.OpenDialogs
 {
 	/// <summary>
 	/// Lets the user choose the tables of a database file: the sheets of a workbook
-	/// (.xlsx, .xlsm), or the file itself for a one-table file (.dbf). The descriptor of a
+	/// (.xlsx, .xlsm), or the file itself for a one-table file (.dbf, or a text file that can be imported). The descriptor of a
 	/// sheet is the file's descriptor with Name = the sheet and eDisplayName = "file[sheet]".
 	/// </summary>
 	public class SheetSelector : Form
@@ -144,7 +144,7 @@ namespace GARRETRA.EG.DataAccess.OpenDialogs
 			{
 				error = string.Format("The file {0} was not found.", path);
 			}
-			else if (extension == ".dbf")
+			else if (extension == ".dbf" || Array.IndexOf(new[] { ".txt", ".csv", ".tab", ".dat", ".asc", ".prn" }, extension) >= 0)
 			{
 				tables.Add(Path.GetFileName(path));
 			}

@@ -209,6 +209,7 @@ namespace GARRETRA.EG.JalraLin
 			{
 				if (panel != null && !panel.IsDisposed && !m_Panels.Contains(panel))
 				{
+					panel.BaseElement = baseElement;
 					panel.Closed += OnViewPanelClosed;
 					panel.UpdateGroupToolStrip += OnUpdateGroupToolStrip;
 					panel.ElementLabelChanged += OnElementLabelChanged;

@@ -462,6 +462,11 @@ namespace GARRETRA.EG.ProjectElementViews
 			using (PrintDocument document = CreatePrintDocument())
 			using (PrintPreviewDialog dialog = new PrintPreviewDialog())
 			{
+				if (!document.PrinterSettings.IsValid)
+				{
+					// Without a printer there is no page to lay out (the preview would fail at each repaint): say so, as Print does.
+					throw new InvalidPrinterException(document.PrinterSettings);
+				}
 				dialog.Document = document;
 				dialog.ShowDialog(DialogOwner);
 			}

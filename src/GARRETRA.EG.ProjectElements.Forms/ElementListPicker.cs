@@ -31,7 +31,7 @@ namespace GARRETRA.EG.ProjectElements.Forms
 			Controls.Add(m_Available, 0, 1);
 			Controls.Add(ButtonColumn(Command("&Add >", delegate { AddSelected(); }), Command("< &Remove", delegate { RemoveSelected(); })), 1, 1);
 			Controls.Add(m_Chosen, 2, 1);
-			Controls.Add(ButtonColumn(Command("Move &Up", delegate { Move(-1); }), Command("Move &Down", delegate { Move(1); })), 3, 1);
+			Controls.Add(ButtonColumn(Command("Move &Up", delegate { MoveSelected(-1); }), Command("Move &Down", delegate { MoveSelected(1); })), 3, 1);
 		}
 
 		/// <summary>The items that may be chosen.</summary>
@@ -100,7 +100,7 @@ namespace GARRETRA.EG.ProjectElements.Forms
 		}
 
 		/// <summary>Moves the selected chosen item up (-1) or down (+1).</summary>
-		internal void Move(int step)
+		internal void MoveSelected(int step)
 		{
 			int index = m_Chosen.SelectedIndex;
 			int target = index + step;

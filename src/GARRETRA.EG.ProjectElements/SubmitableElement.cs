@@ -99,13 +99,14 @@ namespace GARRETRA.EG.ProjectElements
 			m_TaskUsers++;
 		}
 
-		/// <summary>Ends a use begun with BeginTask.</summary>
-		/// <exception cref="ElementException">The element was deleted meanwhile (Missing).</exception>
+		/// <summary>Ends a use begun with BeginTask, also when its user deleted the element meanwhile (a cancelled new task).</summary>
+		/// <exception cref="ElementException">No use was begun and the element was deleted (Missing).</exception>
 		public void EndTask()
 		{
 			if (m_TaskUsers > 0)
 			{
 				m_TaskUsers--;
+				return;
 			}
 			ThrowIfDeleted();
 		}

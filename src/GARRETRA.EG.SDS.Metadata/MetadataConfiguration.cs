@@ -104,7 +104,7 @@ namespace GARRETRA.EG.SDS.Metadata
 			}
 			ProviderChangeEventArgs args = new ProviderChangeEventArgs(provider);
 			ProviderChangeDelegate changing = ProviderChanging;
-			if (changing != null)
+			if (changing != null && provider != ActiveProvider)
 			{
 				changing(this, args);
 			}

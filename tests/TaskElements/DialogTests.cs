@@ -79,7 +79,7 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 				dialog.Items.AddSelected();
 				dialog.Items.AddSelected();
 				dialog.Items.Chosen.SelectedIndex = 1;
-				dialog.Items.Move(-1);
+				dialog.Items.MoveSelected(-1);
 				All<TextBox>(dialog).Single().Text = "Nightly";
 
 				Assert.True(dialog.Apply(DialogStates.SaveOnly));

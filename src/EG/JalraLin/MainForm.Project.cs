@@ -233,6 +233,11 @@ namespace GARRETRA.EG.JalraLin
 				{
 					App.ShowErrorMessage(this, fnfe.Message);
 				}
+				catch (Win32Exception we)
+				{
+					// No program is registered to view the file.
+					App.ShowErrorMessage(this, we.Message);
+				}
 			}
 		}
 
@@ -458,7 +463,7 @@ namespace GARRETRA.EG.JalraLin
 		{
 			CaptureActiveTabBeforeRefresh(element);
 			
-            if (element.Type == ElementType.Code ||
+            if (element.Type == ElementType.Task ||
 				element.Type == ElementType.StoredProcessCode)
             {
                 if (!ShowDialogForElement(element))
@@ -496,7 +501,7 @@ namespace GARRETRA.EG.JalraLin
         {
 			CaptureActiveTabBeforeRefresh(element);
 
-            if (element.Type == ElementType.Code)
+            if (element.Type == ElementType.Task)
             {
                 if (element is EGTask)
                 { 
@@ -615,7 +620,7 @@ namespace GARRETRA.EG.JalraLin
 			ElementView ev = null;
 			bool canShow = true;
 
-			if (options.HtmlViewer != ViewerType.System) {
+			if (options.HtmlViewer != ViewerType.System && options.HtmlViewer != ViewerType.Unspecified) {
 				canShow = false;
 			}
 			if (canShow) {
@@ -653,7 +658,7 @@ namespace GARRETRA.EG.JalraLin
 		private ElementView CreateRtfElementView(Element element)
 		{
 			ElementView ev = null;
-			if (options.RtfViewer == ViewerType.System) {
+			if (options.RtfViewer == ViewerType.System || options.RtfViewer == ViewerType.Unspecified) {
                 if (OfficeEnvironment.Word.IsAvailable && OfficeEnvironment.Word.Version != OfficeVersion.UNKNOWN)
                 {
                     ev = new OfficeDocView(element);
@@ -674,7 +679,7 @@ namespace GARRETRA.EG.JalraLin
 		private ElementView CreatePdfElementView(Element element)
 		{
 			ElementView ev = null;
-			if (options.PdfViewer == ViewerType.System) {
+			if (options.PdfViewer == ViewerType.System || options.PdfViewer == ViewerType.Unspecified) {
 				//check for Adobe Reader
 				if (!AutoRegister.IsComponentAvailable("CA8A9780-280D-11CF-A24D-444553540000"))
 				{

@@ -198,6 +198,7 @@ namespace GARRETRA.EG.JalraLin
                         break;
                     }
                
+                case ElementType.Note:
                 case ElementType.Text:
                     theView = new RtfView(refEl);
                     break;
@@ -206,6 +207,7 @@ namespace GARRETRA.EG.JalraLin
                 # region LOG, RESULT (list)
                 case ElementType.RESULT:
                 case ElementType.Log:
+                case ElementType.ProjectLog:
                     theView = CreateEditorView(refEl);
                     if (theView != null)
                     {
@@ -324,6 +326,7 @@ namespace GARRETRA.EG.JalraLin
                 # endregion
                 
                 # region CAPTURE
+                case ElementType.Document:
                 case ElementType.CAPTURE:
                     theView = new BrowserView(refEl);
                     break;

@@ -353,6 +353,10 @@ namespace GARRETRA.EG.JalraLin {
 			catch (FileNotFoundException) {
 				EGMessageBox.Show(this, resMessages.GetString("ElementFileMissing"), this.appName);
 			}
+			catch (System.ComponentModel.Win32Exception we) {
+				// No program is registered to view the file (the error would otherwise be lost in BeginInvoke).
+				EGMessageBox.Show(this, we.Message, this.appName);
+			}
 			catch (ElementException ee) {
 				EGMessageBox.Show(this, ee.Message, this.appName);
 			}

@@ -855,6 +855,11 @@ namespace GARRETRA.EG.JalraLin
 			//use the state before these (ie, normal sate).
 			//Note that if we do the wrong thing we loose the initial window size
 			//if the user runs with maximized window.
+			if (WindowState != FormWindowState.Minimized)
+				lastNonMinimizedWindowState = WindowState;
+			Rectangle normalBounds = WindowState == FormWindowState.Normal ? Bounds : RestoreBounds;
+			lastNormalLocation = normalBounds.Location;
+			lastNormalSize = normalBounds.Size;
             this.settings.MainFormWindowState = lastNonMinimizedWindowState;
 			this.settings.MainFormLeft = this.lastNormalLocation.X;
 			this.settings.MainFormTop = this.lastNormalLocation.Y;

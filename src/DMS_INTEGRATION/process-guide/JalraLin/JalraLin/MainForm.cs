@@ -558,6 +558,12 @@ namespace GARRETRA.EG.JalraLin
             // Hook up events from the controls so we can show the counts on the status bar
             taskStatusView.ItemCountChanged += OnTaskStatusUpdate;
             taskStatusView.ItemStatusUpdated += OnTaskStatusUpdate;
+
+            // And from the job manager: failed jobs, the Stop commands, the code run when a server session starts
+            JobManager.JobError += JobManagerJobError;
+            JobManager.JobAdded += JobManagerJobAdded;
+            JobManager.JobRemoved += JobManagerJobRemoved;
+            JobManager.WorkspaceServerInitializing += JobManagerWorkspaceServerInitializing;
         }
 
         void OnTaskStatusUpdate(object sender, EventArgs e)

@@ -620,7 +620,6 @@ namespace GARRETRA.EG.JalraLin
             {
             tsiProgramRun.Enabled = CanRunAllCode();
             tsiProgramRunSelection.Enabled = CanRunSelectedCode();
-            tsiProgramStop.Enabled = JobManager.ActiveJobCount > 0;
             tsiProgramSelectServer.Enabled = ActiveElement is CodeTask;
             tsiProgramAnalyze.Enabled = ActiveElement is CodeTask;
             }

@@ -130,6 +130,7 @@ namespace GARRETRA.EG.JalraLin
                     break;
                 case ElementType.GARRETRAReportModel:
                 case ElementType.GARRETRAReport:
+                case ElementType.ReportBuilderElement:
                 case ElementType.DataExplorationSL:
                     return this._CreateToolStripForGARRETRAReport(el);
                 case ElementType.Document:

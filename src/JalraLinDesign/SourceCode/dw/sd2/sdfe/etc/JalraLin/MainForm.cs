@@ -486,7 +486,7 @@ namespace GARRETRA.EG.JalraLin
             bool result = true;
             if (!this.options.AutoexecFlowAutomatic)
             {
-                result = MessageBoxResult.Yes == System.Windows.MessageBox.Show(SR.GetString("AutoexecFlowFound"), SR.GetString("AutoexecFlowFoundTitle"), MessageBoxButton.YesNo);
+                result = System.Windows.Forms.DialogResult.Yes == EGMessageBox.Show(this, SR.GetString("AutoexecFlowFound"), SR.GetString("AutoexecFlowFoundTitle"), MessageBoxButtons.YesNo);
                 _logger.InfoFormat("ProcessTheAutoexecFlow() Run the autoexec flow? {0}", result.ToString(CultureInfo.InvariantCulture));
             }
             if (result)

@@ -1,0 +1,630 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using GARRETRA.EG.JobManagement;
+using GARRETRA.EG.ProjectElements;
+using GARRETRA.EG.ProjectElementViews;
+using Broker = GARRETRA.EG.SDS.Model.Broker;
+using Server = GARRETRA.EG.SDS.Model.Server;
+using GARRETRA.EnhancedEditor;
+using GARRETRA.Shared;
+using GARRETRA.Shared.FileSelectionDialogs.Utilities;
+using Xunit;
+
+namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
+{
+	/// <summary>
+	/// The jobs of the Edit, View, Tasks (with OLAP) and Program menus, each run through the main window.
+	/// </summary>
+	[Collection("Main window")]
+	public class CommandJobTests : IDisposable
+	{
+		private const string Code = "data a;\nx = 1;\nrun;";
+		private readonly MainWindow m_Window;
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
+
+		public CommandJobTests(MainWindow window)
+		{
+			m_Window = window;
+			m_Window.AnswerDialog = f => DialogResult.No;
+			m_Window.Call("OpenNewProject");
+			m_Window.AnswerDialog = null;
+			m_Window.ClosedDialogs.Clear();
+			Directory.CreateDirectory(m_Folder);
+		}
+
+		public void Dispose()
+		{
+			m_Window.AnswerDialog = null;
+			Directory.Delete(m_Folder, true);
+		}
+
+		private ProjectCollection Project
+		{
+			get { return m_Window.Field<ProjectCollection>("project"); }
+		}
+
+		private Control FocusedView
+		{
+			get { return (Control)m_Window.Call("get_ControlWithFocus"); }
+		}
+
+		private static IEnumerable<T> All<T>(Control root)
+		{
+			foreach (Control child in root.Controls)
+			{
+				if (child is T)
+					yield return (T)(object)child;
+				foreach (T inner in All<T>(child))
+					yield return inner;
+			}
+		}
+
+		/// <summary>File>New>Program, the code typed into its editor (which has the focus).</summary>
+		private EnhancedEditorControl NewProgram(string code)
+		{
+			m_Window.Click("tsiFileNewProgram");
+			EnhancedEditorControl editor = All<EnhancedEditorControl>(FocusedView).First();
+			editor.Text = code;
+			editor.Focus();
+			return editor;
+		}
+
+		private CodeTask Program
+		{
+			get { return Project.GetElementList().OfType<CodeTask>().Last(); }
+		}
+
+		/// <summary>Opens a small table as File>Open>Data does, and focuses its view.</summary>
+		private DataView OpenData()
+		{
+			string path = Path.Combine(m_Folder, "cities.csv");
+			File.WriteAllText(path, "City,Count\nOslo,1\nRome,2\n");
+			Element data = (Element)m_Window.Call("AddExistingData", new DNADecoder(path), true);
+			m_Window.Pump();
+			DataView view = All<DataView>(m_Window.Form).Single(v => v.Element == data);
+			view.Focus();
+			return view;
+		}
+
+		/// <summary>Opens a cube as File>Open>OLAP Cube does, and its view.</summary>
+		private MDDBView OpenCube()
+		{
+			string path = Path.Combine(m_Folder, "sales.cube");
+			File.WriteAllText(path, string.Empty);
+			Element cube = (Element)m_Window.Call("AddExistingCube", new DNADecoder(path));
+			m_Window.Call("OpenElementView", cube);
+			m_Window.Pump();
+			MDDBView view = All<MDDBView>(m_Window.Form).Single(v => v.Element == cube);
+			view.Focus();
+			return view;
+		}
+
+		/// <summary>
+		/// Answers the next dialogs: fills the open text boxes of each with the next texts (null skips one),
+		/// then presses its button of that text (a message box without it gets that answer).
+		/// </summary>
+		private void Answer(string button, params string[] texts)
+		{
+			Queue<string> queue = new Queue<string>(texts);
+			m_Window.AnswerDialog = f =>
+			{
+				foreach (TextBox box in All<TextBox>(f).Where(b => b.Enabled && !b.ReadOnly && queue.Count > 0))
+					box.Text = queue.Dequeue() ?? box.Text;
+				Button press = All<Button>(f).FirstOrDefault(b => b.Text.Replace("&", "") == button);
+				if (press == null)
+					return (DialogResult)Enum.Parse(typeof(DialogResult), button);
+				press.PerformClick();
+				return f.DialogResult == DialogResult.None ? DialogResult.Cancel : f.DialogResult;
+			};
+		}
+
+		/// <summary>Raises the key presses of the keys in the editor (the editor's own typing is not run).</summary>
+		private static void Press(EnhancedEditorControl editor, string keys)
+		{
+			foreach (char key in keys)
+				typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(editor, new object[] { new KeyPressEventArgs(key) });
+		}
+
+		#region Edit
+
+		[Fact]
+		public void E1_UndoAndRedoTheLastTyping()
+		{
+			EnhancedEditorControl editor = NewProgram("data a;");
+			editor.SelectionStart = editor.TextLength;
+			editor.SelectedText = " run;";
+
+			m_Window.ClickMenu("tsiEditUndo");
+			Assert.Equal("data a;", editor.Text);
+			m_Window.ClickMenu("tsiEditRedo");
+			Assert.Equal("data a; run;", editor.Text);
+		}
+
+		[Fact]
+		public void E2_SelectAllCopyDeletePasteAndCut()
+		{
+			EnhancedEditorControl editor = NewProgram(Code);
+
+			m_Window.ClickMenu("tsiEditSelectAll");
+			m_Window.ClickMenu("tsiEditCopy");
+			m_Window.ClickMenu("tsiEditDelete");
+			Assert.Equal(string.Empty, Program.SubmitString);
+			m_Window.ClickMenu("tsiEditPaste");
+			Assert.Equal(Code, editor.Text.Replace("\r\n", "\n"));
+			m_Window.ClickMenu("tsiEditSelectAll");
+			m_Window.ClickMenu("tsiEditCut");
+			Assert.Equal(string.Empty, editor.Text);
+		}
+
+		[Fact]
+		public void E3_FormatCodeIndentsTheStatementsOfEachStep()
+		{
+			NewProgram("data a;\n  x = 1;\nrun;");
+
+			m_Window.ClickMenu("tsiEditFormatCode");
+
+			Assert.Equal("data a;\n\tx = 1;\nrun;", Program.SubmitString);
+		}
+
+		[Fact]
+		public void E4_ExportAsHtmlIsNotOnTheEditMenu()
+		{
+			// Its handler does nothing, and the program never puts the item on the menu (Ctrl+I is Format Code).
+			ToolStripItem item = m_Window.Field<ToolStripItem>("tsiEditExportAsHtml");
+			Assert.Null(item.Owner);
+			Assert.Contains(m_Window.Field<ToolStripItem>("tsiEditFormatCode"), m_Window.Field<ToolStripMenuItem>("tsbEdit").DropDownItems.Cast<ToolStripItem>());
+		}
+
+		[Fact]
+		public void E5_CollapseAllShowsTheFirstLineOfEachStepAndExpandAllTheRest()
+		{
+			EnhancedEditorControl editor = NewProgram(Code);
+
+			m_Window.ClickMenu("tsiEditCollapseAll");
+			Assert.Equal("data a; ...", editor.Text);
+			Assert.True(editor.ReadOnly);
+			m_Window.ClickMenu("tsiEditExpandAll");
+			Assert.Equal(Code, editor.Text);
+			Assert.False(editor.ReadOnly);
+		}
+
+		[Fact]
+		public void E6_ReplaceAsksTheTextsAndReplacesEveryOccurrence()
+		{
+			NewProgram("data a;\nx = 1; y = x;\nrun;");
+			Answer("OK", "x", "z");
+
+			m_Window.ClickMenu("tsiEditReplace");
+
+			Assert.Equal("data a;\nz = 1; y = z;\nrun;", Program.SubmitString.Replace("\r\n", "\n"));
+			Assert.Equal(new[] { "Replace", "Replace", "Replace" }, m_Window.ClosedDialogs);
+		}
+
+		[Fact]
+		public void E7_ProtectDataTurnsTheProtectionOffAndOn()
+		{
+			DataView view = OpenData();
+
+			m_Window.ClickMenu("tsiEditProtectData");
+			Assert.True(view.Editable);
+			Assert.False(view.Grid.ReadOnly);
+			m_Window.ClickMenu("tsiEditProtectData");
+			Assert.False(view.Editable);
+		}
+
+		[Fact]
+		public void E8_AppendRowAsksToUnprotectAndAddsARow()
+		{
+			DataView view = OpenData();
+			Answer("Yes");
+
+			m_Window.ClickMenu("tsiEditRowsAppend");
+
+			Assert.True(view.Editable);
+			Assert.Equal(3, view.Table.Rows.Count);
+		}
+
+		[Fact]
+		public void E9_HideAndShowTheSelectedColumn()
+		{
+			DataView view = OpenData();
+			view.Grid.CurrentCell = view.Grid[1, 0];
+
+			m_Window.ClickMenu("tsiEditColumnsHide");
+			Assert.False(view.Grid.Columns["Count"].Visible);
+			m_Window.ClickMenu("tsiEditColumnsShow");
+			Assert.True(view.Grid.Columns["Count"].Visible);
+		}
+
+		[Fact]
+		public void E10_AddAndRemoveTheConditionOfAProgram()
+		{
+			NewProgram(Code);
+			CodeTask program = Program;
+			m_Window.Call("SelectElement", program);
+			Answer("OK", "&SYSERR = 0");
+
+			m_Window.ClickMenu("tsiEditConditionAdd");
+			Assert.Equal("&SYSERR = 0", Project.DecisionManager.GetDecisionForElement(program).Condition);
+			Answer("Yes");
+			m_Window.ClickMenu("tsiEditConditionRemove");
+			Assert.Null(Project.DecisionManager.GetDecisionForElement(program));
+		}
+
+		#endregion
+
+		#region View
+
+		[Fact]
+		public void V1_MaximizeWorkspaceHidesTheDockedViewsUntilClickedAgain()
+		{
+			Control tree = m_Window.Field<Control>("prjTreeView");
+
+			m_Window.ClickMenu("tsiViewMaximizeWorkspace");
+			Assert.False(tree.Visible);
+			m_Window.ClickMenu("tsiViewMaximizeWorkspace");
+			Assert.True(m_Window.Field<ToolStripMenuItem>("tsiViewMaximizeWorkspace").Checked, "shown checked when the menu opened");
+			Assert.True(tree.Visible);
+		}
+
+		[Fact]
+		public void V2_WorkspaceLayoutSplitsTheContentAreaIntoTiles()
+		{
+			m_Window.ClickMenu("tsiViewWorkspaceSideBySide");
+			Assert.Equal(2, MainForm.AllContentPanels.Count);
+			Assert.True(m_Window.Field<ToolStripMenuItem>("tsiViewWorkspaceSideBySide").Checked);
+			m_Window.ClickMenu("tsiViewWorkspaceSingle");
+			Assert.Single(MainForm.AllContentPanels);
+		}
+
+		[Fact]
+		public void V3_ProjectLogShowsTheRunsAndItsToolBarClearsIt()
+		{
+			NewProgram(Code);
+			m_Window.Call("SelectElement", Program);
+			m_Window.ClickMenu("tsiProgramRun");
+			Assert.True(m_Window.PumpUntil(() => Project.ProjectLog.Text.Contains("x = 1;")));
+
+			m_Window.ClickMenu("tsiViewLog");
+			ContentViewPanel log = MainForm.AllContentPanels.Select(p => p.ActiveViewPanel).Single(p => p.Element == Project.ProjectLog);
+			Assert.Contains("x = 1;", All<EnhancedEditorControl>(log.View).First().Text);
+			m_Window.Field<ToolStrip>("tsProjectLogToolStrip").Items.Cast<ToolStripItem>().Single(i => i.Text == "Clear Log").PerformClick();
+			Assert.Equal(string.Empty, Project.ProjectLog.Text);
+		}
+
+		[Fact]
+		public void V4_MacroVariablesManagesThePromptsOfTheProject()
+		{
+			Answer("Save", "CITY", "Which city?");
+
+			m_Window.ClickMenu("tsiViewMacroVariables");
+
+			Assert.Equal(new[] { "Prompt Manager" }, m_Window.ClosedDialogs);
+			Assert.Equal("Which city?", Project.Parameters.ParametersCollection.Single(p => p.Name == "CITY").Prompt);
+		}
+
+		[Fact]
+		public void V5_ResetDockingWindowsShowsEveryDockedView()
+		{
+			// No control of the program calls it: the handler is run as a menu item would.
+			m_Window.ClickMenu("tsiViewMaximizeWorkspace");
+
+			m_Window.Call("OnResetDockingWindows", null, EventArgs.Empty);
+
+			Assert.True(m_Window.Field<Control>("prjTreeView").Visible);
+			Assert.False(m_Window.Field<DockingManager>("dockingManager").WorkspaceMaximized);
+		}
+
+		[Fact]
+		public void V6_CycleDockingWindowsMovesTheFocusToTheNextDockedView()
+		{
+			// No key of the program calls it (OnMainFormKeyDown is empty): the handler is run as the key would.
+			Control tree = m_Window.Field<Control>("prjTreeView");
+			tree.Focus();
+
+			m_Window.Call("OnCycleNextDockingWindow", true);
+
+			Assert.False(tree.ContainsFocus);
+			Assert.NotNull(m_Window.Field<DockingManager>("dockingManager").ControlWithFocus);
+		}
+
+		#endregion
+
+		#region Tasks
+
+		[Fact]
+		public void T1_NoAnalysisTaskIsInstalledSoTheirMenusAreHidden()
+		{
+			foreach (string menu in new[] { "tsiTasksDescribe", "tsiTasksGraph", "tsiTasksAnova", "tsiTasksRegression", "tsiTasksTimeSeries" })
+				Assert.False(m_Window.Field<ToolStripItem>(menu).Available);
+		}
+
+		[Fact]
+		public void T2_FilterAndSortMakesAFilterOfTheActiveData()
+		{
+			OpenData();
+			Answer("Save", "Count > 1", "City");
+
+			m_Window.ClickMenu("tsiTasksDataFilter");
+
+			SimpleQuery filter = Project.GetElementList().OfType<SimpleQuery>().Single();
+			Assert.Equal("Count > 1", filter.Filter);
+			Assert.Equal("City", filter.Sort);
+		}
+
+		[Fact]
+		public void T3_QueryBuilderMakesAQueryOfTheActiveData()
+		{
+			OpenData();
+			Answer("OK");
+
+			m_Window.ClickMenu("tsiTasksDataAdvancedQuery");
+
+			Assert.Single(Project.GetElementList().OfType<Query>());
+		}
+
+		[Fact]
+		public void T4_AppendTableMakesAnAppendTaskOfTheActiveData()
+		{
+			OpenData();
+			Answer("Save");
+
+			m_Window.ClickMenu("tsiTasksDataAppendTable");
+
+			Assert.Single(Project.GetElementList().OfType<AppendTask>());
+		}
+
+		[Fact]
+		public void T5_TemplateManagerOpensTheTemplatesFolderThenListsTheTemplates()
+		{
+			// No file manager here to open the folder in: the program says so, then lists the templates anew.
+			string template = Path.Combine(TaskTemplateUtilities.TaskTemplatesDirectory, Guid.NewGuid().ToString("N") + ".ctt");
+			File.WriteAllText(template, "<TaskTemplate Name='Jobs test' Clsid='" + Guid.NewGuid() + "' />");
+			try
+			{
+				m_Window.ClickMenu("tsiTasksTemplateManager");
+
+				Assert.Contains(m_Window.Field<ToolStripMenuItem>("tsiTasksTaskTemplates").DropDownItems.Cast<ToolStripItem>(), i => i.Text == "Jobs test...");
+			}
+			finally
+			{
+				File.Delete(template);
+			}
+		}
+
+		#endregion
+
+		#region OLAP
+
+		[Fact]
+		public void O1toO6AndO8_CubeViewCommandsAreDisabledWithoutAnOlapViewer()
+		{
+			// The cube view shows the cube's query; no OLAP server or viewer is here to page, chart or pivot it.
+			OpenCube();
+
+			foreach (string item in new[] { "tsiTasksOlapTable", "tsiTasksOlapDesynchronizeViews", "tsiTasksOlapBack",
+				"tsiTasksOlapEditViewMDXEditor", "tsiTasksOlapPivot", "tsiTasksOlapSaveAsReport", "tsiTasksOlapViewOptions" })
+			{
+				m_Window.ClickMenu(item);
+				Assert.False(m_Window.Field<ToolStripItem>(item).Enabled, item);
+			}
+			Assert.Empty(m_Window.ClosedDialogs);
+		}
+
+		[Fact]
+		public void O7_CreateSliceOfTheCubeShownMakesACubeTask()
+		{
+			MDDBView view = OpenCube();
+			Answer("Save", "SELECT {[Measures].[Sales]} ON COLUMNS FROM [Sales]");
+
+			All<Button>(view).Single(b => b.Text == "Create Slice...").PerformClick();
+
+			CubeTask slice = Project.GetElementList().OfType<CubeTask>().Single();
+			Assert.Same(view.Element, slice.Cube);
+			Assert.StartsWith("SELECT", slice.Mdx);
+		}
+
+		#endregion
+
+		#region Program
+
+		[Fact]
+		public void P1_RunSelectionRunsOnlyTheSelectedCode()
+		{
+			EnhancedEditorControl editor = NewProgram("data a; run;\ndata b; run;");
+			editor.Select(0, 12);
+
+			m_Window.ClickMenu("tsiProgramRunSelection");
+
+			Assert.True(m_Window.PumpUntil(() => Project.GetLog(Program) != null));
+			string log = ((Log)Project.GetLog(Program)).Text;
+			Assert.Contains("data a; run;", log);
+			Assert.DoesNotContain("data b", log);
+		}
+
+		[Fact]
+		public void P2_RunFlowRunsEveryProgramOfTheFlow()
+		{
+			NewProgram("data a; run;");
+			CodeTask first = Program;
+			NewProgram("data b; run;");
+
+			ToolStripDropDownItem run = m_Window.Field<ToolStrip>("tsProcessFlowToolStrip").Items.OfType<ToolStripDropDownItem>().First();
+			m_Window.Call("OnPfdRunDropDownOpening", run, EventArgs.Empty);
+			run.DropDownItems[2].PerformClick();
+
+			Assert.True(m_Window.PumpUntil(() => Project.GetLog(first) != null && Project.GetLog(Program) != null));
+			Assert.Contains("data b; run;", ((Log)Project.GetLog(Program)).Text);
+		}
+
+		[Fact]
+		public void P3_StopCancelsTheRunningJob()
+		{
+			NewProgram(Code);
+			CodeTask program = Program;
+			m_Window.Call("SelectElement", program);
+			Server server = (Server)new Broker().Root.Servers[program.Server];
+			object session = typeof(GARRETRAInterop.Workspace).GetField("m_Lock", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(server.GARRETRAWorkspace());
+			lock (session)
+			{
+				// The server is busy: the job waits in its session.
+				m_Window.ClickMenu("tsiProgramRun");
+				Assert.True(m_Window.PumpUntil(() => JobManager.ActiveJobs.Cast<Job>().Any(j => j.Element == program && j.Status == JobStatus.Running)));
+				// Should other jobs be waiting too, the Stop dialog lists them all: only this one is stopped.
+				m_Window.AnswerDialog = f =>
+				{
+					CheckedListBox jobs = All<CheckedListBox>(f).Single();
+					for (int i = 0; i < jobs.Items.Count; i++)
+						jobs.SetItemChecked(i, ((Job)jobs.Items[i]).Element == program);
+					return DialogResult.OK;
+				};
+				m_Window.ClickMenu("tsiProgramStop");
+			}
+
+			Assert.True(m_Window.PumpUntil(() => Project.GetLog(program) != null));
+			Assert.Contains("NOTE: The job was cancelled.", ((Log)Project.GetLog(program)).Text);
+		}
+
+		[Fact]
+		public void P4_SelectServerSetsTheServerOfTheProgram()
+		{
+			NewProgram(Code);
+			CodeTask program = Program;
+			m_Window.Call("SelectElement", program);
+			program.Server = string.Empty;
+
+			m_Window.Call("_OnProgramDropDownOpening", null, EventArgs.Empty);
+			m_Window.Field<ToolStripMenuItem>("tsiProgramSelectServer").DropDownItems["Local"].PerformClick();
+
+			Assert.Equal("Local", program.Server);
+		}
+
+		[Fact]
+		public void P5_ConnectOpensASessionOnTheServerOfTheProgram()
+		{
+			NewProgram(Code);
+			Server server = (Server)new Broker().Root.Servers[Program.Server];
+			Answer("Yes");
+			Assert.True(server.Disconnect());
+
+			m_Window.Field<IEnumerable<ToolStripButton>>("lsContextConnectButton").Last(b => b.Tag == Program).PerformClick();
+
+			Assert.True(m_Window.PumpUntil(() => server.IsConnected));
+		}
+
+		[Fact]
+		public void P6_AnalyzeProgramListsItsSteps()
+		{
+			NewProgram("data a;\nx = 1;\nrun;\nproc print data=a;\nrun;");
+			m_Window.Call("SelectElement", Program);
+			string[] steps = null;
+			m_Window.AnswerDialog = f =>
+			{
+				steps = All<ListBox>(f).Single().Items.Cast<string>().ToArray();
+				return DialogResult.Cancel;
+			};
+
+			m_Window.ClickMenu("tsiProgramAnalyzeFlow");
+
+			Assert.Equal(new[] { "data a;", "proc print data=a;" }, steps);
+		}
+
+		[Fact]
+		public void P7_RecordAndRunAnEditorMacro()
+		{
+			EnhancedEditorControl editor = NewProgram(string.Empty);
+			m_Window.ClickMenu("tsiProgramMacrosRecordNew");
+			Press(editor, "run;");
+			Answer("OK", "finish");
+			m_Window.ClickMenu("tsiProgramMacrosStopRecording");
+			editor.Focus();
+
+			m_Window.ClickMenu("tsiProgramMacrosRunMacros");
+
+			Assert.Equal("run;", editor.Text);
+		}
+
+		[Fact]
+		public void P8_AbbreviationsExpandAndTheKeyBindingsAreListed()
+		{
+			EnhancedEditorControl editor = NewProgram(string.Empty);
+			Answer("OK", "pp", "proc print; run;");
+			m_Window.ClickMenu("tsiProgramAddAbbreviation");
+			editor.Focus();
+			m_Window.ClickMenu("tsiProgramShowKeyboardBindings");
+
+			editor.Text = "pp";
+			editor.SelectionStart = 2;
+			Press(editor, "\t");
+
+			Assert.Equal("proc print; run;", editor.Text);
+			Assert.Equal("Keyboard Shortcuts", m_Window.ClosedDialogs.Last());
+		}
+
+		[Fact]
+		public void P9_EditorOptionsSetsTheFontOfTheEditors()
+		{
+			EnhancedEditorControl editor = NewProgram(Code);
+			m_Window.AnswerDialog = f =>
+			{
+				ListBox sizes = All<ListBox>(f).Single(l => l.Items.Cast<object>().Any(i => i.ToString() == "72"));
+				sizes.SelectedIndex = sizes.FindStringExact("14");
+				All<Button>(f).Single(b => b.Text == "OK").PerformClick();
+				return f.DialogResult;
+			};
+
+			m_Window.ClickMenu("tsiProgramEditorOptions");
+
+			Assert.Equal(new[] { "Font" }, m_Window.ClosedDialogs);
+			Assert.Equal(14, editor.Font.SizeInPoints);
+		}
+
+		[Fact]
+		public void P10_SplitShowsTheProgramInSeveralPanes()
+		{
+			NewProgram(Code);
+			Control view = FocusedView;
+
+			m_Window.ClickMenu("tsiProgramSplitBoth");
+			Assert.Equal(4, All<EnhancedEditorControl>(view).Count(e => e.Text == Code));
+			m_Window.ClickMenu("tsiProgramSplitNone");
+			Assert.Single(All<EnhancedEditorControl>(view));
+		}
+
+		[Fact]
+		public void P11_ScheduleTheFlowOfASavedProject()
+		{
+			Project.SaveAs(new SaveAsPath(new FileInfo(Path.Combine(m_Folder, "jobs.egp"))), null);
+			m_Window.AnswerDialog = f =>
+			{
+				All<Button>(f).Single(b => b.Text == "Add").PerformClick();
+				return DialogResult.OK;
+			};
+
+			m_Window.Call("OnScheduleProcessFlow", null, EventArgs.Empty);
+
+			ScheduleElement schedule = Project.GetElementList().OfType<ScheduleElement>().Single();
+			Assert.True(schedule.IsScheduled);
+			Assert.Same(Project.GetDefaultContainer(ContainerType.SCHEDULES), schedule.GetContainer());
+			schedule.CleanUp(true, true);
+		}
+
+		[Fact]
+		public void P12_CreateCodeTemplateMakesAProgramOfTheTasksCode()
+		{
+			NewProgram(Code);
+			CodeTask program = Program;
+
+			m_Window.Field<GARRETRA.EG.Controls.ProcessFlowView>("pcsFlowView").ProcessView.Fire(GARRETRA.EG.Controls.ProcessFlowEventType.CreateCodeTemplate, program, null);
+
+			Assert.NotSame(program, Program);
+			Assert.Equal(Code, Program.SubmitString);
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,632 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using GARRETRA.EG.Controls;
+using GARRETRA.EG.DataAccess;
+using GARRETRA.EG.ProjectElements;
+using GARRETRA.EG.ProjectElements.Forms;
+using GARRETRA.Shared;
+using GARRETRA.EG.JalraLin.Forms;
+using GARRETRA.EG.ProjectElements.Services;
+using GARRETRA.EnhancedEditor;
+using GARRETRA.Shared.FileSelectionDialogs;
+using GARRETRA.Shared.FileSelectionDialogs.Utilities;
+using Xunit;
+using IDatasetCopy = GARRETRA.EG.SDS.Model.IDatasetCopy;
+using Library = GARRETRA.EG.SDS.Model.Library;
+using LibraryMember = GARRETRA.EG.SDS.Model.LibraryMember;
+using Server = GARRETRA.EG.SDS.Model.Server;
+using Broker = GARRETRA.EG.SDS.Model.Broker;
+
+namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
+{
+	/// <summary>
+	/// The jobs of the File menu and the drag-and-drop jobs, each run through the main window. The file dialogs
+	/// cannot be filled: a test asserts them by their title, then calls the worker they feed with what a user picks.
+	/// </summary>
+	[Collection("Main window")]
+	public class FileJobTests : IDisposable
+	{
+		private const string Code = "data a; x = 1; run;";
+		private readonly MainWindow m_Window;
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "filejobs-" + Guid.NewGuid().ToString("N"));
+		private readonly List<string> m_Messages = new List<string>();
+
+		public FileJobTests(MainWindow window)
+		{
+			m_Window = window;
+			m_Window.AnswerDialog = f => DialogResult.No;
+			m_Window.Call("OpenNewProject");
+			m_Window.AnswerDialog = null;
+			m_Window.ClosedDialogs.Clear();
+			Directory.CreateDirectory(m_Folder);
+		}
+
+		public void Dispose()
+		{
+			m_Window.AnswerDialog = null;
+			Directory.Delete(m_Folder, true);
+		}
+
+		private ProjectCollection Project
+		{
+			get { return m_Window.Field<ProjectCollection>("project"); }
+		}
+
+		private static IEnumerable<T> All<T>(Control root)
+		{
+			foreach (Control child in root.Controls)
+			{
+				if (child is T)
+					yield return (T)(object)child;
+				foreach (T inner in All<T>(child))
+					yield return inner;
+			}
+		}
+
+		/// <summary>Presses the button of that text (without the '&amp;') and gives the answer the dialog then has.</summary>
+		private static DialogResult Press(Form dialog, string button)
+		{
+			All<Button>(dialog).First(b => b.Text.Replace("&", "") == button).PerformClick();
+			return dialog.DialogResult;
+		}
+
+		/// <summary>
+		/// Answers the next dialogs: a message box with <paramref name="answer"/>, its text kept in m_Messages;
+		/// any other dialog by <paramref name="fill"/> (without it, like a message box, with its title kept).
+		/// </summary>
+		private void Answer(DialogResult answer, Func<Form, DialogResult> fill = null)
+		{
+			m_Window.AnswerDialog = f =>
+			{
+				if (fill != null && !f.GetType().FullName.StartsWith("System.Windows.Forms.MessageBox"))
+					return fill(f);
+				m_Messages.Add(MainWindow.MessageOf(f));
+				return answer;
+			};
+		}
+
+		/// <summary>A new program of the default flow with the code, made the active element.</summary>
+		private CodeTask NewProgram()
+		{
+			m_Window.Click("tsiFileNewProgram");
+			CodeTask program = Project.GetElementList().OfType<CodeTask>().Last();
+			program.SubmitString = Code;
+			m_Window.Call("SelectElement", program);
+			Editor.Focus();
+			return program;
+		}
+
+		/// <summary>The editor of the program just opened (it has the focus, so the print and send-to commands go to it).</summary>
+		private Control Editor
+		{
+			get { return All<EnhancedEditorControl>((Control)m_Window.Call("get_ControlWithFocus")).First(); }
+		}
+
+		/// <summary>A file of the test folder with that text.</summary>
+		private DNADecoder FileWith(string name, string text)
+		{
+			string path = Path.Combine(m_Folder, name);
+			File.WriteAllText(path, text);
+			return new DNADecoder(path);
+		}
+
+		/// <summary>Clicks the item and gives the kinds of places the open dialog it shows offers (the dialog is cancelled).</summary>
+		private List<string> FilespacesOffered(string item)
+		{
+			List<string> offered = new List<string>();
+			m_Window.AnswerDialog = f =>
+			{
+				offered.AddRange(((FileOpenDialog)f).Filespaces.Select(s => s.GetType().Name));
+				return DialogResult.Cancel;
+			};
+			m_Window.Click(item);
+			return offered;
+		}
+
+		/// <summary>The current project with a note, saved to a project file; its decoder.</summary>
+		private DNADecoder SavedProject()
+		{
+			m_Window.Click("tsiFileNewNote");
+			DNADecoder file = new DNADecoder(Path.Combine(m_Folder, "saved.egp"));
+			Project.SaveAs(new SaveAsPath(new FileInfo(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC))), file);
+			return file;
+		}
+
+		#region New
+
+		[Fact]
+		public void F1_NewProjectAsksToSaveTheChangesThenStartsAnEmptyProject()
+		{
+			m_Window.Click("tsiFileNewNote");
+			ProjectCollection old = Project;
+
+			Answer(DialogResult.No);
+			m_Window.Click("tsiFileNewProject");
+
+			Assert.Single(m_Messages);
+			Assert.NotSame(old, Project);
+			Assert.IsType<PFD>(Project.GetElementList().Single());
+		}
+
+		[Fact]
+		public void F2_NewDataAddsTheDataSetNamedInTheWizard()
+		{
+			m_Window.AnswerDialog = f =>
+			{
+				NewDataWizard wizard = (NewDataWizard)f;
+				wizard.NameBox.Text = "PEOPLE";
+				return Press(wizard, "OK");
+			};
+			m_Window.Click("tsiFileNewData");
+
+			Data data = Project.GetElementList().OfType<Data>().Single();
+			Assert.Equal("PEOPLE", data.Member);
+		}
+
+		[Fact]
+		public void F3_NewProgramAddsAProgramAndOpensItsEditor()
+		{
+			m_Window.Click("tsiFileNewProgram");
+
+			CodeTask program = Project.GetElementList().OfType<CodeTask>().Single();
+			Assert.NotNull(m_Window.Call("FindElementView", program));
+		}
+
+		[Fact]
+		public void F4_NewReportAddsAReportAndOpensIt()
+		{
+			m_Window.Click("tsiFileNewReport");
+
+			ReportBuilderElement report = Project.GetElementList().OfType<ReportBuilderElement>().Single();
+			Assert.NotNull(m_Window.Call("FindElementView", report));
+		}
+
+		[Fact]
+		public void F5_NewStoredProcessNeedsAMetadataFolderToRegisterIn()
+		{
+			Answer(DialogResult.OK, f =>
+			{
+				All<TextBox>(f).Single(b => b.Multiline).Text = Code;
+				return Press(f, "Save");
+			});
+			m_Window.Click("tsiFileNewStoredProcess");
+
+			Assert.Equal(new[] { "Stored Process" }, m_Window.ClosedDialogs.Take(1));
+			Assert.Contains("no folder to keep the stored process in", Assert.Single(m_Messages));
+			Assert.Empty(Project.GetElementList().OfType<StoredProcess>());
+		}
+
+		[Fact]
+		public void F6_NewNoteAddsANoteToTheFlowAndOpensIt()
+		{
+			m_Window.Click("tsiFileNewNote");
+
+			Note note = Project.GetElementList().OfType<Note>().Single();
+			Assert.Equal(Project.ContainerList[0].ID, note.Container);
+			Assert.NotNull(m_Window.Call("FindElementView", note));
+		}
+
+		[Fact]
+		public void F7_NewProcessFlowAddsAFlowAndMakesItActive()
+		{
+			m_Window.Click("tsiFileNewProcessFlow");
+
+			Assert.Equal(2, Project.ContainerList.Count);
+			Assert.Same(Project.ContainerList[1], m_Window.Field<ProcessFlowView>("pcsFlowView").ActiveFlow);
+		}
+
+		[Fact]
+		public void F8_NewOrderedListKeepsTheItemsChosenInTheDialog()
+		{
+			CodeTask program = NewProgram();
+			m_Window.AnswerDialog = f =>
+			{
+				OrderedListDialog dialog = (OrderedListDialog)f;
+				dialog.Items.Available.SelectedIndex = 0;
+				dialog.Items.AddSelected();
+				return Press(dialog, "Save");
+			};
+			m_Window.Click("tsiFileNewOrderedList");
+
+			OrderList list = Project.GetElementList().OfType<OrderList>().Single();
+			Assert.Equal(new[] { program.ID }, list.ItemIDs);
+		}
+
+		#endregion
+
+		#region Open
+
+		[Fact]
+		public void F9_OpenProjectShowsTheOpenDialogAndOpensTheChosenFile()
+		{
+			DNADecoder file = SavedProject();
+			m_Window.Click("tsiFileOpenProject");
+			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
+
+			m_Window.AnswerDialog = f => DialogResult.No;
+			m_Window.Call("OpenExistingProject", file);
+
+			Assert.Equal("saved", Project.Label);
+			Assert.Single(Project.GetElementList().OfType<Note>());
+		}
+
+		[Fact]
+		public void F10_OpenDataShowsTheOpenDialogAndAddsTheChosenTable()
+		{
+			m_Window.Click("tsiFileOpenData");
+			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
+
+			Answer(DialogResult.OK, f => Press(f, "OK"));
+			m_Window.Call("OpenElements", new[] { FileWith("cities.csv", "City,Count\nOslo,1\n") }, OpenAs.OpenAsData, true);
+
+			Assert.Equal("cities", Project.GetElementList().OfType<Data>().Single().Member);
+		}
+
+		[Fact]
+		public void F11_OpenProgramAddsTheProgramOfTheFileAndRemembersIt()
+		{
+			m_Window.Click("tsiFileOpenProgram");
+			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
+
+			DNADecoder file = FileWith("prog." + CodeTask.ProgramExtension, Code);
+			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
+
+			Assert.Equal(Code, Project.GetElementList().OfType<CodeTask>().Single().SubmitString);
+			Assert.Contains(m_Window.Field<MRU>("programFileMru").FileList.Cast<DNADecoder>(), d => d.DisplayName == file.DisplayName);
+		}
+
+		[Fact]
+		public void F12_OpenReportAddsTheChosenReportFile()
+		{
+			m_Window.Click("tsiFileOpenReport");
+			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
+
+			DNADecoder file = FileWith("sales.srx", "<Report/>");
+			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
+
+			ExternalFile report = Project.GetElementList().OfType<ExternalFile>().Single();
+			Assert.Equal(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC), report.LocalFilePath);
+		}
+
+		[Fact]
+		public void F13_OpenStoredProcessLooksInTheMetadataFolders()
+		{
+			Assert.Equal(new[] { "GARRETRAFoldersFilespace" }, FilespacesOffered("tsiFileOpenStoredProcess"));
+			Assert.Equal(new[] { "Open Stored Process" }, m_Window.ClosedDialogs);
+			Assert.Single(Project.GetElementList());
+		}
+
+		[Fact]
+		public void F14_F16_OpeningCubesAndDataOfOtherProvidersSaysTheirProviderIsNotInstalled()
+		{
+			Answer(DialogResult.OK);
+			foreach (string item in new[] { "tsiFileOpenOlapCube", "tsiFileOpenExchange", "tsiFileOpenOledb", "tsiFileOpenOdbc" })
+				m_Window.Click(item);
+
+			Assert.Equal(4, m_Messages.Count(m => m.Contains("needs a data provider that is not installed")));
+			Assert.Single(Project.GetElementList());
+		}
+
+		[Fact]
+		public void F15_OpenInformationMapLooksInTheMetadataFolders()
+		{
+			Assert.Equal(new[] { "GARRETRAFoldersFilespace" }, FilespacesOffered("tsiFileOpenInformationMap"));
+			Assert.Single(Project.GetElementList());
+		}
+
+		[Fact]
+		public void F17_OpenOtherAddsTheChosenFile()
+		{
+			m_Window.Click("tsiFileOpenOther");
+			Assert.Equal(new[] { "File" }, m_Window.ClosedDialogs);
+
+			Answer(DialogResult.OK, f => Press(f, "OK"));
+			m_Window.Call("OpenElements", new[] { FileWith("notes.txt", "hello") }, FODFilters.AllOpenAsValues[0], true);
+
+			Assert.Equal("notes", Project.GetElementList().OfType<Data>().Single().Member);
+		}
+
+		[Fact]
+		public void F18_RecentProjectsAndProgramsReopenTheirFiles()
+		{
+			DNADecoder project = SavedProject();
+			DNADecoder program = FileWith("recent." + CodeTask.ProgramExtension, Code);
+			m_Window.Field<MRU>("projectMru").Add(project);
+			m_Window.Field<MRU>("programFileMru").Add(program);
+			m_Window.AnswerDialog = f => DialogResult.No;
+
+			ToolStripMenuItem projects = m_Window.Field<ToolStripMenuItem>("tsiFileRecentProjects");
+			m_Window.Call("tsiFileRecentProjects_DropDownOpening", projects, EventArgs.Empty);
+			projects.DropDownItems[0].PerformClick();
+			Assert.Equal("saved", Project.Label);
+
+			ToolStripMenuItem programs = m_Window.Field<ToolStripMenuItem>("tsiFileRecentPrograms");
+			m_Window.Call("tsiFileRecentPrograms_DropDownOpening", programs, EventArgs.Empty);
+			programs.DropDownItems[0].PerformClick();
+			Assert.Equal(Code, Project.GetElementList().OfType<CodeTask>().Single().SubmitString);
+		}
+
+		#endregion
+
+		#region Close, save, import, export
+
+		[Fact]
+		public void F19_CloseProjectAsksToSaveTheChangesThenClosesIt()
+		{
+			m_Window.Click("tsiFileNewNote");
+
+			Answer(DialogResult.No);
+			m_Window.Click("tsiFileCloseProject");
+
+			Assert.Single(m_Messages);
+			Assert.Null(Project);
+		}
+
+		[Fact]
+		public void F20_SaveProjectAsksForAFileFirstThenWritesToIt()
+		{
+			m_Window.Click("tsiFileSaveProject");
+			Assert.Equal(new[] { "Save As" }, m_Window.ClosedDialogs);
+
+			DNADecoder file = SavedProject();
+			m_Window.Click("tsiFileNewProgram");
+			m_Window.Click("tsiFileSaveProject");
+
+			Assert.False(Project.IsDirty);
+			Assert.Contains("CodeTask", File.ReadAllText(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC)));
+			m_Window.Click("tsiFileSaveProjectAs");
+			Assert.Equal(new[] { "Save As", "Save As" }, m_Window.ClosedDialogs);
+		}
+
+		[Fact]
+		public void F21_SaveWritesTheProgramToItsFileAndSaveAsAsksForAnother()
+		{
+			DNADecoder file = FileWith("edit." + CodeTask.ProgramExtension, "run;");
+			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
+			CodeTask program = Project.GetElementList().OfType<CodeTask>().Single();
+			program.SubmitString = Code;
+			m_Window.Call("SelectElement", program);
+
+			m_Window.ClickMenu("tsiFileSave");
+			Assert.Equal(Code, File.ReadAllText(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC)));
+			m_Window.ClickMenu("tsiFileSaveAs");
+			Assert.Equal(new[] { "Save As" }, m_Window.ClosedDialogs);
+		}
+
+		[Fact]
+		public void F22_ImportDataShowsTheOpenDialogAndImportsTheChosenFile()
+		{
+			m_Window.Click("tsiFileImportData");
+			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
+
+			Answer(DialogResult.OK, f =>
+			{
+				All<ComboBox>(f).Last().SelectedIndex = 0;
+				All<TextBox>(f).Single().Text = "FILEJOBS_IMPORT";
+				return Press(f, "Run");
+			});
+			m_Window.Call("ImportFromFile", FileWith("people.csv", "Name,Age\nAnn,30\n"));
+
+			ImportTask import = Project.GetElementList().OfType<ImportTask>().Single();
+			Library library = (Library)((Server)new Broker().Root.Servers[import.Server]).Libraries[import.OutputLibrary];
+			string imported = Path.Combine(library.Path, "FILEJOBS_IMPORT" + Library.DataSetExtension);
+			Assert.True(m_Window.PumpUntil(() => File.Exists(imported)));
+			File.Delete(imported);
+			Assert.Single(import.OutputDataList);
+		}
+
+		[Fact]
+		public void F23_ExportAsksForTheFileAndExportAsStepAddsAnExportStep()
+		{
+			CodeTask program = NewProgram();
+			m_Window.ClickMenu("tsiFileExportExport");
+			Assert.Equal(new[] { "Export" }, m_Window.ClosedDialogs);
+
+			string target = Path.Combine(m_Folder, "exported.txt");
+			Answer(DialogResult.OK, f =>
+			{
+				All<TextBox>(f).First(b => b.Enabled).Text = target;
+				return Press(f, "OK");
+			});
+			m_Window.ClickMenu("tsiFileExportExportAsStep");
+
+			ExportTask step = Project.GetElementList().OfType<ExportTask>().Single();
+			Assert.Equal(target, step.DestinationPath);
+			Assert.True(m_Window.PumpUntil(() => File.Exists(target)));
+		}
+
+		[Fact]
+		public void F24_ExportAllCodeWritesTheCodeOfEveryProgramToOneFile()
+		{
+			NewProgram();
+			NewProgram().SubmitString = "proc print; run;";
+			string target = Path.Combine(m_Folder, "all.garretra");
+			m_Window.AnswerDialog = f =>
+			{
+				All<TextBox>(f).Single().Text = target;
+				return DialogResult.OK;
+			};
+			m_Window.ClickMenu("tsiFileExportExportAllCodeInProject");
+
+			string code = File.ReadAllText(target);
+			Assert.Contains(Code, code);
+			Assert.Contains("proc print; run;", code);
+		}
+
+		#endregion
+
+		#region Send, publish, print, properties, exit
+
+		[Fact]
+		public void F25_EMailItemsAreHiddenWithoutAMailClientButAMailStepCanBeSetUp()
+		{
+			NewProgram();
+			Answer(DialogResult.OK, f =>
+			{
+				All<TextBox>(f).First().Text = "ann@example.com";
+				All<CheckBox>(f).Single().Checked = false;
+				return Press(f, "OK");
+			});
+			m_Window.ClickMenu("tsiFileSendToEmailAsStep");
+
+			Assert.False(m_Window.Field<ToolStripItem>("tsiFileSendToEmail").Available);
+			Assert.False(m_Window.Field<ToolStripItem>("tsiFileSendToSendProjectAsEmail").Available);
+			Assert.Equal("ann@example.com", Project.GetElementList().OfType<SendToTask>().Single().To);
+		}
+
+		[Fact]
+		public void F26_SendToOfficeIsHiddenWithoutOfficeAndTheSystemViewerSaysWhyItCannotOpen()
+		{
+			NewProgram();
+			Answer(DialogResult.OK);
+			m_Window.ClickMenu("tsiFileSendToSystemViewer");
+
+			foreach (string item in new[] { "tsiFileSendToWord", "tsiFileSendToExcel", "tsiFileSendToPowerPoint", "tsiFileSendToJmp" })
+				Assert.False(m_Window.Field<ToolStripItem>(item).Available, item);
+			Assert.True(m_Window.PumpUntil(() => m_Messages.Count > 0));
+			Assert.NotEmpty(m_Messages[0]);
+		}
+
+		[Fact]
+		public void F27_PublishAddsAndRunsAPublishStepForTheActiveData()
+		{
+			m_Window.Call("SelectElement", m_Window.Call("AddExistingData", FileWith("cities.csv", "City,Count\nOslo,1\n"), true));
+			Answer(DialogResult.OK, f => Press(f, "OK"));
+			m_Window.ClickMenu("tsiFilePublish");
+
+			PublishAction step = Project.GetElementList().OfType<PublishAction>().Single();
+			Assert.True(m_Window.PumpUntil(() => Project.GetLog(step) != null));
+			Assert.Contains("Publishing", ((Log)Project.GetLog(step)).Text);
+		}
+
+		[Fact]
+		public void F28_PrintCommandsSayThereIsNoPrinter()
+		{
+			NewProgram();
+			Control editor = Editor;
+			Answer(DialogResult.OK);
+			foreach (string item in new[] { "tsiFilePageSetup", "tsiFilePrintPreview", "tsiFilePrint" })
+			{
+				editor.Focus();
+				m_Window.ClickMenu(item);
+			}
+			Assert.Equal(new[] { "No printers are installed.", "No printers are installed.", "No printers are installed." }, m_Messages);
+		}
+
+		[Fact]
+		public void F29_ProjectPropertiesListsTheNameAndItems()
+		{
+			m_Window.Click("tsiFileNewNote");
+			Answer(DialogResult.OK, f => { m_Messages.Add(((LargeMessageForm)f).Message); return DialogResult.OK; });
+			m_Window.ClickMenu("tsiFileProjectProperties");
+
+			string properties = Assert.Single(m_Messages);
+			Assert.Contains("Name: " + Project.Label, properties);
+			Assert.Contains("Items: 2", properties);
+		}
+
+		[Fact]
+		public void F30_ExitClosesTheMainWindow()
+		{
+			List<CloseReason> closing = new List<CloseReason>();
+			FormClosingEventHandler keepOpen = (s, e) => { closing.Add(e.CloseReason); e.Cancel = true; };
+			m_Window.Form.FormClosing += keepOpen;
+			try
+			{
+				m_Window.ClickMenu("tsiFileExit");
+			}
+			finally
+			{
+				m_Window.Form.FormClosing -= keepOpen;
+			}
+			Assert.Equal(CloseReason.UserClosing, Assert.Single(closing));
+		}
+
+		#endregion
+
+		#region Drag and drop
+
+		/// <summary>A data set of the MYDATA library of the server (its file is deleted by the caller).</summary>
+		private LibraryMember ServerData(string name)
+		{
+			Library library = (Library)((Server)new Broker().Root.Servers["Local"]).Libraries["MYDATA"];
+			File.WriteAllText(Path.Combine(library.Path, name + Library.DataSetExtension), "City,Count\nOslo,1\n");
+			return library.Children.Cast<LibraryMember>().Single(m => m.Name == name);
+		}
+
+		[Fact]
+		public void DD1_ServerDataAndFilesDroppedOnTheProjectAreAdded()
+		{
+			LibraryMember member = ServerData("DROPPED");
+			Answer(DialogResult.OK, f => Press(f, "OK"));
+			try
+			{
+				Project.DropObject(new DNADecoder(member.DNA), null);
+				Project.DropObject(FileWith("notes.txt", "hello"), null);
+			}
+			finally
+			{
+				File.Delete(Path.Combine(((Library)member.Parent).Path, "DROPPED.csv"));
+			}
+			Assert.Equal(new[] { "DROPPED", "notes" }, Project.GetElementList().OfType<Data>().Select(d => d.Member));
+		}
+
+		[Fact]
+		public void DD2_ATaskDroppedOnDataIsLaunchedOnThatData()
+		{
+			Element data = (Element)m_Window.Call("AddExistingData", FileWith("cities.csv", "City,Count\nOslo,1\n"), true);
+			string task = TaskDragDropUtils.CreateDragDropXML(m_Window.Field<Guid>("dataFilterSortGuid"), false, null);
+
+			Answer(DialogResult.OK, f => Press(f, "Save"));
+			m_Window.Field<ProcessFlowView>("pcsFlowView").ProcessView.Fire(ProcessFlowEventType.AddTask, data, task);
+
+			Assert.Same(data, Project.GetElementList().OfType<SimpleQuery>().Single().InputData.Single());
+		}
+
+		[Fact]
+		public void DD3_FilesDroppedOnTheFlowAreAddedAndAProjectFileIsOpened()
+		{
+			DNADecoder project = SavedProject();
+			MethodInfo drop = typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic);
+			ProcessFlowCanvas canvas = m_Window.Field<ProcessFlowView>("pcsFlowView").ProcessView;
+			Answer(DialogResult.No, f => Press(f, "OK"));
+			foreach (DNADecoder file in new[] { FileWith("people.csv", "Name,Age\nAnn,30\n"), project })
+			{
+				DataObject dropped = new DataObject(DataFormats.FileDrop, new[] { file.GetProperty(DNADecoder.eProperties.FULLNAME_PC) });
+				drop.Invoke(canvas, new object[] { new DragEventArgs(dropped, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+				if (file != project)
+					Assert.Equal("people", Project.GetElementList().OfType<Data>().Single().Member);
+			}
+			Assert.Equal("saved", Project.Label);
+		}
+
+		[Fact]
+		public void DD4_ADataSetDroppedOnAnotherLibraryIsCopiedThere()
+		{
+			LibraryMember member = ServerData("COPIED");
+			try
+			{
+				((Library)member.Parent).Assign();
+				Library work = (Library)member.Server.Libraries["WORK"];
+				IDatasetCopy copy = new Broker().DatasetCopy;
+				copy.SourceDNA = member.DNA;
+				copy.DestDNA = work.DNA;
+				copy.Copy();
+
+				Assert.True(m_Window.PumpUntil(() => work.Members.Contains("COPIED")));
+			}
+			finally
+			{
+				File.Delete(Path.Combine(((Library)member.Parent).Path, "COPIED.csv"));
+				Answer(DialogResult.Yes);
+				member.Server.Disconnect();
+			}
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,763 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using GARRETRA.EG.Controls;
+using GARRETRA.EG.Controls.EGProjectTreeView;
+using GARRETRA.EG.DataAccess.Credentials;
+using GARRETRA.EG.DataAccess.Credentials.Forms;
+using GARRETRA.EG.JalraLin.Forms;
+using GARRETRA.EG.JobManagement;
+using GARRETRA.EG.Options;
+using GARRETRA.EG.Options.Forms;
+using GARRETRA.EG.ProjectElements;
+using GARRETRA.EG.ProjectElements.Forms;
+using GARRETRA.EG.ProjectElementViews;
+using GARRETRA.EG.SDS.Metadata;
+using GARRETRA.EG.SDS.Views;
+using GARRETRA.EG.Utilities;
+using GARRETRA.Shared;
+using GARRETRA.Shared.AddIns;
+using GARRETRA.Shared.FileSelectionDialogs.Utilities;
+using GARRETRA.Shared.Parameters;
+using GARRETRA.SharedUI.GraphicObjects;
+using Xunit;
+using Broker = GARRETRA.EG.SDS.Model.Broker;
+using Library = GARRETRA.EG.SDS.Model.Library;
+using MetadataHelper = GARRETRA.EG.SDS.Model.MetadataHelper;
+using SdsTree = GARRETRA.EG.SDS.Views.TreeView;
+using Server = GARRETRA.EG.SDS.Model.Server;
+
+namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
+{
+	/// <summary>
+	/// The jobs of the Tools and Help menus, the contextual tool bars, the docked views and the workspace,
+	/// the status bar and the window's other work, each run through the main window.
+	/// </summary>
+	[Collection("Main window")]
+	public class ToolsViewsJobTests : IDisposable
+	{
+		private readonly MainWindow m_Window;
+		private readonly List<string> m_Messages = new List<string>();
+		private string m_ServerFile;
+
+		public ToolsViewsJobTests(MainWindow window)
+		{
+			m_Window = window;
+			m_Window.AnswerDialog = f => DialogResult.No;
+			m_Window.Call("OpenNewProject");
+			m_Window.AnswerDialog = null;
+			m_Window.ClosedDialogs.Clear();
+		}
+
+		public void Dispose()
+		{
+			m_Window.AnswerDialog = null;
+			if (m_ServerFile != null)
+				File.Delete(m_ServerFile);
+		}
+
+		private ProjectCollection Project
+		{
+			get { return m_Window.Field<ProjectCollection>("project"); }
+		}
+
+		/// <summary>Answers the dialogs with OK, keeping what each says.</summary>
+		private void KeepMessages()
+		{
+			m_Window.AnswerDialog = f => { m_Messages.Add(MainWindow.MessageOf(f)); return DialogResult.OK; };
+		}
+
+		/// <summary>Clicks the button of the dialog that reads <paramref name="text"/> and gives the result it sets.</summary>
+		private static DialogResult Press(Form dialog, string text)
+		{
+			Button button = All<Button>(dialog).First(b => b.Text.Replace("&", string.Empty) == text);
+			button.PerformClick();
+			return dialog.DialogResult == DialogResult.None ? DialogResult.Cancel : dialog.DialogResult;
+		}
+
+		private static IEnumerable<T> All<T>(Control root) where T : Control
+		{
+			foreach (Control child in root.Controls)
+			{
+				if (child is T)
+					yield return (T)child;
+				foreach (T inner in All<T>(child))
+					yield return inner;
+			}
+		}
+
+		private Note NewNote()
+		{
+			m_Window.Click("tsiFileNewNote");
+			return Project.GetElementList().OfType<Note>().Last();
+		}
+
+		private CodeTask NewProgram()
+		{
+			m_Window.Click("tsiFileNewProgram");
+			CodeTask program = Project.GetElementList().OfType<CodeTask>().Last();
+			program.SubmitString = "data a; x = 1; run;";
+			return program;
+		}
+
+		/// <summary>A result of the producer, held in a file.</summary>
+		private ODSResult AddResult(Element producer, ODSResult.ODSResultTypes type)
+		{
+			string file = Path.Combine(SharedEnvironment.ApplicationTempFolder, Guid.NewGuid().ToString("N") + ".txt");
+			File.WriteAllText(file, "Obs x\n1 1");
+			ODSResult result = new ODSResult("Results", file, type, producer);
+			Project.AddElement(result);
+			return result;
+		}
+
+		private string FlowID
+		{
+			get { return ((Element)m_Window.Call("GetDefaultProcessFlow")).ID; }
+		}
+
+		private ReportBuilderElement NewReport(CodeTask producer)
+		{
+			ReportBuilderElement report = new ReportBuilderElement("Sales", FlowID, false);
+			report.AddItem(AddResult(producer, ODSResult.ODSResultTypes.HTML));
+			Project.AddElement(report);
+			return report;
+		}
+
+		private Data OpenData()
+		{
+			string path = Path.Combine(SharedEnvironment.ApplicationTempFolder, "cities.csv");
+			File.WriteAllText(path, "City,Count\nOslo,1\nRome,2\n");
+			Data data = (Data)m_Window.Call("AddExistingData", new DNADecoder(path), true);
+			m_Window.Pump();
+			return data;
+		}
+
+		/// <summary>Opens a data set of the Local server's library from the server list, as a double-click does.</summary>
+		private Data OpenServerData()
+		{
+			m_Window.ClickMenu("tsiViewServerList");
+			SdsTree tree = m_Window.Field<ServerTreeView>("serverView").SDSTreeView;
+			ViewItem server = tree.Nodes.Cast<ViewItem>().Single(n => n.Text == "Local");
+			server.Expand();
+			ViewItem library = server.Nodes.Cast<ViewItem>().First(n => n.SDSObject is Library);
+			m_ServerFile = Path.Combine(((Library)library.SDSObject).Path, "jobtest.csv");
+			File.WriteAllText(m_ServerFile, "a,b\n1,2\n");
+			library.Collapse();
+			library.Expand();
+			ViewItem member = library.Nodes.Cast<ViewItem>().Single(n => n.Text.Equals("jobtest", StringComparison.OrdinalIgnoreCase));
+			m_Window.Call("OnSDSViewItemOpen", tree, new ViewEventArgs(member.SDSObject, null, null));
+			m_Window.Pump();
+			return Project.GetElementList().OfType<Data>().Single();
+		}
+
+		private void Tree(TreeViewEventType type, Element element)
+		{
+			m_Window.Call("OnProjectTreeViewEvent", m_Window.Field<ProjectTreeView>("prjTreeView"), new EGTreeViewEventArgs(type, element));
+			m_Window.Pump();
+		}
+
+		private void Flow(ProcessFlowEventType type, Element element)
+		{
+			m_Window.Call("OnProcessFlowViewEvent", FlowView, new ProcessFlowEventArgs(type, element, null));
+			m_Window.Pump();
+		}
+
+		/// <summary>Runs the program while its server is busy (the job waits in its session), does the work, then lets it end.</summary>
+		private void RunHeld(CodeTask program, Action whileRunning)
+		{
+			m_Window.Call("SelectElement", program);
+			object session = typeof(GARRETRAInterop.Workspace).GetField("m_Lock", BindingFlags.Instance | BindingFlags.NonPublic)
+				.GetValue(((Server)new Broker().Root.Servers[program.Server]).GARRETRAWorkspace());
+			lock (session)
+			{
+				m_Window.ClickMenu("tsiProgramRun");
+				Assert.True(m_Window.PumpUntil(() => JobManager.ActiveJobCount == 1));
+				whileRunning();
+			}
+			Assert.True(m_Window.PumpUntil(() => JobManager.ActiveJobCount == 0 && Project.GetLog(program) != null));
+			m_Window.Pump();
+		}
+
+		private ProcessFlowView FlowView
+		{
+			get { return m_Window.Field<ProcessFlowView>("pcsFlowView"); }
+		}
+
+		private ContentViewPanel PanelOf(Element element)
+		{
+			return (ContentViewPanel)m_Window.Call("FindElementViewEx", element);
+		}
+
+		/// <summary>Opens the element's view and gives its tool bar.</summary>
+		private ToolStrip ToolbarOf(Element element)
+		{
+			m_Window.Call("OpenElementView", element);
+			m_Window.Pump();
+			ContentViewPanel panel = PanelOf(element);
+			return (ToolStrip)typeof(ContentViewPanel).GetField("m_MainToolStrip", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+		}
+
+		/// <summary>Clicks the item of the tool bar (or of one of its drop-downs) that reads <paramref name="text"/>.</summary>
+		private void ClickItem(ToolStrip bar, string text)
+		{
+			Find(bar.Items, text).PerformClick();
+			m_Window.Pump();
+		}
+
+		private static ToolStripItem Find(ToolStripItemCollection items, string text)
+		{
+			foreach (ToolStripItem item in items)
+			{
+				ToolStripDropDownItem parent = item as ToolStripDropDownItem;
+				ToolStripItem found = (item.Text ?? string.Empty).Replace("&", string.Empty) == text || item.ToolTipText == text ? item
+					: parent == null ? null : Find(parent.DropDownItems, text);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		#region Tools
+
+		[Fact]
+		public void X1_AddInManagerSaysNoAddInIsInstalled()
+		{
+			KeepMessages();
+			m_Window.Click("tsiToolsAddInManager");
+			Assert.Equal("No add-ins are installed.", m_Messages.Single());
+			Assert.Single(m_Window.Field<ToolStripMenuItem>("tsiToolsAddIn").DropDownItems);
+		}
+
+		[Fact]
+		public void X2_CreateHtmlDocumentAddsADocumentOfTheChosenItems()
+		{
+			Note note = NewNote();
+			m_Window.AnswerDialog = f =>
+			{
+				ElementListPicker picker = All<ElementListPicker>(f).Single();
+				picker.Available.SelectedIndex = 0;
+				picker.AddSelected();
+				return Press(f, "OK");
+			};
+			m_Window.Click("tsiToolsCreateHtmlDocument");
+			DocBuilderElement document = Project.GetElementList().OfType<DocBuilderElement>().Single();
+			Assert.Equal(new[] { note.ID }, document.ItemIDs);
+			Assert.Contains(note.Label, File.ReadAllText(document.LocalFilePath));
+		}
+
+		[Fact]
+		public void X3_X4_StyleManagerAndExplorerSayTheyAreNotInstalled()
+		{
+			KeepMessages();
+			m_Window.Click("tsiToolsStyleManager");
+			m_Window.Click("tsiToolsEGExplorer");
+			Assert.Equal(2, m_Messages.Count(m => m.Contains("not installed")));
+		}
+
+		[Fact]
+		public void X5_ReplaceServerMovesTheProjectsTasksToTheChosenServer()
+		{
+			CodeTask program = NewProgram();
+			program.Server = "Old";
+			m_Window.AnswerDialog = f => DialogResult.OK;
+			m_Window.Click("tsiToolsProjectMaintenance");
+			Assert.Equal("Local", program.Server);
+		}
+
+		[Fact]
+		public void X6_OpenDataIsListedAndClosedFromTheTree()
+		{
+			Data data = OpenData();
+			string[] listed = null;
+			m_Window.AnswerDialog = f => { listed = All<ListView>(f).Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray(); return DialogResult.OK; };
+			m_Window.ClickMenu("tsiToolsViewOpenData");
+			Assert.Equal(new[] { data.Label }, listed);
+			// The dialog's Close Data cannot close the view under Mono (a disabled form is not closed): the tree closes it.
+			Tree(TreeViewEventType.CloseData, data);
+			Assert.Null(PanelOf(data));
+			Assert.False(data.IsOpen);
+		}
+
+		[Fact]
+		public void X7_OptionsDialogKeepsTheEditedOption()
+		{
+			EGOptions options = EGOptions.Instance;
+			int before = options.MaxMRUItems;
+			m_Window.AnswerDialog = f =>
+			{
+				((NumericUpDown)All<OptionsGeneralPanel>(f).Single().EditorOf("MaxMRUItems")).Value = before == 7 ? 6 : 7;
+				return DialogResult.OK;
+			};
+			try
+			{
+				m_Window.Click("tsiToolsOptions");
+				Assert.Equal(before == 7 ? 6 : 7, options.MaxMRUItems);
+			}
+			finally
+			{
+				options.MaxMRUItems = before;
+			}
+		}
+
+		#endregion
+
+		#region Help
+
+		[Fact]
+		public void H1_HelpSaysTheHelpIsNotInstalled()
+		{
+			KeepMessages();
+			m_Window.Click("tsiHelpEGHelp");
+			Assert.Contains("not installed", m_Messages.Single());
+			Assert.False(m_Window.Field<ToolStripMenuItem>("tsiHelpSyntaxHelp").Available);
+		}
+
+		[Fact]
+		public void H2_WebPageSaysNothingOpensIt()
+		{
+			KeepMessages();
+			m_Window.Click("tsiHelpWebEGHome");
+			Assert.Single(m_Messages);
+		}
+
+		[Fact]
+		public void H3_AboutShowsTheVersion()
+		{
+			KeepMessages();
+			m_Window.Click("tsiHelpAbout");
+			Assert.Matches(@"^JalraLin\s+Version \d+(\.\d+)+$", m_Messages.Single());
+		}
+
+		#endregion
+
+		#region Contextual tool bars
+
+		[Fact]
+		public void C1_RefreshOfAResultRunsItsProgramAgain()
+		{
+			CodeTask program = NewProgram();
+			ODSResult result = AddResult(program, ODSResult.ODSResultTypes.LST);
+			ClickItem(ToolbarOf(result), "Refresh");
+			Assert.True(m_Window.PumpUntil(() => Project.GetLog(program) != null));
+		}
+
+		[Fact]
+		public void C2_ModifyOfAResultOpensTheStoredProcessThatMadeIt()
+		{
+			StoredProcess process = new StoredProcess("Sales", FlowID);
+			Project.AddElement(process);
+			ClickItem(ToolbarOf(AddResult(process, ODSResult.ODSResultTypes.LST)), "Modify Stored Process");
+			Assert.Contains("Stored Process", m_Window.ClosedDialogs);
+		}
+
+		[Fact]
+		public void C3_CreateReportSnapshotOfAReportCopiesItsResults()
+		{
+			ReportBuilderElement report = NewReport(NewProgram());
+			ClickItem(ToolbarOf(report), "Create Report Snapshot");
+			ReportBuilderElement snapshot = Project.GetElementList().OfType<ReportBuilderElement>().Single(r => r.IsSnapshot);
+			Assert.Equal(report.Items.Select(i => i.ODSResult), snapshot.Items.Select(i => i.ODSResult));
+		}
+
+		[Fact]
+		public void C4_EditReportContentsSaysTheReportBuilderIsNotInstalled()
+		{
+			KeepMessages();
+			ClickItem(ToolbarOf(NewReport(NewProgram())), "Edit Report Contents");
+			Assert.Contains("not installed", m_Messages.Single());
+		}
+
+		[Fact]
+		public void C5_PageViewShowsTheReportByPages()
+		{
+			ReportBuilderElement report = NewReport(NewProgram());
+			ToolStrip bar = ToolbarOf(report);
+			ClickItem(bar, "Page View");
+			GarretraReportView view = (GarretraReportView)PanelOf(report).View;
+			Assert.Equal(GARRETRA.Report.Viewer.LayoutMode.Page, view.LayoutMode);
+			Assert.True(((ToolStripButton)bar.Items["GARRETRAReport_PageView"]).Checked);
+		}
+
+		[Fact]
+		public void C6_AdvancedReportingSaysTheReportBuilderIsNotInstalled()
+		{
+			KeepMessages();
+			ClickItem(ToolbarOf(NewReport(NewProgram())), "Advanced Reporting");
+			Assert.Contains("not installed", m_Messages.Single());
+		}
+
+		[Fact]
+		public void C7_EditDocumentChangesItsItems()
+		{
+			Note first = NewNote(), second = NewNote();
+			DocBuilderElement document = new DocBuilderElement("Summary", FlowID);
+			document.ItemIDs.Add(first.ID);
+			Project.AddElement(document);
+			m_Window.AnswerDialog = f =>
+			{
+				ElementListPicker picker = All<ElementListPicker>(f).Single();
+				picker.Available.SelectedItem = second;
+				picker.AddSelected();
+				return Press(f, "OK");
+			};
+			ClickItem(ToolbarOf(document), "Edit Document");
+			Assert.Equal(new[] { first.ID, second.ID }, document.ItemIDs);
+		}
+
+		[Fact]
+		public void C8_NextAndPreviousProblemSelectTheLogsWarningsAndErrors()
+		{
+			CodeTask program = NewProgram();
+			m_Window.Call("SelectElement", program);
+			m_Window.Click("tsiProgramRun");
+			Assert.True(m_Window.PumpUntil(() => Project.GetLog(program) != null));
+			Log log = (Log)Project.GetLog(program);
+			log.Text = "NOTE: one\nWARNING: two\nNOTE: three\nERROR: four";
+			log.OnUpdateView(EventArgs.Empty);
+			ToolStrip bar = ToolbarOf(log);
+			EnhancedEditorView view = (EnhancedEditorView)PanelOf(log).View;
+			ClickItem(bar, "Go to the previous warning or error in the log");
+			ClickItem(bar, "Go to the previous warning or error in the log");
+			Assert.Equal("WARNING: two", view.RunSelection);
+			ClickItem(bar, "Go to the next warning or error in the log");
+			Assert.Equal("ERROR: four", view.RunSelection);
+		}
+
+		[Fact]
+		public void C9_PropertiesOfANoteShowItsNameAndFlow()
+		{
+			Note note = NewNote();
+			string shown = null;
+			m_Window.AnswerDialog = f => { shown = ((LargeMessageForm)f).Message; return DialogResult.OK; };
+			ClickItem(ToolbarOf(note), "Properties");
+			Assert.Contains("Name: " + note.Label, shown);
+			Assert.Contains("Process flow: " + note.GetContainer().Label, shown);
+		}
+
+		[Fact]
+		public void C10_ProcessFlowPropertiesCountTheFlowsItems()
+		{
+			NewNote();
+			m_Window.Call("ShowProcessFlow");
+			string shown = null;
+			m_Window.AnswerDialog = f => { shown = ((LargeMessageForm)f).Message; return DialogResult.OK; };
+			ClickItem(m_Window.Field<ToolStrip>("tsProcessFlowToolStrip"), "Process Flow Properties");
+			Assert.Contains("Items: 1", shown);
+		}
+
+		[Fact]
+		public void C11_ZoomSetsTheProcessFlowsScale()
+		{
+			m_Window.Call("ShowProcessFlow");
+			ClickItem(m_Window.Field<ToolStrip>("tsProcessFlowToolStrip"), "50%");
+			Assert.Equal(0.5, ((GraphicView)m_Window.Field<ProcessFlowView>("pcsFlowView").ProcessView).Zoom);
+		}
+
+		#endregion
+
+		#region Docked views and workspace
+
+		[Fact]
+		public void D1_SelectingAnItemInTheProjectTreeSelectsItInTheFlow()
+		{
+			Note note = NewNote();
+			Tree(TreeViewEventType.SelectionChanged, note);
+			Assert.Contains(note, FlowView.ProcessView.GetSelectedElements());
+		}
+
+		[Fact]
+		public void D2_ProcessFlowButtonShowsTheChosenFlow()
+		{
+			Element first = (Element)m_Window.Call("GetDefaultProcessFlow");
+			m_Window.Click("tsiFileNewProcessFlow");
+			Assert.NotSame(first, FlowView.ActiveFlow);
+			ToolStripDropDownItem button = m_Window.Field<ToolStripDropDownItem>("tsbProcessFlow");
+			button.DropDownItems.Cast<ToolStripItem>().Single(i => i.Tag == first).PerformClick();
+			Assert.Same(first, FlowView.ActiveFlow);
+		}
+
+		[Fact]
+		public void D3_TaskListLaunchesTheQueryBuilderOnTheActiveData()
+		{
+			OpenData();
+			m_Window.ClickMenu("tsiViewTaskList");
+			TaskListView tasks = m_Window.Field<TaskListView>("taskListView");
+			Assert.True(tasks.ContainsFocus);
+			m_Window.AnswerDialog = f => Press(f, "OK");
+			tasks.OpenTask(tasks.ListedTasks.Single(t => t.Name == "Query Builder..."));
+			Assert.Single(Project.GetElementList().OfType<Query>());
+		}
+
+		[Fact]
+		public void D4_ServerListAddsTheOpenedDataSet()
+		{
+			Data data = OpenServerData();
+			Assert.Equal("Local", data.Server);
+			Assert.Contains(data, Project.GetElementList());
+		}
+
+		[Fact]
+		public void D5_GarretraFoldersSayNoRepositoryIsConnected()
+		{
+			m_Window.ClickMenu("tsiViewGarretraFolders");
+			Control folders = m_Window.Field<Control>("garretraFolderView");
+			Assert.Equal(SR.GetString("NotConnectedStatus"), ((DockingPanel)folders.Parent).Message);
+		}
+
+		[Fact]
+		public void D6_TaskStatusShowsTheRunningProgram()
+		{
+			CodeTask program = NewProgram();
+			EGStatusBar bar = m_Window.Field<EGStatusBar>("m_StatusBar");
+			RunHeld(program, () =>
+			{
+				Assert.True(m_Window.PumpUntil(() => bar.StatusMessage.Contains(program.Label)));
+				m_Window.ClickMenu("tsiViewTaskStatus");
+				Assert.True(m_Window.Field<TaskStatusView>("taskStatusView").ContainsFocus);
+			});
+			Assert.Equal(string.Empty, bar.StatusMessage);
+		}
+
+		[Fact]
+		public void D7_PromptsListBrowsesTheServersData()
+		{
+			string server, libref, member, sbip, label;
+			bool chosen = m_Window.Field<PromptsListView>("promptsListView").BrowseForDataSource(m_Window.Form, "Pick data", "PromptData", out server, out libref, out member, out sbip, out label);
+			Assert.False(chosen);
+			Assert.Equal(new[] { "Pick data" }, m_Window.ClosedDialogs);
+		}
+
+		[Fact]
+		public void D8_TileHeaderReopensAnItemShownBefore()
+		{
+			Note first = NewNote();
+			NewNote();
+			ContentPanel tile = (ContentPanel)m_Window.Call("get_SelectedWorkspace");
+			ToolStripDropDownButton header = (ToolStripDropDownButton)typeof(ContentPanel).GetField("m_HeaderButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tile);
+			header.ShowDropDown();
+			header.DropDownItems.Cast<ToolStripItem>().Single(i => i.Tag == first).PerformClick();
+			m_Window.Pump();
+			Assert.Same(first, tile.ActiveViewPanel.Element);
+		}
+
+		[Fact]
+		public void D9_ClosedNoteIsOpenedFromTheTreeAndEditedInItsView()
+		{
+			Note note = NewNote();
+			PanelOf(note).Close();
+			Assert.Null(PanelOf(note));
+			Tree(TreeViewEventType.OpenElement, note);
+			All<RichTextBox>(PanelOf(note).View).Single().Text = "Check the totals";
+			Assert.Equal("Check the totals", note.Text);
+		}
+
+		[Fact]
+		public void D10_SystemViewerSaysNothingOpensTheFile()
+		{
+			string path = Path.Combine(SharedEnvironment.ApplicationTempFolder, "notes.txt");
+			File.WriteAllText(path, "text");
+			ExternalFile file = new ExternalFile(new DNADecoder(path), ExternalFileType.PLAINTEXT, Project);
+			Project.AddElement(file);
+			KeepMessages();
+			Tree(TreeViewEventType.OpenElementWithSystemViewer, file);
+			Assert.NotEmpty(m_Messages.Single());
+		}
+
+		[Fact]
+		public void D11_OpenInEditorOffersToPublishTheItem()
+		{
+			Flow(ProcessFlowEventType.OpenInEditor, NewNote());
+			Assert.Equal(new[] { "Publish" }, m_Window.ClosedDialogs);
+		}
+
+		[Fact]
+		public void D12_NaturalLanguageViewSaysTheTaskIsNotInstalled()
+		{
+			// A task of a project made where its add-in is installed (read as the project file is read).
+			EGTask task = (EGTask)Activator.CreateInstance(typeof(EGTask), true);
+			task.Container = FlowID;
+			Project.AddElement(task);
+			ViewType before = task.CurrentViewType;
+			KeepMessages();
+			Tree(TreeViewEventType.LaunchPluginAsStep, task);
+			Assert.Contains("is not installed", m_Messages.Single());
+			Assert.Equal(before, task.CurrentViewType);
+		}
+
+		[Fact]
+		public void D13_WriteCodeToTheStoredProcessSaysItIsNotInTheRepository()
+		{
+			StoredProcess process = new StoredProcess(NewProgram());
+			Project.AddElement(process);
+			m_Window.AnswerDialog = f => { m_Messages.Add(MainWindow.MessageOf(f)); return DialogResult.Yes; };
+			Tree(TreeViewEventType.WriteCodeToStoredProcessServer, process);
+			Assert.Contains("is not in the metadata repository", m_Messages.Last());
+		}
+
+		#endregion
+
+		#region Status bar
+
+		private ToolStripItem StatusPanel(int index)
+		{
+			return m_Window.Field<EGStatusBar>("m_StatusBar").Items[index];
+		}
+
+		[Fact]
+		public void S1_DetailsPanelShowsTheTaskStatusOverAMaximizedWorkspace()
+		{
+			m_Window.ClickMenu("tsiViewMaximizeWorkspace");
+			Assert.False(m_Window.Field<TaskStatusView>("taskStatusView").Visible);
+			StatusPanel(1).PerformClick();
+			Assert.True(m_Window.Field<TaskStatusView>("taskStatusView").ContainsFocus);
+			Assert.False(m_Window.Field<DockingManager>("dockingManager").WorkspaceMaximized);
+		}
+
+		[Fact]
+		public void S2_FunctionsPanelSaysEveryFunctionIsAllowed()
+		{
+			KeepMessages();
+			StatusPanel(3).PerformClick();
+			Assert.Equal(new[] { SR.GetString("StatusBar.Functions.All") }, m_Messages);
+		}
+
+		[Fact]
+		public void S3_RepositoryPanelShowsTheProfilesThenConnects()
+		{
+			StatusPanel(4).PerformClick();
+			Assert.Equal(new[] { "Connection Profiles" }, m_Window.ClosedDialogs);
+			Assert.Equal("Not connected", StatusPanel(4).Text);
+		}
+
+		#endregion
+
+		#region Other
+
+		[Fact]
+		public void Z1_SwitchingTheProfileWarnsAndClosesTheViews()
+		{
+			Note note = NewNote();
+			ProviderChangeEventArgs change = new ProviderChangeEventArgs(MetadataHelper.Broker.MetadataConfiguration.ActiveProvider);
+			m_Window.Call("MetadataConfiguration_ProviderChanging", null, change);
+			Assert.True(change.Cancel);
+			Assert.NotNull(PanelOf(note));
+			m_Window.AnswerDialog = f => DialogResult.OK;
+			change = new ProviderChangeEventArgs(MetadataHelper.Broker.MetadataConfiguration.ActiveProvider);
+			m_Window.Call("MetadataConfiguration_ProviderChanging", null, change);
+			Assert.False(change.Cancel);
+			Assert.Null(PanelOf(note));
+		}
+
+		[Fact]
+		public void Z2_CredentialsOfAServerAreAskedForInTheWindow()
+		{
+			m_Window.AnswerDialog = f =>
+			{
+				((CredentialsDialog)f).UserNameBox.Text = "ann";
+				((CredentialsDialog)f).PasswordBox.Text = "secret";
+				return Press(f, "OK");
+			};
+			// A server connection asks from the job's worker thread.
+			UserPassCredentials credentials = null;
+			Thread worker = new Thread(() => credentials = CredentialManager.GetCredentials(new Resource(ResourceType.Server, "JobTestServer"), true));
+			worker.Start();
+			Assert.True(m_Window.PumpUntil(() => !worker.IsAlive));
+			Assert.Equal("ann", credentials.UserName);
+			Assert.Equal("secret", credentials.Password);
+		}
+
+		[Fact]
+		public void Z3_RunAsksTheProjectParametersItUses()
+		{
+			Project.Parameters.ParametersCollection.Add(new ParameterWrapper("CITY", "Which city?", "Rome"));
+			CodeTask program = NewProgram();
+			program.SubmitString = "data a; city = \"&CITY\"; run;";
+			m_Window.AnswerDialog = f => { All<TextBox>(f).Single().Text = "Oslo"; return Press(f, "OK"); };
+			m_Window.Call("SelectElement", program);
+			m_Window.ClickMenu("tsiProgramRun");
+			Assert.True(m_Window.PumpUntil(() => Project.GetLog(program) != null));
+			Assert.Contains("%let CITY=Oslo;", ((Log)Project.GetLog(program)).Text);
+			Assert.Equal(new[] { "Project Parameters" }, m_Window.ClosedDialogs);
+		}
+
+		[Fact]
+		public void Z4_AutosaveKeepsARecoveryCopyOfTheProject()
+		{
+			NewNote();
+			EGProjectRecoveryManager recovery = m_Window.Field<EGProjectRecoveryManager>("m_ProjectRecoveryManager");
+			int before = recovery.RecoverableProjects.Count;
+			try
+			{
+				m_Window.Call("projectRecoveryTimer_Tick", null, EventArgs.Empty);
+				Assert.Equal(before + 1, recovery.RecoverableProjects.Count);
+			}
+			finally
+			{
+				m_Window.Call("DisableProjectRecovery");
+			}
+			Assert.Equal(before, recovery.RecoverableProjects.Count);
+		}
+
+		[Fact]
+		public void Z5_OpeningAProjectRunsItsAutoexecFlowWhenTheUserAgrees()
+		{
+			ContainerElement autoexec = Project.AddContainer(ContainerType.Pfd);
+			autoexec.Label = "Autoexec";
+			Project.AddElement(new CodeTask("Start", autoexec.ID) { SubmitString = "data start; run;" });
+			string path = Path.Combine(SharedEnvironment.ApplicationTempFolder, "autoexec.egp");
+			Project.SaveAs(new SaveAsPath(new FileInfo(path)), null);
+			m_Window.AnswerDialog = f => DialogResult.Yes;
+			m_Window.Call("OpenExistingProject", new DNADecoder(path));
+			CodeTask start = Project.GetElementList().OfType<CodeTask>().Single();
+			Assert.True(m_Window.PumpUntil(() => Project.GetLog(start) != null));
+		}
+
+		[Fact]
+		public void Z6_DisconnectingAServerClosesItsData()
+		{
+			Data data = OpenServerData();
+			Server server = (Server)new Broker().Root.Servers["Local"];
+			m_Window.AnswerDialog = f => DialogResult.Yes;
+			Assert.True(server.Disconnect());
+			Assert.Null(PanelOf(data));
+		}
+
+		[Fact]
+		public void Z8_TheWindowsPlaceIsKeptForTheNextStart()
+		{
+			string file = SharedEnvironment.ApplicationDataFolder + @"\Settings.xml";
+			Rectangle kept = m_Window.Form.Bounds;
+			try
+			{
+				m_Window.Form.Bounds = new Rectangle(40, 30, 900, 600);
+				m_Window.Call("SaveSettings");
+				m_Window.Form.Bounds = kept;
+				typeof(MainForm).GetField("settings", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m_Window.Form, null);
+				m_Window.Call("LoadMainFormPosition");
+				Assert.Equal(new Rectangle(40, 30, 900, 600), m_Window.Form.Bounds);
+			}
+			finally
+			{
+				File.Delete(file);
+				m_Window.Form.Bounds = kept;
+			}
+		}
+
+		[Fact]
+		public void Z9_StopIsEnabledWhileAJobRuns()
+		{
+			CodeTask program = NewProgram();
+			ToolStripItem stop = Find(ToolbarOf(program).Items, "Stop");
+			RunHeld(program, () => Assert.True(m_Window.PumpUntil(() => stop.Enabled && m_Window.Field<ToolStripItem>("tsiProgramStop").Enabled)));
+			Assert.False(stop.Enabled);
+		}
+
+		#endregion
+
+	}
+}
