@@ -29,10 +29,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public CommandJobTests(MainWindow window)
 		{
 			m_Window = window;
-			m_Window.AnswerDialog = f => DialogResult.No;
-			m_Window.Call("OpenNewProject");
-			m_Window.AnswerDialog = null;
-			m_Window.ClosedDialogs.Clear();
+			m_Window.NewProject();
 			Directory.CreateDirectory(m_Folder);
 		}
 
@@ -42,32 +39,16 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Directory.Delete(m_Folder, true);
 		}
 
-		private ProjectCollection Project
-		{
-			get { return m_Window.Field<ProjectCollection>("project"); }
-		}
-
 		private Control FocusedView
 		{
 			get { return (Control)m_Window.Call("get_ControlWithFocus"); }
-		}
-
-		private static IEnumerable<T> All<T>(Control root)
-		{
-			foreach (Control child in root.Controls)
-			{
-				if (child is T)
-					yield return (T)(object)child;
-				foreach (T inner in All<T>(child))
-					yield return inner;
-			}
 		}
 
 		/// <summary>File>New>Program, the code typed into its editor (which has the focus).</summary>
 		private EnhancedEditorControl NewProgram(string code)
 		{
 			m_Window.Click("tsiFileNewProgram");
-			EnhancedEditorControl editor = All<EnhancedEditorControl>(FocusedView).First();
+			EnhancedEditorControl editor = MainWindow.All<EnhancedEditorControl>(FocusedView).First();
 			editor.Text = code;
 			editor.Focus();
 			return editor;
@@ -75,7 +56,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 		private CodeTask Program
 		{
-			get { return Project.GetElementList().OfType<CodeTask>().Last(); }
+			get { return m_Window.Project.GetElementList().OfType<CodeTask>().Last(); }
 		}
 
 		/// <summary>Opens a small table as File>Open>Data does, and focuses its view.</summary>
@@ -85,7 +66,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			File.WriteAllText(path, "City,Count\nOslo,1\nRome,2\n");
 			Element data = (Element)m_Window.Call("AddExistingData", new DNADecoder(path), true);
 			m_Window.Pump();
-			DataView view = All<DataView>(m_Window.Form).Single(v => v.Element == data);
+			DataView view = MainWindow.All<DataView>(m_Window.Form).Single(v => v.Element == data);
 			view.Focus();
 			return view;
 		}
@@ -98,7 +79,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Element cube = (Element)m_Window.Call("AddExistingCube", new DNADecoder(path));
 			m_Window.Call("OpenElementView", cube);
 			m_Window.Pump();
-			MDDBView view = All<MDDBView>(m_Window.Form).Single(v => v.Element == cube);
+			MDDBView view = MainWindow.All<MDDBView>(m_Window.Form).Single(v => v.Element == cube);
 			view.Focus();
 			return view;
 		}
@@ -112,9 +93,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Queue<string> queue = new Queue<string>(texts);
 			m_Window.AnswerDialog = f =>
 			{
-				foreach (TextBox box in All<TextBox>(f).Where(b => b.Enabled && !b.ReadOnly && queue.Count > 0))
+				foreach (TextBox box in MainWindow.All<TextBox>(f).Where(b => b.Enabled && !b.ReadOnly && queue.Count > 0))
 					box.Text = queue.Dequeue() ?? box.Text;
-				Button press = All<Button>(f).FirstOrDefault(b => b.Text.Replace("&", "") == button);
+				Button press = MainWindow.All<Button>(f).FirstOrDefault(b => b.Text.Replace("&", "") == button);
 				if (press == null)
 					return (DialogResult)Enum.Parse(typeof(DialogResult), button);
 				press.PerformClick();
@@ -249,10 +230,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Answer("OK", "&SYSERR = 0");
 
 			m_Window.ClickMenu("tsiEditConditionAdd");
-			Assert.Equal("&SYSERR = 0", Project.DecisionManager.GetDecisionForElement(program).Condition);
+			Assert.Equal("&SYSERR = 0", m_Window.Project.DecisionManager.GetDecisionForElement(program).Condition);
 			Answer("Yes");
 			m_Window.ClickMenu("tsiEditConditionRemove");
-			Assert.Null(Project.DecisionManager.GetDecisionForElement(program));
+			Assert.Null(m_Window.Project.DecisionManager.GetDecisionForElement(program));
 		}
 
 		#endregion
@@ -287,13 +268,13 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			NewProgram(Code);
 			m_Window.Call("SelectElement", Program);
 			m_Window.ClickMenu("tsiProgramRun");
-			Assert.True(m_Window.PumpUntil(() => Project.ProjectLog.Text.Contains("x = 1;")));
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.ProjectLog.Text.Contains("x = 1;")));
 
 			m_Window.ClickMenu("tsiViewLog");
-			ContentViewPanel log = MainForm.AllContentPanels.Select(p => p.ActiveViewPanel).Single(p => p.Element == Project.ProjectLog);
-			Assert.Contains("x = 1;", All<EnhancedEditorControl>(log.View).First().Text);
+			ContentViewPanel log = MainForm.AllContentPanels.Select(p => p.ActiveViewPanel).Single(p => p.Element == m_Window.Project.ProjectLog);
+			Assert.Contains("x = 1;", MainWindow.All<EnhancedEditorControl>(log.View).First().Text);
 			m_Window.Field<ToolStrip>("tsProjectLogToolStrip").Items.Cast<ToolStripItem>().Single(i => i.Text == "Clear Log").PerformClick();
-			Assert.Equal(string.Empty, Project.ProjectLog.Text);
+			Assert.Equal(string.Empty, m_Window.Project.ProjectLog.Text);
 		}
 
 		[Fact]
@@ -304,7 +285,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.ClickMenu("tsiViewMacroVariables");
 
 			Assert.Equal(new[] { "Prompt Manager" }, m_Window.ClosedDialogs);
-			Assert.Equal("Which city?", Project.Parameters.ParametersCollection.Single(p => p.Name == "CITY").Prompt);
+			Assert.Equal("Which city?", m_Window.Project.Parameters.ParametersCollection.Single(p => p.Name == "CITY").Prompt);
 		}
 
 		[Fact]
@@ -351,7 +332,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			m_Window.ClickMenu("tsiTasksDataFilter");
 
-			SimpleQuery filter = Project.GetElementList().OfType<SimpleQuery>().Single();
+			SimpleQuery filter = m_Window.Project.GetElementList().OfType<SimpleQuery>().Single();
 			Assert.Equal("Count > 1", filter.Filter);
 			Assert.Equal("City", filter.Sort);
 		}
@@ -364,7 +345,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			m_Window.ClickMenu("tsiTasksDataAdvancedQuery");
 
-			Assert.Single(Project.GetElementList().OfType<Query>());
+			Assert.Single(m_Window.Project.GetElementList().OfType<Query>());
 		}
 
 		[Fact]
@@ -375,7 +356,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			m_Window.ClickMenu("tsiTasksDataAppendTable");
 
-			Assert.Single(Project.GetElementList().OfType<AppendTask>());
+			Assert.Single(m_Window.Project.GetElementList().OfType<AppendTask>());
 		}
 
 		[Fact]
@@ -421,9 +402,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			MDDBView view = OpenCube();
 			Answer("Save", "SELECT {[Measures].[Sales]} ON COLUMNS FROM [Sales]");
 
-			All<Button>(view).Single(b => b.Text == "Create Slice...").PerformClick();
+			MainWindow.All<Button>(view).Single(b => b.Text == "Create Slice...").PerformClick();
 
-			CubeTask slice = Project.GetElementList().OfType<CubeTask>().Single();
+			CubeTask slice = m_Window.Project.GetElementList().OfType<CubeTask>().Single();
 			Assert.Same(view.Element, slice.Cube);
 			Assert.StartsWith("SELECT", slice.Mdx);
 		}
@@ -440,8 +421,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			m_Window.ClickMenu("tsiProgramRunSelection");
 
-			Assert.True(m_Window.PumpUntil(() => Project.GetLog(Program) != null));
-			string log = ((Log)Project.GetLog(Program)).Text;
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(Program) != null));
+			string log = ((Log)m_Window.Project.GetLog(Program)).Text;
 			Assert.Contains("data a; run;", log);
 			Assert.DoesNotContain("data b", log);
 		}
@@ -457,8 +438,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Call("OnPfdRunDropDownOpening", run, EventArgs.Empty);
 			run.DropDownItems[2].PerformClick();
 
-			Assert.True(m_Window.PumpUntil(() => Project.GetLog(first) != null && Project.GetLog(Program) != null));
-			Assert.Contains("data b; run;", ((Log)Project.GetLog(Program)).Text);
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(first) != null && m_Window.Project.GetLog(Program) != null));
+			Assert.Contains("data b; run;", ((Log)m_Window.Project.GetLog(Program)).Text);
 		}
 
 		[Fact]
@@ -477,7 +458,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				// Should other jobs be waiting too, the Stop dialog lists them all: only this one is stopped.
 				m_Window.AnswerDialog = f =>
 				{
-					CheckedListBox jobs = All<CheckedListBox>(f).Single();
+					CheckedListBox jobs = MainWindow.All<CheckedListBox>(f).Single();
 					for (int i = 0; i < jobs.Items.Count; i++)
 						jobs.SetItemChecked(i, ((Job)jobs.Items[i]).Element == program);
 					return DialogResult.OK;
@@ -485,8 +466,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				m_Window.ClickMenu("tsiProgramStop");
 			}
 
-			Assert.True(m_Window.PumpUntil(() => Project.GetLog(program) != null));
-			Assert.Contains("NOTE: The job was cancelled.", ((Log)Project.GetLog(program)).Text);
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(program) != null));
+			Assert.Contains("NOTE: The job was cancelled.", ((Log)m_Window.Project.GetLog(program)).Text);
 		}
 
 		[Fact]
@@ -524,7 +505,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			string[] steps = null;
 			m_Window.AnswerDialog = f =>
 			{
-				steps = All<ListBox>(f).Single().Items.Cast<string>().ToArray();
+				steps = MainWindow.All<ListBox>(f).Single().Items.Cast<string>().ToArray();
 				return DialogResult.Cancel;
 			};
 
@@ -571,9 +552,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			EnhancedEditorControl editor = NewProgram(Code);
 			m_Window.AnswerDialog = f =>
 			{
-				ListBox sizes = All<ListBox>(f).Single(l => l.Items.Cast<object>().Any(i => i.ToString() == "72"));
+				ListBox sizes = MainWindow.All<ListBox>(f).Single(l => l.Items.Cast<object>().Any(i => i.ToString() == "72"));
 				sizes.SelectedIndex = sizes.FindStringExact("14");
-				All<Button>(f).Single(b => b.Text == "OK").PerformClick();
+				MainWindow.All<Button>(f).Single(b => b.Text == "OK").PerformClick();
 				return f.DialogResult;
 			};
 
@@ -590,26 +571,26 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Control view = FocusedView;
 
 			m_Window.ClickMenu("tsiProgramSplitBoth");
-			Assert.Equal(4, All<EnhancedEditorControl>(view).Count(e => e.Text == Code));
+			Assert.Equal(4, MainWindow.All<EnhancedEditorControl>(view).Count(e => e.Text == Code));
 			m_Window.ClickMenu("tsiProgramSplitNone");
-			Assert.Single(All<EnhancedEditorControl>(view));
+			Assert.Single(MainWindow.All<EnhancedEditorControl>(view));
 		}
 
 		[Fact]
 		public void P11_ScheduleTheFlowOfASavedProject()
 		{
-			Project.SaveAs(new SaveAsPath(new FileInfo(Path.Combine(m_Folder, "jobs.egp"))), null);
+			m_Window.Project.SaveAs(new SaveAsPath(new FileInfo(Path.Combine(m_Folder, "jobs.egp"))), null);
 			m_Window.AnswerDialog = f =>
 			{
-				All<Button>(f).Single(b => b.Text == "Add").PerformClick();
+				MainWindow.All<Button>(f).Single(b => b.Text == "Add").PerformClick();
 				return DialogResult.OK;
 			};
 
 			m_Window.Call("OnScheduleProcessFlow", null, EventArgs.Empty);
 
-			ScheduleElement schedule = Project.GetElementList().OfType<ScheduleElement>().Single();
+			ScheduleElement schedule = m_Window.Project.GetElementList().OfType<ScheduleElement>().Single();
 			Assert.True(schedule.IsScheduled);
-			Assert.Same(Project.GetDefaultContainer(ContainerType.SCHEDULES), schedule.GetContainer());
+			Assert.Same(m_Window.Project.GetDefaultContainer(ContainerType.SCHEDULES), schedule.GetContainer());
 			schedule.CleanUp(true, true);
 		}
 

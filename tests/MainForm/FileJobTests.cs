@@ -38,10 +38,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public FileJobTests(MainWindow window)
 		{
 			m_Window = window;
-			m_Window.AnswerDialog = f => DialogResult.No;
-			m_Window.Call("OpenNewProject");
-			m_Window.AnswerDialog = null;
-			m_Window.ClosedDialogs.Clear();
+			m_Window.NewProject();
 			Directory.CreateDirectory(m_Folder);
 		}
 
@@ -49,29 +46,6 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			m_Window.AnswerDialog = null;
 			Directory.Delete(m_Folder, true);
-		}
-
-		private ProjectCollection Project
-		{
-			get { return m_Window.Field<ProjectCollection>("project"); }
-		}
-
-		private static IEnumerable<T> All<T>(Control root)
-		{
-			foreach (Control child in root.Controls)
-			{
-				if (child is T)
-					yield return (T)(object)child;
-				foreach (T inner in All<T>(child))
-					yield return inner;
-			}
-		}
-
-		/// <summary>Presses the button of that text (without the '&amp;') and gives the answer the dialog then has.</summary>
-		private static DialogResult Press(Form dialog, string button)
-		{
-			All<Button>(dialog).First(b => b.Text.Replace("&", "") == button).PerformClick();
-			return dialog.DialogResult;
 		}
 
 		/// <summary>
@@ -93,7 +67,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		private CodeTask NewProgram()
 		{
 			m_Window.Click("tsiFileNewProgram");
-			CodeTask program = Project.GetElementList().OfType<CodeTask>().Last();
+			CodeTask program = m_Window.Project.GetElementList().OfType<CodeTask>().Last();
 			program.SubmitString = Code;
 			m_Window.Call("SelectElement", program);
 			Editor.Focus();
@@ -103,7 +77,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		/// <summary>The editor of the program just opened (it has the focus, so the print and send-to commands go to it).</summary>
 		private Control Editor
 		{
-			get { return All<EnhancedEditorControl>((Control)m_Window.Call("get_ControlWithFocus")).First(); }
+			get { return MainWindow.All<EnhancedEditorControl>((Control)m_Window.Call("get_ControlWithFocus")).First(); }
 		}
 
 		/// <summary>A file of the test folder with that text.</summary>
@@ -132,7 +106,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			m_Window.Click("tsiFileNewNote");
 			DNADecoder file = new DNADecoder(Path.Combine(m_Folder, "saved.egp"));
-			Project.SaveAs(new SaveAsPath(new FileInfo(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC))), file);
+			m_Window.Project.SaveAs(new SaveAsPath(new FileInfo(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC))), file);
 			return file;
 		}
 
@@ -142,14 +116,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public void F1_NewProjectAsksToSaveTheChangesThenStartsAnEmptyProject()
 		{
 			m_Window.Click("tsiFileNewNote");
-			ProjectCollection old = Project;
+			ProjectCollection old = m_Window.Project;
 
 			Answer(DialogResult.No);
 			m_Window.Click("tsiFileNewProject");
 
 			Assert.Single(m_Messages);
-			Assert.NotSame(old, Project);
-			Assert.IsType<PFD>(Project.GetElementList().Single());
+			Assert.NotSame(old, m_Window.Project);
+			Assert.IsType<PFD>(m_Window.Project.GetElementList().Single());
 		}
 
 		[Fact]
@@ -159,11 +133,11 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			{
 				NewDataWizard wizard = (NewDataWizard)f;
 				wizard.NameBox.Text = "PEOPLE";
-				return Press(wizard, "OK");
+				return MainWindow.Press(wizard, "OK");
 			};
 			m_Window.Click("tsiFileNewData");
 
-			Data data = Project.GetElementList().OfType<Data>().Single();
+			Data data = m_Window.Project.GetElementList().OfType<Data>().Single();
 			Assert.Equal("PEOPLE", data.Member);
 		}
 
@@ -172,7 +146,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			m_Window.Click("tsiFileNewProgram");
 
-			CodeTask program = Project.GetElementList().OfType<CodeTask>().Single();
+			CodeTask program = m_Window.Project.GetElementList().OfType<CodeTask>().Single();
 			Assert.NotNull(m_Window.Call("FindElementView", program));
 		}
 
@@ -181,7 +155,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			m_Window.Click("tsiFileNewReport");
 
-			ReportBuilderElement report = Project.GetElementList().OfType<ReportBuilderElement>().Single();
+			ReportBuilderElement report = m_Window.Project.GetElementList().OfType<ReportBuilderElement>().Single();
 			Assert.NotNull(m_Window.Call("FindElementView", report));
 		}
 
@@ -190,14 +164,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			Answer(DialogResult.OK, f =>
 			{
-				All<TextBox>(f).Single(b => b.Multiline).Text = Code;
-				return Press(f, "Save");
+				MainWindow.All<TextBox>(f).Single(b => b.Multiline).Text = Code;
+				return MainWindow.Press(f, "Save");
 			});
 			m_Window.Click("tsiFileNewStoredProcess");
 
 			Assert.Equal(new[] { "Stored Process" }, m_Window.ClosedDialogs.Take(1));
 			Assert.Contains("no folder to keep the stored process in", Assert.Single(m_Messages));
-			Assert.Empty(Project.GetElementList().OfType<StoredProcess>());
+			Assert.Empty(m_Window.Project.GetElementList().OfType<StoredProcess>());
 		}
 
 		[Fact]
@@ -205,8 +179,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			m_Window.Click("tsiFileNewNote");
 
-			Note note = Project.GetElementList().OfType<Note>().Single();
-			Assert.Equal(Project.ContainerList[0].ID, note.Container);
+			Note note = m_Window.Project.GetElementList().OfType<Note>().Single();
+			Assert.Equal(m_Window.Project.ContainerList[0].ID, note.Container);
 			Assert.NotNull(m_Window.Call("FindElementView", note));
 		}
 
@@ -215,8 +189,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			m_Window.Click("tsiFileNewProcessFlow");
 
-			Assert.Equal(2, Project.ContainerList.Count);
-			Assert.Same(Project.ContainerList[1], m_Window.Field<ProcessFlowView>("pcsFlowView").ActiveFlow);
+			Assert.Equal(2, m_Window.Project.ContainerList.Count);
+			Assert.Same(m_Window.Project.ContainerList[1], m_Window.Field<ProcessFlowView>("pcsFlowView").ActiveFlow);
 		}
 
 		[Fact]
@@ -228,11 +202,11 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				OrderedListDialog dialog = (OrderedListDialog)f;
 				dialog.Items.Available.SelectedIndex = 0;
 				dialog.Items.AddSelected();
-				return Press(dialog, "Save");
+				return MainWindow.Press(dialog, "Save");
 			};
 			m_Window.Click("tsiFileNewOrderedList");
 
-			OrderList list = Project.GetElementList().OfType<OrderList>().Single();
+			OrderList list = m_Window.Project.GetElementList().OfType<OrderList>().Single();
 			Assert.Equal(new[] { program.ID }, list.ItemIDs);
 		}
 
@@ -250,8 +224,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.AnswerDialog = f => DialogResult.No;
 			m_Window.Call("OpenExistingProject", file);
 
-			Assert.Equal("saved", Project.Label);
-			Assert.Single(Project.GetElementList().OfType<Note>());
+			Assert.Equal("saved", m_Window.Project.Label);
+			Assert.Single(m_Window.Project.GetElementList().OfType<Note>());
 		}
 
 		[Fact]
@@ -260,10 +234,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Click("tsiFileOpenData");
 			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
 
-			Answer(DialogResult.OK, f => Press(f, "OK"));
+			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
 			m_Window.Call("OpenElements", new[] { FileWith("cities.csv", "City,Count\nOslo,1\n") }, OpenAs.OpenAsData, true);
 
-			Assert.Equal("cities", Project.GetElementList().OfType<Data>().Single().Member);
+			Assert.Equal("cities", m_Window.Project.GetElementList().OfType<Data>().Single().Member);
 		}
 
 		[Fact]
@@ -275,7 +249,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			DNADecoder file = FileWith("prog." + CodeTask.ProgramExtension, Code);
 			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
 
-			Assert.Equal(Code, Project.GetElementList().OfType<CodeTask>().Single().SubmitString);
+			Assert.Equal(Code, m_Window.Project.GetElementList().OfType<CodeTask>().Single().SubmitString);
 			Assert.Contains(m_Window.Field<MRU>("programFileMru").FileList.Cast<DNADecoder>(), d => d.DisplayName == file.DisplayName);
 		}
 
@@ -288,7 +262,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			DNADecoder file = FileWith("sales.srx", "<Report/>");
 			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
 
-			ExternalFile report = Project.GetElementList().OfType<ExternalFile>().Single();
+			ExternalFile report = m_Window.Project.GetElementList().OfType<ExternalFile>().Single();
 			Assert.Equal(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC), report.LocalFilePath);
 		}
 
@@ -297,7 +271,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			Assert.Equal(new[] { "GARRETRAFoldersFilespace" }, FilespacesOffered("tsiFileOpenStoredProcess"));
 			Assert.Equal(new[] { "Open Stored Process" }, m_Window.ClosedDialogs);
-			Assert.Single(Project.GetElementList());
+			Assert.Single(m_Window.Project.GetElementList());
 		}
 
 		[Fact]
@@ -308,14 +282,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				m_Window.Click(item);
 
 			Assert.Equal(4, m_Messages.Count(m => m.Contains("needs a data provider that is not installed")));
-			Assert.Single(Project.GetElementList());
+			Assert.Single(m_Window.Project.GetElementList());
 		}
 
 		[Fact]
 		public void F15_OpenInformationMapLooksInTheMetadataFolders()
 		{
 			Assert.Equal(new[] { "GARRETRAFoldersFilespace" }, FilespacesOffered("tsiFileOpenInformationMap"));
-			Assert.Single(Project.GetElementList());
+			Assert.Single(m_Window.Project.GetElementList());
 		}
 
 		[Fact]
@@ -324,10 +298,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Click("tsiFileOpenOther");
 			Assert.Equal(new[] { "File" }, m_Window.ClosedDialogs);
 
-			Answer(DialogResult.OK, f => Press(f, "OK"));
+			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
 			m_Window.Call("OpenElements", new[] { FileWith("notes.txt", "hello") }, FODFilters.AllOpenAsValues[0], true);
 
-			Assert.Equal("notes", Project.GetElementList().OfType<Data>().Single().Member);
+			Assert.Equal("notes", m_Window.Project.GetElementList().OfType<Data>().Single().Member);
 		}
 
 		[Fact]
@@ -342,12 +316,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			ToolStripMenuItem projects = m_Window.Field<ToolStripMenuItem>("tsiFileRecentProjects");
 			m_Window.Call("tsiFileRecentProjects_DropDownOpening", projects, EventArgs.Empty);
 			projects.DropDownItems[0].PerformClick();
-			Assert.Equal("saved", Project.Label);
+			Assert.Equal("saved", m_Window.Project.Label);
 
 			ToolStripMenuItem programs = m_Window.Field<ToolStripMenuItem>("tsiFileRecentPrograms");
 			m_Window.Call("tsiFileRecentPrograms_DropDownOpening", programs, EventArgs.Empty);
 			programs.DropDownItems[0].PerformClick();
-			Assert.Equal(Code, Project.GetElementList().OfType<CodeTask>().Single().SubmitString);
+			Assert.Equal(Code, m_Window.Project.GetElementList().OfType<CodeTask>().Single().SubmitString);
 		}
 
 		#endregion
@@ -363,7 +337,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Click("tsiFileCloseProject");
 
 			Assert.Single(m_Messages);
-			Assert.Null(Project);
+			Assert.Null(m_Window.Project);
 		}
 
 		[Fact]
@@ -376,7 +350,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Click("tsiFileNewProgram");
 			m_Window.Click("tsiFileSaveProject");
 
-			Assert.False(Project.IsDirty);
+			Assert.False(m_Window.Project.IsDirty);
 			Assert.Contains("CodeTask", File.ReadAllText(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC)));
 			m_Window.Click("tsiFileSaveProjectAs");
 			Assert.Equal(new[] { "Save As", "Save As" }, m_Window.ClosedDialogs);
@@ -387,7 +361,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			DNADecoder file = FileWith("edit." + CodeTask.ProgramExtension, "run;");
 			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
-			CodeTask program = Project.GetElementList().OfType<CodeTask>().Single();
+			CodeTask program = m_Window.Project.GetElementList().OfType<CodeTask>().Single();
 			program.SubmitString = Code;
 			m_Window.Call("SelectElement", program);
 
@@ -405,13 +379,13 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			Answer(DialogResult.OK, f =>
 			{
-				All<ComboBox>(f).Last().SelectedIndex = 0;
-				All<TextBox>(f).Single().Text = "FILEJOBS_IMPORT";
-				return Press(f, "Run");
+				MainWindow.All<ComboBox>(f).Last().SelectedIndex = 0;
+				MainWindow.All<TextBox>(f).Single().Text = "FILEJOBS_IMPORT";
+				return MainWindow.Press(f, "Run");
 			});
 			m_Window.Call("ImportFromFile", FileWith("people.csv", "Name,Age\nAnn,30\n"));
 
-			ImportTask import = Project.GetElementList().OfType<ImportTask>().Single();
+			ImportTask import = m_Window.Project.GetElementList().OfType<ImportTask>().Single();
 			Library library = (Library)((Server)new Broker().Root.Servers[import.Server]).Libraries[import.OutputLibrary];
 			string imported = Path.Combine(library.Path, "FILEJOBS_IMPORT" + Library.DataSetExtension);
 			Assert.True(m_Window.PumpUntil(() => File.Exists(imported)));
@@ -429,12 +403,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			string target = Path.Combine(m_Folder, "exported.txt");
 			Answer(DialogResult.OK, f =>
 			{
-				All<TextBox>(f).First(b => b.Enabled).Text = target;
-				return Press(f, "OK");
+				MainWindow.All<TextBox>(f).First(b => b.Enabled).Text = target;
+				return MainWindow.Press(f, "OK");
 			});
 			m_Window.ClickMenu("tsiFileExportExportAsStep");
 
-			ExportTask step = Project.GetElementList().OfType<ExportTask>().Single();
+			ExportTask step = m_Window.Project.GetElementList().OfType<ExportTask>().Single();
 			Assert.Equal(target, step.DestinationPath);
 			Assert.True(m_Window.PumpUntil(() => File.Exists(target)));
 		}
@@ -447,7 +421,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			string target = Path.Combine(m_Folder, "all.garretra");
 			m_Window.AnswerDialog = f =>
 			{
-				All<TextBox>(f).Single().Text = target;
+				MainWindow.All<TextBox>(f).Single().Text = target;
 				return DialogResult.OK;
 			};
 			m_Window.ClickMenu("tsiFileExportExportAllCodeInProject");
@@ -467,15 +441,15 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			NewProgram();
 			Answer(DialogResult.OK, f =>
 			{
-				All<TextBox>(f).First().Text = "ann@example.com";
-				All<CheckBox>(f).Single().Checked = false;
-				return Press(f, "OK");
+				MainWindow.All<TextBox>(f).First().Text = "ann@example.com";
+				MainWindow.All<CheckBox>(f).Single().Checked = false;
+				return MainWindow.Press(f, "OK");
 			});
 			m_Window.ClickMenu("tsiFileSendToEmailAsStep");
 
 			Assert.False(m_Window.Field<ToolStripItem>("tsiFileSendToEmail").Available);
 			Assert.False(m_Window.Field<ToolStripItem>("tsiFileSendToSendProjectAsEmail").Available);
-			Assert.Equal("ann@example.com", Project.GetElementList().OfType<SendToTask>().Single().To);
+			Assert.Equal("ann@example.com", m_Window.Project.GetElementList().OfType<SendToTask>().Single().To);
 		}
 
 		[Fact]
@@ -495,12 +469,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public void F27_PublishAddsAndRunsAPublishStepForTheActiveData()
 		{
 			m_Window.Call("SelectElement", m_Window.Call("AddExistingData", FileWith("cities.csv", "City,Count\nOslo,1\n"), true));
-			Answer(DialogResult.OK, f => Press(f, "OK"));
+			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
 			m_Window.ClickMenu("tsiFilePublish");
 
-			PublishAction step = Project.GetElementList().OfType<PublishAction>().Single();
-			Assert.True(m_Window.PumpUntil(() => Project.GetLog(step) != null));
-			Assert.Contains("Publishing", ((Log)Project.GetLog(step)).Text);
+			PublishAction step = m_Window.Project.GetElementList().OfType<PublishAction>().Single();
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(step) != null));
+			Assert.Contains("Publishing", ((Log)m_Window.Project.GetLog(step)).Text);
 		}
 
 		[Fact]
@@ -525,7 +499,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.ClickMenu("tsiFileProjectProperties");
 
 			string properties = Assert.Single(m_Messages);
-			Assert.Contains("Name: " + Project.Label, properties);
+			Assert.Contains("Name: " + m_Window.Project.Label, properties);
 			Assert.Contains("Items: 2", properties);
 		}
 
@@ -562,17 +536,17 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public void DD1_ServerDataAndFilesDroppedOnTheProjectAreAdded()
 		{
 			LibraryMember member = ServerData("DROPPED");
-			Answer(DialogResult.OK, f => Press(f, "OK"));
+			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
 			try
 			{
-				Project.DropObject(new DNADecoder(member.DNA), null);
-				Project.DropObject(FileWith("notes.txt", "hello"), null);
+				m_Window.Project.DropObject(new DNADecoder(member.DNA), null);
+				m_Window.Project.DropObject(FileWith("notes.txt", "hello"), null);
 			}
 			finally
 			{
 				File.Delete(Path.Combine(((Library)member.Parent).Path, "DROPPED.csv"));
 			}
-			Assert.Equal(new[] { "DROPPED", "notes" }, Project.GetElementList().OfType<Data>().Select(d => d.Member));
+			Assert.Equal(new[] { "DROPPED", "notes" }, m_Window.Project.GetElementList().OfType<Data>().Select(d => d.Member));
 		}
 
 		[Fact]
@@ -581,10 +555,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Element data = (Element)m_Window.Call("AddExistingData", FileWith("cities.csv", "City,Count\nOslo,1\n"), true);
 			string task = TaskDragDropUtils.CreateDragDropXML(m_Window.Field<Guid>("dataFilterSortGuid"), false, null);
 
-			Answer(DialogResult.OK, f => Press(f, "Save"));
+			Answer(DialogResult.OK, f => MainWindow.Press(f, "Save"));
 			m_Window.Field<ProcessFlowView>("pcsFlowView").ProcessView.Fire(ProcessFlowEventType.AddTask, data, task);
 
-			Assert.Same(data, Project.GetElementList().OfType<SimpleQuery>().Single().InputData.Single());
+			Assert.Same(data, m_Window.Project.GetElementList().OfType<SimpleQuery>().Single().InputData.Single());
 		}
 
 		[Fact]
@@ -593,15 +567,15 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			DNADecoder project = SavedProject();
 			MethodInfo drop = typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic);
 			ProcessFlowCanvas canvas = m_Window.Field<ProcessFlowView>("pcsFlowView").ProcessView;
-			Answer(DialogResult.No, f => Press(f, "OK"));
+			Answer(DialogResult.No, f => MainWindow.Press(f, "OK"));
 			foreach (DNADecoder file in new[] { FileWith("people.csv", "Name,Age\nAnn,30\n"), project })
 			{
 				DataObject dropped = new DataObject(DataFormats.FileDrop, new[] { file.GetProperty(DNADecoder.eProperties.FULLNAME_PC) });
 				drop.Invoke(canvas, new object[] { new DragEventArgs(dropped, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
 				if (file != project)
-					Assert.Equal("people", Project.GetElementList().OfType<Data>().Single().Member);
+					Assert.Equal("people", m_Window.Project.GetElementList().OfType<Data>().Single().Member);
 			}
-			Assert.Equal("saved", Project.Label);
+			Assert.Equal("saved", m_Window.Project.Label);
 		}
 
 		[Fact]

@@ -46,6 +46,40 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		/// <summary>Fills in a modal dialog and gives the button to close it with; null: Cancel.</summary>
 		public Func<Form, DialogResult> AnswerDialog { get; set; }
 
+		/// <summary>The project open in the window.</summary>
+		public GARRETRA.EG.ProjectElements.ProjectCollection Project
+		{
+			get { return Field<GARRETRA.EG.ProjectElements.ProjectCollection>("project"); }
+		}
+
+		/// <summary>Starts a test from a new project ("No" to saving the one before), with no dialog answered or recorded.</summary>
+		public void NewProject()
+		{
+			AnswerDialog = f => DialogResult.No;
+			Call("OpenNewProject");
+			AnswerDialog = null;
+			ClosedDialogs.Clear();
+		}
+
+		/// <summary>The controls of that kind under <paramref name="root"/>, at any depth.</summary>
+		public static IEnumerable<T> All<T>(Control root) where T : Control
+		{
+			foreach (Control child in root.Controls)
+			{
+				if (child is T)
+					yield return (T)child;
+				foreach (T inner in All<T>(child))
+					yield return inner;
+			}
+		}
+
+		/// <summary>Clicks the button of the dialog that reads <paramref name="text"/> (without the '&amp;') and gives the result it sets.</summary>
+		public static DialogResult Press(Form dialog, string text)
+		{
+			All<Button>(dialog).First(b => b.Text.Replace("&", string.Empty) == text).PerformClick();
+			return dialog.DialogResult == DialogResult.None ? DialogResult.Cancel : dialog.DialogResult;
+		}
+
 		/// <summary>Lets the window handle what is queued (events, idle work, jobs ending).</summary>
 		public void Pump()
 		{

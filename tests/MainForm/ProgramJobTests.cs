@@ -12,27 +12,21 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public ProgramJobTests(MainWindow window)
 		{
 			m_Window = window;
-			m_Window.Call("OpenNewProject");
-			m_Window.ClosedDialogs.Clear();
-		}
-
-		private ProjectCollection Project
-		{
-			get { return m_Window.Field<ProjectCollection>("project"); }
+			m_Window.NewProject();
 		}
 
 		[Fact]
 		public void NewProgramThenRunPutsTheServersLogUnderTheProgram()
 		{
 			m_Window.Click("tsiFileNewProgram");
-			CodeTask program = Project.GetElementList().OfType<CodeTask>().Single();
+			CodeTask program = m_Window.Project.GetElementList().OfType<CodeTask>().Single();
 			program.SubmitString = "data a; x = 1; run;";
 
 			m_Window.Call("SelectElement", program);
 			m_Window.Click("tsiProgramRun");
 
-			Assert.True(m_Window.PumpUntil(() => Project.GetLog(program) != null));
-			string log = ((Log)Project.GetLog(program)).Text;
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(program) != null));
+			string log = ((Log)m_Window.Project.GetLog(program)).Text;
 			Assert.Contains("data a; x = 1; run;", log);
 			Assert.Contains("NOTE", log);
 			Assert.Empty(m_Window.ClosedDialogs);

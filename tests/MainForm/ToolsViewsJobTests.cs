@@ -48,10 +48,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public ToolsViewsJobTests(MainWindow window)
 		{
 			m_Window = window;
-			m_Window.AnswerDialog = f => DialogResult.No;
-			m_Window.Call("OpenNewProject");
-			m_Window.AnswerDialog = null;
-			m_Window.ClosedDialogs.Clear();
+			m_Window.NewProject();
 		}
 
 		public void Dispose()
@@ -61,46 +58,22 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				File.Delete(m_ServerFile);
 		}
 
-		private ProjectCollection Project
-		{
-			get { return m_Window.Field<ProjectCollection>("project"); }
-		}
-
 		/// <summary>Answers the dialogs with OK, keeping what each says.</summary>
 		private void KeepMessages()
 		{
 			m_Window.AnswerDialog = f => { m_Messages.Add(MainWindow.MessageOf(f)); return DialogResult.OK; };
 		}
 
-		/// <summary>Clicks the button of the dialog that reads <paramref name="text"/> and gives the result it sets.</summary>
-		private static DialogResult Press(Form dialog, string text)
-		{
-			Button button = All<Button>(dialog).First(b => b.Text.Replace("&", string.Empty) == text);
-			button.PerformClick();
-			return dialog.DialogResult == DialogResult.None ? DialogResult.Cancel : dialog.DialogResult;
-		}
-
-		private static IEnumerable<T> All<T>(Control root) where T : Control
-		{
-			foreach (Control child in root.Controls)
-			{
-				if (child is T)
-					yield return (T)child;
-				foreach (T inner in All<T>(child))
-					yield return inner;
-			}
-		}
-
 		private Note NewNote()
 		{
 			m_Window.Click("tsiFileNewNote");
-			return Project.GetElementList().OfType<Note>().Last();
+			return m_Window.Project.GetElementList().OfType<Note>().Last();
 		}
 
 		private CodeTask NewProgram()
 		{
 			m_Window.Click("tsiFileNewProgram");
-			CodeTask program = Project.GetElementList().OfType<CodeTask>().Last();
+			CodeTask program = m_Window.Project.GetElementList().OfType<CodeTask>().Last();
 			program.SubmitString = "data a; x = 1; run;";
 			return program;
 		}
@@ -111,7 +84,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			string file = Path.Combine(SharedEnvironment.ApplicationTempFolder, Guid.NewGuid().ToString("N") + ".txt");
 			File.WriteAllText(file, "Obs x\n1 1");
 			ODSResult result = new ODSResult("Results", file, type, producer);
-			Project.AddElement(result);
+			m_Window.Project.AddElement(result);
 			return result;
 		}
 
@@ -124,7 +97,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			ReportBuilderElement report = new ReportBuilderElement("Sales", FlowID, false);
 			report.AddItem(AddResult(producer, ODSResult.ODSResultTypes.HTML));
-			Project.AddElement(report);
+			m_Window.Project.AddElement(report);
 			return report;
 		}
 
@@ -152,7 +125,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			ViewItem member = library.Nodes.Cast<ViewItem>().Single(n => n.Text.Equals("jobtest", StringComparison.OrdinalIgnoreCase));
 			m_Window.Call("OnSDSViewItemOpen", tree, new ViewEventArgs(member.SDSObject, null, null));
 			m_Window.Pump();
-			return Project.GetElementList().OfType<Data>().Single();
+			return m_Window.Project.GetElementList().OfType<Data>().Single();
 		}
 
 		private void Tree(TreeViewEventType type, Element element)
@@ -179,7 +152,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				Assert.True(m_Window.PumpUntil(() => JobManager.ActiveJobCount == 1));
 				whileRunning();
 			}
-			Assert.True(m_Window.PumpUntil(() => JobManager.ActiveJobCount == 0 && Project.GetLog(program) != null));
+			Assert.True(m_Window.PumpUntil(() => JobManager.ActiveJobCount == 0 && m_Window.Project.GetLog(program) != null));
 			m_Window.Pump();
 		}
 
@@ -239,13 +212,13 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Note note = NewNote();
 			m_Window.AnswerDialog = f =>
 			{
-				ElementListPicker picker = All<ElementListPicker>(f).Single();
+				ElementListPicker picker = MainWindow.All<ElementListPicker>(f).Single();
 				picker.Available.SelectedIndex = 0;
 				picker.AddSelected();
-				return Press(f, "OK");
+				return MainWindow.Press(f, "OK");
 			};
 			m_Window.Click("tsiToolsCreateHtmlDocument");
-			DocBuilderElement document = Project.GetElementList().OfType<DocBuilderElement>().Single();
+			DocBuilderElement document = m_Window.Project.GetElementList().OfType<DocBuilderElement>().Single();
 			Assert.Equal(new[] { note.ID }, document.ItemIDs);
 			Assert.Contains(note.Label, File.ReadAllText(document.LocalFilePath));
 		}
@@ -274,7 +247,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			Data data = OpenData();
 			string[] listed = null;
-			m_Window.AnswerDialog = f => { listed = All<ListView>(f).Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray(); return DialogResult.OK; };
+			m_Window.AnswerDialog = f => { listed = MainWindow.All<ListView>(f).Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray(); return DialogResult.OK; };
 			m_Window.ClickMenu("tsiToolsViewOpenData");
 			Assert.Equal(new[] { data.Label }, listed);
 			// The dialog's Close Data cannot close the view under Mono (a disabled form is not closed): the tree closes it.
@@ -290,7 +263,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			int before = options.MaxMRUItems;
 			m_Window.AnswerDialog = f =>
 			{
-				((NumericUpDown)All<OptionsGeneralPanel>(f).Single().EditorOf("MaxMRUItems")).Value = before == 7 ? 6 : 7;
+				((NumericUpDown)MainWindow.All<OptionsGeneralPanel>(f).Single().EditorOf("MaxMRUItems")).Value = before == 7 ? 6 : 7;
 				return DialogResult.OK;
 			};
 			try
@@ -343,14 +316,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			CodeTask program = NewProgram();
 			ODSResult result = AddResult(program, ODSResult.ODSResultTypes.LST);
 			ClickItem(ToolbarOf(result), "Refresh");
-			Assert.True(m_Window.PumpUntil(() => Project.GetLog(program) != null));
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(program) != null));
 		}
 
 		[Fact]
 		public void C2_ModifyOfAResultOpensTheStoredProcessThatMadeIt()
 		{
 			StoredProcess process = new StoredProcess("Sales", FlowID);
-			Project.AddElement(process);
+			m_Window.Project.AddElement(process);
 			ClickItem(ToolbarOf(AddResult(process, ODSResult.ODSResultTypes.LST)), "Modify Stored Process");
 			Assert.Contains("Stored Process", m_Window.ClosedDialogs);
 		}
@@ -360,7 +333,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			ReportBuilderElement report = NewReport(NewProgram());
 			ClickItem(ToolbarOf(report), "Create Report Snapshot");
-			ReportBuilderElement snapshot = Project.GetElementList().OfType<ReportBuilderElement>().Single(r => r.IsSnapshot);
+			ReportBuilderElement snapshot = m_Window.Project.GetElementList().OfType<ReportBuilderElement>().Single(r => r.IsSnapshot);
 			Assert.Equal(report.Items.Select(i => i.ODSResult), snapshot.Items.Select(i => i.ODSResult));
 		}
 
@@ -397,13 +370,13 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Note first = NewNote(), second = NewNote();
 			DocBuilderElement document = new DocBuilderElement("Summary", FlowID);
 			document.ItemIDs.Add(first.ID);
-			Project.AddElement(document);
+			m_Window.Project.AddElement(document);
 			m_Window.AnswerDialog = f =>
 			{
-				ElementListPicker picker = All<ElementListPicker>(f).Single();
+				ElementListPicker picker = MainWindow.All<ElementListPicker>(f).Single();
 				picker.Available.SelectedItem = second;
 				picker.AddSelected();
-				return Press(f, "OK");
+				return MainWindow.Press(f, "OK");
 			};
 			ClickItem(ToolbarOf(document), "Edit Document");
 			Assert.Equal(new[] { first.ID, second.ID }, document.ItemIDs);
@@ -415,8 +388,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			CodeTask program = NewProgram();
 			m_Window.Call("SelectElement", program);
 			m_Window.Click("tsiProgramRun");
-			Assert.True(m_Window.PumpUntil(() => Project.GetLog(program) != null));
-			Log log = (Log)Project.GetLog(program);
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(program) != null));
+			Log log = (Log)m_Window.Project.GetLog(program);
 			log.Text = "NOTE: one\nWARNING: two\nNOTE: three\nERROR: four";
 			log.OnUpdateView(EventArgs.Empty);
 			ToolStrip bar = ToolbarOf(log);
@@ -488,9 +461,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.ClickMenu("tsiViewTaskList");
 			TaskListView tasks = m_Window.Field<TaskListView>("taskListView");
 			Assert.True(tasks.ContainsFocus);
-			m_Window.AnswerDialog = f => Press(f, "OK");
+			m_Window.AnswerDialog = f => MainWindow.Press(f, "OK");
 			tasks.OpenTask(tasks.ListedTasks.Single(t => t.Name == "Query Builder..."));
-			Assert.Single(Project.GetElementList().OfType<Query>());
+			Assert.Single(m_Window.Project.GetElementList().OfType<Query>());
 		}
 
 		[Fact]
@@ -498,7 +471,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			Data data = OpenServerData();
 			Assert.Equal("Local", data.Server);
-			Assert.Contains(data, Project.GetElementList());
+			Assert.Contains(data, m_Window.Project.GetElementList());
 		}
 
 		[Fact]
@@ -552,7 +525,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			PanelOf(note).Close();
 			Assert.Null(PanelOf(note));
 			Tree(TreeViewEventType.OpenElement, note);
-			All<RichTextBox>(PanelOf(note).View).Single().Text = "Check the totals";
+			MainWindow.All<RichTextBox>(PanelOf(note).View).Single().Text = "Check the totals";
 			Assert.Equal("Check the totals", note.Text);
 		}
 
@@ -561,8 +534,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			string path = Path.Combine(SharedEnvironment.ApplicationTempFolder, "notes.txt");
 			File.WriteAllText(path, "text");
-			ExternalFile file = new ExternalFile(new DNADecoder(path), ExternalFileType.PLAINTEXT, Project);
-			Project.AddElement(file);
+			ExternalFile file = new ExternalFile(new DNADecoder(path), ExternalFileType.PLAINTEXT, m_Window.Project);
+			m_Window.Project.AddElement(file);
 			KeepMessages();
 			Tree(TreeViewEventType.OpenElementWithSystemViewer, file);
 			Assert.NotEmpty(m_Messages.Single());
@@ -581,7 +554,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			// A task of a project made where its add-in is installed (read as the project file is read).
 			EGTask task = (EGTask)Activator.CreateInstance(typeof(EGTask), true);
 			task.Container = FlowID;
-			Project.AddElement(task);
+			m_Window.Project.AddElement(task);
 			ViewType before = task.CurrentViewType;
 			KeepMessages();
 			Tree(TreeViewEventType.LaunchPluginAsStep, task);
@@ -593,7 +566,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public void D13_WriteCodeToTheStoredProcessSaysItIsNotInTheRepository()
 		{
 			StoredProcess process = new StoredProcess(NewProgram());
-			Project.AddElement(process);
+			m_Window.Project.AddElement(process);
 			m_Window.AnswerDialog = f => { m_Messages.Add(MainWindow.MessageOf(f)); return DialogResult.Yes; };
 			Tree(TreeViewEventType.WriteCodeToStoredProcessServer, process);
 			Assert.Contains("is not in the metadata repository", m_Messages.Last());
@@ -660,7 +633,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			{
 				((CredentialsDialog)f).UserNameBox.Text = "ann";
 				((CredentialsDialog)f).PasswordBox.Text = "secret";
-				return Press(f, "OK");
+				return MainWindow.Press(f, "OK");
 			};
 			// A server connection asks from the job's worker thread.
 			UserPassCredentials credentials = null;
@@ -674,14 +647,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void Z3_RunAsksTheProjectParametersItUses()
 		{
-			Project.Parameters.ParametersCollection.Add(new ParameterWrapper("CITY", "Which city?", "Rome"));
+			m_Window.Project.Parameters.ParametersCollection.Add(new ParameterWrapper("CITY", "Which city?", "Rome"));
 			CodeTask program = NewProgram();
 			program.SubmitString = "data a; city = \"&CITY\"; run;";
-			m_Window.AnswerDialog = f => { All<TextBox>(f).Single().Text = "Oslo"; return Press(f, "OK"); };
+			m_Window.AnswerDialog = f => { MainWindow.All<TextBox>(f).Single().Text = "Oslo"; return MainWindow.Press(f, "OK"); };
 			m_Window.Call("SelectElement", program);
 			m_Window.ClickMenu("tsiProgramRun");
-			Assert.True(m_Window.PumpUntil(() => Project.GetLog(program) != null));
-			Assert.Contains("%let CITY=Oslo;", ((Log)Project.GetLog(program)).Text);
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(program) != null));
+			Assert.Contains("%let CITY=Oslo;", ((Log)m_Window.Project.GetLog(program)).Text);
 			Assert.Equal(new[] { "Project Parameters" }, m_Window.ClosedDialogs);
 		}
 
@@ -706,15 +679,15 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void Z5_OpeningAProjectRunsItsAutoexecFlowWhenTheUserAgrees()
 		{
-			ContainerElement autoexec = Project.AddContainer(ContainerType.Pfd);
+			ContainerElement autoexec = m_Window.Project.AddContainer(ContainerType.Pfd);
 			autoexec.Label = "Autoexec";
-			Project.AddElement(new CodeTask("Start", autoexec.ID) { SubmitString = "data start; run;" });
+			m_Window.Project.AddElement(new CodeTask("Start", autoexec.ID) { SubmitString = "data start; run;" });
 			string path = Path.Combine(SharedEnvironment.ApplicationTempFolder, "autoexec.egp");
-			Project.SaveAs(new SaveAsPath(new FileInfo(path)), null);
+			m_Window.Project.SaveAs(new SaveAsPath(new FileInfo(path)), null);
 			m_Window.AnswerDialog = f => DialogResult.Yes;
 			m_Window.Call("OpenExistingProject", new DNADecoder(path));
-			CodeTask start = Project.GetElementList().OfType<CodeTask>().Single();
-			Assert.True(m_Window.PumpUntil(() => Project.GetLog(start) != null));
+			CodeTask start = m_Window.Project.GetElementList().OfType<CodeTask>().Single();
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(start) != null));
 		}
 
 		[Fact]
