@@ -6,27 +6,13 @@ using System.Windows.Forms;
 using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.ProjectElements.Forms;
 using GARRETRA.EG.ProjectElements.Services;
+using GARRETRA.EG.JalraLin.Tests.MainWindowJobs;
 using Xunit;
 
 namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 {
 	public class DialogTests
 	{
-		private static IEnumerable<T> All<T>(Control root) where T : Control
-		{
-			foreach (Control child in root.Controls)
-			{
-				if (child is T)
-				{
-					yield return (T)child;
-				}
-				foreach (T inner in All<T>(child))
-				{
-					yield return inner;
-				}
-			}
-		}
-
 		private static Data NewData(ProjectCollection project, ContainerElement flow, string name)
 		{
 			string path = Path.Combine(Path.GetTempPath(), "pe2-" + Guid.NewGuid().ToString("N") + "-" + name + ".csv");
@@ -45,7 +31,7 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 			Decision decision = new Decision(project);
 			using (ConditionalProcessingDlg dialog = new ConditionalProcessingDlg(decision, task))
 			{
-				TextBox condition = All<TextBox>(dialog).Single();
+				TextBox condition = MainWindow.All<TextBox>(dialog).Single();
 				Assert.False(dialog.Apply());
 				Assert.Empty(decision.DecisionElementsList);
 
@@ -54,7 +40,7 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 				Assert.Equal("&SYSERR = 0", dialog.Decision.Condition);
 				Assert.Contains(task, decision.DecisionElementsList);
 
-				All<CheckBox>(dialog).Single().Checked = false;
+				MainWindow.All<CheckBox>(dialog).Single().Checked = false;
 				Assert.True(dialog.Apply());
 				Assert.Empty(decision.DecisionElementsList);
 			}
@@ -80,7 +66,7 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 				dialog.Items.AddSelected();
 				dialog.Items.Chosen.SelectedIndex = 1;
 				dialog.Items.MoveSelected(-1);
-				All<TextBox>(dialog).Single().Text = "Nightly";
+				MainWindow.All<TextBox>(dialog).Single().Text = "Nightly";
 
 				Assert.True(dialog.Apply(DialogStates.SaveOnly));
 				Assert.Equal(DialogStates.SaveOnly, dialog.DialogState);
@@ -109,7 +95,7 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 				builder.FillTables();
 				builder.Tables.Available.SelectedItems.Add(b);
 				builder.Tables.AddSelected();
-				TextBox[] boxes = All<TextBox>(builder).ToArray();
+				TextBox[] boxes = MainWindow.All<TextBox>(builder).ToArray();
 				boxes[2].Text = "t1.x = t2.x";
 				boxes[3].Text = "t1.x";
 				boxes[4].Text = "bad name";
@@ -122,7 +108,7 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 
 			using (QueryBuilder reopened = new QueryBuilder(query, null))
 			{
-				TextBox[] boxes = All<TextBox>(reopened).ToArray();
+				TextBox[] boxes = MainWindow.All<TextBox>(reopened).ToArray();
 				Assert.Equal(new[] { "*", "t1.x = t2.x", "t1.x", "WORK.JOINED" }, boxes.Skip(1).Select(t => t.Text));
 			}
 		}
@@ -134,9 +120,9 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 			using (TempDataWarningDlg dialog = new TempDataWarningDlg { Project = project, TempDataList = new List<Data>() })
 			{
 				dialog.SaveMode = true;
-				Assert.Equal(new[] { DialogResult.Cancel, DialogResult.No, DialogResult.Yes }, All<Button>(dialog).Select(x => x.DialogResult).ToArray());
+				Assert.Equal(new[] { DialogResult.Cancel, DialogResult.No, DialogResult.Yes }, MainWindow.All<Button>(dialog).Select(x => x.DialogResult).ToArray());
 				dialog.SaveMode = false;
-				Assert.Equal(new[] { DialogResult.Cancel, DialogResult.OK }, All<Button>(dialog).Select(x => x.DialogResult).ToArray());
+				Assert.Equal(new[] { DialogResult.Cancel, DialogResult.OK }, MainWindow.All<Button>(dialog).Select(x => x.DialogResult).ToArray());
 			}
 		}
 	}
