@@ -959,10 +959,12 @@ namespace GARRETRA.EG.JalraLin
 
             if (lstElements.Count > 0)
             {
+                // A view is not closed while the dialog disables the window (Mono): the data is closed once the dialog is done.
+                List<object> closed = new List<object>();
                 ViewOpenDataDlg dlg = new ViewOpenDataDlg(lstElements);
-                dlg.CloseDataElement += new EventHandler(OnCloseData);
+                dlg.CloseDataElement += delegate(object item, EventArgs args) { closed.Add(item); };
                 dlg.ShowDialog(this);
-                dlg.CloseDataElement -= new EventHandler(OnCloseData);
+                closed.ForEach(item => OnCloseData(item, EventArgs.Empty));
             }
         }
 

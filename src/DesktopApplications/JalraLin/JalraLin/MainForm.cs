@@ -350,7 +350,7 @@ namespace GARRETRA.EG.JalraLin
 
 		/// <summary>
 		/// Adds the items to the project as <paramref name="openAs"/> says (OpenAs.Default: as each item's kind says):
-		/// a project file is opened in place of the project, a server XML report becomes a report, the rest is added
+		/// a project file is opened in place of the project, a server XML report or a report file becomes a report, the rest is added
 		/// through App.Util.AddExistingItem. With <paramref name="importData"/>, local importable data files go through
 		/// AddExistingLocalItem.
 		/// </summary>
@@ -365,7 +365,7 @@ namespace GARRETRA.EG.JalraLin
 					{
 						OpenExistingProject(decoder);
 					}
-					else if (decoder.Type == DNADecoder.eTypes.GARRETRA_DF_XML)
+					else if (decoder.Type == DNADecoder.eTypes.GARRETRA_DF_XML || ExternalFileFilters.GetImportFileType(decoder) == ExternalFileType.REPORT_DUMP)
 					{
 						OpenWRSReport(decoder);
 					}
@@ -676,10 +676,8 @@ namespace GARRETRA.EG.JalraLin
 
                         if (ExternalFileFilters.CanImport(decoder))
                         {
-                            bool bAE = false;
-
-                            inputData = AddExistingFile(decoder, ExternalFileFilters.GetImportFileType(decoder),
-                                ref bAE, false);
+                            ImportFromFile(decoder);
+                            return;
                         }
                         else
                         {

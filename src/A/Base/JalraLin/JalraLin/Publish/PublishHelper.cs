@@ -378,7 +378,7 @@ namespace GARRETRA.EG.JalraLin
                         try
                         {
                            //add to backing package
-                           publisher.SDSServer = d.Server.ToString();
+                           publisher.SDSServer = string.IsNullOrEmpty(d.Server) ? Server.DefaultServerName : d.Server;
                            PackageItem item=publisher.PackageToPublish.AddItem(d.LibrefString,d.Label,
                               PackageItem.eItemTypes.Dataset, PackageItem.eOrigin.Data);
                            item.ProjectItemReference = elements[j].ID;
@@ -403,6 +403,7 @@ namespace GARRETRA.EG.JalraLin
                         break;
                      }
                   case ElementType.GARRETRAProgram:
+                  case ElementType.Task:
                   case ElementType.StoredProcess:
                      {
                         if (e is SubmitableElement)
