@@ -262,8 +262,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			DNADecoder file = FileWith("sales.srx", "<Report/>");
 			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
 
-			ExternalFile report = m_Window.Project.GetElementList().OfType<ExternalFile>().Single();
+			ReportBuilderElement report = m_Window.Project.GetElementList().OfType<ReportBuilderElement>().Single();
 			Assert.Equal(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC), report.LocalFilePath);
+			Assert.NotNull(m_Window.Call("FindElementView", report));
 		}
 
 		[Fact]
@@ -374,16 +375,19 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void F22_ImportDataShowsTheOpenDialogAndImportsTheChosenFile()
 		{
-			m_Window.Click("tsiFileImportData");
-			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
-
+			DNADecoder file = FileWith("people.csv", "Name,Age\nAnn,30\n");
 			Answer(DialogResult.OK, f =>
 			{
+				if (f is FileOpenDialog)
+				{
+					((FileOpenDialog)f).SelectedDNADecoders.Add(file);
+					return DialogResult.OK;
+				}
 				MainWindow.All<ComboBox>(f).Last().SelectedIndex = 0;
 				MainWindow.All<TextBox>(f).Single().Text = "FILEJOBS_IMPORT";
 				return MainWindow.Press(f, "Run");
 			});
-			m_Window.Call("ImportFromFile", FileWith("people.csv", "Name,Age\nAnn,30\n"));
+			m_Window.Click("tsiFileImportData");
 
 			ImportTask import = m_Window.Project.GetElementList().OfType<ImportTask>().Single();
 			Library library = (Library)((Server)new Broker().Root.Servers[import.Server]).Libraries[import.OutputLibrary];
@@ -466,15 +470,21 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F27_PublishAddsAndRunsAPublishStepForTheActiveData()
+		public void F27_PublishAddsAndRunsAPublishStepForTheActiveDataOrProgram()
 		{
 			m_Window.Call("SelectElement", m_Window.Call("AddExistingData", FileWith("cities.csv", "City,Count\nOslo,1\n"), true));
 			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
 			m_Window.ClickMenu("tsiFilePublish");
+			CodeTask program = NewProgram();
+			m_Window.ClickMenu("tsiFilePublish");
 
-			PublishAction step = m_Window.Project.GetElementList().OfType<PublishAction>().Single();
-			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(step) != null));
-			Assert.Contains("Publishing", ((Log)m_Window.Project.GetLog(step)).Text);
+			PublishAction[] steps = m_Window.Project.GetElementList().OfType<PublishAction>().ToArray();
+			Assert.Equal(program.Label, steps.Last().thePublisher.PackageToPublish.Items.Single().Label);
+			foreach (PublishAction step in steps)
+			{
+				Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(step) != null));
+				Assert.Contains("Publishing \"" + step.Label + "\" through the server Local.", ((Log)m_Window.Project.GetLog(step)).Text);
+			}
 		}
 
 		[Fact]

@@ -243,15 +243,19 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void X6_OpenDataIsListedAndClosedFromTheTree()
+		public void X6_OpenDataIsListedAndClosedThere()
 		{
 			Data data = OpenData();
 			string[] listed = null;
-			m_Window.AnswerDialog = f => { listed = MainWindow.All<ListView>(f).Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray(); return DialogResult.OK; };
+			m_Window.AnswerDialog = f =>
+			{
+				ListView list = MainWindow.All<ListView>(f).Single();
+				listed = list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+				list.Items[0].Selected = true;
+				return MainWindow.Press(f, "Close Data");
+			};
 			m_Window.ClickMenu("tsiToolsViewOpenData");
 			Assert.Equal(new[] { data.Label }, listed);
-			// The dialog's Close Data cannot close the view under Mono (a disabled form is not closed): the tree closes it.
-			Tree(TreeViewEventType.CloseData, data);
 			Assert.Null(PanelOf(data));
 			Assert.False(data.IsOpen);
 		}
