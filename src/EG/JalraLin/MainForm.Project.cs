@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data.Odbc;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -12,6 +13,8 @@ using GARRETRA.EG.DataAccess.OpenDialogs;
 using GARRETRA.EG.Options;
 using GARRETRA.EG.ProjectElementViews;
 using GARRETRA.EG.ProjectElements;
+using GARRETRA.EG.ProjectElements.Forms;
+using GARRETRA.EG.ProjectElements.Services;
 using GARRETRA.EG.SDS;
 using GARRETRA.EG.SDS.Model;
 using StoredProcess = GARRETRA.EG.ProjectElements.StoredProcess;
@@ -931,9 +934,51 @@ namespace GARRETRA.EG.JalraLin
 			ShowDataProviderMissing("an OLE DB provider");
 		}
 
+		/// <summary>
+		/// Asks for an ODBC data source (a DSN or a connection string) and a table, reads the table into a data set of
+		/// WORK on the default server, adds it to the flow and opens it. A failing source shows the driver's message.
+		/// </summary>
 		private void OnFileOpenFromODBC(object sender, EventArgs e)
 		{
-			ShowDataProviderMissing("an ODBC data source");
+			string source, table;
+			using (Form dialog = new Form())
+			{
+				DialogLayout.InitDialog(dialog, "Open From ODBC", 560, 110);
+				TableLayoutPanel grid = DialogLayout.AddGrid(dialog);
+				TextBox sourceBox = DialogLayout.AddRow(grid, "&Data source (DSN or connection string):", new TextBox(), false);
+				TextBox tableBox = DialogLayout.AddRow(grid, "&Table:", new TextBox(), false);
+				FlowLayoutPanel buttons = DialogLayout.AddButtonRow(dialog);
+				dialog.CancelButton = DialogLayout.AddButton(buttons, "Cancel", DialogResult.Cancel);
+				dialog.AcceptButton = DialogLayout.AddButton(buttons, "OK", DialogResult.OK);
+				if (dialog.ShowDialog(this) != DialogResult.OK)
+				{
+					return;
+				}
+				source = sourceBox.Text.Trim();
+				table = tableBox.Text.Trim();
+			}
+			try
+			{
+				System.Data.DataTable data = new System.Data.DataTable();
+				using (OdbcConnection connection = new OdbcConnection(source.Contains("=") ? source : "DSN=" + source))
+				using (OdbcDataAdapter adapter = new OdbcDataAdapter("SELECT * FROM " + table, connection))
+				{
+					adapter.Fill(data);
+				}
+				Server server = (Server)new Broker().Root.Servers[Server.DefaultServerName];
+				server.GARRETRAWorkspace();
+				DNADecoder decoder = DecoderFactory.Create(new SaveAsPath((Library)server.Libraries[Data.WorkLibrary], DataSourceManager.MakeValidName(table) + Library.DataSetExtension));
+				new DataSourceManager(decoder).SaveData(data);
+				AddExistingData(decoder, true);
+			}
+			catch (DllNotFoundException)
+			{
+				ShowDataProviderMissing("an ODBC data source");
+			}
+			catch (Exception ex) when (ex is OdbcException || ex is SDSException)
+			{
+				App.ShowErrorMessage(this, ex.Message);
+			}
 		}
 
 		/// <summary>
