@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -279,11 +280,39 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public void F14_F16_OpeningCubesAndDataOfOtherProvidersSaysTheirProviderIsNotInstalled()
 		{
 			Answer(DialogResult.OK);
-			foreach (string item in new[] { "tsiFileOpenOlapCube", "tsiFileOpenExchange", "tsiFileOpenOledb", "tsiFileOpenOdbc" })
+			foreach (string item in new[] { "tsiFileOpenOlapCube", "tsiFileOpenExchange", "tsiFileOpenOledb" })
 				m_Window.Click(item);
 
-			Assert.Equal(4, m_Messages.Count(m => m.Contains("needs a data provider that is not installed")));
+			Assert.Equal(3, m_Messages.Count(m => m.Contains("needs a data provider that is not installed")));
 			Assert.Single(m_Window.Project.GetElementList());
+		}
+
+		[Fact]
+		public void F16_OpenFromOdbcBringsTheTableIntoWorkOrSaysWhyTheSourceFails()
+		{
+			string source = "Driver=SQLite3;Database=" + Path.Combine(m_Folder, "people.db");
+			using (OdbcConnection connection = new OdbcConnection(source))
+			{
+				connection.Open();
+				foreach (string sql in new[] { "CREATE TABLE people (name TEXT, age INTEGER)", "INSERT INTO people VALUES ('Ann', 30), ('Bob', 40)" })
+					new OdbcCommand(sql, connection).ExecuteNonQuery();
+			}
+			foreach (string table in new[] { "nosuch", "people" })
+			{
+				Answer(DialogResult.OK, f =>
+				{
+					MainWindow.All<TextBox>(f).First().Text = source;
+					MainWindow.All<TextBox>(f).Last().Text = table;
+					return MainWindow.Press(f, "OK");
+				});
+				m_Window.Click("tsiFileOpenOdbc");
+			}
+
+			Assert.Contains("no such table: nosuch", m_Messages.Single());
+			Data data = m_Window.Project.GetElementList().OfType<Data>().Single();
+			Assert.Equal("WORK.people", data.Label);
+			Assert.Equal(new[] { "name,age", "Ann,30", "Bob,40" }, File.ReadAllLines(data.FileName));
+			Assert.NotNull(m_Window.Call("FindElementView", data));
 		}
 
 		[Fact]
