@@ -479,9 +479,9 @@ namespace GARRETRA.EG.JalraLin
             {
                 ODSResult result = el as ODSResult;
 
-                // Only ODS PDF Results are valid
+                // Only results a report can hold are valid
                 if (result != null &&
-                    result.ResultType == ODSResult.ODSResultTypes.PDF)
+                    result.CanCreateReport)
                 {
                     ToolStripMenuItem tmiCreateReport =
                         new ToolStripMenuItem(_MenuText("Contextual.CreateReport"));

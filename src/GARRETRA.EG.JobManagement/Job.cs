@@ -69,6 +69,9 @@ namespace GARRETRA.EG.JobManagement
 		/// <summary>The log of the program, once the job has run.</summary>
 		public string Log { get; private set; }
 
+		/// <summary>The files the program wrote as its results on the server, once the job has run.</summary>
+		public string[] ResultFiles { get; private set; } = new string[0];
+
 		/// <summary>Why the job could not run, or null.</summary>
 		public Exception Error { get; private set; }
 
@@ -104,7 +107,9 @@ namespace GARRETRA.EG.JobManagement
 				{
 					throw new JobException(string.Format("The server \"{0}\" is not defined.", ServerName));
 				}
-				Log = server.GARRETRAWorkspace().Submit(Code);
+				string[] resultFiles;
+				Log = server.GARRETRAWorkspace().Submit(Code, out resultFiles);
+				ResultFiles = resultFiles;
 			}
 			catch (Exception e)
 			{

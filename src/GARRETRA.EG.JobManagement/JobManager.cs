@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
+using GARRETRA.EG.JobManagement.Results;
 using log4net;
 
 namespace GARRETRA.EG.JobManagement
@@ -32,6 +33,17 @@ namespace GARRETRA.EG.JobManagement
 
 		/// <summary>Raised when a server session starts, to get the code to run in it first.</summary>
 		public static event EventHandler<WorkspaceServerInitializationEventArgs> WorkspaceServerInitializing;
+
+		/// <summary>Raised before a result of a job is downloaded from its server: a handler may cancel a large one.</summary>
+		public static event EventHandler<CancelDownloadEventArgs> AllowResultDownload;
+
+		/// <summary>Asks the <see cref="AllowResultDownload"/> handlers whether a result of that size may be downloaded.</summary>
+		public static bool AllowDownload(long totalBytes)
+		{
+			CancelDownloadEventArgs args = new CancelDownloadEventArgs(totalBytes);
+			AllowResultDownload?.Invoke(null, args);
+			return !args.Cancel;
+		}
 
 		/// <summary>The queued and running jobs (a copy).</summary>
 		public static ArrayList ActiveJobs

@@ -65,6 +65,17 @@ namespace GARRETRA.EG.ProjectElements
 		/// <summary>The file holding the result.</summary>
 		public string LocalFilePath { get; private set; }
 
+		/// <summary>The file the server wrote, which the result is downloaded from; null for a result made here.</summary>
+		public string ServerFilePath { get; private set; }
+
+		/// <summary>Takes the file the server wrote for a run: the result is to be downloaded from it anew.</summary>
+		internal void SetServerFile(string serverFilePath)
+		{
+			ServerFilePath = serverFilePath;
+			LocalFilePath = Path.Combine(SharedEnvironment.ApplicationTempFolder, "Result_" + ID + Path.GetExtension(serverFilePath));
+			File.Delete(LocalFilePath);
+		}
+
 		/// <summary>The result file and the files beside it that it uses (images, style sheets).</summary>
 		public StringCollection AllLocalFilePaths
 		{
@@ -93,17 +104,22 @@ namespace GARRETRA.EG.ProjectElements
 		/// <summary>True when the result file is on this machine.</summary>
 		public bool IsCached => !string.IsNullOrEmpty(LocalFilePath) && File.Exists(LocalFilePath);
 
-		/// <summary>Raised by EnsureCached once the result file is on this machine.</summary>
+		/// <summary>Raised by EnsureCached once it has downloaded the result file to this machine.</summary>
 		public event EventHandler FileCached;
 
-		/// <summary>Makes sure the result file is on this machine, then raises FileCached.</summary>
+		/// <summary>Makes sure the result file is on this machine: when it is not, downloads it from the server and raises FileCached.</summary>
 		/// <exception cref="FileNotFoundException">The result file is gone.</exception>
 		public void EnsureCached()
 		{
-			if (!IsCached)
+			if (IsCached)
+			{
+				return;
+			}
+			if (string.IsNullOrEmpty(ServerFilePath) || !File.Exists(ServerFilePath))
 			{
 				throw new FileNotFoundException(string.Format("The result '{0}' is no longer available.", Label), LocalFilePath);
 			}
+			File.Copy(ServerFilePath, LocalFilePath);
 			FileCached?.Invoke(this, EventArgs.Empty);
 		}
 
@@ -143,7 +159,7 @@ namespace GARRETRA.EG.ProjectElements
 		public bool CanCreateReport => IsCached && ResultType != ODSResultTypes.Log;
 
 		/// <summary>True when a report snapshot can be made from the result.</summary>
-		public bool CanCreateReportSnapshot => IsCached && (ResultType == ODSResultTypes.PDF || ResultType == ODSResultTypes.ODSPackage);
+		public bool CanCreateReportSnapshot => CanCreateReport;
 
 		/// <summary>
 		/// Refuses report packages written by releases before 9.1.3 SP4, which cannot be exported.
@@ -220,6 +236,7 @@ namespace GARRETRA.EG.ProjectElements
 		{
 			writer.WriteAttributeString("ResultType", ResultType.ToString());
 			writer.WriteAttributeString("File", LocalFilePath ?? string.Empty);
+			writer.WriteAttributeString("ServerFile", ServerFilePath ?? string.Empty);
 			base.WriteXml(writer);
 		}
 
@@ -230,6 +247,7 @@ namespace GARRETRA.EG.ProjectElements
 			ODSResultTypes type;
 			ResultType = Enum.TryParse(ReadAttribute(node, "ResultType", "HTML"), out type) ? type : ODSResultTypes.OtherResult;
 			LocalFilePath = ReadAttribute(node, "File", null);
+			ServerFilePath = ReadAttribute(node, "ServerFile", null);
 		}
 	}
 }

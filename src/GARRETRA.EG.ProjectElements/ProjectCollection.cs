@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
+using GARRETRA.EG.JobManagement;
 using GARRETRA.EG.Options;
 using GARRETRA.EG.ProjectElements.Services;
 using GARRETRA.EG.Utilities;
@@ -614,6 +615,38 @@ namespace GARRETRA.EG.ProjectElements
 			IsDirty = true;
 			element.OnUpdateView(EventArgs.Empty);
 			return log;
+		}
+
+		/// <summary>
+		/// Records the results of a run, an HTML result per file the server wrote: the element's results take the
+		/// new files in order (more are added, the rest deleted), and each is downloaded unless the job manager's
+		/// AllowResultDownload handlers decline (its view then shows the download stub).
+		/// </summary>
+		internal void ApplyRunResults(Element element, string[] serverFiles)
+		{
+			List<ODSResult> results = m_Elements.OfType<ODSResult>().Where(r => r.ParentID == element.ID).ToList();
+			for (int i = 0; i < serverFiles.Length; i++)
+			{
+				ODSResult result = i < results.Count ? results[i]
+					: new ODSResult(GetDefaultElementName(ElementType.ODSResult), null, ODSResult.ODSResultTypes.HTML, element);
+				result.SetServerFile(serverFiles[i]);
+				if (JobManager.AllowDownload(new FileInfo(serverFiles[i]).Length))
+				{
+					result.EnsureCached();
+				}
+				if (i < results.Count)
+				{
+					result.OnUpdateView(EventArgs.Empty);
+				}
+				else
+				{
+					AddElement(result, true);
+				}
+			}
+			if (results.Count > serverFiles.Length)
+			{
+				RemoveElements(results.Skip(serverFiles.Length).Cast<Element>().ToList(), true);
+			}
 		}
 
 		/// <summary>Raises MessageDialog.</summary>

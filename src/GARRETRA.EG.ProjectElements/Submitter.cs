@@ -11,7 +11,7 @@ namespace GARRETRA.EG.ProjectElements
 {
 	/// <summary>
 	/// Runs elements of a project: one job per runnable element through the job manager; when a job
-	/// ends, its log becomes the element's Log element and the element's views are told to refresh.
+	/// ends, its log becomes the element's Log element, its result files the element's results, and the element's views are told to refresh.
 	/// </summary>
 	public static class Submitter
 	{
@@ -171,6 +171,10 @@ namespace GARRETRA.EG.ProjectElements
 				failed = true;
 			}
 			runner.HasSubmitError = job.Error != null;
+			if (job.Error == null && !job.IsCancelled)
+			{
+				project.ApplyRunResults(target, job.ResultFiles);
+			}
 			project.ApplyRunLog(target, log, failed);
 			SetRunning(target, runner, false);
 		}

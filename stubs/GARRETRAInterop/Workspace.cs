@@ -1,8 +1,10 @@
 // Stand-in for the analytics server's workspace session (the maker's GARRETRAInterop connection library).
 // The analytics server is a host program and is not rebuilt. This in-process stand-in keeps the session's
 // library assignments (WORK is a temporary folder made for the session) and answers a submitted program
-// with a log computed from it: each submitted line numbered and echoed, a NOTE line after each step.
-// It makes no results, no data and no answers of its own; it reports no licence text and no site number.
+// with a log computed from it: each submitted line numbered and echoed, a NOTE line after each step. A PROC PRINT
+// step of a data set it can read (the library's <member>.csv) writes an HTML listing of its rows into WORK, handed
+// back with the log as the job's output; a member it cannot find gives an ERROR line, as a server does.
+// It makes no other results, no data and no answers of its own; it reports no licence text and no site number.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,11 +22,14 @@ namespace GARRETRAInterop
 		private static readonly Regex s_StepStart = new Regex(@"^\s*(data|proc\s+(\w+))\b", RegexOptions.IgnoreCase);
 		private static readonly Regex s_StepEnd = new Regex(@"\b(run|quit)\s*;\s*$", RegexOptions.IgnoreCase);
 		private static readonly Regex s_Libname = new Regex(@"^\s*libname\s+(\w{1,8})\s+(?:\w+\s+)?[""']([^""']+)[""']\s*;", RegexOptions.IgnoreCase);
+		private static readonly Regex s_DataOption = new Regex(@"\bdata\s*=\s*(\w+)(?:\.(\w+))?", RegexOptions.IgnoreCase);
+		private static readonly Regex s_CsvField = new Regex(@"(?:^|,)(""(?:[^""]|"""")*""|[^,]*)");
 
 		private readonly object m_Lock = new object();
 		private readonly Dictionary<string, string> m_Librefs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		private readonly string m_WorkFolder;
 		private int m_LineNumber;
+		private int m_OutputNumber;
 
 		/// <summary>
 		/// Starts a session: the WORK library is a new folder under <paramref name="tempRoot"/>.
@@ -89,10 +94,22 @@ namespace GARRETRAInterop
 		/// </summary>
 		public string Submit(string code)
 		{
+			string[] outputFiles;
+			return Submit(code, out outputFiles);
+		}
+
+		/// <summary>
+		/// Runs a program as <see cref="Submit(string)"/> does; <paramref name="outputFiles"/> are the files it
+		/// wrote as its output (an HTML listing for each PROC PRINT step that printed a data set).
+		/// </summary>
+		public string Submit(string code, out string[] outputFiles)
+		{
 			StringBuilder log = new StringBuilder();
+			List<string> outputs = new List<string>();
 			lock (m_Lock)
 			{
 				string step = null;
+				StringBuilder stepCode = new StringBuilder();
 				int stepFirst = 0;
 				string[] lines = (code ?? string.Empty).Replace("\r\n", "\n").Split('\n');
 				int count = lines.Length;
@@ -106,7 +123,7 @@ namespace GARRETRAInterop
 					Match start = s_StepStart.Match(line);
 					if (start.Success && step != null)
 					{
-						EndStep(log, step, stepFirst);
+						EndStep(log, step, stepFirst, stepCode.ToString(), outputs);
 						step = null;
 					}
 					m_LineNumber++;
@@ -115,22 +132,25 @@ namespace GARRETRAInterop
 					{
 						step = start.Groups[2].Success ? "PROCEDURE " + start.Groups[2].Value.ToUpperInvariant() : "DATA";
 						stepFirst = m_LineNumber;
+						stepCode.Clear();
 					}
 					else if (step == null)
 					{
 						Libname(log, line);
 					}
+					stepCode.AppendLine(line);
 					if (step != null && s_StepEnd.IsMatch(line))
 					{
-						EndStep(log, step, stepFirst);
+						EndStep(log, step, stepFirst, stepCode.ToString(), outputs);
 						step = null;
 					}
 				}
 				if (step != null)
 				{
-					EndStep(log, step, stepFirst);
+					EndStep(log, step, stepFirst, stepCode.ToString(), outputs);
 				}
 			}
+			outputFiles = outputs.ToArray();
 			return log.ToString();
 		}
 
@@ -178,11 +198,65 @@ namespace GARRETRAInterop
 			return IPAddress.TryParse(host, out address) && IPAddress.IsLoopback(address);
 		}
 
-		private void EndStep(StringBuilder log, string step, int first)
+		private void EndStep(StringBuilder log, string step, int first, string stepCode, List<string> outputs)
 		{
+			if (step == "PROCEDURE PRINT")
+			{
+				Print(log, stepCode, outputs);
+			}
 			log.AppendLine();
 			log.AppendFormat("NOTE: {0} step ended (lines {1}-{2}).", step, first, m_LineNumber).AppendLine();
 			log.AppendLine();
+		}
+
+		/// <summary>
+		/// Writes the HTML listing of the data set of a PROC PRINT step into WORK and adds it to the outputs: an
+		/// Obs column, then the columns named by the first line of the member's .csv file, a row per following line.
+		/// </summary>
+		private void Print(StringBuilder log, string stepCode, List<string> outputs)
+		{
+			Match data = s_DataOption.Match(stepCode);
+			if (!data.Success)
+			{
+				// No DATA step makes a data set here, so there is no last one to print.
+				log.AppendLine("ERROR: There is not a default input data set (_LAST_ is _NULL_).");
+				return;
+			}
+			string libref = data.Groups[2].Success ? data.Groups[1].Value : "WORK";
+			string member = data.Groups[2].Success ? data.Groups[2].Value : data.Groups[1].Value;
+			string name = (libref + "." + member).ToUpperInvariant();
+			string folder;
+			string file = !m_Librefs.TryGetValue(libref, out folder) || !Directory.Exists(folder) ? null
+				: Array.Find(Directory.GetFiles(folder, "*.csv"), f => string.Equals(Path.GetFileNameWithoutExtension(f), member, StringComparison.OrdinalIgnoreCase));
+			if (file == null)
+			{
+				log.AppendFormat("ERROR: File {0}.DATA does not exist.", name).AppendLine();
+				return;
+			}
+			StringBuilder html = new StringBuilder();
+			html.AppendFormat("<html><head><title>The PRINT Procedure</title></head><body><table border=\"1\"><caption>Data Set {0}</caption>", name).AppendLine();
+			int rows = -1;
+			foreach (string line in File.ReadAllLines(file))
+			{
+				if (rows >= 0 && line.Trim().Length == 0)
+				{
+					continue;
+				}
+				string cell = ++rows == 0 ? "th" : "td";
+				html.AppendFormat("<tr><{0}>{1}</{0}>", cell, rows == 0 ? "Obs" : rows.ToString());
+				foreach (Match field in s_CsvField.Matches(line))
+				{
+					string value = field.Groups[1].Value;
+					value = value.StartsWith("\"") ? value.Substring(1, value.Length - 2).Replace("\"\"", "\"") : value;
+					html.AppendFormat("<{0}>{1}</{0}>", cell, WebUtility.HtmlEncode(value));
+				}
+				html.AppendLine("</tr>");
+			}
+			html.AppendLine("</table></body></html>");
+			string output = Path.Combine(m_WorkFolder, "sashtml" + ++m_OutputNumber + ".htm");
+			File.WriteAllText(output, html.ToString());
+			outputs.Add(output);
+			log.AppendFormat("NOTE: There were {0} observations read from the data set {1}.", Math.Max(rows, 0), name).AppendLine();
 		}
 
 		private void Libname(StringBuilder log, string line)

@@ -473,6 +473,10 @@ namespace GARRETRA.EG.JalraLin
                     {
                         OpenTaskView(element); 
                     }
+                    else if (element is CodeTask)
+                    {
+                        OpenElementView(element);
+                    }
                     else
                     {
                         RunElement(element, true);

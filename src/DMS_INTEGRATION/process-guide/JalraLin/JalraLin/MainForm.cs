@@ -559,11 +559,12 @@ namespace GARRETRA.EG.JalraLin
             taskStatusView.ItemCountChanged += OnTaskStatusUpdate;
             taskStatusView.ItemStatusUpdated += OnTaskStatusUpdate;
 
-            // And from the job manager: failed jobs, the Stop commands, the code run when a server session starts
+            // And from the job manager: failed jobs, the Stop commands, the code run when a server session starts, the question before a large result is downloaded
             JobManager.JobError += JobManagerJobError;
             JobManager.JobAdded += JobManagerJobAdded;
             JobManager.JobRemoved += JobManagerJobRemoved;
             JobManager.WorkspaceServerInitializing += JobManagerWorkspaceServerInitializing;
+            JobManager.AllowResultDownload += HandleAllowResultDownload;
         }
 
         void OnTaskStatusUpdate(object sender, EventArgs e)

@@ -149,8 +149,8 @@ namespace GARRETRA.EG.JalraLin
             ToolStrip retVal = this._CreateBasicToolstrip(el);
             retVal.Items.Add(this._CreateContextualRefreshButton(el));
 
-            // For task embedded elements, don't allow the modify transformation
-            if (!(el.GetParent() is CodeTask))
+            // Modify opens the task, stored process or program that made the result
+            if (el.GetParent() != null)
             {
                 retVal.Items.Add(this._CreateContextualModifyElementButton(el));
             }
@@ -162,7 +162,7 @@ namespace GARRETRA.EG.JalraLin
             }
             retVal.Items.Add(this._CreateContextualSendToButton(el));
 
-            if (el is ODSResult && ((ODSResult)el).ResultType == ODSResult.ODSResultTypes.Image)            
+            if (el is ODSResult && ((ODSResult)el).CanCreateReport)            
             {
                 ToolStripItem createbutton = this._CreateContextualCreateButton(el);
                 if (createbutton != null)
