@@ -20,7 +20,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			m_Window.Click("tsiFileNewProgram");
 			CodeTask program = m_Window.Project.GetElementList().OfType<CodeTask>().Single();
-			program.SubmitString = "data a; x = 1; run;";
+			program.SubmitString = "data a; x = 1; run;\nproc print data=mydata.nosuch; run;";
 
 			m_Window.Call("SelectElement", program);
 			m_Window.Click("tsiProgramRun");
@@ -29,6 +29,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			string log = ((Log)m_Window.Project.GetLog(program)).Text;
 			Assert.Contains("data a; x = 1; run;", log);
 			Assert.Contains("NOTE", log);
+			Assert.Contains("ERROR: File MYDATA.NOSUCH.DATA does not exist.", log);
 			Assert.Empty(m_Window.ClosedDialogs);
 		}
 	}

@@ -88,6 +88,20 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			return result;
 		}
 
+		/// <summary>Writes the data set MYDATA.JOBPRINT of the Local server, runs a new program printing it and gives its result.</summary>
+		private ODSResult RunPrint(string rows)
+		{
+			m_ServerFile = Path.Combine(((Server)new Broker().Root.Servers["Local"]).GARRETRAWorkspace().GetLibraryPath("MYDATA"), "jobprint.csv");
+			File.WriteAllText(m_ServerFile, "Name,Age\n" + rows);
+			CodeTask program = NewProgram();
+			program.SubmitString = "proc print data=mydata.jobprint; run;";
+			m_Window.Call("SelectElement", program);
+			m_Window.ClickMenu("tsiProgramRun");
+			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetChildren(program).OfType<ODSResult>().Any()));
+			m_Window.Pump();
+			return m_Window.Project.GetChildren(program).OfType<ODSResult>().Single();
+		}
+
 		private string FlowID
 		{
 			get { return ((Element)m_Window.Call("GetDefaultProcessFlow")).ID; }
@@ -311,12 +325,40 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Contextual tool bars
 
 		[Fact]
-		public void C1_RefreshOfAResultRunsItsProgramAgain()
+		public void C1_RefreshOfAResultRunsItsProgramAgainAndShowsTheNewResult()
 		{
-			CodeTask program = NewProgram();
-			ODSResult result = AddResult(program, ODSResult.ODSResultTypes.LST);
+			ODSResult result = RunPrint("Ann,31\n");
+			File.AppendAllText(m_ServerFile, "Bob,42\n");
 			ClickItem(ToolbarOf(result), "Refresh");
-			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(program) != null));
+			Assert.True(m_Window.PumpUntil(() => result.IsCached && File.ReadAllText(result.LocalFilePath).Contains("<td>Bob</td>")));
+			m_Window.Pump();
+			Assert.Contains("Bob", MainWindow.All<TextBox>(PanelOf(result)).Single().Text);
+			Assert.Same(result, m_Window.Project.GetElementList().OfType<ODSResult>().Single());
+
+			string path = Path.Combine(SharedEnvironment.ApplicationTempFolder, "results.egp");
+			m_Window.Project.SaveAs(new SaveAsPath(new FileInfo(path)), null);
+			m_Window.Call("OpenExistingProject", new DNADecoder(path));
+			Assert.Equal(result.LocalFilePath, m_Window.Project.GetChildren(m_Window.Project.GetElementList().OfType<CodeTask>().Single()).OfType<ODSResult>().Single().LocalFilePath);
+		}
+
+		[Fact]
+		public void C2_ModifyTaskOfAProgramsResultOpensTheProgram()
+		{
+			ODSResult result = RunPrint("Ann,31\n");
+			ClickItem(ToolbarOf(result), "Modify Task");
+			Assert.Same(result.GetParent(), MainForm.AllContentPanels.Single(p => p.BaseElement == result.GetParent()).ActiveViewPanel.Element);
+			Assert.Equal(0, JobManager.ActiveJobCount);
+		}
+
+		[Fact]
+		public void C3_CreateReportAndSnapshotOfAResultHoldIt()
+		{
+			ODSResult result = RunPrint("Ann,31\n");
+			ClickItem(ToolbarOf(result), "Create Report");
+			ClickItem(ToolbarOf(result), "Create Report Snapshot");
+			List<ReportBuilderElement> reports = m_Window.Project.GetElementList().OfType<ReportBuilderElement>().ToList();
+			Assert.Equal(new[] { false, true }, reports.Select(r => r.IsSnapshot));
+			Assert.All(reports, r => Assert.Same(result, r.Items.Single().ODSResult));
 		}
 
 		[Fact]
@@ -698,6 +740,25 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.AnswerDialog = f => DialogResult.Yes;
 			Assert.True(server.Disconnect());
 			Assert.Null(PanelOf(data));
+		}
+
+		[Fact]
+		public void Z7_ALargeResultIsNotDownloadedWhenTheUserSaysNo()
+		{
+			int kept = EGOptions.Instance.ResultsSizeThreshold;
+			EGOptions.Instance.ResultsSizeThreshold = 1;
+			m_Window.AnswerDialog = f => { m_Messages.Add(MainWindow.MessageOf(f)); return DialogResult.No; };
+			try
+			{
+				ODSResult result = RunPrint(string.Concat(Enumerable.Range(0, 30000).Select(i => "N" + i + "," + i + "\n")));
+				Assert.Contains("bytes long", m_Messages.Single());
+				Assert.False(result.IsCached);
+				Assert.Single(MainWindow.All<DownloadStubControl>(PanelOf(result)));
+			}
+			finally
+			{
+				EGOptions.Instance.ResultsSizeThreshold = kept;
+			}
 		}
 
 		[Fact]
