@@ -11,7 +11,8 @@ namespace GARRETRA.EG.ProjectElements
 {
 	/// <summary>
 	/// Runs elements of a project: one job per runnable element through the job manager; when a job
-	/// ends, its log becomes the element's Log element, its result files the element's results, and the element's views are told to refresh.
+	/// ends, its log becomes the element's Log element, its result files the element's results, and the
+	/// element's views are told to refresh.
 	/// </summary>
 	public static class Submitter
 	{

@@ -559,7 +559,7 @@ namespace GARRETRA.EG.JalraLin
             taskStatusView.ItemCountChanged += OnTaskStatusUpdate;
             taskStatusView.ItemStatusUpdated += OnTaskStatusUpdate;
 
-            // And from the job manager: failed jobs, the Stop commands, the code run when a server session starts, the question before a large result is downloaded
+            // And from the job manager: failed jobs, the Stop commands, the code run when a server session starts, large result downloads
             JobManager.JobError += JobManagerJobError;
             JobManager.JobAdded += JobManagerJobAdded;
             JobManager.JobRemoved += JobManagerJobRemoved;
