@@ -219,7 +219,7 @@ namespace GARRETRAInterop
 			if (!data.Success)
 			{
 				// No DATA step makes a data set here, so there is no last one to print.
-				log.AppendLine("ERROR: There is not a default input data set (_LAST_ is _NULL_).");
+				log.AppendLine("ERROR: The PRINT step names no data set to print.");
 				return;
 			}
 			string libref = data.Groups[2].Success ? data.Groups[1].Value : "WORK";
@@ -230,7 +230,7 @@ namespace GARRETRAInterop
 				: Array.Find(Directory.GetFiles(folder, "*.csv"), f => string.Equals(Path.GetFileNameWithoutExtension(f), member, StringComparison.OrdinalIgnoreCase));
 			if (file == null)
 			{
-				log.AppendFormat("ERROR: File {0}.DATA does not exist.", name).AppendLine();
+				log.AppendFormat("ERROR: The data set {0} is not found.", name).AppendLine();
 				return;
 			}
 			StringBuilder html = new StringBuilder();
@@ -253,10 +253,10 @@ namespace GARRETRAInterop
 				html.AppendLine("</tr>");
 			}
 			html.AppendLine("</table></body></html>");
-			string output = Path.Combine(m_WorkFolder, "sashtml" + ++m_OutputNumber + ".htm");
+			string output = Path.Combine(m_WorkFolder, "print" + ++m_OutputNumber + ".htm");
 			File.WriteAllText(output, html.ToString());
 			outputs.Add(output);
-			log.AppendFormat("NOTE: There were {0} observations read from the data set {1}.", Math.Max(rows, 0), name).AppendLine();
+			log.AppendFormat("NOTE: {0} rows of the data set {1} printed.", Math.Max(rows, 0), name).AppendLine();
 		}
 
 		private void Libname(StringBuilder log, string line)

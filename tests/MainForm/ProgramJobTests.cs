@@ -29,7 +29,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			string log = ((Log)m_Window.Project.GetLog(program)).Text;
 			Assert.Contains("data a; x = 1; run;", log);
 			Assert.Contains("NOTE", log);
-			Assert.Contains("ERROR: File MYDATA.NOSUCH.DATA does not exist.", log);
+			Assert.Contains("ERROR: The data set MYDATA.NOSUCH is not found.", log);
 			Assert.Empty(m_Window.ClosedDialogs);
 		}
 	}
