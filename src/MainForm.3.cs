@@ -99,23 +99,22 @@ namespace GARRETRA.EG.JalraLin
 			LaunchTemplateManagerLoop();
 		}
 
-		// Opens the templates folder, where the user keeps the task templates, when the Template Manager was asked
-		// for (also after a task launched from it), then lists the templates anew in the Task Templates menu.
+		// Shows the Template Manager when it was asked for (also after a task launched from it: the manager's Run
+		// asks for it again), lists the templates anew in the Task Templates menu, then launches the template run.
 		void LaunchTemplateManagerLoop()
 		{
 			if (!m_OpenTemplateManager)
 				return;
 			m_OpenTemplateManager = false;
-			try
+			string template = null;
+			using (GARRETRA.Shared.TemplateManager manager = new GARRETRA.Shared.TemplateManager(new GARRETRA.Shared.AddIns.Consumers.TaskIcons(taskReg)))
 			{
-				System.Diagnostics.Process.Start(GARRETRA.Shared.TaskTemplateUtilities.TaskTemplatesDirectory);
-			}
-			catch (Exception ex)
-			{
-				_logger.Warn("LaunchTemplateManagerLoop() - the templates folder could not be opened.", ex);
-				App.ShowErrorMessage(this, ex.Message);
+				if (manager.ShowDialog(this) == DialogResult.OK)
+					template = manager.TemplateFileName;
 			}
 			CreateTaskMenus(false, false, true);
+			if (template != null)
+				OnTaskTemplateItemClicked(new ToolStripMenuItem { Tag = template }, EventArgs.Empty);
 		}
 
 		void _CreateTasksDataMenuItems()

@@ -1,5 +1,5 @@
 // Stand-in for the maker's GARRETRA.Shared library: TaskTemplateUtilities, the task templates folder and the template
-// manager's notifications (the template manager itself is not part of this stand-in, so nothing raises them here).
+// manager's notifications (raised by TemplateManager).
 using System;
 using System.IO;
 using GARRETRA.EG.Controls;
@@ -37,6 +37,32 @@ namespace GARRETRA.Shared
 
 		/// <summary>The template manager asks whether the user may use a template's task.</summary>
 		public static event TaskAuthorizationEventHandler IsTemplateAuthorized;
+
+		/// <summary>Raises CreateTemplateBasedOnTaskInProject.</summary>
+		internal static void OnCreateTemplateBasedOnTaskInProject()
+		{
+			CreateTemplateBasedOnTaskInProject?.Invoke(null, EventArgs.Empty);
+		}
+
+		/// <summary>Raises SetTemplateManager.</summary>
+		internal static void OnSetTemplateManager()
+		{
+			SetTemplateManager?.Invoke(null, EventArgs.Empty);
+		}
+
+		/// <summary>Raises TemplateFolderModified.</summary>
+		internal static void OnTemplateFolderModified()
+		{
+			TemplateFolderModified?.Invoke(null, EventArgs.Empty);
+		}
+
+		/// <summary>Asks IsTemplateAuthorized whether the user may use the task of that CLSID (unanswered: no).</summary>
+		internal static bool OnIsTemplateAuthorized(string clsid)
+		{
+			TaskAuthorizationEventArgs e = new TaskAuthorizationEventArgs(clsid);
+			IsTemplateAuthorized?.Invoke(e);
+			return e.Authorized;
+		}
 
 		/// <summary>The category folders (full paths) of the templates folder.</summary>
 		public static void EnumerateTemplateCategories(out string[] categories)

@@ -360,21 +360,53 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void T5_TemplateManagerOpensTheTemplatesFolderThenListsTheTemplates()
+		public void T5_TemplateManagerRunsATemplateAndComesBackAfterTheTask()
 		{
-			// No file manager here to open the folder in: the program says so, then lists the templates anew.
-			string template = Path.Combine(TaskTemplateUtilities.TaskTemplatesDirectory, Guid.NewGuid().ToString("N") + ".ctt");
-			File.WriteAllText(template, "<TaskTemplate Name='Jobs test' Clsid='" + Guid.NewGuid() + "' />");
+			// A template of the Query Builder, taken as a task the user may use, and one of a task not installed.
+			const string QueryBuilder = "{A0E93F47-6C2B-4D15-8B7E-51F2C9D8E604}";
+			string query = Template(QueryBuilder), other = Template(Guid.NewGuid().ToString("B"));
+			GARRETRA.EG.Controls.TaskAuthorizationEventHandler granted = e => e.Authorized |= e.Clsid == QueryBuilder;
+			TaskTemplateUtilities.IsTemplateAuthorized += granted;
+			bool otherRuns = true, otherListed = true;
+			m_Window.AnswerDialog = f =>
+			{
+				TreeView templates = MainWindow.All<TreeView>(f).FirstOrDefault();
+				if (templates == null)
+					return DialogResult.Cancel;
+				templates.SelectedNode = templates.Nodes.Cast<TreeNode>().Single(n => (string)n.Tag == other);
+				if (m_Window.ClosedDialogs.Count > 1)
+				{
+					// Back after the task: the other template is deleted, and the Task Templates menu lists it no more.
+					MainWindow.Press(f, "Delete");
+					otherListed = m_Window.Field<ToolStripMenuItem>("tsiTasksTaskTemplates").DropDownItems.Cast<ToolStripItem>().Any(i => (string)i.Tag == other);
+					return DialogResult.Cancel;
+				}
+				otherRuns = MainWindow.All<Button>(f).Single(b => b.Text == "&Run").Enabled;
+				templates.SelectedNode = templates.Nodes.Cast<TreeNode>().Single(n => (string)n.Tag == query);
+				return MainWindow.Press(f, "Run");
+			};
 			try
 			{
 				m_Window.ClickMenu("tsiTasksTemplateManager");
 
-				Assert.Contains(m_Window.Field<ToolStripMenuItem>("tsiTasksTaskTemplates").DropDownItems.Cast<ToolStripItem>(), i => i.Text == "Jobs test...");
+				Assert.Equal(new[] { "Template Manager", "Query Builder", "Template Manager" }, m_Window.ClosedDialogs);
+				Assert.False(otherRuns);
+				Assert.False(otherListed);
+				Assert.False(File.Exists(other));
 			}
 			finally
 			{
-				File.Delete(template);
+				TaskTemplateUtilities.IsTemplateAuthorized -= granted;
+				File.Delete(query);
+				File.Delete(other);
 			}
+		}
+
+		private static string Template(string clsid)
+		{
+			string template = Path.Combine(TaskTemplateUtilities.TaskTemplatesDirectory, Guid.NewGuid().ToString("N") + ".ctt");
+			File.WriteAllText(template, "<TaskTemplate Name='Jobs test' Clsid='" + clsid + "' />");
+			return template;
 		}
 
 		#endregion
