@@ -338,14 +338,26 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void T3_QueryBuilderMakesAQueryOfTheActiveData()
+		public void T3_QueryBuilderMakesAQueryOfTheActiveDataOfferingTheProjectsTables()
 		{
+			string towns = Path.Combine(m_Folder, "towns.csv");
+			File.WriteAllText(towns, "Town\nBergen\n");
+			m_Window.Call("AddExistingData", new DNADecoder(towns), true);
 			OpenData();
-			Answer("OK");
+			int offered = 0;
+			Form owner = null;
+			m_Window.AnswerDialog = f =>
+			{
+				offered = MainWindow.All<ListBox>(f).First().Items.Count;
+				owner = f.Owner;
+				return MainWindow.Press(f, "OK");
+			};
 
 			m_Window.ClickMenu("tsiTasksDataAdvancedQuery");
 
 			Assert.Single(m_Window.Project.GetElementList().OfType<Query>());
+			Assert.Equal(2, offered);
+			Assert.Same(m_Window.Form, owner);
 		}
 
 		[Fact]

@@ -804,9 +804,12 @@ namespace GARRETRA.EG.JalraLin
 
 				project.Parameters.AddNewParameterizableElement(q);
 
+				// The builder offers the tables of the query's project: the new query's, though it joins it only on OK.
+				q.Project = project;
+
 				try
 				{
-					queryForm.ShowDialog();
+					queryForm.ShowDialog(this);
 					Application.DoEvents();
 					if (queryForm.DialogResult == DialogResult.OK)
 					{
