@@ -303,7 +303,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			KeepMessages();
 			m_Window.Click("tsiHelpAbout");
-			Assert.Matches(@"^JalraLin\s+Version \d+(\.\d+)+$", m_Messages.Single());
+			Assert.Matches(@"^JalraLin\s+Version 4\.3(\.0)*$", m_Messages.Single());
 		}
 
 		#endregion
