@@ -291,6 +291,7 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 				}
 				return;
 			}
+			m_LookIn.Items[m_LookInIndex] = m_Filespace.Name;
 			m_LookInIndex = index;
 			m_Filespace = Filespaces[index];
 			m_Back.Clear();
@@ -314,12 +315,13 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 					bool container = m_Filespace.IsContainer(item);
 					if (container || !IsFile(item) || pattern.IsMatch(item.Name))
 					{
-						ListViewItem row = new ListViewItem(new string[] { item.Name, container ? "Folder" : item.Type.ToString() });
+						ListViewItem row = new ListViewItem(new string[] { item.Name, Kind(item) });
 						row.Tag = item;
 						m_List.Items.Add(row);
 					}
 				}
 				m_Location = location;
+				m_LookIn.Items[m_LookInIndex] = location == null ? m_Filespace.Name : location.DisplayName;
 			}
 			catch (Exception ex)
 			{
@@ -335,6 +337,15 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 		private void OnOk()
 		{
 			List<DNADecoder> selected = Selected();
+			if (selected.Count == 0)
+			{
+				// A typed name: the item of that name here, as the system's dialog takes it.
+				foreach (ListViewItem row in m_List.Items)
+				{
+					if (string.Equals(row.Text, m_FileName.Text.Trim(), StringComparison.CurrentCultureIgnoreCase))
+						selected.Add((DNADecoder)row.Tag);
+				}
+			}
 			if (selected.Count == 1 && m_Filespace.IsContainer(selected[0]))
 			{
 				m_Back.Push(m_Location);
@@ -386,6 +397,37 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 				regexes.Add(Regex.Escape(p.Trim()).Replace(@"\*", ".*").Replace(@"\?", "."));
 			}
 			return new Regex("^(" + string.Join("|", regexes.ToArray()) + ")$", RegexOptions.IgnoreCase);
+		}
+
+		// The kind of item the Type column shows.
+		private static string Kind(DNADecoder item)
+		{
+			switch (item.Type)
+			{
+				case DNADecoder.eTypes.SERVER:
+					return "Server";
+				case DNADecoder.eTypes.table:
+					return "Library";
+				case DNADecoder.eTypes.GARRETRA_DF_FOLDER:
+				case DNADecoder.eTypes.GARRETRA_IE_FOLDER:
+					return "Folder";
+				case DNADecoder.eTypes.GARRETRA_DA_SASDAT:
+				case DNADecoder.eTypes.GARRETRA_DA_VIEWITEM:
+				case DNADecoder.eTypes.GARRETRA_DS_TDATA:
+				case DNADecoder.eTypes.GARRETRA_DS_OMDATASET:
+					return "Data";
+				case DNADecoder.eTypes.GARRETRA_IE_STORED_PROCESS:
+					return "Stored Process";
+				case DNADecoder.eTypes.GARRETRA_DS_INFOMAP:
+					return "Information Map";
+				case DNADecoder.eTypes.GARRETRA_DS_CUBE:
+				case DNADecoder.eTypes.GARRETRA_DS_ANALYTIC_CUBE:
+					return "OLAP Cube";
+				case DNADecoder.eTypes.StoredProcessComponentOrProgram:
+					return "Project Item";
+				default:
+					return "File";
+			}
 		}
 
 		private static bool IsFile(DNADecoder item)

@@ -231,13 +231,34 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void F10_OpenDataShowsTheOpenDialogAndAddsTheChosenTable()
 		{
-			m_Window.Click("tsiFileOpenData");
-			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
-
-			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
-			m_Window.Call("OpenElements", new[] { FileWith("cities.csv", "City,Count\nOslo,1\n") }, OpenAs.OpenAsData, true);
-
-			Assert.Equal("cities", m_Window.Project.GetElementList().OfType<Data>().Single().Member);
+			LibraryMember member = ServerData("TYPED");
+			string shown = null;
+			m_Window.AnswerDialog = f =>
+			{
+				// From the top of the servers (Folders, then Servers), the names typed: Local, MYDATA, the table.
+				ComboBox places = MainWindow.All<ComboBox>(f).Last();
+				places.SelectedIndex = 2;
+				places.SelectedIndex = 1;
+				TextBox name = MainWindow.All<TextBox>(f).Single();
+				foreach (string typed in new[] { "Local", "MYDATA" })
+				{
+					name.Text = typed;
+					MainWindow.Press(f, "OK");
+				}
+				shown = places.Text + " " + string.Join(" ", MainWindow.All<ListView>(f).Single().Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).Distinct());
+				name.Text = "typed";
+				return MainWindow.Press(f, "OK");
+			};
+			try
+			{
+				m_Window.Click("tsiFileOpenData");
+			}
+			finally
+			{
+				File.Delete(Path.Combine(((Library)member.Parent).Path, "TYPED.csv"));
+			}
+			Assert.Equal("Local:MYDATA Data", shown);
+			Assert.Equal("TYPED", m_Window.Project.GetElementList().OfType<Data>().Single().Member);
 		}
 
 		[Fact]
