@@ -191,6 +191,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			Assert.Equal(2, m_Window.Project.ContainerList.Count);
 			Assert.Same(m_Window.Project.ContainerList[1], m_Window.Field<ProcessFlowView>("pcsFlowView").ActiveFlow);
+			// The content header and the tool bar name the new flow.
+			ContentPanel tile = (ContentPanel)m_Window.Call("GetContentPanelForView", m_Window.Field<object>("m_ProcessFlowViewPanel"));
+			Assert.Equal(new[] { "Process Flow (2)", "Process Flow (2)" }, new[] { tile.HeaderText, m_Window.Field<ToolStripItem>("tsbProcessFlow").Text });
 		}
 
 		[Fact]

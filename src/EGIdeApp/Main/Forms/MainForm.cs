@@ -766,6 +766,10 @@ namespace GARRETRA.EG.JalraLin
 
 				pcsFlowView.ActiveElement = newProcessFlow;
 				prjTreeView.ActiveElement = newProcessFlow;
+
+				// Name the new flow in the content header, its tab and the tool bar, as opening a project does.
+				ResetContentDropDown(true);
+				ShowProcessFlow();
 			}
 		}
 
