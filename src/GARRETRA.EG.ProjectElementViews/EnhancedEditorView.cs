@@ -36,7 +36,7 @@ namespace GARRETRA.EG.ProjectElementViews
 		private ToolStripItem m_SelectServer;
 
 		/// <summary>
-		/// Raised when the user changed the text (the program may now be modified).
+		/// Raised when the user changed the text, or the text was read again (the program may now be modified, or saved).
 		/// </summary>
 		public event EventHandler EditChange;
 
@@ -155,6 +155,10 @@ namespace GARRETRA.EG.ProjectElementViews
 			{
 				m_Editor.SelectionStart = m_Editor.TextLength;
 				m_Editor.ScrollToCaret();
+			}
+			if (EditChange != null)
+			{
+				EditChange(this, EventArgs.Empty);
 			}
 		}
 

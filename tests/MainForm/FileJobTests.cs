@@ -386,11 +386,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			DNADecoder file = FileWith("edit." + CodeTask.ProgramExtension, "run;");
 			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
 			CodeTask program = m_Window.Project.GetElementList().OfType<CodeTask>().Single();
-			program.SubmitString = Code;
+			ContentViewPanel view = (ContentViewPanel)m_Window.Call("FindElementView", program);
+			MainWindow.All<EnhancedEditorControl>(view).First().Text = Code;
 			m_Window.Call("SelectElement", program);
+			Assert.EndsWith("*", view.Parent.Text);
 
 			m_Window.ClickMenu("tsiFileSave");
 			Assert.Equal(Code, File.ReadAllText(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC)));
+			Assert.False(view.Parent.Text.EndsWith("*"), "The saved program's tab still says it is changed.");
 			m_Window.ClickMenu("tsiFileSaveAs");
 			Assert.Equal(new[] { "Save As" }, m_Window.ClosedDialogs);
 		}

@@ -895,6 +895,7 @@ namespace GARRETRA.EG.JalraLin
 			try
 			{
 				code.SaveToFile();
+				code.OnUpdateView(EventArgs.Empty);
 				programFileMru.Add(code.Decoder);
 				SaveProgramFileMRU();
 			}
@@ -922,6 +923,7 @@ namespace GARRETRA.EG.JalraLin
 			try
 			{
 				code.SaveAs(path);
+				code.OnUpdateView(EventArgs.Empty);
 				programFileMru.Add(code.Decoder);
 				SaveProgramFileMRU();
 			}
