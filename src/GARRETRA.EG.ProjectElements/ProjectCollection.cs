@@ -777,6 +777,7 @@ namespace GARRETRA.EG.ProjectElements
 			Path = path;
 			Decoder = decoder;
 			Label = System.IO.Path.GetFileNameWithoutExtension(path);
+			ElementRenamed?.Invoke(this, new ProjectCollectionEventArgs(this));
 		}
 
 		private void WriteProject(string file)

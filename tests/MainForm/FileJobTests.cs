@@ -371,6 +371,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Equal(new[] { "Save As" }, m_Window.ClosedDialogs);
 
 			DNADecoder file = SavedProject();
+			Assert.Equal("saved", MainWindow.All<TreeView>(m_Window.Field<Control>("prjTreeView")).Single().Nodes[0].Text);
 			m_Window.Click("tsiFileNewProgram");
 			m_Window.Click("tsiFileSaveProject");
 
