@@ -379,7 +379,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			string query = Template(QueryBuilder), other = Template(Guid.NewGuid().ToString("B"));
 			GARRETRA.EG.Controls.TaskAuthorizationEventHandler granted = e => e.Authorized |= e.Clsid == QueryBuilder;
 			TaskTemplateUtilities.IsTemplateAuthorized += granted;
-			bool otherRuns = true, otherListed = true;
+			bool otherRuns = true;
+			List<ToolStripItem> menu = null;
 			m_Window.AnswerDialog = f =>
 			{
 				TreeView templates = MainWindow.All<TreeView>(f).FirstOrDefault();
@@ -388,9 +389,11 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				templates.SelectedNode = templates.Nodes.Cast<TreeNode>().Single(n => (string)n.Tag == other);
 				if (m_Window.ClosedDialogs.Count > 1)
 				{
-					// Back after the task: the other template is deleted, and the Task Templates menu lists it no more.
+					// Back after the task: the other template is deleted, the query's renamed; the Task Templates menu follows.
 					MainWindow.Press(f, "Delete");
-					otherListed = m_Window.Field<ToolStripMenuItem>("tsiTasksTaskTemplates").DropDownItems.Cast<ToolStripItem>().Any(i => (string)i.Tag == other);
+					TreeNode renamed = templates.Nodes.Cast<TreeNode>().Single(n => (string)n.Tag == query);
+					typeof(TreeView).GetMethod("OnAfterLabelEdit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(templates, new object[] { new NodeLabelEditEventArgs(renamed, "Renamed test") });
+					menu = m_Window.Field<ToolStripMenuItem>("tsiTasksTaskTemplates").DropDownItems.Cast<ToolStripItem>().ToList();
 					return DialogResult.Cancel;
 				}
 				otherRuns = MainWindow.All<Button>(f).Single(b => b.Text == "&Run").Enabled;
@@ -403,8 +406,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 				Assert.Equal(new[] { "Template Manager", "Query Builder", "Template Manager" }, m_Window.ClosedDialogs);
 				Assert.False(otherRuns);
-				Assert.False(otherListed);
 				Assert.False(File.Exists(other));
+				Assert.DoesNotContain(menu, i => (string)i.Tag == other);
+				Assert.Contains(menu, i => (string)i.Tag == query && i.Text == "Renamed test...");
 			}
 			finally
 			{
