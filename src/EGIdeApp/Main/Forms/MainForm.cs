@@ -767,7 +767,7 @@ namespace GARRETRA.EG.JalraLin
 				pcsFlowView.ActiveElement = newProcessFlow;
 				prjTreeView.ActiveElement = newProcessFlow;
 
-				// Name the new flow in the content header, its tab and the tool bar, as opening a project does.
+				// Name the new flow in the content header (and its list) and the tool bar, as opening a project does.
 				ResetContentDropDown(true);
 				ShowProcessFlow();
 			}
