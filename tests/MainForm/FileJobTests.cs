@@ -192,6 +192,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			Assert.Equal(2, m_Window.Project.ContainerList.Count);
 			Assert.Same(m_Window.Project.ContainerList[1], m_Window.Field<ProcessFlowView>("pcsFlowView").ActiveFlow);
+			// The content header and the tool bar name the new flow.
+			ContentPanel tile = (ContentPanel)m_Window.Call("GetContentPanelForView", m_Window.Field<object>("m_ProcessFlowViewPanel"));
+			Assert.Equal(new[] { "Process Flow (2)", "Process Flow (2)" }, new[] { tile.HeaderText, m_Window.Field<ToolStripItem>("tsbProcessFlow").Text });
 		}
 
 		[Fact]
@@ -232,13 +235,34 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void F10_OpenDataShowsTheOpenDialogAndAddsTheChosenTable()
 		{
-			m_Window.Click("tsiFileOpenData");
-			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
-
-			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
-			m_Window.Call("OpenElements", new[] { FileWith("cities.csv", "City,Count\nOslo,1\n") }, OpenAs.OpenAsData, true);
-
-			Assert.Equal("cities", m_Window.Project.GetElementList().OfType<Data>().Single().Member);
+			LibraryMember member = ServerData("TYPED");
+			string shown = null;
+			m_Window.AnswerDialog = f =>
+			{
+				// From the top of the servers (Folders, then Servers), the names typed: Local, MYDATA, the table.
+				ComboBox places = MainWindow.All<ComboBox>(f).Last();
+				places.SelectedIndex = 2;
+				places.SelectedIndex = 1;
+				TextBox name = MainWindow.All<TextBox>(f).Single();
+				foreach (string typed in new[] { "Local", "MYDATA" })
+				{
+					name.Text = typed;
+					MainWindow.Press(f, "OK");
+				}
+				shown = places.Text + " " + string.Join(" ", MainWindow.All<ListView>(f).Single().Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).Distinct());
+				name.Text = "typed";
+				return MainWindow.Press(f, "OK");
+			};
+			try
+			{
+				m_Window.Click("tsiFileOpenData");
+			}
+			finally
+			{
+				File.Delete(Path.Combine(((Library)member.Parent).Path, "TYPED.csv"));
+			}
+			Assert.Equal("Local:MYDATA Data", shown);
+			Assert.Equal("TYPED", m_Window.Project.GetElementList().OfType<Data>().Single().Member);
 		}
 
 		[Fact]
@@ -377,6 +401,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Equal(new[] { "Save As" }, m_Window.ClosedDialogs);
 
 			DNADecoder file = SavedProject();
+			Assert.Equal("saved", MainWindow.All<TreeView>(m_Window.Field<Control>("prjTreeView")).Single().Nodes[0].Text);
 			m_Window.Click("tsiFileNewProgram");
 			m_Window.Click("tsiFileSaveProject");
 
@@ -392,11 +417,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			DNADecoder file = FileWith("edit." + CodeTask.ProgramExtension, "run;");
 			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
 			CodeTask program = m_Window.Project.GetElementList().OfType<CodeTask>().Single();
-			program.SubmitString = Code;
+			ContentViewPanel view = (ContentViewPanel)m_Window.Call("FindElementView", program);
+			MainWindow.All<EnhancedEditorControl>(view).First().Text = Code;
 			m_Window.Call("SelectElement", program);
+			Assert.EndsWith("*", view.Parent.Text);
 
 			m_Window.ClickMenu("tsiFileSave");
 			Assert.Equal(Code, File.ReadAllText(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC)));
+			Assert.False(view.Parent.Text.EndsWith("*"), "The saved program's tab still says it is changed.");
 			m_Window.ClickMenu("tsiFileSaveAs");
 			Assert.Equal(new[] { "Save As" }, m_Window.ClosedDialogs);
 		}
