@@ -105,9 +105,9 @@ namespace GARRETRA.EG.JalraLin {
 		}
 
 		/// <summary>
-		/// Gets a task ready to run: stops when it is already running or when the user keeps its existing
-		/// results (asked only when promptToReplace), and clears its error flag. Returns the element to
-		/// submit, or null to abort.
+		/// Gets a task ready to run: stops when it is already running or when the user cancels the question
+		/// about its existing results (asked only when promptToReplace), and clears its error flag. Returns the
+		/// element to submit: a new copy (begun, for the caller to end) when the user keeps the results; null to abort.
 		/// </summary>
 		private SubmitableElement PrepareToRunElement(SubmitableElement se, bool promptToReplace, IWin32Window owner) {
 			if (null == se) {
@@ -121,6 +121,17 @@ namespace GARRETRA.EG.JalraLin {
 
 			if (promptToReplace && !CanICloseNowCallback(se, owner ?? this)) {
 				return null;
+			}
+
+			if (promptToReplace && se.UserWantsToReplaceResults == SubmitableElement.eReplaceResults.No) {
+				// Keep the results: a copy of the task under the project's unique name runs instead.
+				SubmitableElement copy = (SubmitableElement)Activator.CreateInstance(se.GetType(), true);
+				ElementState.Restore(copy, ElementState.Capture(se));
+				copy.ID = Guid.NewGuid().ToString("N");
+				copy.Label = project.GetUniqueName(se.Label);
+				project.AddElement(copy);
+				copy.BeginTask();
+				se = copy;
 			}
 
 			if (se.HasError) {

@@ -928,7 +928,8 @@ namespace GARRETRA.EG.JalraLin
 		private void OnCodeRun(object sender, EventArgs e)
 		{
 			ToolStripItem toolStripItem = (ToolStripItem)sender;
-			IRunnable runnable = toolStripItem.Tag as IRunnable;
+			ElementView editor = this.ActiveCodeCommands as ElementView;
+			IRunnable runnable = toolStripItem.Tag as IRunnable ?? (editor != null ? editor.Element as IRunnable : null);
 			if (runnable != null)
 			{
 				ProcessObject po = new ProcessObject(runnable, project);
