@@ -495,6 +495,23 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Field<IEnumerable<ToolStripButton>>("lsContextConnectButton").Last(b => b.Tag == Program).PerformClick();
 
 			Assert.True(m_Window.PumpUntil(() => server.IsConnected));
+
+			// A server that does not answer: the user is told.
+			Server far = new Server("Far", "far.example", null, new List<KeyValuePair<string, string>>(), Server.eLoginStyle.INTEGRATED);
+			new Broker().Root.Servers.Add(far);
+			string told = null;
+			m_Window.AnswerDialog = f => { told = MainWindow.MessageOf(f); return DialogResult.OK; };
+			try
+			{
+				Program.Server = far.Name;
+				m_Window.Field<IEnumerable<ToolStripButton>>("lsContextConnectButton").Last(b => b.Tag == Program).PerformClick();
+				Assert.True(m_Window.PumpUntil(() => told != null));
+			}
+			finally
+			{
+				((List<GARRETRA.EG.SDS.Model.Base>)typeof(GARRETRA.EG.SDS.Model.Collection).GetField("m_Items", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(new Broker().Root.Servers)).Remove(far);
+			}
+			Assert.Contains("No server answers at far.example", told);
 		}
 
 		[Fact]

@@ -1008,7 +1008,14 @@ namespace GARRETRA.EG.JalraLin
 
 		private void BackgroundConnectToServer(Server sdsServer)
 		{
-			sdsServer.GARRETRAWorkspace();
+			try
+			{
+				sdsServer.GARRETRAWorkspace();
+			}
+			catch (GARRETRA.EG.SDS.SDSException ex) when (ex.ErrorCode != GARRETRA.EG.SDS.eErrorCodes.USER_CANCELLED)
+			{
+				this.BeginInvoke(new MethodInvoker(delegate { App.ShowErrorMessage(this, ex.Message); }));
+			}
 		}
 
 		private void OnCodeAddAbbreviation(object sender, EventArgs e)
