@@ -104,7 +104,7 @@ namespace GARRETRA.EG.ProjectElements
 		/// <summary>The program's text.</summary>
 		public string Text => SubmitString;
 
-		/// <summary>The program's text; setting it marks the view dirty.</summary>
+		/// <summary>The program's text; setting it marks the view and the project dirty.</summary>
 		public override string SubmitString
 		{
 			get { return base.SubmitString; }
@@ -114,6 +114,10 @@ namespace GARRETRA.EG.ProjectElements
 				{
 					base.SubmitString = value;
 					IsViewDirty = true;
+					if (Project != null)
+					{
+						Project.IsDirty = true;
+					}
 				}
 			}
 		}

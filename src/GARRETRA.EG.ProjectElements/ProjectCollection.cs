@@ -146,8 +146,8 @@ namespace GARRETRA.EG.ProjectElements
 		/// <summary>The file name proposed when the project is first saved.</summary>
 		public string DefaultFileName => Label + "." + DefaultExtension;
 
-		/// <summary>True when the project changed since it was opened or saved.</summary>
-		public bool IsDirty { get; private set; }
+		/// <summary>True when the project changed since it was opened or saved (its items mark their changes).</summary>
+		public bool IsDirty { get; internal set; }
 
 		/// <summary>True when the project file is on this machine's file system.</summary>
 		public bool IsLocal => Path != null && !Path.StartsWith(@"\\", StringComparison.Ordinal);

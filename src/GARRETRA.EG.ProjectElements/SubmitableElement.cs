@@ -69,6 +69,10 @@ namespace GARRETRA.EG.ProjectElements
 				if (m_Server != value)
 				{
 					m_Server = value;
+					if (Project != null)
+					{
+						Project.IsDirty = true;
+					}
 					ServerChanged?.Invoke(this, EventArgs.Empty);
 				}
 			}

@@ -124,6 +124,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Single(m_Messages);
 			Assert.NotSame(old, m_Window.Project);
 			Assert.IsType<PFD>(m_Window.Project.GetElementList().Single());
+			// The new project, untouched, closes without a question.
+			m_Window.Click("tsiFileCloseProject");
+			Assert.Single(m_Messages);
+			Assert.Null(m_Window.Project);
 		}
 
 		[Fact]
@@ -226,6 +230,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			Assert.Equal("saved", m_Window.Project.Label);
 			Assert.Single(m_Window.Project.GetElementList().OfType<Note>());
+
+			// A file that is not a project: a new, empty project instead, as the message says.
+			Answer(DialogResult.No);
+			m_Window.Call("OpenExistingProject", FileWith("bad.egp", "not a project"));
+			Assert.Contains("is not a valid project file", m_Messages.Single());
+			Assert.IsType<PFD>(m_Window.Project.GetElementList().Single());
 		}
 
 		[Fact]
@@ -331,12 +341,24 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void F19_CloseProjectAsksToSaveTheChangesThenClosesIt()
 		{
-			m_Window.Click("tsiFileNewNote");
+			CodeTask program = NewProgram();
+			Control editor = Editor;
+			program.Server = "Old";
+			SavedProject();
 
-			Answer(DialogResult.No);
+			// A line typed into the saved project's program: Cancel keeps the project open.
+			editor.Text += "\nrun;";
+			Answer(DialogResult.Cancel);
+			m_Window.Click("tsiFileCloseProject");
+			Assert.NotNull(m_Window.Project);
+
+			// Saved again, then the program's server replaced in Project Maintenance: No closes it.
+			m_Window.Project.Save();
+			Answer(DialogResult.No, f => DialogResult.OK);
+			m_Window.Click("tsiToolsProjectMaintenance");
 			m_Window.Click("tsiFileCloseProject");
 
-			Assert.Single(m_Messages);
+			Assert.Equal(2, m_Messages.Count);
 			Assert.Null(m_Window.Project);
 		}
 
@@ -508,6 +530,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			List<CloseReason> closing = new List<CloseReason>();
 			FormClosingEventHandler keepOpen = (s, e) => { closing.Add(e.CloseReason); e.Cancel = true; };
+			// With a change, Exit asks as Close Project does: Cancel keeps the project (and the window) open.
+			m_Window.Click("tsiFileNewNote");
+			Answer(DialogResult.Cancel);
 			m_Window.Form.FormClosing += keepOpen;
 			try
 			{
@@ -518,6 +543,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				m_Window.Form.FormClosing -= keepOpen;
 			}
 			Assert.Equal(CloseReason.UserClosing, Assert.Single(closing));
+			Assert.Single(m_Messages);
+			Assert.NotNull(m_Window.Project);
 		}
 
 		#endregion

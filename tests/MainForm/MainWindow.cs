@@ -160,8 +160,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 		public void Dispose()
 		{
-			m_DialogCloser.Dispose();
+			// Closing asks to save the project's changes: No.
+			AnswerDialog = f => DialogResult.No;
 			Form.Close();
+			m_DialogCloser.Dispose();
 			Form.Dispose();
 			// The program's window lives as long as the program; the other tests go on in this process, so
 			// its handlers leave the events of the program's shared objects (static, or held statically).

@@ -191,6 +191,7 @@ namespace GARRETRA.EG.JalraLin
 
             KeyPreview = true;
             KeyDown += OnMainFormKeyDown;
+            FormClosing += OnMainFormClosing;
 
             InitializeContentArea();
 
@@ -240,6 +241,12 @@ namespace GARRETRA.EG.JalraLin
 
         private void OnMainFormKeyDown(object sender, KeyEventArgs e)
         {
+        }
+
+        // The window closes (File > Exit too) only once its project is closed, which asks to save the changes.
+        private void OnMainFormClosing(object sender, FormClosingEventArgs e)
+        {
+            e.Cancel = !CloseProject();
         }
 
         // The start-up work that needs the window on the screen: runs once, when the message loop first idles.
@@ -911,6 +918,8 @@ namespace GARRETRA.EG.JalraLin
 
                     SubsribeToProjectCollectionEvents(project);
                     GetDefaultProcessFlow();
+                    // A new project with only its default flow has nothing to save yet.
+                    project.IsDirty = false;
 
                     // Default to start with nothing selected
                     SelectElement(null);

@@ -217,6 +217,11 @@ namespace GARRETRA.EG.JalraLin
                                 this.projectMru.Remove(decoder);
                                 this.project = null;
                             }
+                            if (ee.Type == ElementExceptionType.OpenFileAsProjectFile)
+                            {
+                                // As the message says: a new project instead.
+                                this.OpenNewProject();
+                            }
                         }
                         catch (MetadataException me)
                         {
