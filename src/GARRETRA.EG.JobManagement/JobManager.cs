@@ -136,9 +136,10 @@ namespace GARRETRA.EG.JobManagement
 					s_Worker = new Thread(Work) { IsBackground = true, Name = "JobManager" };
 					s_Worker.Start();
 				}
+				// Posted before the worker can take the job, so that JobAdded comes before its JobRemoved.
+				job.Post(delegate { Raise(JobAdded, job); });
 				Monitor.Pulse(s_Lock);
 			}
-			job.Post(delegate { Raise(JobAdded, job); });
 		}
 
 		private static void Work()

@@ -141,6 +141,32 @@ namespace GARRETRA.EG.JalraLin.Tests.JOBS
 		}
 
 		[Fact]
+		public void AJobIsAddedBeforeItCanBeRemoved()
+		{
+			CodeTask program = new CodeTask("Quick", "flow");
+			program.Server = "NoSuchServer";
+			Job job = new Job(program, "run;");
+			ManualResetEvent removed = new ManualResetEvent(false);
+			bool removedFirst = false;
+			EventHandler<JobQueueEventArgs> onRemoved = (s, e) => { if (e.Job == job) removed.Set(); };
+			// Raised at once (no context): the job, which fails at once, must not end before this handler has run.
+			EventHandler<JobQueueEventArgs> onAdded = (s, e) => { if (e.Job == job) removedFirst = removed.WaitOne(1000); };
+			JobManager.JobRemoved += onRemoved;
+			JobManager.JobAdded += onAdded;
+			try
+			{
+				WithoutContext(() => JobManager.Submit(job));
+				Assert.True(removed.WaitOne(Wait));
+			}
+			finally
+			{
+				JobManager.JobRemoved -= onRemoved;
+				JobManager.JobAdded -= onAdded;
+			}
+			Assert.False(removedFirst);
+		}
+
+		[Fact]
 		public void AQueuedJobIsDroppedOnCancelWhileTheRunningOneGoesOn()
 		{
 			WithoutContext(delegate
