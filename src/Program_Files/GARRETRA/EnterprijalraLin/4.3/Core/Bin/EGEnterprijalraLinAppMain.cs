@@ -928,7 +928,8 @@ namespace GARRETRA.EG.JalraLin
 		private void OnCodeRun(object sender, EventArgs e)
 		{
 			ToolStripItem toolStripItem = (ToolStripItem)sender;
-			IRunnable runnable = toolStripItem.Tag as IRunnable;
+			ElementView editor = this.ActiveCodeCommands as ElementView;
+			IRunnable runnable = toolStripItem.Tag as IRunnable ?? (editor != null ? editor.Element as IRunnable : null);
 			if (runnable != null)
 			{
 				ProcessObject po = new ProcessObject(runnable, project);
@@ -1007,7 +1008,14 @@ namespace GARRETRA.EG.JalraLin
 
 		private void BackgroundConnectToServer(Server sdsServer)
 		{
-			sdsServer.GARRETRAWorkspace();
+			try
+			{
+				sdsServer.GARRETRAWorkspace();
+			}
+			catch (GARRETRA.EG.SDS.SDSException ex) when (ex.ErrorCode != GARRETRA.EG.SDS.eErrorCodes.USER_CANCELLED)
+			{
+				this.BeginInvoke(new MethodInvoker(delegate { App.ShowErrorMessage(this, ex.Message); }));
+			}
 		}
 
 		private void OnCodeAddAbbreviation(object sender, EventArgs e)
