@@ -781,8 +781,8 @@ namespace GARRETRA.EG.Controls
 				this.AddItem(menu, "&Run", ProcessFlowEventType.RunElement, element).Enabled = runnable.CanRun;
 				menu.Items.Add("Run &Branch from Here", null, (s, e) => this.RequestRun(this.GetBranch(element), this.GetProcessList())).Enabled = runnable.CanRun;
 				this.AddItem(menu, "Create S&tored Process...", ProcessFlowEventType.AddNewStoredProcess, element);
-				this.AddItem(menu, "Sc&hedule...", ProcessFlowEventType.ScheduleElement, element);
 			}
+			AddElementActions(element, (text, type) => this.AddItem(menu, text, (ProcessFlowEventType)Enum.Parse(typeof(ProcessFlowEventType), type), element));
 			menu.Items.Add(new ToolStripSeparator());
 			this.AddItem(menu, "&Export...", ProcessFlowEventType.ExportAs, element).Enabled = element is IExportable;
 			ToolStripMenuItem sendTo = new ToolStripMenuItem("Sen&d To");
@@ -807,6 +807,35 @@ namespace GARRETRA.EG.Controls
 		private ToolStripItem AddItem(ToolStripItemCollection items, string text, ProcessFlowEventType type, Element element)
 		{
 			return items.Add(text, null, (s, e) => this.Fire(type, element, null));
+		}
+
+		/// <summary>
+		/// The text of a menu item, from MenuStrings.resx.
+		/// </summary>
+		internal static string MenuText(string key)
+		{
+			return GARRETRA.EG.JalraLin.MenuStrings.ResourceManager.GetString(key, GARRETRA.EG.JalraLin.MenuStrings.Culture);
+		}
+
+		/// <summary>
+		/// Adds the items of what the host does with this kind of element (a code template of a task, a task's
+		/// natural-language view, publishing, a stored process's code written to or read from its server);
+		/// <paramref name="add"/> makes an item from its text and the name of the event it raises.
+		/// </summary>
+		internal static void AddElementActions(Element element, Func<string, string, ToolStripItem> add)
+		{
+			if (element is SubmitableElement || element is Code)
+				add(MenuText("Contextual.CreateCodeTemplate"), "CreateCodeTemplate");
+			if (element is EGTask)
+				add(MenuText("Contextual.NaturalLanguageView"), "LaunchPluginAsStep");
+			if (element.CanPublish)
+				add(MenuText("File.Publish"), "OpenInEditor");
+			SubmitableElement source = element is StoredProcess ? element.GetParent() as SubmitableElement : null;
+			if (source != null)
+			{
+				add(MenuText("Contextual.StoredProcess.WriteCode"), "WriteCodeToStoredProcessServer").Enabled = source.CanWriteCodeToStoredProcessServer;
+				add(MenuText("Contextual.StoredProcess.Synchronize"), "SynchronizeWithStoredProcessServer").Enabled = source.CanSynchronizeCodeWithStoredProcessServer;
+			}
 		}
 
 		/// <summary>
@@ -840,26 +869,45 @@ namespace GARRETRA.EG.Controls
 		#region Drag and drop
 
 		/// <summary>
-		/// Accepts files dropped from the desktop.
+		/// Accepts files dropped from the desktop, server objects from the server list and tasks from the task list.
 		/// </summary>
 		protected override void OnDragEnter(DragEventArgs e)
 		{
 			base.OnDragEnter(e);
-			e.Effect = e.Data.GetDataPresent(DataFormats.FileDrop) && this.m_Project != null ? DragDropEffects.Copy : DragDropEffects.None;
+			e.Effect = CanDrop(e.Data) && this.m_Project != null ? DragDropEffects.Copy : DragDropEffects.None;
 		}
 
 		/// <summary>
-		/// Asks the host to open a dropped project file or to add the other dropped files.
+		/// True for what the flow and the project tree take: files, server objects (a DNADecoder) and tasks.
+		/// </summary>
+		internal static bool CanDrop(IDataObject data)
+		{
+			return data.GetDataPresent(DataFormats.FileDrop) || data.GetDataPresent(typeof(DNADecoder)) || data.GetDataPresent(TaskListView.DragFormat);
+		}
+
+		/// <summary>
+		/// Passes a dropped server object to the project, asks the host to launch a dropped task on the element under
+		/// it, to open a dropped project file or to add the other dropped files.
 		/// </summary>
 		protected override void OnDragDrop(DragEventArgs e)
 		{
 			base.OnDragDrop(e);
+			Element target = this.HitTest(this.PointToClient(new Point(e.X, e.Y))) ?? this.m_Flow;
+			DNADecoder decoder = e.Data.GetData(typeof(DNADecoder)) as DNADecoder;
+			string task = e.Data.GetData(TaskListView.DragFormat) as string;
+			if (decoder != null && this.m_Project != null)
+			{
+				this.m_Project.DropObject(decoder, target);
+			}
+			else if (task != null)
+			{
+				this.Fire(ProcessFlowEventType.AddTask, target, task);
+			}
 			string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
 			if (files == null)
 			{
 				return;
 			}
-			Element target = this.HitTest(this.PointToClient(new Point(e.X, e.Y))) ?? this.m_Flow;
 			foreach (string file in files)
 			{
 				bool isProject = string.Equals(Path.GetExtension(file), ".egp", StringComparison.OrdinalIgnoreCase);

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using GARRETRA.EG.Controls.EGProjectTreeView;
 using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.ProjectElements.Services;
+using GARRETRA.Shared;
 
 namespace GARRETRA.EG.Controls
 {
@@ -40,7 +41,7 @@ namespace GARRETRA.EG.Controls
 			this.m_Tree.AfterLabelEdit += this.OnAfterLabelEdit;
 			this.m_Tree.KeyDown += this.OnTreeKeyDown;
 			this.m_Tree.GotFocus += (s, e) => this.Fire(TreeViewEventType.HandleEnter, this.ActiveElement);
-			this.m_Tree.DragEnter += (s, e) => e.Effect = e.Data.GetDataPresent(DataFormats.FileDrop) && this.m_Project != null ? DragDropEffects.Copy : DragDropEffects.None;
+			this.m_Tree.DragEnter += (s, e) => e.Effect = ProcessFlowCanvas.CanDrop(e.Data) && this.m_Project != null ? DragDropEffects.Copy : DragDropEffects.None;
 			this.m_Tree.DragDrop += this.OnTreeDragDrop;
 			this.Controls.Add(this.m_Tree);
 		}
@@ -315,10 +316,18 @@ namespace GARRETRA.EG.Controls
 
 		private void OnTreeDragDrop(object sender, DragEventArgs e)
 		{
-			string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
-			if (files == null || this.m_Project == null)
+			if (this.m_Project == null)
 				return;
 			Element target = ElementOf(this.m_Tree.GetNodeAt(this.m_Tree.PointToClient(new Point(e.X, e.Y))));
+			DNADecoder decoder = e.Data.GetData(typeof(DNADecoder)) as DNADecoder;
+			if (decoder != null)
+				this.m_Project.DropObject(decoder, target);
+			EGTreeViewEventArgs task = new EGTreeViewEventArgs(TreeViewEventType.AddTask, target) { Info = e.Data.GetData(TaskListView.DragFormat) as string };
+			if (task.Info != null)
+				this.Fire(ref task);
+			string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
+			if (files == null)
+				return;
 			foreach (string file in files)
 			{
 				bool isProject = string.Equals(Path.GetExtension(file), ".egp", StringComparison.OrdinalIgnoreCase);
@@ -338,6 +347,7 @@ namespace GARRETRA.EG.Controls
 				this.AddItem(menu.Items, "&Open Project...", TreeViewEventType.AddProjectFile, element);
 				this.AddItem(menu.Items, "&Run Project", TreeViewEventType.RunProject, element);
 				this.AddItem(menu.Items, "&Close Project", TreeViewEventType.CloseProject, element);
+				this.AddItem(menu.Items, string.Format(ProcessFlowCanvas.MenuText("File.Schedule.Format"), element.Label), TreeViewEventType.ScheduleElement, element);
 				this.AddItem(menu.Items, "P&roperties", TreeViewEventType.Properties, element);
 				return menu;
 			}
@@ -348,8 +358,10 @@ namespace GARRETRA.EG.Controls
 				this.AddItem(menu.Items, "&Modify", TreeViewEventType.ModifyElement, element).Enabled = this.IsAuthorized(element);
 				this.AddItem(menu.Items, "&Run", TreeViewEventType.RunElement, element).Enabled = runnable.CanRun;
 				this.AddItem(menu.Items, "Create S&tored Process...", TreeViewEventType.CreateStoredProcess, element);
-				this.AddItem(menu.Items, "Sc&hedule...", TreeViewEventType.ScheduleElement, element);
 			}
+			if (element.Type == ElementType.ProcessFlow)
+				this.AddItem(menu.Items, string.Format(ProcessFlowCanvas.MenuText("File.Schedule.Format"), element.Label), TreeViewEventType.ScheduleElement, element);
+			ProcessFlowCanvas.AddElementActions(element, (text, type) => this.AddItem(menu.Items, text, (TreeViewEventType)Enum.Parse(typeof(TreeViewEventType), type), element));
 			if (!(element is ContainerElement))
 			{
 				menu.Items.Add(new ToolStripSeparator());

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using GARRETRA.EG.ProjectElements.Services;
 using GARRETRA.EG.SDS.Model;
 using GARRETRA.EG.SDS.Model.Proxies;
 using GARRETRA.Shared.AddIns;
@@ -47,6 +48,11 @@ namespace GARRETRA.EG.Controls
 			public bool IsWizard { get; private set; }
 		}
 
+		/// <summary>
+		/// The format of a dragged task's data (TaskDragDropUtils' text).
+		/// </summary>
+		internal const string DragFormat = "TaskDragDrop";
+
 		private readonly ListView m_List = new ListView();
 
 		/// <summary>
@@ -63,6 +69,7 @@ namespace GARRETRA.EG.Controls
 			this.m_List.Columns.Add("Task", -2);
 			this.m_List.SmallImageList = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(16, 16) };
 			this.m_List.ItemActivate += this.OnItemActivate;
+			this.m_List.ItemDrag += this.OnItemDrag;
 			this.m_List.Resize += (s, e) => this.m_List.Columns[0].Width = Math.Max(50, this.m_List.ClientSize.Width - 4);
 			this.Controls.Add(this.m_List);
 		}
@@ -163,6 +170,12 @@ namespace GARRETRA.EG.Controls
 			{
 				this.OpenTask((StandardTaskEntry)this.m_List.SelectedItems[0].Tag);
 			}
+		}
+
+		private void OnItemDrag(object sender, ItemDragEventArgs e)
+		{
+			StandardTaskEntry entry = (StandardTaskEntry)((ListViewItem)e.Item).Tag;
+			this.m_List.DoDragDrop(new DataObject(DragFormat, TaskDragDropUtils.CreateDragDropXML(entry.TaskGuid, entry.IsWizard, null)), DragDropEffects.Copy);
 		}
 
 		/// <summary>

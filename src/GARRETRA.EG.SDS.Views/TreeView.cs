@@ -147,14 +147,16 @@ namespace GARRETRA.EG.SDS.Views
 			menu.Show(this, e.Location);
 		}
 
-		/// <summary>Starts dragging a data set.</summary>
+		/// <summary>Starts dragging a data set (to a library, or to the project as its DNADecoder).</summary>
 		protected override void OnItemDrag(ItemDragEventArgs e)
 		{
 			base.OnItemDrag(e);
 			ViewItem item = e.Item as ViewItem;
 			if (item != null && item.SDSObject is LibraryMember)
 			{
-				DoDragDrop(item, DragDropEffects.Copy);
+				DataObject data = new DataObject(item);
+				data.SetData(new GARRETRA.Shared.DNADecoder(item.SDSObject.DNA));
+				DoDragDrop(data, DragDropEffects.Copy);
 			}
 		}
 

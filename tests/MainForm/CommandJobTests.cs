@@ -579,6 +579,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void P11_ScheduleTheFlowOfASavedProject()
 		{
+			NewProgram(Code);
+			Assert.Null(MainWindow.ContextItem(m_Window.Field<GARRETRA.EG.Controls.ProcessFlowView>("pcsFlowView").ProcessView, Program, "Schedule..."));
 			m_Window.Project.SaveAs(new SaveAsPath(new FileInfo(Path.Combine(m_Folder, "jobs.egp"))), null);
 			m_Window.AnswerDialog = f =>
 			{
@@ -586,7 +588,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				return DialogResult.OK;
 			};
 
-			m_Window.Call("OnScheduleProcessFlow", null, EventArgs.Empty);
+			MainWindow.ContextItem(m_Window.Field<GARRETRA.EG.Controls.ProjectTreeView>("prjTreeView"), Program.GetContainer(), "Schedule Process Flow...").PerformClick();
 
 			ScheduleElement schedule = m_Window.Project.GetElementList().OfType<ScheduleElement>().Single();
 			Assert.True(schedule.IsScheduled);
@@ -600,7 +602,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			NewProgram(Code);
 			CodeTask program = Program;
 
-			m_Window.Field<GARRETRA.EG.Controls.ProcessFlowView>("pcsFlowView").ProcessView.Fire(GARRETRA.EG.Controls.ProcessFlowEventType.CreateCodeTemplate, program, null);
+			MainWindow.ContextItem(m_Window.Field<GARRETRA.EG.Controls.ProcessFlowView>("pcsFlowView").ProcessView, program, "Create Code Template").PerformClick();
 
 			Assert.NotSame(program, Program);
 			Assert.Equal(Code, Program.SubmitString);

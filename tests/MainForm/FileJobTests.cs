@@ -524,6 +524,13 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 		#region Drag and drop
 
+		/// <summary>Drops the data on the control at the screen point, as the mouse does.</summary>
+		private static void Drop(Control target, object data, System.Drawing.Point at)
+		{
+			typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target,
+				new object[] { new DragEventArgs(data as DataObject ?? new DataObject(data), 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy) });
+		}
+
 		/// <summary>A data set of the MYDATA library of the server (its file is deleted by the caller).</summary>
 		private LibraryMember ServerData(string name)
 		{
@@ -539,7 +546,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
 			try
 			{
-				m_Window.Project.DropObject(new DNADecoder(member.DNA), null);
+				Drop(m_Window.Field<ProcessFlowView>("pcsFlowView").ProcessView, new DNADecoder(member.DNA), System.Drawing.Point.Empty);
 				m_Window.Project.DropObject(FileWith("notes.txt", "hello"), null);
 			}
 			finally
@@ -556,7 +563,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			string task = TaskDragDropUtils.CreateDragDropXML(m_Window.Field<Guid>("dataFilterSortGuid"), false, null);
 
 			Answer(DialogResult.OK, f => MainWindow.Press(f, "Save"));
-			m_Window.Field<ProcessFlowView>("pcsFlowView").ProcessView.Fire(ProcessFlowEventType.AddTask, data, task);
+			TreeView tree = m_Window.Field<ProjectTreeView>("prjTreeView").Tree;
+			TreeNode node = tree.Nodes.Find(data.ID, true).Single();
+			Drop(tree, new DataObject(TaskListView.DragFormat, task), tree.PointToScreen(node.Bounds.Location + new System.Drawing.Size(2, 2)));
 
 			Assert.Same(data, m_Window.Project.GetElementList().OfType<SimpleQuery>().Single().InputData.Single());
 		}

@@ -139,6 +139,16 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Click(itemField);
 		}
 
+		/// <summary>The item that reads <paramref name="text"/> of the context menu the project tree or the process flow shows for the element (null when there is none).</summary>
+		public static ToolStripItem ContextItem(Control view, GARRETRA.EG.ProjectElements.Element element, string text)
+		{
+			GARRETRA.EG.Controls.ProcessFlowCanvas canvas = view as GARRETRA.EG.Controls.ProcessFlowCanvas;
+			if (canvas != null)
+				canvas.ActiveElement = element;
+			ContextMenuStrip menu = (ContextMenuStrip)view.GetType().GetMethod("BuildContextMenu", Members).Invoke(view, canvas != null ? new object[0] : new object[] { element });
+			return menu.Items.Cast<ToolStripItem>().SingleOrDefault(i => i.Text.Replace("&", string.Empty) == text);
+		}
+
 		/// <summary>The text a message box shows (Mono's message box paints it rather than holding it in a label).</summary>
 		public static string MessageOf(Form box)
 		{

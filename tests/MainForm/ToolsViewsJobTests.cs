@@ -544,7 +544,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void D11_OpenInEditorOffersToPublishTheItem()
 		{
-			Flow(ProcessFlowEventType.OpenInEditor, NewNote());
+			MainWindow.ContextItem(FlowView.ProcessView, NewNote(), "Publish...").PerformClick();
+			m_Window.Pump();
 			Assert.Equal(new[] { "Publish" }, m_Window.ClosedDialogs);
 		}
 
@@ -557,7 +558,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Project.AddElement(task);
 			ViewType before = task.CurrentViewType;
 			KeepMessages();
-			Tree(TreeViewEventType.LaunchPluginAsStep, task);
+			MainWindow.ContextItem(m_Window.Field<ProjectTreeView>("prjTreeView"), task, "Open Natural Language View").PerformClick();
+			m_Window.Pump();
 			Assert.Contains("is not installed", m_Messages.Single());
 			Assert.Equal(before, task.CurrentViewType);
 		}
@@ -568,7 +570,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			StoredProcess process = new StoredProcess(NewProgram());
 			m_Window.Project.AddElement(process);
 			m_Window.AnswerDialog = f => { m_Messages.Add(MainWindow.MessageOf(f)); return DialogResult.Yes; };
-			Tree(TreeViewEventType.WriteCodeToStoredProcessServer, process);
+			MainWindow.ContextItem(m_Window.Field<ProjectTreeView>("prjTreeView"), process, "Write Code to Server...").PerformClick();
+			m_Window.Pump();
 			Assert.Contains("is not in the metadata repository", m_Messages.Last());
 		}
 
