@@ -630,21 +630,32 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void Z2_CredentialsOfAServerAreAskedForInTheWindow()
+		public void Z2_AServerThatAsksForALoginConnectsWithTheCredentialsGivenInTheWindow()
 		{
+			Server server = new Server("JobTestLogin" + Guid.NewGuid().ToString("N"), "localhost", null, new List<KeyValuePair<string, string>>(), GARRETRA.EG.SDS.Model.Connectable.eLoginStyle.USER_PASSWORD);
+			// A server connection asks from the job's worker thread.
+			Action connect = () =>
+			{
+				Thread worker = new Thread(() => { try { server.Connect(); } catch (GARRETRA.EG.SDS.SDSException) { } });
+				worker.Start();
+				Assert.True(m_Window.PumpUntil(() => !worker.IsAlive));
+			};
+			connect();
+			Assert.False(server.IsConnected);
 			m_Window.AnswerDialog = f =>
 			{
 				((CredentialsDialog)f).UserNameBox.Text = "ann";
 				((CredentialsDialog)f).PasswordBox.Text = "secret";
 				return MainWindow.Press(f, "OK");
 			};
-			// A server connection asks from the job's worker thread.
-			UserPassCredentials credentials = null;
-			Thread worker = new Thread(() => credentials = CredentialManager.GetCredentials(new Resource(ResourceType.Server, "JobTestServer"), true));
-			worker.Start();
-			Assert.True(m_Window.PumpUntil(() => !worker.IsAlive));
-			Assert.Equal("ann", credentials.UserName);
-			Assert.Equal("secret", credentials.Password);
+			connect();
+			Assert.True(server.IsConnected);
+			Assert.Equal(new[] { "Credentials", "Credentials" }, m_Window.ClosedDialogs);
+			server.Close();
+			connect();
+			Assert.Equal(2, m_Window.ClosedDialogs.Count);
+			Assert.True(server.IsConnected);
+			server.Close();
 		}
 
 		[Fact]

@@ -538,6 +538,9 @@ namespace GARRETRA.EG.JalraLin {
 			if (SharedEnvironment.OnDemandMode) {
 				Broker.CredentialsRequired += new CredentialsHandler(this.OnDemandCredentialsNeeded);
 			}
+			else {
+				Broker.CredentialsRequired += new CredentialsHandler(this.OnServerCredentialsNeeded);
+			}
 
 			if (MetadataHelper.Broker.MetadataConfiguration.Status == eState.CONFIG_ERROR) {
 				string silmarillion = SR.GetString("AppName");

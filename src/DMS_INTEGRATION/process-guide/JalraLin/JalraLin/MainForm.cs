@@ -867,6 +867,22 @@ namespace GARRETRA.EG.JalraLin
         }
 
         /// <summary>
+        /// Gets the user name and password of a server that asks for a login from the credential manager, which shows
+        /// the credentials dialog and keeps them as the options say; Cancel cancels the connection.
+        /// </summary>
+        private void OnServerCredentialsNeeded(object sender, Resource resource, Connectable.eLoginStyle style,
+                ref string user, ref string password, out bool fCanceled)
+        {
+            UserPassCredentials credentials = CredentialManager.GetCredentials(resource, false);
+            fCanceled = credentials == null;
+            if (!fCanceled)
+            {
+                user = credentials.UserName;
+                password = credentials.Password;
+            }
+        }
+
+        /// <summary>
         /// Open a new project
         /// </summary>
         /// <returns></returns>
