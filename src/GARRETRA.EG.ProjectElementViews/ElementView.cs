@@ -348,6 +348,22 @@ namespace GARRETRA.EG.ProjectElementViews
 		}
 
 		/// <summary>
+		/// Closes the view as Form.Close closes a form that is not top-level: FormClosing (a handler may cancel), then
+		/// FormClosed and Dispose. Mono's Form.Close does nothing for an embedded form while a modal dialog is active
+		/// (the profile manager, when the profile changes).
+		/// </summary>
+		public new void Close()
+		{
+			FormClosingEventArgs closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
+			OnFormClosing(closing);
+			if (!closing.Cancel)
+			{
+				OnFormClosed(new FormClosedEventArgs(CloseReason.UserClosing));
+				Dispose();
+			}
+		}
+
+		/// <summary>
 		/// Marks the view closed and stops following its element.
 		/// </summary>
 		protected override void OnFormClosed(FormClosedEventArgs e)

@@ -627,6 +627,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Call("MetadataConfiguration_ProviderChanging", null, change);
 			Assert.False(change.Cancel);
 			Assert.Null(PanelOf(note));
+			// The views close under the profile manager too (a modal dialog, the case where Mono's Form.Close skips them).
+			ContentViewPanel panel = PanelOf(NewNote());
+			bool closed = false;
+			m_Window.AnswerDialog = f => { closed = panel.UnassignAndCloseElementView(); return DialogResult.Cancel; };
+			StatusPanel(4).PerformClick();
+			Assert.True(closed);
 		}
 
 		[Fact]
