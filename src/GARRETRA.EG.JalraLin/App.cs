@@ -161,10 +161,11 @@ namespace GARRETRA.EG.JalraLin
 
 		#region Command line, culture, edition
 
-		/// <summary>The metadata profile named on the command line (empty: none).</summary>
+		/// <summary>The metadata profile named on the command line (empty: none, or once the start has connected it).</summary>
 		public static string ProfileToOpen
 		{
 			get { return s_ProfileToOpen; }
+			internal set { s_ProfileToOpen = value; }
 		}
 
 		/// <summary>False when the command line asked to start without a metadata profile.</summary>

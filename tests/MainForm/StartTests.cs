@@ -32,5 +32,16 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.NotNull(project);
 			Assert.Single(project.ContainerList);
 		}
+
+		[Fact]
+		public void TheProfileNamedOnTheCommandLineIsUsedAtTheStartOnly()
+		{
+			App.ParseCommandLine(new[] { "/noprofile", "/profile:JobTestProfile" });
+			m_Window.AnswerDialog = f => DialogResult.No;
+			m_Window.Call("HandleFirstApplicationIdle", null, System.EventArgs.Empty);
+			m_Window.AnswerDialog = null;
+			// Later connections (the status bar's repository panel) choose the profile anew.
+			Assert.Equal(string.Empty, App.ProfileToOpen);
+		}
 	}
 }

@@ -250,6 +250,8 @@ namespace GARRETRA.EG.JalraLin
             LoadProjectMRU();
             LoadProgramFiletMRU();
             ConnectToRepository(null);
+            // The profile named on the command line is for the start only.
+            App.ProfileToOpen = string.Empty;
             OpenNewProject();
             foreach (DNADecoder recovered in m_ProjectRecoveryManager.OfferRecovery(this))
             {
