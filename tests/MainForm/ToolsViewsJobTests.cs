@@ -638,7 +638,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void Z2_AServerThatAsksForALoginConnectsWithTheCredentialsGivenInTheWindow()
 		{
-			Server server = new Server("JobTestLogin" + Guid.NewGuid().ToString("N"), "localhost", null, new List<KeyValuePair<string, string>>(), GARRETRA.EG.SDS.Model.Connectable.eLoginStyle.USER_PASSWORD);
+			Server server = new Server("JobTestLogin", "localhost", null, new List<KeyValuePair<string, string>>(), GARRETRA.EG.SDS.Model.Connectable.eLoginStyle.USER_PASSWORD);
 			// A server connection asks from the job's worker thread.
 			Action connect = () =>
 			{
