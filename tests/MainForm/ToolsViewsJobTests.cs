@@ -590,7 +590,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void D11_OpenInEditorOffersToPublishTheItem()
 		{
-			Flow(ProcessFlowEventType.OpenInEditor, NewNote());
+			MainWindow.ContextItem(FlowView.ProcessView, NewNote(), "Publish...").PerformClick();
+			m_Window.Pump();
 			Assert.Equal(new[] { "Publish" }, m_Window.ClosedDialogs);
 		}
 
@@ -603,7 +604,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Project.AddElement(task);
 			ViewType before = task.CurrentViewType;
 			KeepMessages();
-			Tree(TreeViewEventType.LaunchPluginAsStep, task);
+			MainWindow.ContextItem(m_Window.Field<ProjectTreeView>("prjTreeView"), task, "Open Natural Language View").PerformClick();
+			m_Window.Pump();
 			Assert.Contains("is not installed", m_Messages.Single());
 			Assert.Equal(before, task.CurrentViewType);
 		}
@@ -614,7 +616,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			StoredProcess process = new StoredProcess(NewProgram());
 			m_Window.Project.AddElement(process);
 			m_Window.AnswerDialog = f => { m_Messages.Add(MainWindow.MessageOf(f)); return DialogResult.Yes; };
-			Tree(TreeViewEventType.WriteCodeToStoredProcessServer, process);
+			MainWindow.ContextItem(m_Window.Field<ProjectTreeView>("prjTreeView"), process, "Write Code to Server...").PerformClick();
+			m_Window.Pump();
 			Assert.Contains("is not in the metadata repository", m_Messages.Last());
 		}
 
@@ -670,24 +673,41 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Call("MetadataConfiguration_ProviderChanging", null, change);
 			Assert.False(change.Cancel);
 			Assert.Null(PanelOf(note));
+			// The views close under the profile manager too (a modal dialog, the case where Mono's Form.Close skips them).
+			ContentViewPanel panel = PanelOf(NewNote());
+			bool closed = false;
+			m_Window.AnswerDialog = f => { closed = panel.UnassignAndCloseElementView(); return DialogResult.Cancel; };
+			StatusPanel(4).PerformClick();
+			Assert.True(closed);
 		}
 
 		[Fact]
-		public void Z2_CredentialsOfAServerAreAskedForInTheWindow()
+		public void Z2_AServerThatAsksForALoginConnectsWithTheCredentialsGivenInTheWindow()
 		{
+			Server server = new Server("JobTestLogin", "localhost", null, new List<KeyValuePair<string, string>>(), GARRETRA.EG.SDS.Model.Connectable.eLoginStyle.USER_PASSWORD);
+			// A server connection asks from the job's worker thread.
+			Action connect = () =>
+			{
+				Thread worker = new Thread(() => { try { server.Connect(); } catch (GARRETRA.EG.SDS.SDSException) { } });
+				worker.Start();
+				Assert.True(m_Window.PumpUntil(() => !worker.IsAlive));
+			};
+			connect();
+			Assert.False(server.IsConnected);
 			m_Window.AnswerDialog = f =>
 			{
 				((CredentialsDialog)f).UserNameBox.Text = "ann";
 				((CredentialsDialog)f).PasswordBox.Text = "secret";
 				return MainWindow.Press(f, "OK");
 			};
-			// A server connection asks from the job's worker thread.
-			UserPassCredentials credentials = null;
-			Thread worker = new Thread(() => credentials = CredentialManager.GetCredentials(new Resource(ResourceType.Server, "JobTestServer"), true));
-			worker.Start();
-			Assert.True(m_Window.PumpUntil(() => !worker.IsAlive));
-			Assert.Equal("ann", credentials.UserName);
-			Assert.Equal("secret", credentials.Password);
+			connect();
+			Assert.True(server.IsConnected);
+			Assert.Equal(new[] { "Credentials", "Credentials" }, m_Window.ClosedDialogs);
+			server.Close();
+			connect();
+			Assert.Equal(2, m_Window.ClosedDialogs.Count);
+			Assert.True(server.IsConnected);
+			server.Close();
 		}
 
 		[Fact]
