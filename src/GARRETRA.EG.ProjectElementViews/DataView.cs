@@ -303,6 +303,15 @@ namespace GARRETRA.EG.ProjectElementViews
 		{
 			List<DataGridViewRow> rows = SelectedRows();
 			m_Grid.CurrentCell = null;
+			foreach (DataGridViewRow row in m_Grid.Rows)
+			{
+				// The row at the binding's position cannot be hidden: move it to a row that stays.
+				if (row.Visible && !rows.Contains(row))
+				{
+					m_Grid.BindingContext[m_Table].Position = row.Index;
+					break;
+				}
+			}
 			foreach (DataGridViewRow row in rows)
 			{
 				row.Visible = false;
@@ -350,10 +359,11 @@ namespace GARRETRA.EG.ProjectElementViews
 		/// <summary>Inserts an empty row above the current row.</summary>
 		public void InsertRows()
 		{
+			int index = m_Grid.CurrentCell != null ? m_Grid.CurrentCell.RowIndex : 0;
 			if (EnsureEditable())
 			{
-				int index = m_Grid.CurrentCell != null ? m_Grid.CurrentCell.RowIndex : 0;
 				m_Table.Rows.InsertAt(m_Table.NewRow(), Math.Min(index, m_Table.Rows.Count));
+				UpdateStatus();
 			}
 		}
 
@@ -364,6 +374,7 @@ namespace GARRETRA.EG.ProjectElementViews
 			{
 				m_Table.Rows.Add(m_Table.NewRow());
 				m_Grid.CurrentCell = m_Grid.Rows[m_Grid.RowCount - 1].Cells[Math.Max(0, FirstVisibleColumn())];
+				UpdateStatus();
 			}
 		}
 

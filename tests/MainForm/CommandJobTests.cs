@@ -198,19 +198,23 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E8_AppendRowAsksToUnprotectAndAddsARow()
+		public void E8_InsertAsksToUnprotectAndAddsARowAboveTheCurrentOneAppendAtTheEnd()
 		{
 			DataView view = OpenData();
+			view.Grid.CurrentCell = view.Grid[0, 1];
 			Answer("Yes");
 
+			m_Window.ClickMenu("tsiEditRowsInsert");
+			view.Grid.Focus(); // the user clicks back into the grid after answering
 			m_Window.ClickMenu("tsiEditRowsAppend");
 
 			Assert.True(view.Editable);
-			Assert.Equal(3, view.Table.Rows.Count);
+			Assert.Equal(new object[] { "Oslo", DBNull.Value, "Rome", DBNull.Value }, view.Table.Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
+			Assert.StartsWith("2 column(s), 4 row(s)", MainWindow.All<Label>(view).Single().Text);
 		}
 
 		[Fact]
-		public void E9_HideAndShowTheSelectedColumn()
+		public void E9_HideAndShowTheSelectedColumnAndRow()
 		{
 			DataView view = OpenData();
 			view.Grid.CurrentCell = view.Grid[1, 0];
@@ -219,6 +223,11 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.False(view.Grid.Columns["Count"].Visible);
 			m_Window.ClickMenu("tsiEditColumnsShow");
 			Assert.True(view.Grid.Columns["Count"].Visible);
+			view.Grid.CurrentCell = view.Grid[0, 1];
+			m_Window.ClickMenu("tsiEditRowsHide");
+			Assert.False(view.Grid.Rows[1].Visible);
+			m_Window.ClickMenu("tsiEditRowsShow");
+			Assert.True(view.Grid.Rows[1].Visible);
 		}
 
 		[Fact]
