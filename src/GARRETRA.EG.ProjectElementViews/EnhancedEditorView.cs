@@ -662,7 +662,7 @@ namespace GARRETRA.EG.ProjectElementViews
 				}
 				formatted.Append(line).Append('\n');
 			}
-			m_Editor.SelectAll();
+			m_Editor.Select(0, m_Editor.TextLength);
 			m_Editor.SelectedText = formatted.ToString(0, formatted.Length - 1);
 		}
 

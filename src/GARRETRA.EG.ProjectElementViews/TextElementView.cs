@@ -89,13 +89,29 @@ namespace GARRETRA.EG.ProjectElementViews
 		/// <summary>Undoes the last change.</summary>
 		public void Undo()
 		{
-			ActiveBox.Undo();
+			EnhancedEditorControl editor = ActiveBox as EnhancedEditorControl;
+			if (editor != null)
+			{
+				editor.Undo();
+			}
+			else
+			{
+				ActiveBox.Undo();
+			}
 		}
 
 		/// <summary>Does the last undone change again.</summary>
 		public void Redo()
 		{
-			ActiveBox.Redo();
+			EnhancedEditorControl editor = ActiveBox as EnhancedEditorControl;
+			if (editor != null)
+			{
+				editor.Redo();
+			}
+			else
+			{
+				ActiveBox.Redo();
+			}
 		}
 
 		/// <summary>Moves the selection to the clipboard.</summary>
@@ -154,7 +170,7 @@ namespace GARRETRA.EG.ProjectElementViews
 		/// <summary>Selects the whole document.</summary>
 		public void SelectAll()
 		{
-			ActiveBox.SelectAll();
+			ActiveBox.Select(0, ActiveBox.TextLength);
 		}
 
 		/// <summary>Deletes the whole document.</summary>
@@ -166,7 +182,7 @@ namespace GARRETRA.EG.ProjectElementViews
 			}
 			else
 			{
-				ActiveBox.SelectAll();
+				ActiveBox.Select(0, ActiveBox.TextLength);
 				ActiveBox.SelectedText = string.Empty;
 			}
 		}

@@ -115,27 +115,31 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void E1_UndoAndRedoTheLastTyping()
 		{
-			EnhancedEditorControl editor = NewProgram("data a;");
+			EnhancedEditorControl editor = NewProgram("one");
 			editor.SelectionStart = editor.TextLength;
-			editor.SelectedText = " run;";
+			editor.SelectedText = "\n";
+			editor.SelectedText = "two";
 
 			m_Window.ClickMenu("tsiEditUndo");
-			Assert.Equal("data a;", editor.Text);
+			Assert.Equal("one\n", editor.Text);
+			m_Window.ClickMenu("tsiEditUndo");
+			Assert.Equal("one", editor.Text);
 			m_Window.ClickMenu("tsiEditRedo");
-			Assert.Equal("data a; run;", editor.Text);
+			m_Window.ClickMenu("tsiEditRedo");
+			Assert.Equal("one\ntwo", Program.SubmitString);
 		}
 
 		[Fact]
 		public void E2_SelectAllCopyDeletePasteAndCut()
 		{
-			EnhancedEditorControl editor = NewProgram(Code);
+			EnhancedEditorControl editor = NewProgram(Code + "\n");
 
 			m_Window.ClickMenu("tsiEditSelectAll");
 			m_Window.ClickMenu("tsiEditCopy");
 			m_Window.ClickMenu("tsiEditDelete");
 			Assert.Equal(string.Empty, Program.SubmitString);
 			m_Window.ClickMenu("tsiEditPaste");
-			Assert.Equal(Code, editor.Text.Replace("\r\n", "\n"));
+			Assert.Equal(Code + "\n", editor.Text.Replace("\r\n", "\n"));
 			m_Window.ClickMenu("tsiEditSelectAll");
 			m_Window.ClickMenu("tsiEditCut");
 			Assert.Equal(string.Empty, editor.Text);
@@ -144,11 +148,11 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void E3_FormatCodeIndentsTheStatementsOfEachStep()
 		{
-			NewProgram("data a;\n  x = 1;\nrun;");
+			NewProgram("data a;\n  x = 1;\nrun;\n");
 
 			m_Window.ClickMenu("tsiEditFormatCode");
 
-			Assert.Equal("data a;\n\tx = 1;\nrun;", Program.SubmitString);
+			Assert.Equal("data a;\n\tx = 1;\nrun;\n", Program.SubmitString);
 		}
 
 		[Fact]
