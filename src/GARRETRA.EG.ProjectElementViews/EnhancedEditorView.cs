@@ -246,7 +246,8 @@ namespace GARRETRA.EG.ProjectElementViews
 			}
 			editor.TextChanged += HandleTextChanged;
 			editor.KeyPress += HandleKeyPress;
-			editor.Enter += delegate { m_Editor = editor; };
+			// Mono raises no Enter for the view (a form inside the main window) itself: the editor's tells the main window.
+			editor.Enter += delegate { m_Editor = editor; OnEnter(EventArgs.Empty); };
 			editor.CaretMoved += delegate(object sender, CaretPositionEventArgs e)
 			{
 				if (editor == m_Editor && CaretMoved != null)

@@ -249,6 +249,29 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Null(m_Window.Project.DecisionManager.GetDecisionForElement(program));
 		}
 
+		[Fact]
+		public void E11_EditCommandsFollowTheFocusAndDeleteAsksThenDeletesTheTreesItem()
+		{
+			EnhancedEditorControl editor = NewProgram(Code);
+			Control tree = m_Window.Field<Control>("prjTreeView");
+			tree.Focus();
+			m_Window.Pump();
+			m_Window.Call("_OnEditDropDownOpening", null, EventArgs.Empty);
+			editor.Focus();
+			m_Window.Pump();
+			Assert.True(m_Window.Field<ToolStripItem>("tsiEditFind").Enabled, "Ctrl+F works in the editor");
+			Assert.True(m_Window.Field<ToolStripItem>("tsbUndo").Enabled);
+
+			m_Window.Call("SelectElement", Program);
+			tree.Focus();
+			m_Window.Pump();
+			Assert.True(m_Window.Field<ToolStripItem>("tsiEditDelete").Enabled);
+			Answer("Yes");
+			m_Window.Click("tsbDelete");
+			Assert.Single(m_Window.ClosedDialogs);
+			Assert.Empty(m_Window.Project.GetElementList().OfType<CodeTask>());
+		}
+
 		#endregion
 
 		#region View

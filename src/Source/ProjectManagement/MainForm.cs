@@ -293,6 +293,8 @@ namespace GARRETRA.EG.JalraLin {
                 m_LastActiveElementID = string.Empty;
                 m_StatusBar.Caret = string.Empty;
             }
+            // The commands (their keys and tool bar buttons) follow the view that has the focus, once it has it.
+            BeginInvoke(new MethodInvoker(delegate { _OnEditDropDownOpening(sender, e); _UpdateProgramItemsForActiveElement(); }));
         }
 
         void RemoveEditorCaretMovedEventForLastActiveEditor() {

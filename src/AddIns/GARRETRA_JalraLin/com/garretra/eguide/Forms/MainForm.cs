@@ -649,6 +649,7 @@ namespace GARRETRA.EG.JalraLin
             foreach (ToolStripItem item in new ToolStripItem[] { tsiEditUndo, tsbUndo, tsiEditRedo, tsbRedo, tsiEditCut, tsbCut,
                 tsiEditCopy, tsbCopy, tsiEditDelete, tsbDelete, tsiEditSelectAll, tsiEditGoTo })
                 item.Enabled = canEdit;
+            tsiEditDelete.Enabled = tsbDelete.Enabled = canEdit || ControlWithFocus == prjTreeView || ControlWithFocus == pcsFlowView;
             tsiEditFind.Enabled = canEdit && edit.CanFind;
             tsiEditReplace.Enabled = canEdit && edit.CanReplace;
             tsiEditFormatCode.Enabled = canEdit && edit.CanFormatCode;

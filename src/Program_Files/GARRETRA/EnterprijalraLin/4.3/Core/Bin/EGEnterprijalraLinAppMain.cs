@@ -485,6 +485,14 @@ namespace GARRETRA.EG.JalraLin
 			{
 				activeEditCommands.Delete();
 			}
+			else if (this.ControlWithFocus == this.pcsFlowView)
+			{
+				this.pcsFlowView.ProcessView.DeleteSelection();
+			}
+			else if (this.ControlWithFocus == this.prjTreeView && this.prjTreeView.ActiveElement != null && !(this.prjTreeView.ActiveElement is ProjectCollection))
+			{
+				this.project.DeleteItem(this.prjTreeView.ActiveElement);
+			}
 		}
 
 		private void OnEditSelectAll(object sender, EventArgs e)
