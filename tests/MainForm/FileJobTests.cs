@@ -475,6 +475,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			PublishAction step = m_Window.Project.GetElementList().OfType<PublishAction>().Single();
 			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(step) != null));
 			Assert.Contains("Publishing", ((Log)m_Window.Project.GetLog(step)).Text);
+			// Its Code tab shows the step's code, read-only.
+			m_Window.Call("OpenElementView", step);
+			TabControl tabs = MainWindow.All<TabControl>(m_Window.Form).First(t => t.TabPages.Cast<TabPage>().Any(p => p.Text == "Code"));
+			tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Code");
+			m_Window.Pump();
+			GARRETRA.EG.ProjectElementViews.EnhancedEditorView code = MainWindow.All<GARRETRA.EG.ProjectElementViews.EnhancedEditorView>(tabs.SelectedTab).Single();
+			Assert.Equal(step.SubmitString, code.EditorText);
+			Assert.True(code.ReadOnly);
 		}
 
 		[Fact]

@@ -204,9 +204,10 @@ namespace GARRETRA.EG.JalraLin
                     break;
                 # endregion
 
-                # region LOG, RESULT (list)
+                # region LOG, CODE, RESULT (list)
                 case ElementType.RESULT:
                 case ElementType.Log:
+                case ElementType.Code:
                 case ElementType.ProjectLog:
                     theView = CreateEditorView(refEl);
                     if (theView != null)
