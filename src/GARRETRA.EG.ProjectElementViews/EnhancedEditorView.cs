@@ -674,7 +674,8 @@ namespace GARRETRA.EG.ProjectElementViews
 		{
 			string[] lines = m_Editor.Text.Split('\n');
 			int step = forward ? 1 : -1;
-			for (int i = m_Editor.GetLineFromCharIndex(m_Editor.SelectionStart) + step; i >= 0 && i < lines.Length; i += step)
+			// The caret's own line counts too, unless it is the problem selected already.
+			for (int i = m_Editor.GetLineFromCharIndex(m_Editor.SelectionStart) + (m_Editor.SelectionLength > 0 ? step : 0); i >= 0 && i < lines.Length; i += step)
 			{
 				if (s_Problem.IsMatch(lines[i]))
 				{

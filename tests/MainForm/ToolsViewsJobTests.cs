@@ -390,15 +390,16 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Click("tsiProgramRun");
 			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(program) != null));
 			Log log = (Log)m_Window.Project.GetLog(program);
-			log.Text = "NOTE: one\nWARNING: two\nNOTE: three\nERROR: four";
+			log.Text = "WARNING: one\nNOTE: two\nERROR: three";
 			log.OnUpdateView(EventArgs.Empty);
 			ToolStrip bar = ToolbarOf(log);
 			EnhancedEditorView view = (EnhancedEditorView)PanelOf(log).View;
-			ClickItem(bar, "Go to the previous warning or error in the log");
-			ClickItem(bar, "Go to the previous warning or error in the log");
-			Assert.Equal("WARNING: two", view.RunSelection);
 			ClickItem(bar, "Go to the next warning or error in the log");
-			Assert.Equal("ERROR: four", view.RunSelection);
+			Assert.Equal("ERROR: three", view.RunSelection);
+			ClickItem(bar, "Go to the previous warning or error in the log");
+			Assert.Equal("WARNING: one", view.RunSelection);
+			ClickItem(bar, "Go to the next warning or error in the log");
+			Assert.Equal("ERROR: three", view.RunSelection);
 		}
 
 		[Fact]
