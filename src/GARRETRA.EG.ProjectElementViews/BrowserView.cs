@@ -22,7 +22,7 @@ namespace GARRETRA.EG.ProjectElementViews
 		private const int PreviewRows = 100;
 		private static readonly ILog _logger = LogManager.GetLogger(typeof(BrowserView));
 		private static readonly Regex s_Hidden = new Regex(@"<(script|style|head)\b.*?</\1\s*>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-		private static readonly Regex s_LineBreak = new Regex(@"<(br|/p|/div|/tr|/h\d|/li|/table|/caption)\b[^>]*>", RegexOptions.IgnoreCase);
+		private static readonly Regex s_LineBreak = new Regex(@"<(br|/p|/div|/tr|/h\d|/li|/table|/caption|/pre)\b[^>]*>", RegexOptions.IgnoreCase);
 		private static readonly Regex s_Cell = new Regex(@"</t[dh]\s*>", RegexOptions.IgnoreCase);
 		private static readonly Regex s_Tag = new Regex(@"<[^>]*>");
 
@@ -158,7 +158,9 @@ namespace GARRETRA.EG.ProjectElementViews
 				return html;
 			}
 			string text = s_Hidden.Replace(html, string.Empty);
-			text = Regex.Replace(text, @"\s*\n\s*", " ");
+			// Line ends are spaces, except inside <pre>, where they stay line breaks.
+			text = Regex.Replace(text, @"<pre\b.*?</pre\s*>|\s*\n\s*", m => m.Value[0] == '<' ? m.Value.Replace("\r", string.Empty).Replace("\n", "<br>") : " ",
+				RegexOptions.IgnoreCase | RegexOptions.Singleline);
 			text = s_LineBreak.Replace(text, "\r\n");
 			text = s_Cell.Replace(text, "\t");
 			text = WebUtility.HtmlDecode(s_Tag.Replace(text, string.Empty));

@@ -210,17 +210,24 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public void X2_CreateHtmlDocumentAddsADocumentOfTheChosenItems()
 		{
 			Note note = NewNote();
+			note.Text = "one\ntwo";
+			Note second = NewNote();
 			m_Window.AnswerDialog = f =>
 			{
 				ElementListPicker picker = MainWindow.All<ElementListPicker>(f).Single();
-				picker.Available.SelectedIndex = 0;
-				picker.AddSelected();
+				for (int i = 0; i < 2; i++)
+				{
+					picker.Available.SelectedIndex = i;
+					picker.AddSelected();
+				}
 				return MainWindow.Press(f, "OK");
 			};
 			m_Window.Click("tsiToolsCreateHtmlDocument");
 			DocBuilderElement document = m_Window.Project.GetElementList().OfType<DocBuilderElement>().Single();
-			Assert.Equal(new[] { note.ID }, document.ItemIDs);
+			Assert.Equal(new[] { note.ID, second.ID }, document.ItemIDs);
 			Assert.Contains(note.Label, File.ReadAllText(document.LocalFilePath));
+			// Its view keeps the lines of each item, the next heading on a line of its own.
+			Assert.Contains("\r\none\r\ntwo\r\n" + second.Label, MainWindow.All<TextBox>(PanelOf(document).View).Single().Text);
 		}
 
 		[Fact]
