@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
+using GARRETRA.EG.JobManagement;
 using GARRETRA.EG.Options;
 using GARRETRA.EG.ProjectElements.Services;
 using GARRETRA.EG.Utilities;
@@ -146,8 +147,8 @@ namespace GARRETRA.EG.ProjectElements
 		/// <summary>The file name proposed when the project is first saved.</summary>
 		public string DefaultFileName => Label + "." + DefaultExtension;
 
-		/// <summary>True when the project changed since it was opened or saved.</summary>
-		public bool IsDirty { get; private set; }
+		/// <summary>True when the project changed since it was opened or saved (its items mark their changes).</summary>
+		public bool IsDirty { get; internal set; }
 
 		/// <summary>True when the project file is on this machine's file system.</summary>
 		public bool IsLocal => Path != null && !Path.StartsWith(@"\\", StringComparison.Ordinal);
@@ -616,6 +617,38 @@ namespace GARRETRA.EG.ProjectElements
 			return log;
 		}
 
+		/// <summary>
+		/// Records the results of a run, an HTML result per file the server wrote: the element's results take the
+		/// new files in order (more are added, the rest deleted), and each is downloaded unless the job manager's
+		/// AllowResultDownload handlers decline (its view then shows the download stub).
+		/// </summary>
+		internal void ApplyRunResults(Element element, string[] serverFiles)
+		{
+			List<ODSResult> results = m_Elements.OfType<ODSResult>().Where(r => r.ParentID == element.ID).ToList();
+			for (int i = 0; i < serverFiles.Length; i++)
+			{
+				ODSResult result = i < results.Count ? results[i]
+					: new ODSResult(GetDefaultElementName(ElementType.ODSResult), null, ODSResult.ODSResultTypes.HTML, element);
+				result.SetServerFile(serverFiles[i]);
+				if (JobManager.AllowDownload(new FileInfo(serverFiles[i]).Length))
+				{
+					result.EnsureCached();
+				}
+				if (i < results.Count)
+				{
+					result.OnUpdateView(EventArgs.Empty);
+				}
+				else
+				{
+					AddElement(result, true);
+				}
+			}
+			if (results.Count > serverFiles.Length)
+			{
+				RemoveElements(results.Skip(serverFiles.Length).Cast<Element>().ToList(), true);
+			}
+		}
+
 		/// <summary>Raises MessageDialog.</summary>
 		internal void ShowMessage(string text, MessageBoxIcon icon)
 		{
@@ -777,6 +810,7 @@ namespace GARRETRA.EG.ProjectElements
 			Path = path;
 			Decoder = decoder;
 			Label = System.IO.Path.GetFileNameWithoutExtension(path);
+			ElementRenamed?.Invoke(this, new ProjectCollectionEventArgs(this));
 		}
 
 		private void WriteProject(string file)

@@ -374,14 +374,26 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void T3_QueryBuilderMakesAQueryOfTheActiveData()
+		public void T3_QueryBuilderMakesAQueryOfTheActiveDataOfferingTheProjectsTables()
 		{
+			string towns = Path.Combine(m_Folder, "towns.csv");
+			File.WriteAllText(towns, "Town\nBergen\n");
+			m_Window.Call("AddExistingData", new DNADecoder(towns), true);
 			OpenData();
-			Answer("OK");
+			int offered = 0;
+			Form owner = null;
+			m_Window.AnswerDialog = f =>
+			{
+				offered = MainWindow.All<ListBox>(f).First().Items.Count;
+				owner = f.Owner;
+				return MainWindow.Press(f, "OK");
+			};
 
 			m_Window.ClickMenu("tsiTasksDataAdvancedQuery");
 
 			Assert.Single(m_Window.Project.GetElementList().OfType<Query>());
+			Assert.Equal(2, offered);
+			Assert.Same(m_Window.Form, owner);
 		}
 
 		[Fact]
@@ -396,21 +408,57 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void T5_TemplateManagerOpensTheTemplatesFolderThenListsTheTemplates()
+		public void T5_TemplateManagerRunsATemplateAndComesBackAfterTheTask()
 		{
-			// No file manager here to open the folder in: the program says so, then lists the templates anew.
-			string template = Path.Combine(TaskTemplateUtilities.TaskTemplatesDirectory, Guid.NewGuid().ToString("N") + ".ctt");
-			File.WriteAllText(template, "<TaskTemplate Name='Jobs test' Clsid='" + Guid.NewGuid() + "' />");
+			// A template of the Query Builder, taken as a task the user may use, and one of a task not installed.
+			const string QueryBuilder = "{A0E93F47-6C2B-4D15-8B7E-51F2C9D8E604}";
+			string query = Template(QueryBuilder), other = Template(Guid.NewGuid().ToString("B"));
+			GARRETRA.EG.Controls.TaskAuthorizationEventHandler granted = e => e.Authorized |= e.Clsid == QueryBuilder;
+			TaskTemplateUtilities.IsTemplateAuthorized += granted;
+			bool otherRuns = true;
+			List<ToolStripItem> menu = null;
+			m_Window.AnswerDialog = f =>
+			{
+				TreeView templates = MainWindow.All<TreeView>(f).FirstOrDefault();
+				if (templates == null)
+					return DialogResult.Cancel;
+				templates.SelectedNode = templates.Nodes.Cast<TreeNode>().Single(n => (string)n.Tag == other);
+				if (m_Window.ClosedDialogs.Count > 1)
+				{
+					// Back after the task: the other template is deleted, the query's renamed; the Task Templates menu follows.
+					MainWindow.Press(f, "Delete");
+					TreeNode renamed = templates.Nodes.Cast<TreeNode>().Single(n => (string)n.Tag == query);
+					typeof(TreeView).GetMethod("OnAfterLabelEdit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(templates, new object[] { new NodeLabelEditEventArgs(renamed, "Renamed test") });
+					menu = m_Window.Field<ToolStripMenuItem>("tsiTasksTaskTemplates").DropDownItems.Cast<ToolStripItem>().ToList();
+					return DialogResult.Cancel;
+				}
+				otherRuns = MainWindow.All<Button>(f).Single(b => b.Text == "&Run").Enabled;
+				templates.SelectedNode = templates.Nodes.Cast<TreeNode>().Single(n => (string)n.Tag == query);
+				return MainWindow.Press(f, "Run");
+			};
 			try
 			{
 				m_Window.ClickMenu("tsiTasksTemplateManager");
 
-				Assert.Contains(m_Window.Field<ToolStripMenuItem>("tsiTasksTaskTemplates").DropDownItems.Cast<ToolStripItem>(), i => i.Text == "Jobs test...");
+				Assert.Equal(new[] { "Template Manager", "Query Builder", "Template Manager" }, m_Window.ClosedDialogs);
+				Assert.False(otherRuns);
+				Assert.False(File.Exists(other));
+				Assert.DoesNotContain(menu, i => (string)i.Tag == other);
+				Assert.Contains(menu, i => (string)i.Tag == query && i.Text == "Renamed test...");
 			}
 			finally
 			{
-				File.Delete(template);
+				TaskTemplateUtilities.IsTemplateAuthorized -= granted;
+				File.Delete(query);
+				File.Delete(other);
 			}
+		}
+
+		private static string Template(string clsid)
+		{
+			string template = Path.Combine(TaskTemplateUtilities.TaskTemplatesDirectory, Guid.NewGuid().ToString("N") + ".ctt");
+			File.WriteAllText(template, "<TaskTemplate Name='Jobs test' Clsid='" + clsid + "' />");
+			return template;
 		}
 
 		#endregion
@@ -531,6 +579,23 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Field<IEnumerable<ToolStripButton>>("lsContextConnectButton").Last(b => b.Tag == Program).PerformClick();
 
 			Assert.True(m_Window.PumpUntil(() => server.IsConnected));
+
+			// A server that does not answer: the user is told.
+			Server far = new Server("Far", "far.example", null, new List<KeyValuePair<string, string>>(), Server.eLoginStyle.INTEGRATED);
+			new Broker().Root.Servers.Add(far);
+			string told = null;
+			m_Window.AnswerDialog = f => { told = MainWindow.MessageOf(f); return DialogResult.OK; };
+			try
+			{
+				Program.Server = far.Name;
+				m_Window.Field<IEnumerable<ToolStripButton>>("lsContextConnectButton").Last(b => b.Tag == Program).PerformClick();
+				Assert.True(m_Window.PumpUntil(() => told != null));
+			}
+			finally
+			{
+				((List<GARRETRA.EG.SDS.Model.Base>)typeof(GARRETRA.EG.SDS.Model.Collection).GetField("m_Items", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(new Broker().Root.Servers)).Remove(far);
+			}
+			Assert.Contains("No server answers at far.example", told);
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -124,6 +125,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Single(m_Messages);
 			Assert.NotSame(old, m_Window.Project);
 			Assert.IsType<PFD>(m_Window.Project.GetElementList().Single());
+			// The new project, untouched, closes without a question.
+			m_Window.Click("tsiFileCloseProject");
+			Assert.Single(m_Messages);
+			Assert.Null(m_Window.Project);
 		}
 
 		[Fact]
@@ -191,6 +196,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			Assert.Equal(2, m_Window.Project.ContainerList.Count);
 			Assert.Same(m_Window.Project.ContainerList[1], m_Window.Field<ProcessFlowView>("pcsFlowView").ActiveFlow);
+			// The content header and the tool bar name the new flow.
+			ContentPanel tile = (ContentPanel)m_Window.Call("GetContentPanelForView", m_Window.Field<object>("m_ProcessFlowViewPanel"));
+			Assert.Equal(new[] { "Process Flow (2)", "Process Flow (2)" }, new[] { tile.HeaderText, m_Window.Field<ToolStripItem>("tsbProcessFlow").Text });
 		}
 
 		[Fact]
@@ -226,18 +234,45 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			Assert.Equal("saved", m_Window.Project.Label);
 			Assert.Single(m_Window.Project.GetElementList().OfType<Note>());
+
+			// A file that is not a project: a new, empty project instead, as the message says.
+			Answer(DialogResult.No);
+			m_Window.Call("OpenExistingProject", FileWith("bad.egp", "not a project"));
+			Assert.Contains("is not a valid project file", m_Messages.Single());
+			Assert.IsType<PFD>(m_Window.Project.GetElementList().Single());
 		}
 
 		[Fact]
 		public void F10_OpenDataShowsTheOpenDialogAndAddsTheChosenTable()
 		{
-			m_Window.Click("tsiFileOpenData");
-			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
-
-			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
-			m_Window.Call("OpenElements", new[] { FileWith("cities.csv", "City,Count\nOslo,1\n") }, OpenAs.OpenAsData, true);
-
-			Assert.Equal("cities", m_Window.Project.GetElementList().OfType<Data>().Single().Member);
+			LibraryMember member = ServerData("TYPED");
+			string shown = null;
+			m_Window.AnswerDialog = f =>
+			{
+				// From the top of the servers (Folders, then Servers), the names typed: Local, MYDATA, the table.
+				ComboBox places = MainWindow.All<ComboBox>(f).Last();
+				places.SelectedIndex = 2;
+				places.SelectedIndex = 1;
+				TextBox name = MainWindow.All<TextBox>(f).Single();
+				foreach (string typed in new[] { "Local", "MYDATA" })
+				{
+					name.Text = typed;
+					MainWindow.Press(f, "OK");
+				}
+				shown = places.Text + " " + string.Join(" ", MainWindow.All<ListView>(f).Single().Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).Distinct());
+				name.Text = "typed";
+				return MainWindow.Press(f, "OK");
+			};
+			try
+			{
+				m_Window.Click("tsiFileOpenData");
+			}
+			finally
+			{
+				File.Delete(Path.Combine(((Library)member.Parent).Path, "TYPED.csv"));
+			}
+			Assert.Equal("Local:MYDATA Data", shown);
+			Assert.Equal("TYPED", m_Window.Project.GetElementList().OfType<Data>().Single().Member);
 		}
 
 		[Fact]
@@ -262,8 +297,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			DNADecoder file = FileWith("sales.srx", "<Report/>");
 			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
 
-			ExternalFile report = m_Window.Project.GetElementList().OfType<ExternalFile>().Single();
+			ReportBuilderElement report = m_Window.Project.GetElementList().OfType<ReportBuilderElement>().Single();
 			Assert.Equal(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC), report.LocalFilePath);
+			Assert.NotNull(m_Window.Call("FindElementView", report));
 		}
 
 		[Fact]
@@ -278,11 +314,39 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public void F14_F16_OpeningCubesAndDataOfOtherProvidersSaysTheirProviderIsNotInstalled()
 		{
 			Answer(DialogResult.OK);
-			foreach (string item in new[] { "tsiFileOpenOlapCube", "tsiFileOpenExchange", "tsiFileOpenOledb", "tsiFileOpenOdbc" })
+			foreach (string item in new[] { "tsiFileOpenOlapCube", "tsiFileOpenExchange", "tsiFileOpenOledb" })
 				m_Window.Click(item);
 
-			Assert.Equal(4, m_Messages.Count(m => m.Contains("needs a data provider that is not installed")));
+			Assert.Equal(3, m_Messages.Count(m => m.Contains("needs a data provider that is not installed")));
 			Assert.Single(m_Window.Project.GetElementList());
+		}
+
+		[Fact]
+		public void F16_OpenFromOdbcBringsTheTableIntoWorkOrSaysWhyTheSourceFails()
+		{
+			string source = "Driver=SQLite3;Database=" + Path.Combine(m_Folder, "people.db");
+			using (OdbcConnection connection = new OdbcConnection(source))
+			{
+				connection.Open();
+				foreach (string sql in new[] { "CREATE TABLE people (name TEXT, age INTEGER)", "INSERT INTO people VALUES ('Ann', 30), ('Bob', 40)" })
+					new OdbcCommand(sql, connection).ExecuteNonQuery();
+			}
+			foreach (string table in new[] { "nosuch", "people" })
+			{
+				Answer(DialogResult.OK, f =>
+				{
+					MainWindow.All<TextBox>(f).First().Text = source;
+					MainWindow.All<TextBox>(f).Last().Text = table;
+					return MainWindow.Press(f, "OK");
+				});
+				m_Window.Click("tsiFileOpenOdbc");
+			}
+
+			Assert.Contains("no such table: nosuch", m_Messages.Single());
+			Data data = m_Window.Project.GetElementList().OfType<Data>().Single();
+			Assert.Equal("WORK.people", data.Label);
+			Assert.Equal(new[] { "name,age", "Ann,30", "Bob,40" }, File.ReadAllLines(data.FileName));
+			Assert.NotNull(m_Window.Call("FindElementView", data));
 		}
 
 		[Fact]
@@ -331,12 +395,24 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void F19_CloseProjectAsksToSaveTheChangesThenClosesIt()
 		{
-			m_Window.Click("tsiFileNewNote");
+			CodeTask program = NewProgram();
+			Control editor = Editor;
+			program.Server = "Old";
+			SavedProject();
 
-			Answer(DialogResult.No);
+			// A line typed into the saved project's program: Cancel keeps the project open.
+			editor.Text += "\nrun;";
+			Answer(DialogResult.Cancel);
+			m_Window.Click("tsiFileCloseProject");
+			Assert.NotNull(m_Window.Project);
+
+			// Saved again, then the program's server replaced in Project Maintenance: No closes it.
+			m_Window.Project.Save();
+			Answer(DialogResult.No, f => DialogResult.OK);
+			m_Window.Click("tsiToolsProjectMaintenance");
 			m_Window.Click("tsiFileCloseProject");
 
-			Assert.Single(m_Messages);
+			Assert.Equal(2, m_Messages.Count);
 			Assert.Null(m_Window.Project);
 		}
 
@@ -347,6 +423,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Equal(new[] { "Save As" }, m_Window.ClosedDialogs);
 
 			DNADecoder file = SavedProject();
+			Assert.Equal("saved", MainWindow.All<TreeView>(m_Window.Field<Control>("prjTreeView")).Single().Nodes[0].Text);
 			m_Window.Click("tsiFileNewProgram");
 			m_Window.Click("tsiFileSaveProject");
 
@@ -362,11 +439,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			DNADecoder file = FileWith("edit." + CodeTask.ProgramExtension, "run;");
 			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
 			CodeTask program = m_Window.Project.GetElementList().OfType<CodeTask>().Single();
-			program.SubmitString = Code;
+			ContentViewPanel view = (ContentViewPanel)m_Window.Call("FindElementView", program);
+			MainWindow.All<EnhancedEditorControl>(view).First().Text = Code;
 			m_Window.Call("SelectElement", program);
+			Assert.EndsWith("*", view.Parent.Text);
 
 			m_Window.ClickMenu("tsiFileSave");
 			Assert.Equal(Code, File.ReadAllText(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC)));
+			Assert.False(view.Parent.Text.EndsWith("*"), "The saved program's tab still says it is changed.");
 			m_Window.ClickMenu("tsiFileSaveAs");
 			Assert.Equal(new[] { "Save As" }, m_Window.ClosedDialogs);
 		}
@@ -374,16 +454,19 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void F22_ImportDataShowsTheOpenDialogAndImportsTheChosenFile()
 		{
-			m_Window.Click("tsiFileImportData");
-			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
-
+			DNADecoder file = FileWith("people.csv", "Name,Age\nAnn,30\n");
 			Answer(DialogResult.OK, f =>
 			{
+				if (f is FileOpenDialog)
+				{
+					((FileOpenDialog)f).SelectedDNADecoders.Add(file);
+					return DialogResult.OK;
+				}
 				MainWindow.All<ComboBox>(f).Last().SelectedIndex = 0;
 				MainWindow.All<TextBox>(f).Single().Text = "FILEJOBS_IMPORT";
 				return MainWindow.Press(f, "Run");
 			});
-			m_Window.Call("ImportFromFile", FileWith("people.csv", "Name,Age\nAnn,30\n"));
+			m_Window.Click("tsiFileImportData");
 
 			ImportTask import = m_Window.Project.GetElementList().OfType<ImportTask>().Single();
 			Library library = (Library)((Server)new Broker().Root.Servers[import.Server]).Libraries[import.OutputLibrary];
@@ -466,22 +549,28 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F27_PublishAddsAndRunsAPublishStepForTheActiveData()
+		public void F27_PublishAddsAndRunsAPublishStepForTheActiveDataOrProgram()
 		{
 			m_Window.Call("SelectElement", m_Window.Call("AddExistingData", FileWith("cities.csv", "City,Count\nOslo,1\n"), true));
 			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
 			m_Window.ClickMenu("tsiFilePublish");
+			CodeTask program = NewProgram();
+			m_Window.ClickMenu("tsiFilePublish");
 
-			PublishAction step = m_Window.Project.GetElementList().OfType<PublishAction>().Single();
-			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(step) != null));
-			Assert.Contains("Publishing", ((Log)m_Window.Project.GetLog(step)).Text);
-			// Its Code tab shows the step's code, read-only.
-			m_Window.Call("OpenElementView", step);
+			PublishAction[] steps = m_Window.Project.GetElementList().OfType<PublishAction>().ToArray();
+			Assert.Equal(program.Label, steps.Last().thePublisher.PackageToPublish.Items.Single().Label);
+			foreach (PublishAction step in steps)
+			{
+				Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(step) != null));
+				Assert.Contains("Publishing \"" + step.Label + "\" through the server Local.", ((Log)m_Window.Project.GetLog(step)).Text);
+			}
+			// A step's Code tab shows its code, read-only.
+			m_Window.Call("OpenElementView", steps[0]);
 			TabControl tabs = MainWindow.All<TabControl>(m_Window.Form).First(t => t.TabPages.Cast<TabPage>().Any(p => p.Text == "Code"));
 			tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Code");
 			m_Window.Pump();
 			GARRETRA.EG.ProjectElementViews.EnhancedEditorView code = MainWindow.All<GARRETRA.EG.ProjectElementViews.EnhancedEditorView>(tabs.SelectedTab).Single();
-			Assert.Equal(step.SubmitString, code.EditorText);
+			Assert.Equal(steps[0].SubmitString, code.EditorText);
 			Assert.True(code.ReadOnly);
 		}
 
@@ -516,6 +605,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			List<CloseReason> closing = new List<CloseReason>();
 			FormClosingEventHandler keepOpen = (s, e) => { closing.Add(e.CloseReason); e.Cancel = true; };
+			// With a change, Exit asks as Close Project does: Cancel keeps the project (and the window) open.
+			m_Window.Click("tsiFileNewNote");
+			Answer(DialogResult.Cancel);
 			m_Window.Form.FormClosing += keepOpen;
 			try
 			{
@@ -526,6 +618,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				m_Window.Form.FormClosing -= keepOpen;
 			}
 			Assert.Equal(CloseReason.UserClosing, Assert.Single(closing));
+			Assert.Single(m_Messages);
+			Assert.NotNull(m_Window.Project);
 		}
 
 		#endregion

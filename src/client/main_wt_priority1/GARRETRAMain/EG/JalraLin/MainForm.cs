@@ -217,6 +217,11 @@ namespace GARRETRA.EG.JalraLin
                                 this.projectMru.Remove(decoder);
                                 this.project = null;
                             }
+                            if (ee.Type == ElementExceptionType.OpenFileAsProjectFile)
+                            {
+                                // As the message says: a new project instead.
+                                this.OpenNewProject();
+                            }
                         }
                         catch (MetadataException me)
                         {
@@ -895,6 +900,7 @@ namespace GARRETRA.EG.JalraLin
 			try
 			{
 				code.SaveToFile();
+				code.OnUpdateView(EventArgs.Empty);
 				programFileMru.Add(code.Decoder);
 				SaveProgramFileMRU();
 			}
@@ -922,6 +928,7 @@ namespace GARRETRA.EG.JalraLin
 			try
 			{
 				code.SaveAs(path);
+				code.OnUpdateView(EventArgs.Empty);
 				programFileMru.Add(code.Decoder);
 				SaveProgramFileMRU();
 			}
