@@ -250,7 +250,8 @@ namespace GARRETRA.EG.ProjectElementViews
 			}
 			editor.TextChanged += HandleTextChanged;
 			editor.KeyPress += HandleKeyPress;
-			editor.Enter += delegate { m_Editor = editor; };
+			// Mono raises no Enter for the view (a form inside the main window) itself: the editor's tells the main window.
+			editor.Enter += delegate { m_Editor = editor; OnEnter(EventArgs.Empty); };
 			editor.CaretMoved += delegate(object sender, CaretPositionEventArgs e)
 			{
 				if (editor == m_Editor && CaretMoved != null)
@@ -666,7 +667,7 @@ namespace GARRETRA.EG.ProjectElementViews
 				}
 				formatted.Append(line).Append('\n');
 			}
-			m_Editor.SelectAll();
+			m_Editor.Select(0, m_Editor.TextLength);
 			m_Editor.SelectedText = formatted.ToString(0, formatted.Length - 1);
 		}
 
@@ -677,7 +678,8 @@ namespace GARRETRA.EG.ProjectElementViews
 		{
 			string[] lines = m_Editor.Text.Split('\n');
 			int step = forward ? 1 : -1;
-			for (int i = m_Editor.GetLineFromCharIndex(m_Editor.SelectionStart) + step; i >= 0 && i < lines.Length; i += step)
+			// The caret's own line counts too, unless it is the problem selected already.
+			for (int i = m_Editor.GetLineFromCharIndex(m_Editor.SelectionStart) + (m_Editor.SelectionLength > 0 ? step : 0); i >= 0 && i < lines.Length; i += step)
 			{
 				if (s_Problem.IsMatch(lines[i]))
 				{

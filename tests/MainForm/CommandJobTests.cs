@@ -115,27 +115,31 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void E1_UndoAndRedoTheLastTyping()
 		{
-			EnhancedEditorControl editor = NewProgram("data a;");
+			EnhancedEditorControl editor = NewProgram("one");
 			editor.SelectionStart = editor.TextLength;
-			editor.SelectedText = " run;";
+			editor.SelectedText = "\n";
+			editor.SelectedText = "two";
 
 			m_Window.ClickMenu("tsiEditUndo");
-			Assert.Equal("data a;", editor.Text);
+			Assert.Equal("one\n", editor.Text);
+			m_Window.ClickMenu("tsiEditUndo");
+			Assert.Equal("one", editor.Text);
 			m_Window.ClickMenu("tsiEditRedo");
-			Assert.Equal("data a; run;", editor.Text);
+			m_Window.ClickMenu("tsiEditRedo");
+			Assert.Equal("one\ntwo", Program.SubmitString);
 		}
 
 		[Fact]
 		public void E2_SelectAllCopyDeletePasteAndCut()
 		{
-			EnhancedEditorControl editor = NewProgram(Code);
+			EnhancedEditorControl editor = NewProgram(Code + "\n");
 
 			m_Window.ClickMenu("tsiEditSelectAll");
 			m_Window.ClickMenu("tsiEditCopy");
 			m_Window.ClickMenu("tsiEditDelete");
 			Assert.Equal(string.Empty, Program.SubmitString);
 			m_Window.ClickMenu("tsiEditPaste");
-			Assert.Equal(Code, editor.Text.Replace("\r\n", "\n"));
+			Assert.Equal(Code + "\n", editor.Text.Replace("\r\n", "\n"));
 			m_Window.ClickMenu("tsiEditSelectAll");
 			m_Window.ClickMenu("tsiEditCut");
 			Assert.Equal(string.Empty, editor.Text);
@@ -144,11 +148,11 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void E3_FormatCodeIndentsTheStatementsOfEachStep()
 		{
-			NewProgram("data a;\n  x = 1;\nrun;");
+			NewProgram("data a;\n  x = 1;\nrun;\n");
 
 			m_Window.ClickMenu("tsiEditFormatCode");
 
-			Assert.Equal("data a;\n\tx = 1;\nrun;", Program.SubmitString);
+			Assert.Equal("data a;\n\tx = 1;\nrun;\n", Program.SubmitString);
 		}
 
 		[Fact]
@@ -198,19 +202,23 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E8_AppendRowAsksToUnprotectAndAddsARow()
+		public void E8_InsertAsksToUnprotectAndAddsARowAboveTheCurrentOneAppendAtTheEnd()
 		{
 			DataView view = OpenData();
+			view.Grid.CurrentCell = view.Grid[0, 1];
 			Answer("Yes");
 
+			m_Window.ClickMenu("tsiEditRowsInsert");
+			view.Grid.Focus(); // the user clicks back into the grid after answering
 			m_Window.ClickMenu("tsiEditRowsAppend");
 
 			Assert.True(view.Editable);
-			Assert.Equal(3, view.Table.Rows.Count);
+			Assert.Equal(new object[] { "Oslo", DBNull.Value, "Rome", DBNull.Value }, view.Table.Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
+			Assert.StartsWith("2 column(s), 4 row(s)", MainWindow.All<Label>(view).Single().Text);
 		}
 
 		[Fact]
-		public void E9_HideAndShowTheSelectedColumn()
+		public void E9_HideAndShowTheSelectedColumnAndRow()
 		{
 			DataView view = OpenData();
 			view.Grid.CurrentCell = view.Grid[1, 0];
@@ -219,6 +227,11 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.False(view.Grid.Columns["Count"].Visible);
 			m_Window.ClickMenu("tsiEditColumnsShow");
 			Assert.True(view.Grid.Columns["Count"].Visible);
+			view.Grid.CurrentCell = view.Grid[0, 1];
+			m_Window.ClickMenu("tsiEditRowsHide");
+			Assert.False(view.Grid.Rows[1].Visible);
+			m_Window.ClickMenu("tsiEditRowsShow");
+			Assert.True(view.Grid.Rows[1].Visible);
 		}
 
 		[Fact]
@@ -234,6 +247,29 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Answer("Yes");
 			m_Window.ClickMenu("tsiEditConditionRemove");
 			Assert.Null(m_Window.Project.DecisionManager.GetDecisionForElement(program));
+		}
+
+		[Fact]
+		public void E11_EditCommandsFollowTheFocusAndDeleteAsksThenDeletesTheTreesItem()
+		{
+			EnhancedEditorControl editor = NewProgram(Code);
+			Control tree = m_Window.Field<Control>("prjTreeView");
+			tree.Focus();
+			m_Window.Pump();
+			m_Window.Call("_OnEditDropDownOpening", null, EventArgs.Empty);
+			editor.Focus();
+			m_Window.Pump();
+			Assert.True(m_Window.Field<ToolStripItem>("tsiEditFind").Enabled, "Ctrl+F works in the editor");
+			Assert.True(m_Window.Field<ToolStripItem>("tsbUndo").Enabled);
+
+			m_Window.Call("SelectElement", Program);
+			tree.Focus();
+			m_Window.Pump();
+			Assert.True(m_Window.Field<ToolStripItem>("tsiEditDelete").Enabled);
+			Answer("Yes");
+			m_Window.Click("tsbDelete");
+			Assert.Single(m_Window.ClosedDialogs);
+			Assert.Empty(m_Window.Project.GetElementList().OfType<CodeTask>());
 		}
 
 		#endregion

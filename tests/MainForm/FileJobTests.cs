@@ -564,6 +564,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(step) != null));
 				Assert.Contains("Publishing \"" + step.Label + "\" through the server Local.", ((Log)m_Window.Project.GetLog(step)).Text);
 			}
+			// A step's Code tab shows its code, read-only.
+			m_Window.Call("OpenElementView", steps[0]);
+			TabControl tabs = MainWindow.All<TabControl>(m_Window.Form).First(t => t.TabPages.Cast<TabPage>().Any(p => p.Text == "Code"));
+			tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Code");
+			m_Window.Pump();
+			GARRETRA.EG.ProjectElementViews.EnhancedEditorView code = MainWindow.All<GARRETRA.EG.ProjectElementViews.EnhancedEditorView>(tabs.SelectedTab).Single();
+			Assert.Equal(steps[0].SubmitString, code.EditorText);
+			Assert.True(code.ReadOnly);
 		}
 
 		[Fact]

@@ -224,17 +224,24 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public void X2_CreateHtmlDocumentAddsADocumentOfTheChosenItems()
 		{
 			Note note = NewNote();
+			note.Text = "one\ntwo";
+			Note second = NewNote();
 			m_Window.AnswerDialog = f =>
 			{
 				ElementListPicker picker = MainWindow.All<ElementListPicker>(f).Single();
-				picker.Available.SelectedIndex = 0;
-				picker.AddSelected();
+				for (int i = 0; i < 2; i++)
+				{
+					picker.Available.SelectedIndex = i;
+					picker.AddSelected();
+				}
 				return MainWindow.Press(f, "OK");
 			};
 			m_Window.Click("tsiToolsCreateHtmlDocument");
 			DocBuilderElement document = m_Window.Project.GetElementList().OfType<DocBuilderElement>().Single();
-			Assert.Equal(new[] { note.ID }, document.ItemIDs);
+			Assert.Equal(new[] { note.ID, second.ID }, document.ItemIDs);
 			Assert.Contains(note.Label, File.ReadAllText(document.LocalFilePath));
+			// Its view keeps the lines of each item, the next heading on a line of its own.
+			Assert.Contains("\r\none\r\ntwo\r\n" + second.Label, MainWindow.All<TextBox>(PanelOf(document).View).Single().Text);
 		}
 
 		[Fact]
@@ -436,15 +443,16 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Click("tsiProgramRun");
 			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(program) != null));
 			Log log = (Log)m_Window.Project.GetLog(program);
-			log.Text = "NOTE: one\nWARNING: two\nNOTE: three\nERROR: four";
+			log.Text = "WARNING: one\nNOTE: two\nERROR: three";
 			log.OnUpdateView(EventArgs.Empty);
 			ToolStrip bar = ToolbarOf(log);
 			EnhancedEditorView view = (EnhancedEditorView)PanelOf(log).View;
-			ClickItem(bar, "Go to the previous warning or error in the log");
-			ClickItem(bar, "Go to the previous warning or error in the log");
-			Assert.Equal("WARNING: two", view.RunSelection);
 			ClickItem(bar, "Go to the next warning or error in the log");
-			Assert.Equal("ERROR: four", view.RunSelection);
+			Assert.Equal("ERROR: three", view.RunSelection);
+			ClickItem(bar, "Go to the previous warning or error in the log");
+			Assert.Equal("WARNING: one", view.RunSelection);
+			ClickItem(bar, "Go to the next warning or error in the log");
+			Assert.Equal("ERROR: three", view.RunSelection);
 		}
 
 		[Fact]
