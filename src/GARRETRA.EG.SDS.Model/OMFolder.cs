@@ -4,7 +4,7 @@ using GARRETRAInterop;
 namespace GARRETRA.EG.SDS.Model
 {
 	/// <summary>
-	/// A folder of the metadata repository; it holds stored processes, information maps, data sets and projects.
+	/// A folder of the metadata repository; it holds stored processes, information maps, data sets, projects and cubes.
 	/// </summary>
 	public class OMFolder : MetadataObject
 	{
@@ -12,6 +12,7 @@ namespace GARRETRA.EG.SDS.Model
 		internal const string InformationMapType = "InformationMap";
 		internal const string OMDatasetType = "GARRETRA_DS_OMDATASET";
 		internal const string ProjectType = "eWork";
+		internal const string CubeType = "GARRETRA_DS_CUBE";
 
 		internal OMFolder(string name, OMFolder parent)
 			: base(name, parent, "GARRETRA_IE_FOLDER")
@@ -29,10 +30,11 @@ namespace GARRETRA.EG.SDS.Model
 				{
 					foreach (string[] o in session.GetObjects(Key))
 					{
-						Base item = o[0] == StoredProcessType ? new StoredProcess(o[1], this, o[2])
+						Base item = o[0] == StoredProcessType ? StoredProcess.Read(o[1], this, o[2])
 							: o[0] == InformationMapType ? new InformationMap(o[1], this, o[2])
 							: o[0] == OMDatasetType ? new OMDataset(o[1], this)
-							: o[0] == ProjectType ? (Base)new EGProject(o[1], this)
+							: o[0] == ProjectType ? new EGProject(o[1], this)
+							: o[0] == CubeType ? (Base)new OlapCube(o[1], this, o[2])
 							: null;
 						if (item != null)
 						{
@@ -50,17 +52,18 @@ namespace GARRETRA.EG.SDS.Model
 			get { return Path.TrimStart('/'); }
 		}
 
-		/// <summary>Registers a stored process in this folder.</summary>
+		/// <summary>Registers a stored process that runs on <paramref name="server"/> in this folder.</summary>
 		/// <exception cref="SDSException">No profile is connected.</exception>
-		internal StoredProcess AddStoredProcess(string name, string code)
+		internal StoredProcess AddStoredProcess(string name, string code, string server)
 		{
 			MetadataServer session = MetadataHelper.ActiveSession;
 			if (session == null)
 			{
 				throw new SDSException(eErrorCodes.NO_METADATA_CONNECTION, "No metadata profile is connected.");
 			}
-			session.SaveObject(Key, StoredProcessType, name, code);
-			return new StoredProcess(name, this, code);
+			StoredProcess sp = new StoredProcess(name, this, code, server);
+			session.SaveObject(Key, StoredProcessType, name, sp.Content);
+			return sp;
 		}
 	}
 }

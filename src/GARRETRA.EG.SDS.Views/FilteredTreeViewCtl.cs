@@ -5,7 +5,7 @@ namespace GARRETRA.EG.SDS.Views
 {
 	/// <summary>
 	/// The GARRETRA folders view: the folders of the metadata repository with the stored processes, data sets,
-	/// projects and (when enabled) information maps they hold.
+	/// projects, cubes and (when enabled) information maps they hold.
 	/// </summary>
 	public class FilteredTreeViewCtl : View
 	{
@@ -54,7 +54,7 @@ namespace GARRETRA.EG.SDS.Views
 			{
 				return ShowSpecialOMContent || item.Parent != null || Array.IndexOf(s_SpecialFolders, item.Name) < 0;
 			}
-			return item is StoredProcess || item is OMDataset || item is EGProject
+			return item is StoredProcess || item is OMDataset || item is EGProject || item is OlapCube
 				|| (item is InformationMap && m_EnableInfoMaps);
 		}
 	}

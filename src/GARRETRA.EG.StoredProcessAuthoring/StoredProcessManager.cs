@@ -98,6 +98,10 @@ namespace GARRETRA.EG.StoredProcessAuthoring
 					folder.Items.Add(f.Path);
 				}
 				folder.SelectedItem = m_Folder;
+				if (folder.SelectedIndex < 0 && folder.Items.Count > 0)
+				{
+					folder.SelectedIndex = 0;
+				}
 				ComboBox server = AddField(form, "Server:", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, 96);
 				foreach (Server s in new Broker().Root.Servers)
 				{
@@ -193,7 +197,7 @@ namespace GARRETRA.EG.StoredProcessAuthoring
 		}
 
 		/// <summary>
-		/// Reads the registered stored process's code into <see cref="Code"/>.
+		/// Reads the registered stored process's code into <see cref="Code"/>, and its server into <see cref="Settings"/>.
 		/// </summary>
 		/// <returns>Save_Close when read; Cancel (after telling the user) when it is not in the repository.</returns>
 		public StoredProcessManagerResult SynchronizeCode(IWin32Window owner)
@@ -203,7 +207,10 @@ namespace GARRETRA.EG.StoredProcessAuthoring
 			{
 				return StoredProcessManagerResult.Cancel;
 			}
+			ReadSettings();
 			Code = sp.Code;
+			m_Server = sp.ServerName;
+			Settings = WriteSettings();
 			return StoredProcessManagerResult.Save_Close;
 		}
 
@@ -260,7 +267,7 @@ namespace GARRETRA.EG.StoredProcessAuthoring
 					? "The metadata repository holds no folder to keep the stored process in."
 					: "No metadata profile is connected: there is no folder to keep the stored process in.");
 			}
-			Dna = folder.AddStoredProcess(Name, Code).DNA;
+			Dna = folder.AddStoredProcess(Name, Code, m_Server).DNA;
 			Settings = WriteSettings();
 		}
 

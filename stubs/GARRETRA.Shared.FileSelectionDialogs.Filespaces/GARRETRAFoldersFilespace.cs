@@ -2,6 +2,7 @@
 // (stored processes, information maps, data sets, projects), as the server model holds them.
 using System;
 using System.Collections.Generic;
+using GARRETRA.EG.SDS;
 using GARRETRA.EG.SDS.Model;
 
 namespace GARRETRA.Shared.FileSelectionDialogs.Filespaces
@@ -30,8 +31,13 @@ namespace GARRETRA.Shared.FileSelectionDialogs.Filespaces
 		public List<InformationMap.eDataType> InformationMapTypesShown { get; private set; }
 
 		/// <summary>The top folders, or the sub-folders and shown objects of a folder.</summary>
+		/// <exception cref="SDSException">No metadata profile is connected.</exception>
 		protected internal override IList<DNADecoder> GetItems(DNADecoder location)
 		{
+			if (!MetadataHelper.IsActiveProviderConnected)
+			{
+				throw new SDSException(eErrorCodes.NO_METADATA_CONNECTION, "No metadata profile is connected: connect one to see its folders.");
+			}
 			List<DNADecoder> items = new List<DNADecoder>();
 			Collection children = location == null ? new Broker().Root.GetDeferredCollection(typeof(OMFolder)) : ((Base)location.CreateObject()).Children;
 			foreach (Base item in children)

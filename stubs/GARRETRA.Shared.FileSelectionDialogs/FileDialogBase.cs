@@ -320,6 +320,10 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 					}
 				}
 				m_Location = location;
+				if (m_List.Items.Count == 0)
+				{
+					m_Status.Text = "This folder is empty.";
+				}
 			}
 			catch (Exception ex)
 			{

@@ -1,8 +1,13 @@
 // Stand-in for the metadata server (the maker's GARRETRAInterop connection library).
 // The metadata server is a host program and is not rebuilt. This in-process stand-in answers connections
-// to this machine only and holds an empty repository: no folders, no roles and no actions are defined in it.
+// to this machine only and keeps its repository in the folder Metadata of the program's application-data
+// folder: each top folder of the repository is a folder there ("Shared Data" and "My Folder" are made when
+// missing), and each object is the file <name>.<type> in its folder, holding the object's content.
+// No roles and no actions are defined in it.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using GARRETRA.Shared;
 
 namespace GARRETRAInterop
 {
@@ -11,16 +16,20 @@ namespace GARRETRAInterop
 	/// </summary>
 	public class MetadataServer
 	{
-		private readonly List<string> m_Folders = new List<string>();
 		private readonly List<string> m_Roles = new List<string>();
 		private readonly Dictionary<string, string[]> m_Actions = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
-		private readonly Dictionary<string, List<string[]>> m_Objects = new Dictionary<string, List<string[]>>(StringComparer.Ordinal);
 
 		private MetadataServer(string host, int port, string user)
 		{
 			Host = host;
 			Port = port;
 			User = user;
+		}
+
+		/// <summary>The folder that holds the repository: Metadata in the program's application-data folder.</summary>
+		public static string RepositoryFolder
+		{
+			get { return Path.Combine(SharedEnvironment.ApplicationDataFolder, "Metadata"); }
 		}
 
 		/// <summary>Host name of the server.</summary>
@@ -32,10 +41,19 @@ namespace GARRETRAInterop
 		/// <summary>The user the session was opened for.</summary>
 		public string User { get; private set; }
 
-		/// <summary>Paths of the repository's top folders.</summary>
+		/// <summary>Paths of the repository's top folders ("/Name"), in order of name.</summary>
 		public IList<string> Folders
 		{
-			get { return m_Folders.AsReadOnly(); }
+			get
+			{
+				List<string> folders = new List<string>();
+				foreach (string folder in Directory.GetDirectories(RepositoryFolder))
+				{
+					folders.Add("/" + Path.GetFileName(folder));
+				}
+				folders.Sort(StringComparer.OrdinalIgnoreCase);
+				return folders.AsReadOnly();
+			}
 		}
 
 		/// <summary>The roles the user holds.</summary>
@@ -51,15 +69,16 @@ namespace GARRETRAInterop
 		}
 
 		/// <summary>
-		/// The objects of a folder, each as { type, name, content }.
+		/// The objects of a folder, each as { type, name, content }, read from their files.
 		/// </summary>
 		public IList<string[]> GetObjects(string folder)
 		{
-			lock (m_Objects)
+			List<string[]> objects = new List<string[]>();
+			foreach (string file in Directory.GetFiles(FolderPath(folder)))
 			{
-				List<string[]> objects;
-				return m_Objects.TryGetValue(folder, out objects) ? objects.ToArray() : new string[0][];
+				objects.Add(new[] { Path.GetExtension(file).TrimStart('.'), Path.GetFileNameWithoutExtension(file), File.ReadAllText(file) });
 			}
+			return objects;
 		}
 
 		/// <summary>
@@ -67,24 +86,11 @@ namespace GARRETRAInterop
 		/// </summary>
 		public void SaveObject(string folder, string type, string name, string content)
 		{
-			if (!m_Folders.Contains(folder))
-			{
-				throw new InvalidOperationException(string.Format("The folder {0} does not exist in the repository.", folder));
-			}
-			lock (m_Objects)
-			{
-				List<string[]> objects;
-				if (!m_Objects.TryGetValue(folder, out objects))
-				{
-					m_Objects[folder] = objects = new List<string[]>();
-				}
-				objects.RemoveAll(o => o[0] == type && o[1] == name);
-				objects.Add(new[] { type, name, content });
-			}
+			File.WriteAllText(Path.Combine(FolderPath(folder), name + "." + type), content);
 		}
 
 		/// <summary>
-		/// Opens a session; only a server on this machine answers.
+		/// Opens a session; only a server on this machine answers. The default top folders are made when missing.
 		/// </summary>
 		public static MetadataServer Connect(string host, int port, string user, string password)
 		{
@@ -92,7 +98,19 @@ namespace GARRETRAInterop
 			{
 				throw new InvalidOperationException(string.Format("No metadata server answers at {0}:{1}.", host, port));
 			}
+			Directory.CreateDirectory(Path.Combine(RepositoryFolder, "Shared Data"));
+			Directory.CreateDirectory(Path.Combine(RepositoryFolder, "My Folder"));
 			return new MetadataServer(host, port, user);
+		}
+
+		private static string FolderPath(string folder)
+		{
+			string path = Path.Combine(RepositoryFolder, folder);
+			if (!Directory.Exists(path))
+			{
+				throw new InvalidOperationException(string.Format("The folder {0} does not exist in the repository.", folder));
+			}
+			return path;
 		}
 	}
 }
