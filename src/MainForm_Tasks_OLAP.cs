@@ -32,6 +32,7 @@ namespace GARRETRA.EG.JalraLin
 			tsiTasksOlapHolder = new ToolStripMenuItem("");
 			tsiTasksOlapHolder.DisplayStyle = ToolStripItemDisplayStyle.Text;
 			tsiTasksOlapHolder.Name = "CubeHolder";
+			tsiTasksOlapHolder.Click += new EventHandler(OnCubeDesynchronizeSynchronizeViews);
 
 
 			#region CurrentView

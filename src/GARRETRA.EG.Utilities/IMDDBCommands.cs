@@ -7,6 +7,30 @@ namespace GARRETRA.EG.Utilities
 	/// </summary>
 	public interface IMDDBCommands
 	{
+		/// <summary>The kind of the current view (Table, Bar Chart, ...).</summary>
+		string ViewType { get; }
+
+		/// <summary>Whether the views are synchronized.</summary>
+		bool IsSynchronized { get; }
+
+		/// <summary>Whether the views are tiled rather than tabbed.</summary>
+		bool IsTiled { get; }
+
+		/// <summary>Whether Back has a state to go to.</summary>
+		bool CanGoBack { get; }
+
+		/// <summary>Whether Forward has a state to go to.</summary>
+		bool CanGoForward { get; }
+
+		/// <summary>Whether the current view is sorted.</summary>
+		bool IsSorted { get; }
+
+		/// <summary>Whether the current view is pivoted.</summary>
+		bool IsPivoted { get; }
+
+		/// <summary>Whether the pane of that title (View Options, Data Dimensions, ...) is shown.</summary>
+		bool IsPaneShown(string pane);
+
 		/// <summary>OLAP command: drill down.</summary>
 		void DrillDown();
 

@@ -21,6 +21,8 @@ using GARRETRA.EG.JalraLin.Forms;
 using GARRETRA.EG.Utilities;
 using GARRETRA.Shared;
 using GARRETRA.Shared.AddIns;
+using GARRETRA.Shared.FileSelectionDialogs;
+using GARRETRA.Shared.FileSelectionDialogs.Filespaces;
 using GARRETRA.Shared.FileSelectionDialogs.Utilities;
 using GARRETRA.Shared.MSOffice;
 using GARRETRA.SharedUI;
@@ -916,9 +918,21 @@ namespace GARRETRA.EG.JalraLin
 			OpenItemsFromLocalOrServer(SR.GetString("FileOpenDlg.Title"), ReportFilesFilter + "|" + FODFilters.Filter(Filters.All), null, new string[] { "Report" }, new OpenAs[] { OpenAs.Default }, true);
 		}
 
+		/// <summary>
+		/// Lets the user choose a cube of the metadata folders, adds it to the project and opens its view.
+		/// </summary>
 		private void OnFileOpenOLAPCube(object sender, EventArgs e)
 		{
-			ShowDataProviderMissing("an OLAP server");
+			using (FileOpenDialog ofd = new FileOpenDialog(SharedEnvironment.ApplicationDataFolder + "\\" + FileOpenDialog.SettingsFileName))
+			{
+				ofd.Title = SR.GetString("FOD.OpenOlapCube.Title");
+				ofd.Filespaces.Add(new GARRETRAFoldersFilespace(new Type[] { typeof(OlapCube) }));
+				ofd.InitialLocationKey = "OpenOlapCube";
+				if (ofd.ShowDialog(this) == DialogResult.OK)
+				{
+					OpenElementView(AddExistingCube(ofd.SelectedDNADecoder));
+				}
+			}
 		}
 
 		private void OnFileOpenFromExchange(object sender, EventArgs e)

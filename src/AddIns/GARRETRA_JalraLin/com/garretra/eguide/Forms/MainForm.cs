@@ -676,30 +676,48 @@ namespace GARRETRA.EG.JalraLin
             tsiEditPaste.Enabled = tsbPaste.Enabled;
             }
 
-        // The OLAP items work on the active cube view; the pairs show the state they switch to.
+        // The OLAP items work on the active cube view; the pairs show the state they switch to, the checks what it shows.
         private void _UpdateCubeCommands(IMDDBCommands commands)
             {
             bool hasCube = commands != null;
             foreach (ToolStripItem item in tsiTasksOlap.DropDownItems)
                 if (!(item is ToolStripSeparator))
                     item.Enabled = hasCube;
-            tsiTasksOlapTileViews.Visible = true;
-            tsiTasksOlapTabViews.Visible = false;
-            tsiTasksOlapDesynchronizeViews.Visible = true;
-            tsiTasksOlapSynchronizeViews.Visible = false;
+            bool tiled = hasCube && commands.IsTiled;
+            bool synchronized = !hasCube || commands.IsSynchronized;
+            tsiTasksOlapTileViews.Visible = !tiled;
+            tsiTasksOlapTabViews.Visible = tiled;
+            tsiTasksOlapDesynchronizeViews.Visible = synchronized;
+            tsiTasksOlapSynchronizeViews.Visible = !synchronized;
+            tsiTasksOlapBack.Enabled = hasCube && commands.CanGoBack;
+            tsiTasksOlapForward.Enabled = hasCube && commands.CanGoForward;
+            tsiTasksOlapSort.Checked = hasCube && commands.IsSorted;
+            tsiTasksOlapPivot.Checked = hasCube && commands.IsPivoted;
+            tsiTasksOlapViewOptions.Checked = hasCube && commands.IsPaneShown("View Options");
+            tsiTasksOlapDataDimensions.Checked = hasCube && commands.IsPaneShown("Data Dimensions");
+            tsiTasksOlapCustomizedItemsAndSets.Checked = hasCube && commands.IsPaneShown("Customized Items and Sets");
+            tsiTasksOlapFilters.Checked = hasCube && commands.IsPaneShown("Filters");
+            tsiTasksOlapConitionalHighlights.Checked = hasCube && commands.IsPaneShown("Conditional Highlights");
+            tsiTasksOlapBookmarks.Checked = hasCube && commands.IsPaneShown("Bookmarks");
             tsiTasksOlapCurrentView.Enabled = hasCube;
             }
 
+        // The item of the current view's kind is checked (the items are named "Cube" and the kind without spaces).
         private void _UpdateNewViewCommands(IMDDBCommands commands)
             {
-            foreach (ToolStripItem item in tsiTasksOlapNewView.DropDownItems)
+            foreach (ToolStripMenuItem item in tsiTasksOlapNewView.DropDownItems)
+                {
                 item.Enabled = commands != null;
+                item.Checked = commands != null && item.Name == "Cube" + commands.ViewType.Replace(" ", string.Empty);
+                }
             }
 
         private void _UpdateEditViewCommands(IMDDBCommands commands)
             {
             tsiTasksOlapEditViewViewEditor.Enabled = commands != null;
             tsiTasksOlapEditViewMDXEditor.Enabled = commands != null;
+            tsiTasksOlapEditViewViewEditor.Checked = commands != null && commands.IsPaneShown("View Editor");
+            tsiTasksOlapEditViewMDXEditor.Checked = commands != null && commands.IsPaneShown("MDX Editor");
             }
 
         private void _UpdateReportCommands(IMDDBCommands commands)
@@ -708,7 +726,7 @@ namespace GARRETRA.EG.JalraLin
             tsiTasksOlapSaveAsReport.Enabled = commands != null;
             }
 
-        // The views to synchronize with are listed under the active cube view; without one, only the placeholder.
+        // The view to synchronize the others with is listed: the active cube view's current one (none without it).
         private void _UpdateSynchronizeViewsCommands(object sender, EventArgs e, IMDDBCommands commands)
             {
             ToolStripMenuItem menu = sender as ToolStripMenuItem;
@@ -717,6 +735,7 @@ namespace GARRETRA.EG.JalraLin
             menu.DropDownItems.Clear();
             menu.DropDownItems.Add(tsiTasksOlapHolder);
             tsiTasksOlapHolder.Enabled = commands != null;
+            tsiTasksOlapHolder.Text = commands == null ? string.Empty : commands.ViewType;
             }
 
         #endregion
