@@ -25,6 +25,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		private const string Code = "data a;\nx = 1;\nrun;";
 		private readonly MainWindow m_Window;
 		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
+		private string m_Cube;
 
 		public CommandJobTests(MainWindow window)
 		{
@@ -37,6 +38,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			m_Window.AnswerDialog = null;
 			Directory.Delete(m_Folder, true);
+			if (m_Cube != null)
+			{
+				File.Delete(m_Cube);
+				File.Delete(Path.Combine(GARRETRAInterop.MetadataServer.RepositoryFolder, "Shared Data", Path.GetFileNameWithoutExtension(m_Cube) + ".GARRETRA_DS_CUBE"));
+				m_Window.ConnectProfile(false);
+			}
 		}
 
 		private Control FocusedView
@@ -71,15 +78,18 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			return view;
 		}
 
-		/// <summary>Opens a cube as File>Open>OLAP Cube does, and its view.</summary>
+		/// <summary>A cube over a data set of MYDATA kept in Shared Data, opened with File>Open>OLAP Cube; its view has the focus.</summary>
 		private MDDBView OpenCube()
 		{
-			string path = Path.Combine(m_Folder, "sales.cube");
-			File.WriteAllText(path, string.Empty);
-			Element cube = (Element)m_Window.Call("AddExistingCube", new DNADecoder(path));
-			m_Window.Call("OpenElementView", cube);
-			m_Window.Pump();
-			MDDBView view = MainWindow.All<MDDBView>(m_Window.Form).Single(v => v.Element == cube);
+			string name = "c" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			m_Cube = Path.Combine(((GARRETRA.EG.SDS.Model.Library)((Server)new Broker().Root.Servers["Local"]).Libraries["MYDATA"]).Path, name + ".csv");
+			File.WriteAllText(m_Cube, "Region,Product,Sales\nNorth,Pens,100\nSouth,Pens,80\nNorth,Ink,20\nEast,Ink,150\n");
+			m_Window.ConnectProfile(true);
+			File.WriteAllText(Path.Combine(GARRETRAInterop.MetadataServer.RepositoryFolder, "Shared Data", name + ".GARRETRA_DS_CUBE"), "Local:MYDATA." + name);
+			m_Window.AnswerDialog = f => MainWindow.Choose(f, "Shared Data", name);
+			m_Window.Click("tsiFileOpenOlapCube");
+			m_Window.AnswerDialog = null;
+			MDDBView view = MainWindow.All<MDDBView>(m_Window.Form).Single();
 			view.Focus();
 			return view;
 		}
@@ -381,19 +391,40 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 		#region OLAP
 
-		[Fact]
-		public void O1toO6AndO8_CubeViewCommandsAreDisabledWithoutAnOlapViewer()
+		private ToolStripMenuItem Olap(string item)
 		{
-			// The cube view shows the cube's query; no OLAP server or viewer is here to page, chart or pivot it.
-			OpenCube();
+			return m_Window.Field<ToolStripMenuItem>("tsiTasksOlap" + item);
+		}
 
-			foreach (string item in new[] { "tsiTasksOlapTable", "tsiTasksOlapDesynchronizeViews", "tsiTasksOlapBack",
-				"tsiTasksOlapEditViewMDXEditor", "tsiTasksOlapPivot", "tsiTasksOlapSaveAsReport", "tsiTasksOlapViewOptions" })
-			{
-				m_Window.ClickMenu(item);
-				Assert.False(m_Window.Field<ToolStripItem>(item).Enabled, item);
-			}
-			Assert.Empty(m_Window.ClosedDialogs);
+		[Fact]
+		public void O1toO6AndO8_CubeViewCommandsChangeTheViewWhileItHasTheFocus()
+		{
+			// The view shows the measure summed by the first dimension; each command changes it and what the menu shows.
+			MDDBView view = OpenCube();
+			TextBox shown = MainWindow.All<TextBox>(view).First();
+			Assert.Matches(@"North +120\s+South +80\s+East +150", shown.Text);
+			m_Window.ClickMenu("tsiTasksOlapSort");
+			Assert.Matches(@"East +150\s+North +120\s+South +80", shown.Text);
+			m_Window.ClickMenu("tsiTasksOlapPivot");
+			Assert.Matches(@"Sales +150 +120 +80", shown.Text);
+			m_Window.ClickMenu("tsiTasksOlapBack");
+			m_Window.ClickMenu("tsiTasksOlapBarChart");
+			Assert.Contains("East    " + new string('#', 40) + " 150", shown.Text);
+			foreach (string item in new[] { "DesynchronizeViews", "TileViews", "DataDimensions", "EditViewMDXEditor" })
+				m_Window.ClickMenu("tsiTasksOlap" + item);
+			Assert.Contains("Dimensions: Region, Product", MainWindow.All<TextBox>(view).ElementAt(1).Text);
+			m_Window.ClickMenu("tsiTasksOlapCreateReportSnapshot");
+
+			m_Window.Call("_OnOlapDropDownOpening", null, EventArgs.Empty);
+			Assert.True(Olap("Sort").Checked && !Olap("Pivot").Checked && Olap("Back").Enabled && !Olap("Forward").Enabled && Olap("DataDimensions").Checked);
+			Assert.True(Olap("SynchronizeViews").Available && Olap("TabViews").Available && !Olap("TileViews").Available);
+			ReportBuilderElement report = m_Window.Project.GetElementList().OfType<ReportBuilderElement>().Single();
+			Assert.True(report.IsSnapshot);
+			Assert.Contains("Bar Chart: Sales by Region, sorted", File.ReadAllText(report.Items.Single().ODSResult.LocalFilePath));
+
+			m_Window.ClickMenu("tsiViewTaskList");
+			m_Window.Call("_OnOlapDropDownOpening", null, EventArgs.Empty);
+			Assert.False(Olap("NewView").Enabled || Olap("CreateSlice").Enabled);
 		}
 
 		[Fact]
@@ -402,7 +433,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			MDDBView view = OpenCube();
 			Answer("Save", "SELECT {[Measures].[Sales]} ON COLUMNS FROM [Sales]");
 
-			MainWindow.All<Button>(view).Single(b => b.Text == "Create Slice...").PerformClick();
+			m_Window.ClickMenu("tsiTasksOlapCreateSlice");
 
 			CubeTask slice = m_Window.Project.GetElementList().OfType<CubeTask>().Single();
 			Assert.Same(view.Element, slice.Cube);

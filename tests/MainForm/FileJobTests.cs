@@ -272,16 +272,43 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Equal(new[] { "GARRETRAFoldersFilespace" }, FilespacesOffered("tsiFileOpenStoredProcess"));
 			Assert.Equal(new[] { "Open Stored Process" }, m_Window.ClosedDialogs);
 			Assert.Single(m_Window.Project.GetElementList());
+			string said = null;
+			Answer(DialogResult.Cancel, f => { said = string.Join("|", MainWindow.All<Label>(f).Select(l => l.Text)); return DialogResult.Cancel; });
+			m_Window.Click("tsiFileOpenStoredProcess");
+			Assert.Contains("No metadata profile is connected", said);
+
+			// With a profile, the stored process made by File>New is saved in My Folder and opens with its code.
+			string name = "sp" + Guid.NewGuid().ToString("N");
+			m_Window.ConnectProfile(true);
+			try
+			{
+				Answer(DialogResult.OK, f =>
+				{
+					MainWindow.All<TextBox>(f).First().Text = name;
+					MainWindow.All<TextBox>(f).Single(b => b.Multiline).Text = Code;
+					return MainWindow.Press(f, "Save");
+				});
+				m_Window.Click("tsiFileNewStoredProcess");
+				m_Window.NewProject();
+				Answer(DialogResult.OK, f => MainWindow.Choose(f, "My Folder", name));
+				m_Window.Click("tsiFileOpenStoredProcess");
+				Assert.Equal(Code, m_Window.Project.GetElementList().OfType<StoredProcess>().Single().GetCode());
+			}
+			finally
+			{
+				File.Delete(Path.Combine(GARRETRAInterop.MetadataServer.RepositoryFolder, "My Folder", name + ".GARRETRA_IE_STORED_PROCESS"));
+				m_Window.ConnectProfile(false);
+			}
 		}
 
 		[Fact]
-		public void F14_F16_OpeningCubesAndDataOfOtherProvidersSaysTheirProviderIsNotInstalled()
+		public void F16_OpeningDataOfOtherProvidersSaysTheirProviderIsNotInstalled()
 		{
 			Answer(DialogResult.OK);
-			foreach (string item in new[] { "tsiFileOpenOlapCube", "tsiFileOpenExchange", "tsiFileOpenOledb", "tsiFileOpenOdbc" })
+			foreach (string item in new[] { "tsiFileOpenExchange", "tsiFileOpenOledb", "tsiFileOpenOdbc" })
 				m_Window.Click(item);
 
-			Assert.Equal(4, m_Messages.Count(m => m.Contains("needs a data provider that is not installed")));
+			Assert.Equal(3, m_Messages.Count(m => m.Contains("needs a data provider that is not installed")));
 			Assert.Single(m_Window.Project.GetElementList());
 		}
 

@@ -61,6 +61,16 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			ClosedDialogs.Clear();
 		}
 
+		/// <summary>Makes a metadata profile of this machine the active one (false: no profile), answering the window's question.</summary>
+		public void ConnectProfile(bool connect)
+		{
+			GARRETRA.EG.SDS.Metadata.MetadataConfiguration profiles = GARRETRA.EG.SDS.Model.MetadataHelper.Broker.MetadataConfiguration;
+			AnswerDialog = f => DialogResult.OK;
+			profiles.SetActiveProvider(connect ? new GARRETRA.EG.SDS.Metadata.Provider("Jobs", "localhost", 8561, "me") : profiles.Providers[GARRETRA.EG.SDS.Metadata.NullProvider.NullProviderName]);
+			Pump();
+			AnswerDialog = null;
+		}
+
 		/// <summary>The controls of that kind under <paramref name="root"/>, at any depth.</summary>
 		public static IEnumerable<T> All<T>(Control root) where T : Control
 		{
@@ -78,6 +88,25 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			All<Button>(dialog).First(b => b.Text.Replace("&", string.Empty) == text).PerformClick();
 			return dialog.DialogResult == DialogResult.None ? DialogResult.Cancel : dialog.DialogResult;
+		}
+
+		/// <summary>
+		/// In an open dialog, opens each folder of the path that it lists (it may start in a remembered one), then chooses
+		/// the path's last item; gives the result it sets.
+		/// </summary>
+		public static DialogResult Choose(Form dialog, params string[] path)
+		{
+			DialogResult result = DialogResult.Cancel;
+			foreach (string name in path)
+			{
+				ListViewItem item = All<ListView>(dialog).Single().Items.Cast<ListViewItem>().SingleOrDefault(i => i.Text == name);
+				if (item != null)
+				{
+					item.Selected = true;
+					result = Press(dialog, "OK");
+				}
+			}
+			return result;
 		}
 
 		/// <summary>Lets the window handle what is queued (events, idle work, jobs ending).</summary>

@@ -29,6 +29,7 @@ using Xunit;
 using Broker = GARRETRA.EG.SDS.Model.Broker;
 using Library = GARRETRA.EG.SDS.Model.Library;
 using MetadataHelper = GARRETRA.EG.SDS.Model.MetadataHelper;
+using OMFolder = GARRETRA.EG.SDS.Model.OMFolder;
 using SdsTree = GARRETRA.EG.SDS.Views.TreeView;
 using Server = GARRETRA.EG.SDS.Model.Server;
 
@@ -480,6 +481,17 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.ClickMenu("tsiViewGarretraFolders");
 			Control folders = m_Window.Field<Control>("garretraFolderView");
 			Assert.Equal(SR.GetString("NotConnectedStatus"), ((DockingPanel)folders.Parent).Message);
+			m_Window.ConnectProfile(true);
+			try
+			{
+				SdsTree tree = MainWindow.All<SdsTree>(folders).Single();
+				Assert.True(m_Window.PumpUntil(() => tree.Nodes.Count > 0));
+				Assert.Equal(new[] { "My Folder", "Shared Data" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+			}
+			finally
+			{
+				m_Window.ConnectProfile(false);
+			}
 		}
 
 		[Fact]
@@ -570,6 +582,27 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.AnswerDialog = f => { m_Messages.Add(MainWindow.MessageOf(f)); return DialogResult.Yes; };
 			Tree(TreeViewEventType.WriteCodeToStoredProcessServer, process);
 			Assert.Contains("is not in the metadata repository", m_Messages.Last());
+
+			// Registered in the repository of a connected profile, its code is written there and read back.
+			string name = "sp" + Guid.NewGuid().ToString("N");
+			m_Window.ConnectProfile(true);
+			try
+			{
+				OMFolder folder = (OMFolder)MetadataHelper.Broker.Root.GetDeferredCollection(typeof(OMFolder))["My Folder"];
+				process.DNA = folder.AddStoredProcess(name, "data old; run;", "Local").DNA;
+				m_Window.AnswerDialog = f => DialogResult.Yes;
+				Tree(TreeViewEventType.WriteCodeToStoredProcessServer, process);
+				GARRETRA.EG.SDS.Model.StoredProcess saved = (GARRETRA.EG.SDS.Model.StoredProcess)GARRETRA.EG.SDS.Model.Base.FromDNA(process.DNA);
+				Assert.Contains("x = 1", saved.Code);
+				saved.Code = "data b; run;";
+				Tree(TreeViewEventType.SynchronizeWithStoredProcessServer, process);
+				Assert.Equal("data b; run;", ((CodeTask)process.GetParent()).SubmitString);
+			}
+			finally
+			{
+				File.Delete(Path.Combine(GARRETRAInterop.MetadataServer.RepositoryFolder, "My Folder", name + ".GARRETRA_IE_STORED_PROCESS"));
+				m_Window.ConnectProfile(false);
+			}
 		}
 
 		#endregion

@@ -38,8 +38,8 @@ namespace GARRETRA.EG.JalraLin.Tests.SDS
 				Assert.False(ActionProxy.ActionExists(eProgID.PROCESS_EDITOR));
 				Assert.True(ActionProxy.IsAuthorized(eProgID.PROCESS_FLOW));
 				Assert.True(ActionProxy.IsCustomTaskAuthorized(Guid.NewGuid().ToString()));
-				Assert.False(MetadataHelper.ActiveProviderHasWIP);
-				Assert.Equal(0, MetadataHelper.Broker.Root.GetDeferredCollection(typeof(OMFolder)).Count);
+				Assert.True(MetadataHelper.ActiveProviderHasWIP);
+				Assert.NotNull(MetadataHelper.Broker.Root.GetDeferredCollection(typeof(OMFolder))["Shared Data"]);
 			}
 			finally
 			{
