@@ -32,7 +32,6 @@ namespace GARRETRA.EG.JalraLin
 			tsiTasksOlapHolder = new ToolStripMenuItem("");
 			tsiTasksOlapHolder.DisplayStyle = ToolStripItemDisplayStyle.Text;
 			tsiTasksOlapHolder.Name = "CubeHolder";
-			tsiTasksOlapHolder.Click += new EventHandler(OnCubeDesynchronizeSynchronizeViews);
 
 
 			#region CurrentView

@@ -726,16 +726,15 @@ namespace GARRETRA.EG.JalraLin
             tsiTasksOlapSaveAsReport.Enabled = commands != null;
             }
 
-        // The view to synchronize the others with is listed: the active cube view's current one (none without it).
+        // The view to synchronize the others with is listed: the active cube view's current one; without it, only the placeholder.
         private void _UpdateSynchronizeViewsCommands(object sender, EventArgs e, IMDDBCommands commands)
             {
             ToolStripMenuItem menu = sender as ToolStripMenuItem;
             if (menu == null)
                 return;
             menu.DropDownItems.Clear();
-            menu.DropDownItems.Add(tsiTasksOlapHolder);
+            menu.DropDownItems.Add(commands == null ? tsiTasksOlapHolder : new ToolStripMenuItem(commands.ViewType, null, OnCubeDesynchronizeSynchronizeViews));
             tsiTasksOlapHolder.Enabled = commands != null;
-            tsiTasksOlapHolder.Text = commands == null ? string.Empty : commands.ViewType;
             }
 
         #endregion
