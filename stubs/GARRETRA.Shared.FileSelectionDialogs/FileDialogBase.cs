@@ -322,6 +322,10 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 				}
 				m_Location = location;
 				m_LookIn.Items[m_LookInIndex] = location == null ? m_Filespace.Name : location.DisplayName;
+				if (m_List.Items.Count == 0)
+				{
+					m_Status.Text = "This folder is empty.";
+				}
 			}
 			catch (Exception ex)
 			{
