@@ -198,6 +198,10 @@ namespace GARRETRA.EG.JalraLin {
 					modifyReportBtn.Name = "GARRETRAReport_ModifyReport";
 					modifyReportBtn.DropDownItems.AddRange(modifyMenu);
 					modifyReportBtn.DefaultItem = modifyMenu[0];
+					if (Type.GetType("Mono.Runtime") != null) {
+						// Mono's split button does not click its default item itself, as the .NET one does.
+						modifyReportBtn.ButtonClick += delegate { modifyReportBtn.DefaultItem.PerformClick(); };
+					}
 					modifyReport = modifyReportBtn;
 				}
 				modifyReport.AutoToolTip = false;
