@@ -923,45 +923,73 @@ namespace GARRETRA.EG.JalraLin
 
         private void OnEditReportContents(object sender, EventArgs e)
         {
-            ShowReportCommandUnavailable(sender);
+            GarretraReportView view = ReportViewOf(sender);
+            if (view != null)
+            {
+                view.EditReportContents();
+            }
         }
 
         private void OnInsertText(object sender, EventArgs e)
         {
-            ShowReportCommandUnavailable(sender);
+            GarretraReportView view = ReportViewOf(sender);
+            if (view != null)
+            {
+                view.InsertText();
+            }
         }
 
         private void OnInsertImage(object sender, EventArgs e)
         {
-            ShowReportCommandUnavailable(sender);
+            GarretraReportView view = ReportViewOf(sender);
+            if (view != null)
+            {
+                view.InsertImage();
+            }
         }
 
         private void OnRemoveAllPageBreaks(object sender, EventArgs e)
         {
-            ShowReportCommandUnavailable(sender);
+            GarretraReportView view = ReportViewOf(sender);
+            if (view != null)
+            {
+                view.RemoveAllPageBreaks();
+            }
         }
 
         private void OnApplyReportStyleToAllItems(object sender, EventArgs e)
         {
-            ShowReportCommandUnavailable(sender);
+            GarretraReportView view = ReportViewOf(sender);
+            if (view != null)
+            {
+                view.ApplyReportStyleToAllItems();
+            }
         }
 
         private void OnHeaderAndFooter(object sender, EventArgs e)
         {
-            ShowReportCommandUnavailable(sender);
-        }
-
-        private void OnAdvancedReporting(object sender, EventArgs e)
-        {
-            ShowReportCommandUnavailable(sender);
+            GarretraReportView view = ReportViewOf(sender);
+            if (view != null)
+            {
+                view.EditHeaderAndFooter();
+            }
         }
 
         /// <summary>
-        /// The commands that edit a report (its contents, text, images, page breaks, styles, header and footer,
-        /// advanced reporting) need the report builder, which is not installed with this program: the report (of the
-        /// item, of its toolbar, else the active element) is shown as it is and the user is told.
+        /// Advanced reporting opens the report in the maker's report designer, another product that is not installed
+        /// with this program: the report is shown as it is and the user is told.
         /// </summary>
-        private void ShowReportCommandUnavailable(object sender)
+        private void OnAdvancedReporting(object sender, EventArgs e)
+        {
+            ReportViewOf(sender);
+            ShowNotInstalled(sender);
+        }
+
+        /// <summary>
+        /// The view of the report a report command works on (of the item, of its toolbar, else the active element),
+        /// opened; null when there is no report.
+        /// </summary>
+        private GarretraReportView ReportViewOf(object sender)
         {
             GARRETRA.EG.ProjectElements.Element report = null;
             for (ToolStripItem item = sender as ToolStripItem; item != null && report == null; item = item.OwnerItem)
@@ -970,11 +998,13 @@ namespace GARRETRA.EG.JalraLin
                     ?? (item.Owner == null ? null : item.Owner.Tag as GARRETRA.EG.ProjectElements.Element);
             }
             report = report ?? ActiveElement;
-            if (report != null)
+            if (report == null)
             {
-                OpenElementView(report);
+                return null;
             }
-            ShowNotInstalled(sender);
+            OpenElementView(report);
+            ContentViewPanel panel = FindElementViewEx(report);
+            return panel == null ? null : panel.View as GarretraReportView;
         }
 
         private void UpdateContextSensitiveRun()

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 
 using GARRETRA.EG.Controls;
 using GARRETRA.EG.Controls.Parameters;
+using GARRETRA.EG.Controls.StyleEditor;
 using GARRETRA.EG.DataAccess.DataModel;
 using GARRETRA.EG.JobManagement;
 using GARRETRA.EG.Options;
@@ -1105,9 +1106,20 @@ namespace GARRETRA.EG.JalraLin
             }
         }
 
+        /// <summary>
+        /// Tools > Style Manager: the styles found (built-in and the user's), with the default one chosen; Set as Default
+        /// makes the chosen one the style that new results and reports take, kept in the options.
+        /// </summary>
         private void OnShowStyleManagerDialog(object sender, EventArgs e)
         {
-            ShowNotInstalled(sender);
+            using (StyleManagerDialog dialog = new StyleManagerDialog("Style Manager", options.HtmlStyleName, "Set as &Default"))
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK && dialog.SelectedStyle != null)
+                {
+                    options.HtmlStyleName = dialog.SelectedStyle.Name;
+                    SaveOptions();
+                }
+            }
         }
 
         private void OnToolsEGExplorer(object sender, EventArgs e)
@@ -1121,7 +1133,7 @@ namespace GARRETRA.EG.JalraLin
         private void ShowNotInstalled(object sender)
         {
             ToolStripItem item = sender as ToolStripItem;
-            string command = item == null ? string.Empty : item.Text.Replace("&", string.Empty).TrimEnd('.');
+            string command = item == null ? string.Empty : item.Text.Replace("&&", "\0").Replace("&", string.Empty).Replace("\0", "&").TrimEnd('.');
             EGMessageBox.Show(this, string.Format("\"{0}\" needs a component that is not installed with this program.", command),
                 appName, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }

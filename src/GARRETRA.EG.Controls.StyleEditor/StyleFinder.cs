@@ -33,6 +33,17 @@ namespace GARRETRA.EG.Controls.StyleEditor
 		}
 
 		/// <summary>
+		/// A finder of the built-in styles and the user's, with its list built.
+		/// </summary>
+		internal static StyleFinder Create()
+		{
+			StyleFinder finder = new StyleFinder();
+			finder.BuiltInStylesPath = StyleLocations.BuiltInStylesFolder;
+			finder.BuildStyleList();
+			return finder;
+		}
+
+		/// <summary>
 		/// The folder of the built-in style sheets.
 		/// </summary>
 		public string BuiltInStylesPath { get; set; }

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
+using GARRETRA.EG.Controls.StyleEditor;
 using GARRETRA.EG.ProjectElements;
+using GARRETRA.EG.ProjectElements.Forms;
 using GARRETRA.Report.Viewer;
 
 namespace GARRETRA.EG.ProjectElementViews
@@ -17,6 +20,7 @@ namespace GARRETRA.EG.ProjectElementViews
 	public class GarretraReportView : TextElementView
 	{
 		private const int LinesPerPage = 50;
+		private const char PageBreak = '\f';
 
 		private readonly RichTextBox m_Box;
 		private ToolStripMenuItem m_PageView;
@@ -80,6 +84,99 @@ namespace GARRETRA.EG.ProjectElementViews
 			return report != null && !report.IsSnapshot && !report.IsWRSFile;
 		}
 
+		#region Report editing
+
+		/// <summary>
+		/// Edit Report Contents: the report's items, to remove and reorder (and results of the project to add).
+		/// </summary>
+		public void EditReportContents()
+		{
+			using (ReportContentsDialog dialog = new ReportContentsDialog(Report))
+			{
+				if (dialog.ShowDialog(DialogOwner) == DialogResult.OK)
+				{
+					Report.OnUpdateView(EventArgs.Empty);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Insert Text: the text the user types goes at the end of the report.
+		/// </summary>
+		public void InsertText()
+		{
+			string text = PromptForText("Insert Text", "Text:", string.Empty);
+			if (!string.IsNullOrEmpty(text))
+			{
+				Report.AddText(text);
+				Report.OnUpdateView(EventArgs.Empty);
+			}
+		}
+
+		/// <summary>
+		/// Insert Image: the image file the user chooses goes at the end of the report.
+		/// </summary>
+		public void InsertImage()
+		{
+			using (OpenFileDialog dialog = new OpenFileDialog())
+			{
+				dialog.Title = "Insert Image";
+				dialog.Filter = "Images (*.png;*.jpg;*.gif;*.bmp)|*.png;*.jpg;*.jpeg;*.gif;*.bmp|All files (*.*)|*.*";
+				if (dialog.ShowDialog(DialogOwner) == DialogResult.OK)
+				{
+					Report.AddImage(dialog.FileName);
+					Report.OnUpdateView(EventArgs.Empty);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Remove All Page Breaks: the items no longer start on new pages.
+		/// </summary>
+		public void RemoveAllPageBreaks()
+		{
+			Report.RemoveAllPageBreaks();
+			Report.OnUpdateView(EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Apply Report Style to All Items: the style the user chooses becomes the report's and every item's.
+		/// </summary>
+		public void ApplyReportStyleToAllItems()
+		{
+			StyleInfo style = Report.Style;
+			using (StyleManagerDialog dialog = new StyleManagerDialog("Apply Report Style to All Items", style == null ? null : style.Name, "OK"))
+			{
+				if (dialog.ShowDialog(DialogOwner) == DialogResult.OK && dialog.SelectedStyle != null)
+				{
+					Report.ApplyStyleToAllItems(dialog.SelectedStyle);
+					Report.OnUpdateView(EventArgs.Empty);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Header &amp; Footer: the texts at the top and the bottom of each page (Page View shows them).
+		/// </summary>
+		public void EditHeaderAndFooter()
+		{
+			string header = PromptForText("Header & Footer", "Header (top of each page):", Report.Header);
+			string footer = header == null ? null : PromptForText("Header & Footer", "Footer (bottom of each page):", Report.Footer);
+			if (footer != null)
+			{
+				Report.Header = header;
+				Report.Footer = footer;
+				Report.OnUpdateView(EventArgs.Empty);
+			}
+		}
+
+		private ReportBuilderElement Report
+		{
+			get { return (ReportBuilderElement)Element; }
+		}
+
+		#endregion
+
 		/// <summary>
 		/// Adds Page View, which switches the layout.
 		/// </summary>
@@ -110,7 +207,7 @@ namespace GARRETRA.EG.ProjectElementViews
 		/// </summary>
 		protected override string ContentText
 		{
-			get { return m_Document; }
+			get { return m_Document.Replace(PageBreak.ToString(), string.Empty); }
 		}
 
 		/// <summary>
@@ -119,11 +216,18 @@ namespace GARRETRA.EG.ProjectElementViews
 		protected override void UpdateView()
 		{
 			StringBuilder document = new StringBuilder();
-			foreach (KeyValuePair<string, string> section in ReadSections())
+			foreach (Tuple<string, string, bool> section in ReadSections())
 			{
-				document.AppendLine(section.Key);
-				document.AppendLine(new string('=', Math.Max(3, section.Key.Length)));
-				document.AppendLine(section.Value.Trim());
+				if (section.Item3 && document.Length > 0)
+				{
+					document.Append(PageBreak);
+				}
+				if (section.Item1.Length > 0)
+				{
+					document.AppendLine(section.Item1);
+					document.AppendLine(new string('=', Math.Max(3, section.Item1.Length)));
+				}
+				document.AppendLine(section.Item2.Trim());
 				document.AppendLine();
 			}
 			m_Document = document.ToString().Replace("\r\n", "\n");
@@ -132,23 +236,43 @@ namespace GARRETRA.EG.ProjectElementViews
 
 		private void ShowDocument()
 		{
-			m_Box.Text = m_LayoutMode == LayoutMode.Page ? Paginate(m_Document, Element.Label) : m_Document;
+			ReportBuilderElement report = Element as ReportBuilderElement;
+			m_Box.Text = m_LayoutMode == LayoutMode.Page
+				? Paginate(m_Document, Element.Label, report == null ? null : report.Header, report == null ? null : report.Footer)
+				: ContentText;
 		}
 
 		/// <summary>
-		/// The document cut into pages, each headed with the title and its number.
+		/// The document cut into pages (at its page breaks, and when a page is full), each headed with the title,
+		/// its number and the header, and ended with the footer.
 		/// </summary>
-		internal static string Paginate(string document, string title)
+		internal static string Paginate(string document, string title, string header = null, string footer = null)
 		{
-			string[] lines = document.TrimEnd('\n').Split('\n');
-			int pages = Math.Max(1, (lines.Length + LinesPerPage - 1) / LinesPerPage);
-			StringBuilder text = new StringBuilder();
-			for (int page = 0; page < pages; page++)
+			List<string[]> pages = new List<string[]>();
+			foreach (string part in document.Split(PageBreak))
 			{
-				text.AppendFormat("{0} - Page {1} of {2}\n", title, page + 1, pages).Append(new string('-', 72)).Append('\n');
-				for (int line = page * LinesPerPage; line < Math.Min(lines.Length, (page + 1) * LinesPerPage); line++)
+				string[] lines = part.TrimEnd('\n').Split('\n');
+				for (int first = 0; first == 0 || first < lines.Length; first += LinesPerPage)
 				{
-					text.Append(lines[line]).Append('\n');
+					pages.Add(lines.Skip(first).Take(LinesPerPage).ToArray());
+				}
+			}
+			StringBuilder text = new StringBuilder();
+			for (int page = 0; page < pages.Count; page++)
+			{
+				text.AppendFormat("{0} - Page {1} of {2}\n", title, page + 1, pages.Count);
+				if (!string.IsNullOrEmpty(header))
+				{
+					text.Append(header).Append('\n');
+				}
+				text.Append(new string('-', 72)).Append('\n');
+				foreach (string line in pages[page])
+				{
+					text.Append(line).Append('\n');
+				}
+				if (!string.IsNullOrEmpty(footer))
+				{
+					text.Append(new string('-', 72)).Append('\n').Append(footer).Append('\n');
 				}
 				text.Append('\n');
 			}
@@ -158,23 +282,28 @@ namespace GARRETRA.EG.ProjectElementViews
 		/// <summary>
 		/// The titled parts of the report: its results, or the items of its file.
 		/// </summary>
-		private List<KeyValuePair<string, string>> ReadSections()
+		private List<Tuple<string, string, bool>> ReadSections()
 		{
-			List<KeyValuePair<string, string>> sections = new List<KeyValuePair<string, string>>();
+			List<Tuple<string, string, bool>> sections = new List<Tuple<string, string, bool>>();
 			ReportBuilderElement report = Element as ReportBuilderElement;
 			if (report != null && report.Embedded)
 			{
 				foreach (ReportBuilderElement.ReportBuilderItem item in report.Items)
 				{
 					ODSResult result = item.ODSResult;
-					if (result != null)
+					string title = item.Text != null ? string.Empty : item.ToString();
+					if (item.Style != null)
 					{
-						sections.Add(new KeyValuePair<string, string>(result.Label, FileText(result.IsCached ? result.LocalFilePath : null)));
+						title += string.Format(" [{0}]", item.Style.Name);
+					}
+					if (result != null || item.ResultID.Length == 0)
+					{
+						sections.Add(Tuple.Create(title.Trim(), item.Text ?? FileText(result == null ? item.ImagePath : result.IsCached ? result.LocalFilePath : null), item.PageBreak));
 					}
 				}
 				if (sections.Count == 0)
 				{
-					sections.Add(new KeyValuePair<string, string>(Element.Label, "The report has no results yet."));
+					sections.Add(Tuple.Create(Element.Label, "The report has no results yet.", false));
 				}
 				return sections;
 			}
@@ -196,12 +325,12 @@ namespace GARRETRA.EG.ProjectElementViews
 			{
 				foreach (XmlElement item in items)
 				{
-					sections.Add(new KeyValuePair<string, string>(item.GetAttribute("Label"), FileText(item.GetAttribute("File"))));
+					sections.Add(Tuple.Create(item.GetAttribute("Label"), FileText(item.GetAttribute("File")), item.GetAttribute("PageBreak") == "true"));
 				}
 			}
 			else
 			{
-				sections.Add(new KeyValuePair<string, string>(Element.Label, FileText(path)));
+				sections.Add(Tuple.Create(Element.Label, FileText(path), false));
 			}
 			return sections;
 		}

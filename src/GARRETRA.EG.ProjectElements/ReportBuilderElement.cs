@@ -3,8 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using GARRETRA.EG.Controls.StyleEditor;
+using GARRETRA.EG.Options;
 using GARRETRA.EG.ProjectElements.Services;
 using GARRETRA.Shared;
 using GARRETRA.SharedImages;
@@ -29,10 +31,43 @@ namespace GARRETRA.EG.ProjectElements
 			{
 				m_Report = report;
 				ResultID = resultID;
+				PageBreak = true;
 			}
 
-			/// <summary>The ID of the result.</summary>
+			/// <summary>The ID of the result; empty for a text or an image.</summary>
 			public string ResultID { get; private set; }
+
+			/// <summary>The text of a text item; null for a result or an image.</summary>
+			public string Text { get; internal set; }
+
+			/// <summary>The file of an image item; null for a result or a text.</summary>
+			public string ImagePath { get; internal set; }
+
+			/// <summary>The style reference of the item; empty for the report's style.</summary>
+			public string StyleReference { get; set; }
+
+			/// <summary>True when the item starts on a new page.</summary>
+			public bool PageBreak { get; set; }
+
+			/// <summary>The style of the item, found among the known styles; null when it has none.</summary>
+			public StyleInfo Style
+			{
+				get { return FindStyle(StyleReference); }
+			}
+
+			/// <summary>The title of the item: the result's label, the image's file name, or the first line of the text.</summary>
+			public override string ToString()
+			{
+				if (Text != null)
+				{
+					return "Text: " + Text.Split('\n')[0].Trim();
+				}
+				if (ImagePath != null)
+				{
+					return Path.GetFileName(ImagePath);
+				}
+				return ODSResult == null ? ResultID : ODSResult.Label;
+			}
 
 			/// <summary>The result; null when it is no longer in the project.</summary>
 			public ODSResult ODSResult
@@ -50,6 +85,8 @@ namespace GARRETRA.EG.ProjectElements
 		public ReportBuilderElement(string label, string container, bool isSnapshot) : base(label, container)
 		{
 			IsSnapshot = isSnapshot;
+			StyleInfo style = StyleFinder.Create().Styles.FirstOrDefault(s => s.Name == EGOptions.Instance.HtmlStyleName);
+			StyleReference = style == null ? string.Empty : style.Url;
 		}
 
 		/// <summary>Creates the element for a web report studio report file (an XML report of this computer or of a server).</summary>
@@ -91,17 +128,18 @@ namespace GARRETRA.EG.ProjectElements
 		/// <summary>The style of the report, found among the known styles; null when it has none or it is unknown.</summary>
 		public StyleInfo Style
 		{
-			get
-			{
-				if (string.IsNullOrEmpty(StyleReference))
-				{
-					return null;
-				}
-				StyleFinder finder = new StyleFinder();
-				finder.BuiltInStylesPath = StyleLocations.BuiltInStylesFolder;
-				finder.BuildStyleList();
-				return finder.FindStyleByUrl(StyleReference);
-			}
+			get { return FindStyle(StyleReference); }
+		}
+
+		/// <summary>The text printed at the top of each page.</summary>
+		public string Header { get; set; }
+
+		/// <summary>The text printed at the bottom of each page.</summary>
+		public string Footer { get; set; }
+
+		private static StyleInfo FindStyle(string reference)
+		{
+			return string.IsNullOrEmpty(reference) ? null : StyleFinder.Create().FindStyleByUrl(reference);
 		}
 
 		/// <summary>The small icons of the results, by result ID.</summary>
@@ -150,7 +188,38 @@ namespace GARRETRA.EG.ProjectElements
 			m_Items.Add(new ReportBuilderItem(this, result.ID));
 		}
 
-		/// <summary>Writes the report definition (title, style, and each result's file) to LocalFilePath; a report opened from a file is left as it is.</summary>
+		/// <summary>Adds a text at the end of the report.</summary>
+		public void AddText(string text)
+		{
+			m_Items.Add(new ReportBuilderItem(this, string.Empty) { Text = text ?? string.Empty });
+		}
+
+		/// <summary>Adds the picture of an image file at the end of the report.</summary>
+		public void AddImage(string path)
+		{
+			m_Items.Add(new ReportBuilderItem(this, string.Empty) { ImagePath = path });
+		}
+
+		/// <summary>Lets every item follow the one before on the same page.</summary>
+		public void RemoveAllPageBreaks()
+		{
+			foreach (ReportBuilderItem item in m_Items)
+			{
+				item.PageBreak = false;
+			}
+		}
+
+		/// <summary>Makes the style the report's and every item's.</summary>
+		public void ApplyStyleToAllItems(StyleInfo style)
+		{
+			StyleReference = style == null ? string.Empty : style.Url;
+			foreach (ReportBuilderItem item in m_Items)
+			{
+				item.StyleReference = StyleReference;
+			}
+		}
+
+		/// <summary>Writes the report definition (title, style, header, footer, and each item: a result's or an image's file, or a text) to LocalFilePath; a report opened from a file is left as it is.</summary>
 		public void Flush()
 		{
 			if (!Embedded)
@@ -163,15 +232,28 @@ namespace GARRETRA.EG.ProjectElements
 				writer.WriteStartElement("Report");
 				writer.WriteAttributeString("Title", Label);
 				writer.WriteAttributeString("Style", StyleReference ?? string.Empty);
+				writer.WriteAttributeString("Header", Header ?? string.Empty);
+				writer.WriteAttributeString("Footer", Footer ?? string.Empty);
 				foreach (ReportBuilderItem item in m_Items)
 				{
 					ODSResult result = item.ODSResult;
-					if (result != null)
+					if (result != null || item.ResultID.Length == 0)
 					{
-						result.Flush();
+						if (result != null)
+						{
+							result.Flush();
+						}
 						writer.WriteStartElement("Item");
-						writer.WriteAttributeString("Label", result.Label);
-						writer.WriteAttributeString("File", result.LocalFilePath);
+						writer.WriteAttributeString("Label", item.Text != null ? string.Empty : item.ToString());
+						if (item.Text != null)
+						{
+							writer.WriteAttributeString("Text", item.Text);
+						}
+						else
+						{
+							writer.WriteAttributeString("File", result != null ? result.LocalFilePath : item.ImagePath);
+						}
+						WriteItemLayout(writer, item);
 						writer.WriteEndElement();
 					}
 				}
@@ -186,12 +268,29 @@ namespace GARRETRA.EG.ProjectElements
 			writer.WriteAttributeString("Snapshot", IsSnapshot ? "true" : "false");
 			writer.WriteAttributeString("Style", StyleReference ?? string.Empty);
 			writer.WriteAttributeString("File", m_FilePath);
+			writer.WriteAttributeString("Header", Header ?? string.Empty);
+			writer.WriteAttributeString("Footer", Footer ?? string.Empty);
 			foreach (ReportBuilderItem item in m_Items)
 			{
 				writer.WriteStartElement("Item");
 				writer.WriteAttributeString("ID", item.ResultID);
+				if (item.Text != null)
+				{
+					writer.WriteAttributeString("Text", item.Text);
+				}
+				if (item.ImagePath != null)
+				{
+					writer.WriteAttributeString("Image", item.ImagePath);
+				}
+				WriteItemLayout(writer, item);
 				writer.WriteEndElement();
 			}
+		}
+
+		private static void WriteItemLayout(XmlWriter writer, ReportBuilderItem item)
+		{
+			writer.WriteAttributeString("Style", item.StyleReference ?? string.Empty);
+			writer.WriteAttributeString("PageBreak", item.PageBreak ? "true" : "false");
 		}
 
 		/// <summary>Reads what WriteXml wrote.</summary>
@@ -201,12 +300,20 @@ namespace GARRETRA.EG.ProjectElements
 			IsSnapshot = ReadAttribute(node, "Snapshot", "false") == "true";
 			StyleReference = ReadAttribute(node, "Style", string.Empty);
 			m_FilePath = ReadAttribute(node, "File", string.Empty);
+			Header = ReadAttribute(node, "Header", string.Empty);
+			Footer = ReadAttribute(node, "Footer", string.Empty);
 			m_Items.Clear();
 			foreach (XmlNode child in node.ChildNodes)
 			{
 				if (child.Name == "Item")
 				{
-					m_Items.Add(new ReportBuilderItem(this, ReadAttribute(child, "ID", string.Empty)));
+					m_Items.Add(new ReportBuilderItem(this, ReadAttribute(child, "ID", string.Empty))
+					{
+						Text = ReadAttribute(child, "Text", null),
+						ImagePath = ReadAttribute(child, "Image", null),
+						StyleReference = ReadAttribute(child, "Style", string.Empty),
+						PageBreak = ReadAttribute(child, "PageBreak", "true") == "true"
+					});
 				}
 			}
 		}

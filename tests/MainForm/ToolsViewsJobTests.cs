@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using GARRETRA.EG.Controls;
 using GARRETRA.EG.Controls.EGProjectTreeView;
+using GARRETRA.EG.Controls.StyleEditor;
 using GARRETRA.EG.DataAccess.Credentials;
 using GARRETRA.EG.DataAccess.Credentials.Forms;
 using GARRETRA.EG.JalraLin.Forms;
@@ -62,6 +63,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		private void KeepMessages()
 		{
 			m_Window.AnswerDialog = f => { m_Messages.Add(MainWindow.MessageOf(f)); return DialogResult.OK; };
+		}
+
+		/// <summary>Answers the dialogs with <paramref name="answer"/>, and with Cancel those it does not fit (a message box).</summary>
+		private void AnswerWith(Func<Form, DialogResult> answer)
+		{
+			m_Window.AnswerDialog = f => { try { return answer(f); } catch (InvalidOperationException) { return DialogResult.Cancel; } };
 		}
 
 		private Note NewNote()
@@ -224,12 +231,40 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void X3_X4_StyleManagerAndExplorerSayTheyAreNotInstalled()
+		public void X3_StyleManagerSetsTheStyleNewReportsTake()
+		{
+			string mine = Path.Combine(StyleLocations.MyStylesFolder, "JobTestStyle.css");
+			Directory.CreateDirectory(StyleLocations.MyStylesFolder);
+			File.WriteAllText(mine, "body { color: navy; }");
+			EGOptions options = m_Window.Field<EGOptions>("options");
+			string before = options.HtmlStyleName;
+			try
+			{
+				AnswerWith(f =>
+				{
+					ListBox styles = MainWindow.All<ListBox>(f).Single();
+					styles.SelectedItem = styles.Items.Cast<StyleInfo>().Single(i => i.Name == "JobTestStyle");
+					return MainWindow.Press(f, "Set as Default");
+				});
+				m_Window.Click("tsiToolsStyleManager");
+				Assert.Equal("JobTestStyle", options.HtmlStyleName);
+				m_Window.Click("tsiFileNewReport");
+				Assert.Equal(mine, m_Window.Project.GetElementList().OfType<ReportBuilderElement>().Single().StyleReference);
+			}
+			finally
+			{
+				options.HtmlStyleName = before;
+				options.Save();
+				File.Delete(mine);
+			}
+		}
+
+		[Fact]
+		public void X4_ExplorerSaysItIsNotInstalled()
 		{
 			KeepMessages();
-			m_Window.Click("tsiToolsStyleManager");
 			m_Window.Click("tsiToolsEGExplorer");
-			Assert.Equal(2, m_Messages.Count(m => m.Contains("not installed")));
+			Assert.Contains("not installed", m_Messages.Single());
 		}
 
 		[Fact]
@@ -338,11 +373,33 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C4_EditReportContentsSaysTheReportBuilderIsNotInstalled()
+		public void C4_ModifyReportInsertsReordersAndStylesItsItems()
 		{
-			KeepMessages();
-			ClickItem(ToolbarOf(NewReport(NewProgram())), "Edit Report Contents");
-			Assert.Contains("not installed", m_Messages.Single());
+			ReportBuilderElement report = NewReport(NewProgram());
+			ToolStrip bar = ToolbarOf(report);
+			string image = Path.Combine(SharedEnvironment.ApplicationTempFolder, "logo.png");
+			File.WriteAllBytes(image, new byte[] { 137, 80, 78, 71, 0 });
+			AnswerWith(f => { MainWindow.All<TextBox>(f).Single().Text = "Summary"; return DialogResult.OK; });
+			ClickItem(bar, "Insert Text");
+			AnswerWith(f => { MainWindow.All<ComboBox>(f).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = image; return MainWindow.Press(f, "Open"); });
+			ClickItem(bar, "Insert Image");
+			AnswerWith(f =>
+			{
+				ElementListPicker picker = MainWindow.All<ElementListPicker>(f).Single();
+				picker.Chosen.SelectedIndex = 1;
+				picker.MoveSelected(-1);
+				return MainWindow.Press(f, "OK");
+			});
+			((ToolStripSplitButton)bar.Items["GARRETRAReport_ModifyReport"]).PerformButtonClick();
+			m_Window.Pump();
+			ClickItem(bar, "Remove All Page Breaks");
+			AnswerWith(f => { MainWindow.All<ListBox>(f).Single().SelectedIndex = 0; return MainWindow.Press(f, "OK"); });
+			ClickItem(bar, "Apply Report Style to All Items");
+
+			Assert.Equal(new[] { "Text: Summary", "Results", "logo.png" }, report.Items.Select(i => i.ToString()));
+			Assert.All(report.Items, i => Assert.False(i.PageBreak));
+			Assert.All(report.Items, i => Assert.Equal("Default", i.Style.Name));
+			Assert.StartsWith("[Default]\n", MainWindow.All<RichTextBox>(PanelOf(report).View).Single().Text);
 		}
 
 		[Fact]
@@ -354,6 +411,15 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			GarretraReportView view = (GarretraReportView)PanelOf(report).View;
 			Assert.Equal(GARRETRA.Report.Viewer.LayoutMode.Page, view.LayoutMode);
 			Assert.True(((ToolStripButton)bar.Items["GARRETRAReport_PageView"]).Checked);
+			AnswerWith(f =>
+			{
+				MainWindow.All<TextBox>(f).Single().Text = MainWindow.All<Label>(f).Single().Text.StartsWith("Header") ? "Top" : "Bottom";
+				return DialogResult.OK;
+			});
+			ClickItem(bar, "Edit the header and footer of the report");
+			string page = MainWindow.All<RichTextBox>(view).Single().Text;
+			Assert.StartsWith("Sales - Page 1 of 1\nTop\n", page);
+			Assert.EndsWith("\nBottom\n\n", page);
 		}
 
 		[Fact]

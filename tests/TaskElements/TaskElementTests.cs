@@ -236,7 +236,9 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 			project.AddElement(new SendToTask(note, flow.ID, project) { To = "a@b.c", Subject = "S" });
 			project.AddElement(new ExportTask(note, flow.ID, project) { DestinationPath = "/tmp/x.txt", Overwrite = false });
 			project.AddElement(new SimpleQuery(data, flow.ID, project) { Filter = "x=1", OutputTable = "WORK.Q" });
-			ReportBuilderElement report = new ReportBuilderElement("Report", flow.ID, true) { StyleReference = "Plain" };
+			ReportBuilderElement report = new ReportBuilderElement("Report", flow.ID, true) { StyleReference = "Plain", Header = "H" };
+			report.AddText("Intro");
+			report.RemoveAllPageBreaks();
 			DocBuilderElement document = new DocBuilderElement("Doc", flow.ID) { Title = "T" };
 			document.ItemIDs.Add(note.ID);
 			project.AddElement(report);
@@ -258,7 +260,11 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 			Assert.Equal("WORK.Q", query.OutputTable);
 			Assert.Equal("x=1", query.Filter);
 			Assert.Equal("cars", ((Data)query.InputData.Single()).Member);
-			Assert.True(all.OfType<ReportBuilderElement>().Single().IsSnapshot);
+			ReportBuilderElement reopened = all.OfType<ReportBuilderElement>().Single();
+			Assert.True(reopened.IsSnapshot);
+			Assert.Equal("H", reopened.Header);
+			Assert.False(reopened.Items.Single().PageBreak);
+			Assert.Equal("Intro", reopened.Items.Single().Text);
 			Assert.Equal(new List<string> { note.ID }, all.OfType<DocBuilderElement>().Single().ItemIDs);
 		}
 

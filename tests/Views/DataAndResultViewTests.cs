@@ -140,6 +140,9 @@ namespace GARRETRA.EG.JalraLin.Tests.Views
 				view.ChangeReportView(LayoutMode.Page);
 				view.ChangeReportView(LayoutMode.Page);
 				Assert.Equal(1, changes);
+				Assert.StartsWith("Report - Page 1 of 2\n", box.Text);
+				report.RemoveAllPageBreaks();
+				report.OnUpdateView(EventArgs.Empty);
 				Assert.StartsWith("Report - Page 1 of 1\n", box.Text);
 				view.ChangeReportView(LayoutMode.Normal);
 				Assert.StartsWith("Table\n", box.Text);
