@@ -262,15 +262,19 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void E11_EditCommandsFollowTheFocusAndDeleteAsksThenDeletesTheTreesItem()
 		{
-			EnhancedEditorControl editor = NewProgram(Code);
+			EnhancedEditorControl editor = NewProgram(string.Empty);
 			Control tree = m_Window.Field<Control>("prjTreeView");
 			tree.Focus();
 			m_Window.Pump();
 			m_Window.Call("_OnEditDropDownOpening", null, EventArgs.Empty);
 			editor.Focus();
 			m_Window.Pump();
+			editor.SelectedText = Code;
+			editor.Select(0, 0);
+			m_Window.Pump();
 			Assert.True(m_Window.Field<ToolStripItem>("tsiEditFind").Enabled, "Ctrl+F works in the editor");
 			Assert.True(m_Window.Field<ToolStripItem>("tsbUndo").Enabled);
+			Assert.True(m_Window.Field<ToolStripItem>("tsiProgramRun").Enabled, "F8 runs the program typed into a new editor");
 
 			m_Window.Call("SelectElement", Program);
 			tree.Focus();

@@ -867,6 +867,9 @@ namespace GARRETRA.EG.JalraLin
 		{
 			String text = String.Format(SR.GetString("EditorCaretLocation"), e.Line, e.Column);		
 			m_StatusBar.Caret = text;
+			// The edit and run commands follow the text and the selection (their keys work only while enabled).
+			_UpdateAllEditCommands();
+			_UpdateProgramItemsForActiveElement();
 		}
 
 		private bool CreateCodeTaskFromCode(EnhancedEditorView editor)
