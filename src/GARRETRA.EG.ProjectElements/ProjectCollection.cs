@@ -662,6 +662,12 @@ namespace GARRETRA.EG.ProjectElements
 			{
 				UpdateElementView?.Invoke(this, new ProjectCollectionEventArgs(element));
 			}
+			// A task's code item shows the task's current code.
+			Element code = element is SubmitableElement ? FindChild((SubmitableElement)element, e => e is Code) : null;
+			if (code != null)
+			{
+				code.OnUpdateView(EventArgs.Empty);
+			}
 		}
 
 		/// <summary>Raises OpenElementView for the element.</summary>

@@ -599,6 +599,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			GARRETRA.EG.ProjectElementViews.EnhancedEditorView code = MainWindow.All<GARRETRA.EG.ProjectElementViews.EnhancedEditorView>(tabs.SelectedTab).Single();
 			Assert.Equal(steps[0].SubmitString, code.EditorText);
 			Assert.True(code.ReadOnly);
+			// ...and follows the step's code when the step changes (as a modified task tells its views).
+			steps[0].thePublisher.Title = "Changed";
+			steps[0].OnUpdateView(EventArgs.Empty);
+			Assert.Equal(steps[0].SubmitString, code.EditorText);
 		}
 
 		[Fact]
