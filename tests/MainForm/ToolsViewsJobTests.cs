@@ -718,8 +718,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				GARRETRA.EG.SDS.Model.StoredProcess saved = (GARRETRA.EG.SDS.Model.StoredProcess)GARRETRA.EG.SDS.Model.Base.FromDNA(process.DNA);
 				Assert.Contains("x = 1", saved.Code);
 				saved.Code = "data b; run;";
+				m_Window.Call("OpenElementView", process.GetParent());
 				Tree(TreeViewEventType.SynchronizeWithStoredProcessServer, process);
 				Assert.Equal("data b; run;", ((CodeTask)process.GetParent()).SubmitString);
+				Assert.Contains(MainWindow.All<GARRETRA.EG.ProjectElementViews.EnhancedEditorView>(m_Window.Form), v => v.Element == process.GetParent() && v.EditorText == "data b; run;");
 			}
 			finally
 			{

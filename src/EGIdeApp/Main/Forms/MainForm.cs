@@ -734,6 +734,7 @@ namespace GARRETRA.EG.JalraLin
                     {
 						storedProcess.Settings = manager.Settings;
 						submittableElement.SubmitString = manager.Code;
+						submittableElement.OnUpdateView(EventArgs.Empty);
                         string msg = SR.GetString("StoredProcessCodeSynchronized");
                         EGMessageBox.Show(this, msg, this.appName, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     }
