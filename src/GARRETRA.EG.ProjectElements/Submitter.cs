@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using GARRETRA.EG.Controls.StyleEditor;
 using GARRETRA.EG.JobManagement;
+using GARRETRA.EG.Options;
 using GARRETRA.Shared.Parameters;
 using log4net;
 
@@ -120,7 +123,8 @@ namespace GARRETRA.EG.ProjectElements
 
 		/// <summary>
 		/// The code preceded by a %let statement for each project parameter it refers to, so that the
-		/// values the user gave are the ones the code sees.
+		/// values the user gave are the ones the code sees, and by the ODS statement that gives its HTML
+		/// results the default style (Tools > Style Manager).
 		/// </summary>
 		internal static string WithParameterValues(ProjectCollection project, string code)
 		{
@@ -132,6 +136,11 @@ namespace GARRETRA.EG.ProjectElements
 				{
 					prologue.AppendFormat(CultureInfo.InvariantCulture, "%let {0}={1};", parameter.Name, parameter.Value ?? parameter.DefaultValue).AppendLine();
 				}
+			}
+			StyleInfo style = StyleFinder.Create().Styles.FirstOrDefault(s => s.Name == EGOptions.Instance.HtmlStyleName);
+			if (style != null)
+			{
+				prologue.AppendFormat("ods html stylesheet=(url=\"{0}\");", style.Url).AppendLine();
 			}
 			return prologue.Append(code ?? string.Empty).ToString();
 		}

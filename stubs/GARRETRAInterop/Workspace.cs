@@ -3,7 +3,8 @@
 // library assignments (WORK is a temporary folder made for the session) and answers a submitted program
 // with a log computed from it: each submitted line numbered and echoed, a NOTE line after each step. A PROC PRINT
 // step of a data set it can read (the library's <member>.csv) writes an HTML listing of its rows into WORK, handed
-// back with the log as the job's output; a member it cannot find gives an ERROR line, as a server does.
+// back with the log as the job's output (linked to the style sheet an ODS HTML STYLESHEET= statement named);
+// a member it cannot find gives an ERROR line, as a server does.
 // It makes no other results, no data and no answers of its own; it reports no licence text and no site number.
 using System;
 using System.Collections.Generic;
@@ -23,6 +24,7 @@ namespace GARRETRAInterop
 		private static readonly Regex s_StepEnd = new Regex(@"\b(run|quit)\s*;\s*$", RegexOptions.IgnoreCase);
 		private static readonly Regex s_Libname = new Regex(@"^\s*libname\s+(\w{1,8})\s+(?:\w+\s+)?[""']([^""']+)[""']\s*;", RegexOptions.IgnoreCase);
 		private static readonly Regex s_DataOption = new Regex(@"\bdata\s*=\s*(\w+)(?:\.(\w+))?", RegexOptions.IgnoreCase);
+		private static readonly Regex s_OdsStyleSheet = new Regex(@"^\s*ods\s+html\b.*\bstylesheet\s*=\s*\(\s*url\s*=\s*""([^""]*)""", RegexOptions.IgnoreCase);
 		private static readonly Regex s_CsvField = new Regex(@"(?:^|,)(""(?:[^""]|"""")*""|[^,]*)");
 
 		private readonly object m_Lock = new object();
@@ -30,6 +32,7 @@ namespace GARRETRAInterop
 		private readonly string m_WorkFolder;
 		private int m_LineNumber;
 		private int m_OutputNumber;
+		private string m_StyleSheet;
 
 		/// <summary>
 		/// Starts a session: the WORK library is a new folder under <paramref name="tempRoot"/>.
@@ -137,6 +140,8 @@ namespace GARRETRAInterop
 					else if (step == null)
 					{
 						Libname(log, line);
+						Match styleSheet = s_OdsStyleSheet.Match(line);
+						m_StyleSheet = styleSheet.Success ? styleSheet.Groups[1].Value : m_StyleSheet;
 					}
 					stepCode.AppendLine(line);
 					if (step != null && s_StepEnd.IsMatch(line))
@@ -234,7 +239,8 @@ namespace GARRETRAInterop
 				return;
 			}
 			StringBuilder html = new StringBuilder();
-			html.AppendFormat("<html><head><title>The PRINT Procedure</title></head><body><table border=\"1\"><caption>Data Set {0}</caption>", name).AppendLine();
+			html.AppendFormat("<html><head><title>The PRINT Procedure</title>{1}</head><body><table border=\"1\"><caption>Data Set {0}</caption>", name,
+				m_StyleSheet == null ? string.Empty : "<link rel=\"stylesheet\" href=\"" + WebUtility.HtmlEncode(m_StyleSheet) + "\">").AppendLine();
 			int rows = -1;
 			foreach (string line in File.ReadAllLines(file))
 			{

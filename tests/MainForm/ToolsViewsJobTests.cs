@@ -375,6 +375,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		public void C1_RefreshOfAResultRunsItsProgramAgainAndShowsTheNewResult()
 		{
 			ODSResult result = RunPrint("Ann,31\n");
+			Assert.Equal(GARRETRA.EG.Controls.StyleEditor.StyleFinder.Create().Styles.Single(s => s.Name == GARRETRA.EG.Options.EGOptions.Instance.HtmlStyleName).Url, result.StyleReference);
 			File.AppendAllText(m_ServerFile, "Bob,42\n");
 			ClickItem(ToolbarOf(result), "Refresh");
 			Assert.True(m_Window.PumpUntil(() => result.IsCached && File.ReadAllText(result.LocalFilePath).Contains("<td>Bob</td>")));
