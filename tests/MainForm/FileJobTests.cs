@@ -328,7 +328,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				m_Window.NewProject();
 				Answer(DialogResult.OK, f => MainWindow.Choose(f, "My Folder", name));
 				m_Window.Click("tsiFileOpenStoredProcess");
-				Assert.Equal(Code, m_Window.Project.GetElementList().OfType<StoredProcess>().Single().GetCode());
+				StoredProcess opened = m_Window.Project.GetElementList().OfType<StoredProcess>().Single();
+				Assert.Equal(Code, opened.GetCode());
+				string shown = null;
+				Answer(DialogResult.Cancel, f => { shown = MainWindow.All<TextBox>(f).Single(b => b.Multiline).Text; return DialogResult.Cancel; });
+				m_Window.Call("ModifyElement", opened);
+				Assert.Equal(Code, shown);
 			}
 			finally
 			{

@@ -455,7 +455,7 @@ namespace GARRETRA.EG.JalraLin
 
                 manager.Name = element.Label;
 				manager.UIDefaultValues = this.options.StoredProcessUIDefaults;
-				manager.Code = defaultCode;
+				manager.Code = string.IsNullOrEmpty(defaultCode) ? element.GetCode() : defaultCode;
 
 				manager.Settings = element.Settings == null ? "" : element.Settings;
                 manager.Dna = element.DNA == null ? "" : element.DNA;
