@@ -27,7 +27,7 @@ namespace GARRETRA.Shared.FileSelectionDialogs.Filespaces
 			get { return "Folders"; }
 		}
 
-		/// <summary>The kinds of information map shown; empty shows all.</summary>
+		/// <summary>The kinds of information map shown besides the relational ones; empty shows all.</summary>
 		public List<InformationMap.eDataType> InformationMapTypesShown { get; private set; }
 
 		/// <summary>The top folders, or the sub-folders and shown objects of a folder.</summary>
@@ -44,7 +44,7 @@ namespace GARRETRA.Shared.FileSelectionDialogs.Filespaces
 			{
 				InformationMap map = item as InformationMap;
 				bool shown = item is OMFolder || (Array.Exists(m_TypesShown, t => t.IsInstanceOfType(item))
-					&& (map == null || InformationMapTypesShown.Count == 0 || InformationMapTypesShown.Contains(map.DataType)));
+					&& (map == null || map.DataType == InformationMap.eDataType.Relational || InformationMapTypesShown.Count == 0 || InformationMapTypesShown.Contains(map.DataType)));
 				if (shown)
 				{
 					items.Add(new DNADecoder(item.DNA));

@@ -386,6 +386,24 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			Assert.Equal(new[] { "GARRETRAFoldersFilespace" }, FilespacesOffered("tsiFileOpenInformationMap"));
 			Assert.Single(m_Window.Project.GetElementList());
+
+			// With a profile, a relational map of a folder is listed and opened.
+			string name = "map" + Guid.NewGuid().ToString("N");
+			string file = Path.Combine(GARRETRAInterop.MetadataServer.RepositoryFolder, "Shared Data", name + ".InformationMap");
+			m_Window.ConnectProfile(true);
+			try
+			{
+				File.WriteAllText(file, "Relational");
+				Answer(DialogResult.OK, f => MainWindow.Choose(f, "Shared Data", name));
+				// The map's import task is an add-in, not installed here (the program's exception handler says so).
+				Assert.Throws<GARRETRA.Shared.AddIns.AddInException>(() => m_Window.Click("tsiFileOpenInformationMap"));
+				Assert.Equal(name, m_Window.Project.GetElementList().OfType<InformationMap>().Single().Label);
+			}
+			finally
+			{
+				File.Delete(file);
+				m_Window.ConnectProfile(false);
+			}
 		}
 
 		[Fact]
