@@ -424,11 +424,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		[Fact]
 		public void T5_TemplateManagerRunsATemplateAndComesBackAfterTheTask()
 		{
-			// A template of the Query Builder, taken as a task the user may use, and one of a task not installed.
-			const string QueryBuilder = "{A0E93F47-6C2B-4D15-8B7E-51F2C9D8E604}";
-			string query = Template(QueryBuilder), other = Template(Guid.NewGuid().ToString("B"));
-			GARRETRA.EG.Controls.TaskAuthorizationEventHandler granted = e => e.Authorized |= e.Clsid == QueryBuilder;
-			TaskTemplateUtilities.IsTemplateAuthorized += granted;
+			// A template of the Query Builder, one of the window's own tasks, and one of a task not installed.
+			string query = Template("{A0E93F47-6C2B-4D15-8B7E-51F2C9D8E604}"), other = Template(Guid.NewGuid().ToString("B"));
 			bool otherRuns = true;
 			List<ToolStripItem> menu = null;
 			m_Window.AnswerDialog = f =>
@@ -462,7 +459,6 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			}
 			finally
 			{
-				TaskTemplateUtilities.IsTemplateAuthorized -= granted;
 				File.Delete(query);
 				File.Delete(other);
 			}

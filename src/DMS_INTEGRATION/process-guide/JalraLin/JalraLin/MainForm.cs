@@ -533,6 +533,8 @@ namespace GARRETRA.EG.JalraLin
 
         private void TaskTemplateUtilities_IsTemplateAuthorized(TaskAuthorizationEventArgs e)
         {
+            // The window's own data tasks are offered to every user (Task List, Tasks menu); add-in tasks as their roles say.
+            e.Authorized = m_stdDataTasks.Exists(t => string.Equals(t.TaskGuid.ToString("B"), e.Clsid, StringComparison.OrdinalIgnoreCase));
             OnIsTaskAuthorized(e);
         }
 
