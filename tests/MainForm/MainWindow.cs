@@ -202,6 +202,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			// Closing asks to save the project's changes: No.
 			AnswerDialog = f => DialogResult.No;
 			Form.Close();
+			// Then the program ends, as Application.Exit does once the window is closed.
+			Call("OnApplicationExit", null, EventArgs.Empty);
 			m_DialogCloser.Dispose();
 			Form.Dispose();
 			// The program's window lives as long as the program; the other tests go on in this process, so

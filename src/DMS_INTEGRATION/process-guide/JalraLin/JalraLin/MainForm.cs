@@ -290,7 +290,11 @@ namespace GARRETRA.EG.JalraLin
                 ChangeClipboardChain(this.Handle, m_NextClipboardViewerHandle);
             }
 
-            DisableProjectRecovery();
+            // Closing the window closed the project (and its recovery) already, unless it failed to close.
+            if (project != null)
+            {
+                DisableProjectRecovery();
+            }
             SaveProjectMRU();
             SaveProgramFileMRU();
             SaveOptions();
