@@ -343,10 +343,12 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 			List<DNADecoder> selected = Selected();
 			if (selected.Count == 0)
 			{
-				// A typed name: the item of that name here, as the system's dialog takes it.
+				// A typed name (or path, with or without its extension): the item of that name here, as the system's dialog takes it.
+				string typed = System.IO.Path.GetFileName(m_FileName.Text.Trim());
 				foreach (ListViewItem row in m_List.Items)
 				{
-					if (string.Equals(row.Text, m_FileName.Text.Trim(), StringComparison.CurrentCultureIgnoreCase))
+					if (string.Equals(row.Text, typed, StringComparison.CurrentCultureIgnoreCase)
+						|| (!typed.Contains(".") && string.Equals(System.IO.Path.GetFileNameWithoutExtension(row.Text), typed, StringComparison.CurrentCultureIgnoreCase)))
 						selected.Add((DNADecoder)row.Tag);
 				}
 			}

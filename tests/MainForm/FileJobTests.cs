@@ -249,7 +249,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			string shown = null;
 			m_Window.AnswerDialog = f =>
 			{
-				// From the top of the servers (Folders, then Servers), the names typed: Local, MYDATA, the table.
+				// From the top of the servers (Folders, then Servers), the names typed: Local, MYDATA, the table's path.
 				ComboBox places = MainWindow.All<ComboBox>(f).Last();
 				places.SelectedIndex = 2;
 				places.SelectedIndex = 1;
@@ -260,7 +260,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 					MainWindow.Press(f, "OK");
 				}
 				shown = places.Text + " " + string.Join(" ", MainWindow.All<ListView>(f).Single().Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).Distinct());
-				name.Text = "typed";
+				name.Text = Path.Combine(((Library)member.Parent).Path, "typed");
 				return MainWindow.Press(f, "OK");
 			};
 			try
