@@ -130,6 +130,14 @@ namespace GARRETRA.EG.ProjectElements
 				SdsServer server = new Broker().Root.Servers[Server] as SdsServer;
 				if (server != null)
 				{
+					try
+					{
+						// The libraries of a session (WORK among them): connected first; else the assigned ones.
+						server.GARRETRAWorkspace();
+					}
+					catch (GARRETRA.EG.SDS.SDSException)
+					{
+					}
 					foreach (Library lib in server.Libraries)
 					{
 						library.Items.Add(lib.Name);

@@ -512,13 +512,17 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 					((FileOpenDialog)f).SelectedDNADecoders.Add(file);
 					return DialogResult.OK;
 				}
-				MainWindow.All<ComboBox>(f).Last().SelectedIndex = 0;
+				if (MainWindow.All<ComboBox>(f).Last().SelectedItem == null)
+					return DialogResult.Cancel;
 				MainWindow.All<TextBox>(f).Single().Text = "FILEJOBS_IMPORT";
 				return MainWindow.Press(f, "Run");
 			});
+			// From a server not yet connected: the dialog offers the session's WORK, its default.
+			((Server)new Broker().Root.Servers[Server.DefaultServerName]).Disconnect();
 			m_Window.Click("tsiFileImportData");
 
 			ImportTask import = m_Window.Project.GetElementList().OfType<ImportTask>().Single();
+			Assert.Equal("WORK", import.OutputLibrary);
 			Library library = (Library)((Server)new Broker().Root.Servers[import.Server]).Libraries[import.OutputLibrary];
 			string imported = Path.Combine(library.Path, "FILEJOBS_IMPORT" + Library.DataSetExtension);
 			Assert.True(m_Window.PumpUntil(() => File.Exists(imported)));
