@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -24,6 +25,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			// read): point it at the program's (src/App.config, e.g. EnableClipboardChain), as the program has it.
 			object configSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 			configSystem.GetType().GetField("cfg", Members).SetValue(configSystem, System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(App).Assembly.Location));
+			// Mono's file dialog falls back to the Desktop when the folder it last showed is gone, and without a
+			// Desktop answers Open with a nested message box that no dialog answer reaches: give it one.
+			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
 			Form = App.Start(new[] { "/noprofile" });
 			// Xvfb has no window manager to maximize the window: give it a screen's size, as maximized.
 			Form.WindowState = FormWindowState.Normal;
