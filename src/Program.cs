@@ -923,56 +923,32 @@ namespace GARRETRA.EG.JalraLin
 
         private void OnEditReportContents(object sender, EventArgs e)
         {
-            GarretraReportView view = ReportViewOf(sender);
-            if (view != null)
-            {
-                view.EditReportContents();
-            }
+            ReportViewOf(sender)?.EditReportContents();
         }
 
         private void OnInsertText(object sender, EventArgs e)
         {
-            GarretraReportView view = ReportViewOf(sender);
-            if (view != null)
-            {
-                view.InsertText();
-            }
+            ReportViewOf(sender)?.InsertText();
         }
 
         private void OnInsertImage(object sender, EventArgs e)
         {
-            GarretraReportView view = ReportViewOf(sender);
-            if (view != null)
-            {
-                view.InsertImage();
-            }
+            ReportViewOf(sender)?.InsertImage();
         }
 
         private void OnRemoveAllPageBreaks(object sender, EventArgs e)
         {
-            GarretraReportView view = ReportViewOf(sender);
-            if (view != null)
-            {
-                view.RemoveAllPageBreaks();
-            }
+            ReportViewOf(sender)?.RemoveAllPageBreaks();
         }
 
         private void OnApplyReportStyleToAllItems(object sender, EventArgs e)
         {
-            GarretraReportView view = ReportViewOf(sender);
-            if (view != null)
-            {
-                view.ApplyReportStyleToAllItems();
-            }
+            ReportViewOf(sender)?.ApplyReportStyleToAllItems();
         }
 
         private void OnHeaderAndFooter(object sender, EventArgs e)
         {
-            GarretraReportView view = ReportViewOf(sender);
-            if (view != null)
-            {
-                view.EditHeaderAndFooter();
-            }
+            ReportViewOf(sender)?.EditHeaderAndFooter();
         }
 
         /// <summary>

@@ -78,6 +78,21 @@ namespace GARRETRA.EG.Controls.StyleEditor
 		}
 
 		/// <summary>
+		/// The listed style of that name (the first, a built-in before the user's), or null.
+		/// </summary>
+		internal StyleInfo FindStyleByName(string name)
+		{
+			foreach (StyleInfo style in this.m_Styles)
+			{
+				if (style.Name == name)
+				{
+					return style;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// Finds the style of a style reference (file path, file URL or web address): a listed style
 		/// when the reference names its file, otherwise a URL style; null for an empty reference.
 		/// </summary>

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
-using System.Linq;
 using System.Xml;
 using GARRETRA.EG.Controls.StyleEditor;
 using GARRETRA.EG.Options;
@@ -85,7 +84,7 @@ namespace GARRETRA.EG.ProjectElements
 		public ReportBuilderElement(string label, string container, bool isSnapshot) : base(label, container)
 		{
 			IsSnapshot = isSnapshot;
-			StyleInfo style = StyleFinder.Create().Styles.FirstOrDefault(s => s.Name == EGOptions.Instance.HtmlStyleName);
+			StyleInfo style = StyleFinder.Create().FindStyleByName(EGOptions.Instance.HtmlStyleName);
 			StyleReference = style == null ? string.Empty : style.Url;
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using GARRETRA.EG.Controls.StyleEditor;
@@ -137,7 +136,7 @@ namespace GARRETRA.EG.ProjectElements
 					prologue.AppendFormat(CultureInfo.InvariantCulture, "%let {0}={1};", parameter.Name, parameter.Value ?? parameter.DefaultValue).AppendLine();
 				}
 			}
-			StyleInfo style = StyleFinder.Create().Styles.FirstOrDefault(s => s.Name == EGOptions.Instance.HtmlStyleName);
+			StyleInfo style = StyleFinder.Create().FindStyleByName(EGOptions.Instance.HtmlStyleName);
 			if (style != null)
 			{
 				prologue.AppendFormat("ods html stylesheet=(url=\"{0}\");", style.Url).AppendLine();
