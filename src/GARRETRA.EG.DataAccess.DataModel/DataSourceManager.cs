@@ -345,7 +345,7 @@ namespace GARRETRA.EG.DataAccess.DataModel
 		/// Reads one record: values separated by the delimiter, double quotes around values
 		/// that hold delimiters, quotes ("") or line breaks. Null at the end of the text.
 		/// </summary>
-		private static List<string> ReadRecord(TextReader reader, char delimiter)
+		internal static List<string> ReadRecord(TextReader reader, char delimiter)
 		{
 			if (reader.Peek() < 0)
 			{

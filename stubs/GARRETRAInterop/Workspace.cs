@@ -12,6 +12,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using GARRETRA.EG.DataAccess.DataModel;
 
 namespace GARRETRAInterop
 {
@@ -25,7 +26,6 @@ namespace GARRETRAInterop
 		private static readonly Regex s_Libname = new Regex(@"^\s*libname\s+(\w{1,8})\s+(?:\w+\s+)?[""']([^""']+)[""']\s*;", RegexOptions.IgnoreCase);
 		private static readonly Regex s_DataOption = new Regex(@"\bdata\s*=\s*(\w+)(?:\.(\w+))?", RegexOptions.IgnoreCase);
 		private static readonly Regex s_OdsStyleSheet = new Regex(@"^\s*ods\s+html\b.*\bstylesheet\s*=\s*\(\s*url\s*=\s*""([^""]*)""", RegexOptions.IgnoreCase);
-		private static readonly Regex s_CsvField = new Regex(@"(?:^|,)(""(?:[^""]|"""")*""|[^,]*)");
 
 		private readonly object m_Lock = new object();
 		private readonly Dictionary<string, string> m_Librefs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -242,21 +242,24 @@ namespace GARRETRAInterop
 			html.AppendFormat("<html><head><title>The PRINT Procedure</title>{1}</head><body><table border=\"1\"><caption>Data Set {0}</caption>", name,
 				m_StyleSheet == null ? string.Empty : "<link rel=\"stylesheet\" href=\"" + WebUtility.HtmlEncode(m_StyleSheet) + "\">").AppendLine();
 			int rows = -1;
-			foreach (string line in File.ReadAllLines(file))
+			using (StreamReader reader = new StreamReader(file, Encoding.UTF8, true))
 			{
-				if (rows >= 0 && line.Trim().Length == 0)
+				// The member's records, read as the program's data model reads a library member.
+				List<string> values;
+				while ((values = DataSourceManager.ReadRecord(reader, ',')) != null)
 				{
-					continue;
+					if (rows >= 0 && values.Count == 1 && values[0].Trim().Length == 0)
+					{
+						continue;
+					}
+					string cell = ++rows == 0 ? "th" : "td";
+					html.AppendFormat("<tr><{0}>{1}</{0}>", cell, rows == 0 ? "Obs" : rows.ToString());
+					foreach (string value in values)
+					{
+						html.AppendFormat("<{0}>{1}</{0}>", cell, WebUtility.HtmlEncode(value));
+					}
+					html.AppendLine("</tr>");
 				}
-				string cell = ++rows == 0 ? "th" : "td";
-				html.AppendFormat("<tr><{0}>{1}</{0}>", cell, rows == 0 ? "Obs" : rows.ToString());
-				foreach (Match field in s_CsvField.Matches(line))
-				{
-					string value = field.Groups[1].Value;
-					value = value.StartsWith("\"") ? value.Substring(1, value.Length - 2).Replace("\"\"", "\"") : value;
-					html.AppendFormat("<{0}>{1}</{0}>", cell, WebUtility.HtmlEncode(value));
-				}
-				html.AppendLine("</tr>");
 			}
 			html.AppendLine("</table></body></html>");
 			string output = Path.Combine(m_WorkFolder, "print" + ++m_OutputNumber + ".htm");
