@@ -359,6 +359,8 @@ namespace GARRETRA.EG.ProjectElementViews
 		/// <summary>Inserts an empty row above the current row.</summary>
 		public void InsertRows()
 		{
+			// The cell being edited keeps its value in its own row.
+			m_Grid.EndEdit();
 			int index = m_Grid.CurrentCell != null ? m_Grid.CurrentCell.RowIndex : 0;
 			if (EnsureEditable())
 			{
@@ -370,6 +372,7 @@ namespace GARRETRA.EG.ProjectElementViews
 		/// <summary>Adds an empty row at the end.</summary>
 		public void AppendRow()
 		{
+			m_Grid.EndEdit();
 			if (EnsureEditable())
 			{
 				m_Table.Rows.Add(m_Table.NewRow());

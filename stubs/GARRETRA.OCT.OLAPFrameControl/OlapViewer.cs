@@ -1,7 +1,7 @@
 // Stand-in for the maker's OLAP viewer control (GARRETRA.OCT.OLAPFrameControl), which shows the views of a cube
 // (tables and charts) with their panes. The viewer is outside code and is not rebuilt. This plain stand-in computes
 // the cube from its data set: the character columns are the dimensions, the numeric columns the measures, summed by
-// the row dimension; a table is shown as text columns, a chart as a bar of '#' for each row of the table.
+// the row dimension; a table is shown as text columns, a chart as a bar of '#' for each value of the table.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -307,17 +307,22 @@ namespace GARRETRA.OCT.OLAPFrameControl
 			}
 			StringBuilder text = new StringBuilder(Title(view)).AppendLine();
 			int[] widths = Enumerable.Range(0, grid[0].Length).Select(c => grid.Max(r => r[c].Length) + 2).ToArray();
-			double max = grid.Skip(1).Where(r => r.Length > 1).Select(r => Math.Abs(double.Parse(r[1], CultureInfo.InvariantCulture))).DefaultIfEmpty(0).Max();
+			double max = grid.Skip(1).SelectMany(r => r.Skip(1)).Select(v => Math.Abs(double.Parse(v, CultureInfo.InvariantCulture))).DefaultIfEmpty(0).Max();
 			foreach (string[] cells in view.Type == "Table" ? grid : grid.Skip(1))
 			{
 				if (view.Type == "Table")
 				{
 					text.AppendLine(string.Concat(cells.Select((c, i) => i == 0 ? c.PadRight(widths[i]) : c.PadLeft(widths[i]))));
 				}
-				else if (cells.Length > 1)
+				else
 				{
-					double value = double.Parse(cells[1], CultureInfo.InvariantCulture);
-					text.AppendLine(cells[0].PadRight(widths[0]) + new string('#', max == 0 ? 0 : (int)Math.Round(40 * Math.Abs(value) / max)) + " " + cells[1]);
+					// A bar for each value of the row, named by its column too where the row holds several.
+					for (int i = 1; i < cells.Length; i++)
+					{
+						string label = cells.Length > 2 ? cells[0].PadRight(widths[0]) + grid[0][i] : cells[0];
+						double value = double.Parse(cells[i], CultureInfo.InvariantCulture);
+						text.AppendLine(label.PadRight(cells.Length > 2 ? widths[0] + widths.Skip(1).Max() : widths[0]) + new string('#', max == 0 ? 0 : (int)Math.Round(40 * Math.Abs(value) / max)) + " " + cells[i]);
+					}
 				}
 			}
 			return text.ToString();

@@ -225,6 +225,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.True(view.Editable);
 			Assert.Equal(new object[] { "Oslo", DBNull.Value, "Rome", DBNull.Value }, view.Table.Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
 			Assert.StartsWith("2 column(s), 4 row(s)", MainWindow.All<Label>(view).Single().Text);
+			// Rome's cell being edited keeps its value in its own row when a row is inserted above it.
+			view.Grid.CurrentCell = view.Grid[0, 2];
+			view.Grid.BeginEdit(true);
+			view.Grid.EditingControl.Text = "Roma";
+			m_Window.ClickMenu("tsiEditRowsInsert");
+			Assert.Equal(new object[] { "Oslo", DBNull.Value, DBNull.Value, "Roma", DBNull.Value }, view.Table.Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
 		}
 
 		[Fact]
@@ -494,6 +500,10 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.ClickMenu("tsiTasksOlapBack");
 			m_Window.ClickMenu("tsiTasksOlapBarChart");
 			Assert.Contains("East    " + new string('#', 40) + " 150", shown.Text);
+			// Pivoted, the chart still has a bar for each value.
+			m_Window.ClickMenu("tsiTasksOlapPivot");
+			Assert.Matches(@"Sales +East +#{40} 150\s+Sales +North +#+ 120\s+Sales +South +#+ 80", shown.Text);
+			m_Window.ClickMenu("tsiTasksOlapPivot");
 			foreach (string item in new[] { "DesynchronizeViews", "TileViews", "DataDimensions", "EditViewMDXEditor" })
 				m_Window.ClickMenu("tsiTasksOlap" + item);
 			Assert.Contains("Dimensions: Region, Product", MainWindow.All<TextBox>(view).ElementAt(1).Text);

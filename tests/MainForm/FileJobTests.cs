@@ -199,6 +199,9 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			// The content header and the tool bar name the new flow.
 			ContentPanel tile = (ContentPanel)m_Window.Call("GetContentPanelForView", m_Window.Field<object>("m_ProcessFlowViewPanel"));
 			Assert.Equal(new[] { "Process Flow (2)", "Process Flow (2)" }, new[] { tile.HeaderText, m_Window.Field<ToolStripItem>("tsbProcessFlow").Text });
+			// Another new flow while the flow is shown: its tab names it too.
+			m_Window.Click("tsiFileNewProcessFlow");
+			Assert.Equal("Process Flow (3)", MainWindow.All<TabControl>(tile).Single().SelectedTab.Text);
 		}
 
 		[Fact]

@@ -315,6 +315,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Equal(new[] { data.Label }, listed);
 			Assert.Null(PanelOf(data));
 			Assert.False(data.IsOpen);
+			Assert.DoesNotContain(m_Window.Field<List<ToolStripItem>>("m_ContentHeaderDropDownMenu"), i => i.Tag == data);
 		}
 
 		[Fact]

@@ -322,6 +322,9 @@ namespace GARRETRA.EG.JalraLin
             {
                 if (pcsFlowView.TopLevelControl != null)
                 {
+                    // The flow shown may be another one now: name it on its tab.
+                    if (pcsFlowView.ActiveFlow != null)
+                        m_ProcessFlowViewPanel.Label = pcsFlowView.ActiveFlow.Label;
                     pcsFlowView.Focus();
                     return;
                 }

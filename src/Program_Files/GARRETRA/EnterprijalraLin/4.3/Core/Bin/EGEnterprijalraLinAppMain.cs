@@ -40,6 +40,8 @@ namespace GARRETRA.EG.JalraLin
 			if (obj is Element)
 			{
 				this.CloseData((Element)obj);
+				// A closed data set's view is no longer offered by the content header.
+				this.RemoveFromContentDropDown((Element)obj);
 			}
 		}
 

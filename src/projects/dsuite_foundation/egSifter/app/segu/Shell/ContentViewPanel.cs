@@ -545,7 +545,16 @@ namespace GARRETRA.EG.JalraLin
         public string Label
         {
             get { return m_Label; }
-            set { m_Label = value; }
+            set
+            {
+                // A new label retitles the panel's tab.
+                if (value != m_Label)
+                {
+                    m_Label = value;
+                    if (ElementLabelChanged != null)
+                        ElementLabelChanged(this, EventArgs.Empty);
+                }
+            }
         }
 
         public Icon Icon
@@ -644,12 +653,7 @@ namespace GARRETRA.EG.JalraLin
             else
                 label = MenuStrings.TabView_Program;
 
-            if (label != m_Label)
-            {
-                m_Label = label;
-                if (ElementLabelChanged != null)
-                    ElementLabelChanged(this, EventArgs.Empty);
-            }
+            Label = label;
         }
 
         private void OnParentChanged(object o, EventArgs e)
