@@ -292,7 +292,7 @@ namespace GARRETRA.EG.ProjectElementViews
 				{
 					ODSResult result = item.ODSResult;
 					string title = item.Text != null ? string.Empty : item.ToString();
-					if (item.Style != null)
+					if (item.Style != null && item.Text == null)
 					{
 						title += string.Format(" [{0}]", item.Style.Name);
 					}
@@ -320,12 +320,12 @@ namespace GARRETRA.EG.ProjectElementViews
 			{
 				file = null;
 			}
-			XmlNodeList items = file == null || file.DocumentElement == null ? null : file.DocumentElement.SelectNodes("Item[@File]");
+			XmlNodeList items = file == null || file.DocumentElement == null ? null : file.DocumentElement.SelectNodes("Item[@File or @Text]");
 			if (items != null && items.Count > 0)
 			{
 				foreach (XmlElement item in items)
 				{
-					sections.Add(Tuple.Create(item.GetAttribute("Label"), FileText(item.GetAttribute("File")), item.GetAttribute("PageBreak") == "true"));
+					sections.Add(Tuple.Create(item.GetAttribute("Label"), item.HasAttribute("Text") ? item.GetAttribute("Text") : FileText(item.GetAttribute("File")), item.GetAttribute("PageBreak") == "true"));
 				}
 			}
 			else

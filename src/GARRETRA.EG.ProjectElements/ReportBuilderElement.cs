@@ -8,15 +8,16 @@ using GARRETRA.EG.Controls.StyleEditor;
 using GARRETRA.EG.Options;
 using GARRETRA.EG.ProjectElements.Services;
 using GARRETRA.Shared;
+using GARRETRA.Shared.FileSelectionDialogs.Utilities;
 using GARRETRA.SharedImages;
 
 namespace GARRETRA.EG.ProjectElements
 {
 	/// <summary>
 	/// A report composed of results of the project, in order, with a style. A snapshot keeps the results as they
-	/// were; a report follows them. Flush writes the report definition (.srx) that publishing sends.
+	/// were; a report follows them. Flush writes the report definition (.srx) that publishing sends and Export copies.
 	/// </summary>
-	public class ReportBuilderElement : Element, IFileElement
+	public class ReportBuilderElement : Element, IFileElement, IExportable
 	{
 		private readonly List<ReportBuilderItem> m_Items = new List<ReportBuilderItem>();
 		private string m_FilePath = string.Empty;
@@ -175,6 +176,23 @@ namespace GARRETRA.EG.ProjectElements
 		public bool Embedded
 		{
 			get { return m_FilePath.Length == 0; }
+		}
+
+		/// <summary>A report file.</summary>
+		public string DefaultExtension => "srx";
+
+		/// <summary>The label with the extension.</summary>
+		public string DefaultFileName => Label + "." + DefaultExtension;
+
+		/// <summary>Writes the report definition (or copies the report file it was opened from) to the path.</summary>
+		public void Export(SaveAsPath path)
+		{
+			if (path == null || path.fileInfo == null)
+			{
+				throw new ArgumentNullException("path");
+			}
+			Flush();
+			File.Copy(LocalFilePath, path.fileInfo.FullName, true);
 		}
 
 		/// <summary>Adds a result at the end of the report.</summary>

@@ -455,7 +455,32 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Equal(new[] { "Text: Summary", "Results", "logo.png" }, report.Items.Select(i => i.ToString()));
 			Assert.All(report.Items, i => Assert.False(i.PageBreak));
 			Assert.All(report.Items, i => Assert.Equal("Default", i.Style.Name));
-			Assert.StartsWith("[Default]\n", MainWindow.All<RichTextBox>(PanelOf(report).View).Single().Text);
+			// A text item shows its text only, styled or not.
+			Assert.StartsWith("Summary\n\n", MainWindow.All<RichTextBox>(PanelOf(report).View).Single().Text);
+		}
+
+		[Fact]
+		public void C4_ExportWritesTheReportFileWhichOpensWithItsTexts()
+		{
+			ReportBuilderElement report = NewReport(NewProgram());
+			report.AddText("Sales up");
+			string name = "jobs-" + Guid.NewGuid().ToString("N") + ".srx";
+			string target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), name);
+			AnswerWith(f => { MainWindow.Choose(f, "Local", "Files"); MainWindow.All<TextBox>(f).First().Text = name; return MainWindow.Press(f, "OK"); });
+			try
+			{
+				ClickItem(ToolbarOf(report), "Export Sales");
+				Assert.True(m_Window.PumpUntil(() => File.Exists(target)));
+
+				// File > Open > Report on it: its result, then its text.
+				m_Window.Call("OpenElements", new[] { new DNADecoder(target) }, OpenAs.Default, true);
+				ReportBuilderElement opened = m_Window.Project.GetElementList().OfType<ReportBuilderElement>().Single(r => r != report);
+				Assert.Matches(@"^Results\n=+\nObs x\s+1 1\n\nSales up\n", MainWindow.All<RichTextBox>(PanelOf(opened).View).Single().Text);
+			}
+			finally
+			{
+				File.Delete(target);
+			}
 		}
 
 		[Fact]
