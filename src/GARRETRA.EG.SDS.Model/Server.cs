@@ -128,6 +128,11 @@ namespace GARRETRA.EG.SDS.Model
 				return null;
 			}
 			fullPath = Path.GetFullPath(fullPath).TrimEnd(Path.DirectorySeparatorChar);
+			if (fullPath == Path.GetFullPath(m_FilesFolder).TrimEnd(Path.DirectorySeparatorChar))
+			{
+				// The Files folder itself, under its server as the server lists it.
+				return Files;
+			}
 			string folder = Path.GetDirectoryName(fullPath);
 			Base parent = folder == null ? (Base)this : new Folder(Path.GetFileName(folder), folder, this);
 			if (Directory.Exists(fullPath))

@@ -273,14 +273,7 @@ namespace GARRETRA.EG.StoredProcessAuthoring
 
 		private StoredProcess Find(IWin32Window owner)
 		{
-			StoredProcess sp = null;
-			try
-			{
-				sp = Base.FromDNA(Dna) as StoredProcess;
-			}
-			catch (Exception)
-			{
-			}
+			StoredProcess sp = Registered();
 			if (sp == null)
 			{
 				MessageBox.Show(owner, string.Format("The stored process {0} is not in the metadata repository.", Name), "Stored Process",
@@ -289,12 +282,32 @@ namespace GARRETRA.EG.StoredProcessAuthoring
 			return sp;
 		}
 
+		/// <summary>The registered stored process (<see cref="Dna"/>); null when it is not in the repository.</summary>
+		private StoredProcess Registered()
+		{
+			try
+			{
+				return Base.FromDNA(Dna) as StoredProcess;
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+
 		private void ReadSettings()
 		{
 			m_Server = Value(UIDefaultValues, "server");
 			m_Folder = Value(UIDefaultValues, "folder");
 			if (string.IsNullOrEmpty(Settings))
 			{
+				// One opened from the repository keeps the folder and server it has there.
+				StoredProcess registered = Registered();
+				if (registered != null)
+				{
+					m_Server = registered.ServerName;
+					m_Folder = ((OMFolder)registered.Parent).Path;
+				}
 				return;
 			}
 			XmlDocument doc = new XmlDocument();

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml;
@@ -29,7 +30,6 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 		private readonly ListView m_List = new ListView();
 		private readonly ComboBox m_Types = new ComboBox();
 		private readonly Label m_Status = new Label();
-		private readonly Stack<DNADecoder> m_Back = new Stack<DNADecoder>();
 		private readonly TableLayoutPanel m_Bottom = new TableLayoutPanel();
 		private FlowLayoutPanel m_Buttons;
 		private int m_LookInIndex = -1;
@@ -49,7 +49,7 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 			Size = new System.Drawing.Size(620, 440);
 			MinimizeBox = MaximizeBox = ShowInTaskbar = false;
 			Button up = new Button { Text = "Up", AutoSize = true };
-			up.Click += delegate { if (m_Back.Count > 0) { Navigate(m_Back.Pop()); } };
+			up.Click += delegate { GoUp(); };
 			FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
 			m_LookIn.DropDownStyle = m_Types.DropDownStyle = ComboBoxStyle.DropDownList;
 			m_LookIn.Width = 300;
@@ -294,7 +294,6 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 			m_LookIn.Items[m_LookInIndex] = m_Filespace.Name;
 			m_LookInIndex = index;
 			m_Filespace = Filespaces[index];
-			m_Back.Clear();
 			Navigate(null);
 		}
 
@@ -338,13 +337,57 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 			}
 		}
 
+		/// <summary>Shows the location above the one shown; above a server or a top folder, the top of the filespace.</summary>
+		private void GoUp()
+		{
+			if (m_Location != null)
+			{
+				GARRETRA.EG.SDS.Model.Base parent = ((GARRETRA.EG.SDS.Model.Base)m_Location.CreateObject()).Parent;
+				Navigate(parent == null ? null : new DNADecoder(parent.DNA));
+			}
+		}
+
+		/// <summary>
+		/// The folder the names before the last lead to, from the top of the filespace when the first is empty (a path
+		/// starting with '/'), else from the location shown; false when the filespace has no such folder.
+		/// </summary>
+		private bool FindFolder(string[] names, out DNADecoder folder)
+		{
+			folder = names[0].Length == 0 ? null : m_Location;
+			try
+			{
+				foreach (string name in names.Take(names.Length - 1).Where(n => n.Length > 0))
+				{
+					folder = m_Filespace.GetItems(folder).FirstOrDefault(i => m_Filespace.IsContainer(i) && string.Equals(i.Name, name, StringComparison.CurrentCultureIgnoreCase));
+					if (folder == null)
+					{
+						return false;
+					}
+				}
+				return true;
+			}
+			catch (Exception ex)
+			{
+				_logger.Warn("Could not find the folder of " + m_FileName.Text, ex);
+				return false;
+			}
+		}
+
 		private void OnOk()
 		{
 			List<DNADecoder> selected = Selected();
 			if (selected.Count == 0)
 			{
-				// A typed name (or path, with or without its extension): the item of that name here, as the system's dialog takes it.
-				string typed = System.IO.Path.GetFileName(m_FileName.Text.Trim());
+				// A typed path goes to its folder where the filespace has it; then its name (with or without its extension)
+				// is the item of that name there, as the system's dialog takes it.
+				string[] names = m_FileName.Text.Trim().Split('/', '\\');
+				string typed = names[names.Length - 1];
+				DNADecoder folder;
+				if (names.Length > 1 && FindFolder(names, out folder))
+				{
+					Navigate(folder);
+					m_FileName.Text = typed;
+				}
 				foreach (ListViewItem row in m_List.Items)
 				{
 					if (string.Equals(row.Text, typed, StringComparison.CurrentCultureIgnoreCase)
@@ -354,7 +397,6 @@ namespace GARRETRA.Shared.FileSelectionDialogs
 			}
 			if (selected.Count == 1 && m_Filespace.IsContainer(selected[0]))
 			{
-				m_Back.Push(m_Location);
 				Navigate(selected[0]);
 				return;
 			}

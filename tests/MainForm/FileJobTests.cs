@@ -316,20 +316,22 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Click("tsiFileOpenStoredProcess");
 			Assert.Contains("No metadata profile is connected", said);
 
-			// With a profile, the stored process made by File>New is saved in My Folder and opens with its code.
+			// With a profile, the stored process made by File>New is saved in the folder chosen and opens with its code.
 			string name = "sp" + Guid.NewGuid().ToString("N");
+			string shared = Path.Combine(GARRETRAInterop.MetadataServer.RepositoryFolder, "Shared Data", name + ".GARRETRA_IE_STORED_PROCESS");
 			m_Window.ConnectProfile(true);
 			try
 			{
 				Answer(DialogResult.OK, f =>
 				{
 					MainWindow.All<TextBox>(f).First().Text = name;
+					MainWindow.All<ComboBox>(f).First().SelectedItem = "/My Folder";
 					MainWindow.All<TextBox>(f).Single(b => b.Multiline).Text = Code;
 					return MainWindow.Press(f, "Save");
 				});
 				m_Window.Click("tsiFileNewStoredProcess");
 				m_Window.NewProject();
-				Answer(DialogResult.OK, f => MainWindow.Choose(f, "My Folder", name));
+				Answer(DialogResult.OK, f => { MainWindow.All<TextBox>(f).First().Text = "/My Folder/" + name; return MainWindow.Press(f, "OK"); });
 				m_Window.Click("tsiFileOpenStoredProcess");
 				StoredProcess opened = m_Window.Project.GetElementList().OfType<StoredProcess>().Single();
 				Assert.Equal(Code, opened.GetCode());
@@ -337,10 +339,36 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				Answer(DialogResult.Cancel, f => { shown = MainWindow.All<TextBox>(f).Single(b => b.Multiline).Text; return DialogResult.Cancel; });
 				m_Window.Call("ModifyElement", opened);
 				Assert.Equal(Code, shown);
+
+				// The dialog reopens in My Folder: Up goes to the top folders, and the one of Shared Data keeps its folder:
+				// saved, it changes there.
+				File.WriteAllText(shared, "<StoredProcess server='Local'>run;</StoredProcess>");
+				m_Window.NewProject();
+				string[] top = null;
+				Answer(DialogResult.OK, f =>
+				{
+					MainWindow.Press(f, "Up");
+					top = MainWindow.All<ListView>(f).Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+					MainWindow.All<TextBox>(f).First().Text = "/Shared Data/" + name;
+					return MainWindow.Press(f, "OK");
+				});
+				m_Window.Click("tsiFileOpenStoredProcess");
+				Assert.Contains("Shared Data", top);
+				string location = null;
+				Answer(DialogResult.OK, f =>
+				{
+					location = MainWindow.All<ComboBox>(f).First().Text;
+					MainWindow.All<TextBox>(f).Single(b => b.Multiline).Text = Code;
+					return MainWindow.Press(f, "Save");
+				});
+				m_Window.Call("ModifyElement", m_Window.Project.GetElementList().OfType<StoredProcess>().Single());
+				Assert.Equal("/Shared Data", location);
+				Assert.Contains(Code, File.ReadAllText(shared));
 			}
 			finally
 			{
 				File.Delete(Path.Combine(GARRETRAInterop.MetadataServer.RepositoryFolder, "My Folder", name + ".GARRETRA_IE_STORED_PROCESS"));
+				File.Delete(shared);
 				m_Window.ConnectProfile(false);
 			}
 		}
