@@ -98,8 +98,8 @@ namespace GARRETRA.EG.ProjectElements
 			}
 		}
 
-		/// <summary>False: the result stays in its file.</summary>
-		public bool Embedded => false;
+		/// <summary>True when the result file is on this machine: the project file keeps the result (see WriteXml).</summary>
+		public bool Embedded => IsCached;
 
 		/// <summary>True when the result file is on this machine.</summary>
 		public bool IsCached => !string.IsNullOrEmpty(LocalFilePath) && File.Exists(LocalFilePath);
@@ -231,16 +231,20 @@ namespace GARRETRA.EG.ProjectElements
 
 		#endregion
 
-		/// <summary>Writes the kind and the file.</summary>
+		/// <summary>Writes the kind and the files, and the result itself when it is on this machine (as a Content child node).</summary>
 		protected internal override void WriteXml(XmlWriter writer)
 		{
 			writer.WriteAttributeString("ResultType", ResultType.ToString());
 			writer.WriteAttributeString("File", LocalFilePath ?? string.Empty);
 			writer.WriteAttributeString("ServerFile", ServerFilePath ?? string.Empty);
 			base.WriteXml(writer);
+			if (IsCached)
+			{
+				writer.WriteElementString("Content", Convert.ToBase64String(File.ReadAllBytes(LocalFilePath)));
+			}
 		}
 
-		/// <summary>Reads the kind and the file.</summary>
+		/// <summary>Reads the kind and the files; a result the project keeps is written to a file of this machine again.</summary>
 		protected internal override void ReadXml(XmlNode node)
 		{
 			base.ReadXml(node);
@@ -248,6 +252,12 @@ namespace GARRETRA.EG.ProjectElements
 			ResultType = Enum.TryParse(ReadAttribute(node, "ResultType", "HTML"), out type) ? type : ODSResultTypes.OtherResult;
 			LocalFilePath = ReadAttribute(node, "File", null);
 			ServerFilePath = ReadAttribute(node, "ServerFile", null);
+			string content = ReadChildText(node, "Content", null);
+			if (content != null)
+			{
+				LocalFilePath = Path.Combine(SharedEnvironment.ApplicationTempFolder, "Result_" + ID + Path.GetExtension(LocalFilePath ?? string.Empty));
+				File.WriteAllBytes(LocalFilePath, Convert.FromBase64String(content));
+			}
 		}
 	}
 }

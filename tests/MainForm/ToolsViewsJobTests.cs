@@ -384,10 +384,17 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Contains("Bob", MainWindow.All<TextBox>(PanelOf(result)).Single().Text);
 			Assert.Same(result, m_Window.Project.GetElementList().OfType<ODSResult>().Single());
 
+			// Saved with a report of it, then reopened once the temporary files are gone: the project still holds the result.
+			ClickItem(ToolbarOf(result), "Create Report");
 			string path = Path.Combine(SharedEnvironment.ApplicationTempFolder, "results.egp");
 			m_Window.Project.SaveAs(new SaveAsPath(new FileInfo(path)), null);
+			File.Delete(result.LocalFilePath);
+			File.Delete(result.ServerFilePath);
 			m_Window.Call("OpenExistingProject", new DNADecoder(path));
-			Assert.Equal(result.LocalFilePath, m_Window.Project.GetChildren(m_Window.Project.GetElementList().OfType<CodeTask>().Single()).OfType<ODSResult>().Single().LocalFilePath);
+			ODSResult reopened = m_Window.Project.GetChildren(m_Window.Project.GetElementList().OfType<CodeTask>().Single()).OfType<ODSResult>().Single();
+			Assert.Equal(result.LocalFilePath, reopened.LocalFilePath);
+			Assert.Contains("<td>Bob</td>", File.ReadAllText(reopened.LocalFilePath));
+			Assert.Same(reopened, m_Window.Project.GetElementList().OfType<ReportBuilderElement>().Single().Items.Single().ODSResult);
 		}
 
 		[Fact]
