@@ -308,6 +308,9 @@ namespace GARRETRA.OCT.OLAPFrameControl
 			StringBuilder text = new StringBuilder(Title(view)).AppendLine();
 			int[] widths = Enumerable.Range(0, grid[0].Length).Select(c => grid.Max(r => r[c].Length) + 2).ToArray();
 			double max = grid.Skip(1).SelectMany(r => r.Skip(1)).Select(v => Math.Abs(double.Parse(v, CultureInfo.InvariantCulture))).DefaultIfEmpty(0).Max();
+			// A chart's bars are named by the row, and by the column too where a row holds several values.
+			bool several = grid[0].Length > 2;
+			int labelWidth = several ? widths[0] + widths.Skip(1).Max() : widths[0];
 			foreach (string[] cells in view.Type == "Table" ? grid : grid.Skip(1))
 			{
 				if (view.Type == "Table")
@@ -316,12 +319,11 @@ namespace GARRETRA.OCT.OLAPFrameControl
 				}
 				else
 				{
-					// A bar for each value of the row, named by its column too where the row holds several.
 					for (int i = 1; i < cells.Length; i++)
 					{
-						string label = cells.Length > 2 ? cells[0].PadRight(widths[0]) + grid[0][i] : cells[0];
+						string label = several ? cells[0].PadRight(widths[0]) + grid[0][i] : cells[0];
 						double value = double.Parse(cells[i], CultureInfo.InvariantCulture);
-						text.AppendLine(label.PadRight(cells.Length > 2 ? widths[0] + widths.Skip(1).Max() : widths[0]) + new string('#', max == 0 ? 0 : (int)Math.Round(40 * Math.Abs(value) / max)) + " " + cells[i]);
+						text.AppendLine(label.PadRight(labelWidth) + new string('#', max == 0 ? 0 : (int)Math.Round(40 * Math.Abs(value) / max)) + " " + cells[i]);
 					}
 				}
 			}
