@@ -433,6 +433,7 @@ namespace GARRETRA.EG.ProjectElementViews
 		/// <summary>Asks for a name and inserts a new column before the current one.</summary>
 		public void InsertColumns()
 		{
+			int index = m_Grid.CurrentCell != null ? m_Grid.CurrentCell.ColumnIndex : m_Table.Columns.Count;
 			if (!EnsureEditable())
 			{
 				return;
@@ -447,7 +448,6 @@ namespace GARRETRA.EG.ProjectElementViews
 				ShowError(string.Format("There is already a column named {0}.", name));
 				return;
 			}
-			int index = m_Grid.CurrentCell != null ? m_Grid.CurrentCell.ColumnIndex : m_Table.Columns.Count;
 			m_Table.Columns.Add(name, typeof(string)).SetOrdinal(index);
 			m_Dirty = true;
 			m_Grid.DataSource = null;

@@ -292,6 +292,26 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Empty(m_Window.Project.GetElementList().OfType<CodeTask>());
 		}
 
+		[Fact]
+		public void E12_InsertColumnAsksToUnprotectAndPutsTheColumnBeforeTheCurrentOne()
+		{
+			DataView view = OpenData();
+			view.Grid.CurrentCell = view.Grid[1, 0];
+			m_Window.AnswerDialog = f =>
+			{
+				if (f.Text != "Insert Column")
+					return DialogResult.Yes;
+				MainWindow.All<TextBox>(f).Single().Text = "Note";
+				return DialogResult.OK;
+			};
+
+			m_Window.ClickMenu("tsiEditColumnsInsert");
+			view.Grid.Focus(); // the user clicks back into the grid after answering
+			m_Window.ClickMenu("tsiEditProtectData");
+
+			Assert.Equal("City,Note,Count", File.ReadAllLines(Path.Combine(m_Folder, "cities.csv"))[0]);
+		}
+
 		#endregion
 
 		#region View
