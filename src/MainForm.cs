@@ -524,8 +524,9 @@ namespace GARRETRA.EG.JalraLin
             cPanel.SuspendLayout();
             try
             {
-                if (CloseAllElementViews(cPanel))
-                    cPanel.DisplayViewPanels(viewPanels, baseElement, selectIndex);
+                if (!CloseAllElementViews(cPanel))
+                    return false;
+                cPanel.DisplayViewPanels(viewPanels, baseElement, selectIndex);
 
                 foreach (ContentPanel panel in AllContentPanels)
                 {

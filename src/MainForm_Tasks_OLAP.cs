@@ -370,7 +370,8 @@ namespace GARRETRA.EG.JalraLin
 			#endregion
 
 			#region Create menu structure
-			tsiTasksOlapCurrentView.DropDownItems.AddRange(new ToolStripItem[] {tsiTasksOlapHolder});
+			// An item has one owner: the current view gets a placeholder of its own (the holder goes to Synchronize Views).
+			tsiTasksOlapCurrentView.DropDownItems.AddRange(new ToolStripItem[] {new ToolStripMenuItem(string.Empty)});
 			tsiTasksOlapSynchronizeViews.DropDownItems.AddRange(new ToolStripItem[] {tsiTasksOlapHolder});
 			tsiTasksOlapSynchronizeViews.DropDownOpening +=new EventHandler(_OnOlapSynchronizeViewsOpening);
 			tsiTasksOlapEditView.DropDownItems.AddRange(new ToolStripItem[] {tsiTasksOlapEditViewViewEditor, tsiTasksOlapEditViewMDXEditor});

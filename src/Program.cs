@@ -302,16 +302,16 @@ namespace GARRETRA.EG.JalraLin
             tsFileExportAsStepMenu.Enabled = el.CanExportAsStep;
             if (isInputData)
             {
-                tsFileExportAsStepMenu.Enabled = allowedDataExport;
+                tsFileExportAsStepMenu.Enabled = el.CanExportAsStep && allowedDataExport;
             }
             else if (allowDataExportToDataset)
             {
-                tsFileExportAsStepMenu.Enabled = allowDataExport || allowCodeExport;
+                tsFileExportAsStepMenu.Enabled = el.CanExportAsStep && (allowDataExport || allowCodeExport);
             }
             else
             {
-                tsFileExportAsStepMenu.Enabled = ActionProxy.IsAuthorized(eProgID.kProgID_FileExportTableDataToFormat) ||
-                    ActionProxy.IsAuthorized(eProgID.kProgID_FileExportTableDataToDataset);
+                tsFileExportAsStepMenu.Enabled = el.CanExportAsStep && (ActionProxy.IsAuthorized(eProgID.kProgID_FileExportTableDataToFormat) ||
+                    ActionProxy.IsAuthorized(eProgID.kProgID_FileExportTableDataToDataset));
             }
    
             if (null == tsFileExportMenu)

@@ -552,7 +552,7 @@ namespace GARRETRA.EG.JalraLin
           {
             targetElement = se;
             se.BeginTask();
-            beginTasks.Add( processObject );
+            beginTasks.Add( se );
             if ( this.PrepareToRunElement( se, false, null ) == null )
             {
               return;
@@ -629,11 +629,11 @@ namespace GARRETRA.EG.JalraLin
       {
         this.Cursor = saveCursor;
 
-        foreach ( ProcessObject begin in beginTasks )
+        foreach ( SubmitableElement begin in beginTasks )
         {
           try
           {
-            SubmitableElement element = begin.Runnable as SubmitableElement;
+            SubmitableElement element = begin;
             if ( element != null )
             {
               element.EndTask();

@@ -624,7 +624,8 @@ namespace GARRETRA.EG.JalraLin
                 {
                     el = shortcutElement.ReferenceElement;
                 }
-                if (el.IsDisposed)
+                // A dangling shortcut (null) goes on, to tell the user
+                if (el != null && el.IsDisposed)
                 {
                     return;
                 }

@@ -532,6 +532,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Call("_OnOlapDropDownOpening", null, EventArgs.Empty);
 			Assert.True(Olap("Sort").Checked && !Olap("Pivot").Checked && Olap("Back").Enabled && !Olap("Forward").Enabled && Olap("DataDimensions").Checked);
 			Assert.True(Olap("SynchronizeViews").Available && Olap("TabViews").Available && !Olap("TileViews").Available);
+			// Current View has an item of its own (one item has one owner: Synchronize Views has the placeholder).
+			Assert.Same(Olap("CurrentView").DropDown, Olap("CurrentView").DropDownItems.Cast<ToolStripItem>().Single().Owner);
 			ReportBuilderElement report = m_Window.Project.GetElementList().OfType<ReportBuilderElement>().Single();
 			Assert.True(report.IsSnapshot);
 			Assert.Contains("Bar Chart: Sales by Region, sorted", File.ReadAllText(report.Items.Single().ODSResult.LocalFilePath));
@@ -578,6 +580,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			NewProgram("data a; run;");
 			CodeTask first = Program;
 			NewProgram("data b; run;");
+			// A shortcut to the first program runs it too, and leaves it free when the run is over.
+			m_Window.Project.AddElement(new ShortCutToTask(first, first.Container));
 
 			ToolStripDropDownItem run = m_Window.Field<ToolStrip>("tsProcessFlowToolStrip").Items.OfType<ToolStripDropDownItem>().First();
 			m_Window.Call("OnPfdRunDropDownOpening", run, EventArgs.Empty);
@@ -585,6 +589,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			Assert.True(m_Window.PumpUntil(() => m_Window.Project.GetLog(first) != null && m_Window.Project.GetLog(Program) != null));
 			Assert.Contains("data b; run;", ((Log)m_Window.Project.GetLog(Program)).Text);
+			Assert.False(first.IsInUse);
 		}
 
 		[Fact]

@@ -479,7 +479,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			CodeTask program = NewProgram();
 			Control editor = Editor;
 			program.Server = "Old";
-			SavedProject();
+			DNADecoder file = SavedProject();
 
 			// A line typed into the saved project's program: Cancel keeps the project open.
 			editor.Text += "\nrun;";
@@ -495,6 +495,19 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 
 			Assert.Equal(2, m_Messages.Count);
 			Assert.Null(m_Window.Project);
+
+			// Reopened, its program shown, and changed in Project Maintenance: Yes saves it, then closes it with its views.
+			m_Window.Call("OpenExistingProject", file);
+			program = m_Window.Project.GetElementList().OfType<CodeTask>().Single();
+			m_Window.Call("OpenElementView", program);
+			ContentViewPanel view = MainForm.AllContentPanels.SelectMany(p => p.VisiblePanels).Single(v => v.Element == program);
+			Answer(DialogResult.Yes, f => DialogResult.OK);
+			m_Window.Click("tsiToolsProjectMaintenance");
+			m_Window.Click("tsiFileCloseProject");
+
+			Assert.Null(m_Window.Project);
+			Assert.True(view.IsDisposed);
+			Assert.DoesNotContain("\"Old\"", File.ReadAllText(file.GetProperty(DNADecoder.eProperties.FULLNAME_PC)));
 		}
 
 		[Fact]

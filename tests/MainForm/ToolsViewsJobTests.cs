@@ -250,6 +250,8 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			Assert.Contains(note.Label, File.ReadAllText(document.LocalFilePath));
 			// Its view keeps the lines of each item, the next heading on a line of its own.
 			Assert.Contains("\r\none\r\ntwo\r\n" + second.Label, MainWindow.All<TextBox>(PanelOf(document).View).Single().Text);
+			// A document is not exportable: its tool bar offers no export step.
+			Assert.False(Find(ToolbarOf(document).Items, "Export " + document.Label + " As a Step in Project").Enabled);
 		}
 
 		[Fact]

@@ -79,8 +79,8 @@ namespace GARRETRA.EG.JalraLin
             {
                 if (refEl is ShortCutToData)
                 {
-                    // If it's a shortcut to a new data element, open the new data itself; other data shortcuts stay as they are
-                    if (((Data)((ShortCutToData)refEl).ReferenceElement).IsNewData)
+                    // If it's a shortcut to a new data element, open the new data itself (a dangling one gives null); other data shortcuts stay as they are
+                    if (((ShortCutToData)refEl).ReferenceElement == null || ((Data)((ShortCutToData)refEl).ReferenceElement).IsNewData)
                     {
                         refEl = ((ShortCutToData)refEl).ReferenceElement;
                     }

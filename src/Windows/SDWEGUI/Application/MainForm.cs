@@ -240,6 +240,7 @@ namespace GARRETRA.EG.JalraLin
 						else if (buttonChosen == DialogResult.Yes)
 						{
 							goOn = this.SaveProject();
+							closingProject = goOn;
 						}
 					}
 					else
@@ -272,6 +273,7 @@ namespace GARRETRA.EG.JalraLin
 				{
 					// Save the temp data appropriately, then save the project files.
 					goOn = this.SaveProject();
+					closingProject = goOn;
 				}
 			}
 			else if (goOn && !bOverwriteChanges)

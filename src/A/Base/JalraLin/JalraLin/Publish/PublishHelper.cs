@@ -329,7 +329,7 @@ namespace GARRETRA.EG.JalraLin
                ((ReportPackage)publisher.PackageToPublish).IsHybridCompositeDocument = false;
                return;
             }
-            else if (IsGARRETRAReportFromFile(elements[0]))
+            else if (array.Length == 1 && IsGARRETRAReportFromFile(elements[0]))
             {
                // garretra report from file
                publisher.PackageToPublish = new ReportPackage(publisher);

@@ -427,7 +427,7 @@ namespace GARRETRA.EG.JalraLin
                 if (ActionProxy.ActionExists(eProgID.EGServerProgramSave))
                     allowServerFilespaceProgram = ActionProxy.IsAuthorized(eProgID.EGServerProgramSave);
                 else
-                    allowServerFilespaceProgram = ActionProxy.IsAuthorized(eProgID.EGFileSave);
+                    allowServerFilespaceProgram = ActionProxy.IsAuthorized(eProgID.EGServerFileSave);
 
                 bool allowLocalFilespaceData = false;
                 if (ActionProxy.ActionExists(eProgID.EGDataSave))
