@@ -298,7 +298,7 @@ namespace GARRETRA.EG.ProjectElementViews
 					}
 					if (result != null || item.ResultID.Length == 0)
 					{
-						sections.Add(Tuple.Create(title.Trim(), item.Text ?? FileText(result == null ? item.ImagePath : result.IsCached ? result.LocalFilePath : null), item.PageBreak));
+						sections.Add(Tuple.Create(title.Trim(), item.Text ?? FileText(item.SnapshotPath ?? (result == null ? item.ImagePath : result.IsCached ? result.LocalFilePath : null)), item.PageBreak));
 					}
 				}
 				if (sections.Count == 0)
@@ -319,6 +319,12 @@ namespace GARRETRA.EG.ProjectElementViews
 			catch (XmlException)
 			{
 				file = null;
+			}
+			catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+			{
+				// Moved, deleted or locked since: not available.
+				file = null;
+				path = null;
 			}
 			XmlNodeList items = file == null || file.DocumentElement == null ? null : file.DocumentElement.SelectNodes("Item[@File or @Text]");
 			if (items != null && items.Count > 0)

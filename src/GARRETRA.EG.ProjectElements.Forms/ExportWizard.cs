@@ -93,6 +93,10 @@ namespace GARRETRA.EG.ProjectElements.Forms
 			{
 				m_ToLocal.Checked = AllowFileSystemNavigation;
 			}
+			else
+			{
+				m_ToServer.Checked = true;
+			}
 			UpdateEnabled();
 			return ShowDialog(owner);
 		}

@@ -40,7 +40,8 @@ namespace GARRETRA.EG.ProjectElements.Forms
 			DialogLayout.AddRow(grid, "&Columns:", m_Columns, false);
 			DialogLayout.AddRow(grid, "&Filter (WHERE):", m_Filter, false);
 			DialogLayout.AddRow(grid, "&Sort (ORDER BY):", m_Sort, false);
-			DialogLayout.AddRow(grid, "&Output table:", m_Output, false).Text = "WORK.QUERY_" + Regex.Replace(query.Label, @"\W", "_");
+			string member = "QUERY_" + Regex.Replace(query.Label, @"\W", "_");
+			DialogLayout.AddRow(grid, "&Output table:", m_Output, false).Text = "WORK." + member.Substring(0, Math.Min(32, member.Length));
 			Match sql = s_Sql.Match(query.SubmitString);
 			if (sql.Success)
 			{

@@ -43,6 +43,9 @@ namespace GARRETRA.EG.ProjectElements
 			/// <summary>The file of an image item; null for a result or a text.</summary>
 			public string ImagePath { get; internal set; }
 
+			/// <summary>The copy of the result's file a snapshot keeps (the result as it was when added); null otherwise.</summary>
+			public string SnapshotPath { get; internal set; }
+
 			/// <summary>The style reference of the item; empty for the report's style.</summary>
 			public string StyleReference { get; set; }
 
@@ -202,7 +205,18 @@ namespace GARRETRA.EG.ProjectElements
 			{
 				throw new ArgumentNullException("result");
 			}
-			m_Items.Add(new ReportBuilderItem(this, result.ID));
+			ReportBuilderItem item = new ReportBuilderItem(this, result.ID);
+			if (IsSnapshot && result.IsCached)
+			{
+				item.SnapshotPath = NewSnapshotPath(Path.GetExtension(result.LocalFilePath));
+				File.Copy(result.LocalFilePath, item.SnapshotPath, true);
+			}
+			m_Items.Add(item);
+		}
+
+		private static string NewSnapshotPath(string extension)
+		{
+			return Path.Combine(SharedEnvironment.ApplicationTempFolder, "Snapshot_" + Guid.NewGuid().ToString("N") + extension);
 		}
 
 		/// <summary>Adds a text at the end of the report.</summary>
@@ -256,7 +270,7 @@ namespace GARRETRA.EG.ProjectElements
 					ODSResult result = item.ODSResult;
 					if (result != null || item.ResultID.Length == 0)
 					{
-						if (result != null)
+						if (result != null && item.SnapshotPath == null)
 						{
 							result.Flush();
 						}
@@ -268,7 +282,7 @@ namespace GARRETRA.EG.ProjectElements
 						}
 						else
 						{
-							writer.WriteAttributeString("File", result != null ? result.LocalFilePath : item.ImagePath);
+							writer.WriteAttributeString("File", item.SnapshotPath ?? (result != null ? result.LocalFilePath : item.ImagePath));
 						}
 						WriteItemLayout(writer, item);
 						writer.WriteEndElement();
@@ -300,6 +314,12 @@ namespace GARRETRA.EG.ProjectElements
 					writer.WriteAttributeString("Image", item.ImagePath);
 				}
 				WriteItemLayout(writer, item);
+				if (item.SnapshotPath != null && File.Exists(item.SnapshotPath))
+				{
+					// The project keeps the snapshot's copy, as it keeps a result.
+					writer.WriteAttributeString("Snapshot", Path.GetExtension(item.SnapshotPath));
+					writer.WriteElementString("Content", Convert.ToBase64String(File.ReadAllBytes(item.SnapshotPath)));
+				}
 				writer.WriteEndElement();
 			}
 		}
@@ -324,13 +344,20 @@ namespace GARRETRA.EG.ProjectElements
 			{
 				if (child.Name == "Item")
 				{
-					m_Items.Add(new ReportBuilderItem(this, ReadAttribute(child, "ID", string.Empty))
+					ReportBuilderItem item = new ReportBuilderItem(this, ReadAttribute(child, "ID", string.Empty))
 					{
 						Text = ReadAttribute(child, "Text", null),
 						ImagePath = ReadAttribute(child, "Image", null),
 						StyleReference = ReadAttribute(child, "Style", string.Empty),
 						PageBreak = ReadAttribute(child, "PageBreak", "true") == "true"
-					});
+					};
+					string content = ReadChildText(child, "Content", null);
+					if (content != null)
+					{
+						item.SnapshotPath = NewSnapshotPath(ReadAttribute(child, "Snapshot", string.Empty));
+						File.WriteAllBytes(item.SnapshotPath, Convert.FromBase64String(content));
+					}
+					m_Items.Add(item);
 				}
 			}
 		}

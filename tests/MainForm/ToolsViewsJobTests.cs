@@ -417,6 +417,20 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			List<ReportBuilderElement> reports = m_Window.Project.GetElementList().OfType<ReportBuilderElement>().ToList();
 			Assert.Equal(new[] { false, true }, reports.Select(r => r.IsSnapshot));
 			Assert.All(reports, r => Assert.Same(result, r.Items.Single().ODSResult));
+
+			// Run again on more rows: the report follows its result, the snapshot keeps it as it was.
+			File.AppendAllText(m_ServerFile, "Bob,42\n");
+			ClickItem(ToolbarOf(result), "Refresh");
+			Assert.True(m_Window.PumpUntil(() => File.ReadAllText(result.LocalFilePath).Contains("<td>Bob</td>")));
+			Func<ReportBuilderElement, string> shown = r =>
+			{
+				m_Window.Call("OpenElementView", r);
+				r.OnUpdateView(EventArgs.Empty);
+				return MainWindow.All<RichTextBox>(PanelOf(r).View).Single().Text;
+			};
+			Assert.Contains("Bob", shown(reports[0]));
+			Assert.DoesNotContain("Bob", shown(reports[1]));
+			Assert.Contains("Ann", shown(reports[1]));
 		}
 
 		[Fact]
@@ -485,6 +499,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				m_Window.Call("OpenElements", new[] { new DNADecoder(target) }, OpenAs.Default, true);
 				ReportBuilderElement opened = m_Window.Project.GetElementList().OfType<ReportBuilderElement>().Single(r => r != report);
 				Assert.Matches(@"^Results\n=+\nObs x\s+1 1\n\nSales up\n", MainWindow.All<RichTextBox>(PanelOf(opened).View).Single().Text);
+				// Locked by another program when it is shown again: it is not available.
+				using (File.Open(target, FileMode.Open, FileAccess.Read, FileShare.None))
+				{
+					opened.OnUpdateView(EventArgs.Empty);
+				}
+				Assert.Contains("not available", MainWindow.All<RichTextBox>(PanelOf(opened).View).Single().Text);
 			}
 			finally
 			{
