@@ -447,7 +447,14 @@ namespace GARRETRA.EG.JalraLin
 		private void _UpdateProcessFlowDropDown()
 		{
 			tsbProcessFlow.Text = _MenuText( "ProcessFlow" ) ;
+			// The items and their bitmaps are made anew each time: release the old ones.
+			ToolStripItem[] oldItems = tsbProcessFlow.DropDownItems.Cast<ToolStripItem>().ToArray();
 			tsbProcessFlow.DropDownItems.Clear();
+			foreach (ToolStripItem oldItem in oldItems)
+			{
+				oldItem.Image.Dispose();
+				oldItem.Dispose();
+			}
 
 			if (this.project == null)
 			{

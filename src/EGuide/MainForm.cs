@@ -965,6 +965,7 @@ namespace GARRETRA.EG.JalraLin
                 ViewOpenDataDlg dlg = new ViewOpenDataDlg(lstElements);
                 dlg.CloseDataElement += delegate(object item, EventArgs args) { closed.Add(item); };
                 dlg.ShowDialog(this);
+                dlg.Dispose();
                 closed.ForEach(item => OnCloseData(item, EventArgs.Empty));
             }
         }
@@ -1353,6 +1354,7 @@ namespace GARRETRA.EG.JalraLin
             }
 
             mgr.ShowDialog((IWin32Window)parentWindow);
+            mgr.Dispose();
         }
 
         private void OnToolsMacroManager(object sender, EventArgs e)

@@ -420,7 +420,7 @@ namespace GARRETRA.EG.JalraLin
                                 if (listViewPanel.Element != null && listViewPanel.Element.Label == el.LastRefreshAssociatedElementName)
                                 {
                                     i_viewPanelToFocus = i;
-                                    listViewPanel.Element.LastRefreshAssociatedElementName = string.Empty;
+                                    el.LastRefreshAssociatedElementName = string.Empty;
                                     break;
                                 }
                             }

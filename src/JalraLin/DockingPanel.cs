@@ -42,6 +42,7 @@ namespace GARRETRA.EG.JalraLin
 
       protected override void OnGotFocus(EventArgs e)
       {
+         base.OnGotFocus(e);
          foreach (Control c in this.Controls)
          {
             if (c.Visible)

@@ -217,7 +217,7 @@ namespace GARRETRA.EG.JalraLin
                }
                break;
             case ElementType.ListingResult:
-               return this.saveAsCodeFilters.ToString();
+               return this.saveAsTextResultFilters.ToString();
             case ElementType.Log:
                return this.saveAsLogFilters.ToString();
             case ElementType.Note:

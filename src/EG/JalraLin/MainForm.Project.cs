@@ -654,9 +654,11 @@ namespace GARRETRA.EG.JalraLin
 				ev = new GarretraReportView(element);
 				
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-				// do nothing
+				// The report cannot be shown: say why
+				_logger.Error("CreateReportElementView() - Error creating the report view", ex);
+				App.ShowErrorMessage(this, ex.Message);
 			}
 
 

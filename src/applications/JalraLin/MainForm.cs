@@ -145,7 +145,7 @@ namespace GARRETRA.EG.JalraLin
             tsiEditExportAsHtml.ShortcutKeys = Keys.I | Keys.Control;
             tsiEditExportAsHtml.Click += new EventHandler(OnEditExportAsHtml);
             tsiEditCondition = new ToolStripMenuItem(_MenuText("Edit.Condition"));
-            tsiEditSelectAll.DisplayStyle = ToolStripItemDisplayStyle.Text;
+            tsiEditCondition.DisplayStyle = ToolStripItemDisplayStyle.Text;
             tsiEditExpandAll = new ToolStripMenuItem(_MenuText("Edit.ExpandAll"));
             tsiEditExpandAll.DisplayStyle = ToolStripItemDisplayStyle.Text;
             tsiEditExpandAll.Click += new EventHandler(OnEditExpandAll);

@@ -524,6 +524,7 @@ namespace GARRETRA.EG.JalraLin
 												solutionElement.EndTask();
 										}
 									}
+									wz.Dispose();
 									
 								}
 								finally
@@ -567,6 +568,7 @@ namespace GARRETRA.EG.JalraLin
 											}
 										}
 									}
+									wizz.Dispose();
 								}
 								finally
 								{

@@ -173,9 +173,13 @@ namespace GARRETRA.EG.JalraLin {
 			try {
 				SubmitableElement runner = PrepareToRunElement(se, promptToReplace, owner);
 				if (runner != null) {
-					SubmitElement(runner);
-					if (!ReferenceEquals(runner, se)) {
-						runner.EndTask();
+					try {
+						SubmitElement(runner);
+					}
+					finally {
+						if (!ReferenceEquals(runner, se)) {
+							runner.EndTask();
+						}
 					}
 				}
 			}
@@ -445,7 +449,8 @@ namespace GARRETRA.EG.JalraLin {
 							try {
 								SendToEMail.Send(attachments, filepath, String.Empty, String.Empty, emptyAddressList, emptyAddressList, emptyAddressList, String.Empty, String.Empty, true);
 							}
-							catch (MapiException) {
+							catch (MapiException me) {
+								EGMessageBox.Show(this, me.Message, this.appName);
 							}
 						}
 

@@ -489,6 +489,7 @@ namespace GARRETRA.EG.JalraLin
 			pc.ElementToBeDeleted -= new ProjectCollection.ElementToBeDeletedHandler(this.OnElementToBeDeleted);
 
 			pc.OpenElementView -= new ProjectCollection.ProjectCollectionEventHandler(HandleOpenElementView);
+			pc.UpdateElementView -= new ProjectCollection.ProjectCollectionEventHandler(HandleUpdateElementView);
 			pc.PromptForParameters -= new ProjectCollection.ProjectCollectionEventHandler(this.project_PromptForParameters);
 			pc.MessageDialog -= new GARRETRA.EG.ProjectElements.MessageBoxTextEventHandler(this.HandleMessageDialog);
             pc.ShowPropertySheet -= new ProjectCollection.ShowPropertySheetEventHandler(this.ShowPropertySheet);

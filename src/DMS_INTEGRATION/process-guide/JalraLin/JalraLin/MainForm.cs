@@ -804,6 +804,7 @@ namespace GARRETRA.EG.JalraLin
                 {
                     ProviderConnectDlg dlgConnect = new ProviderConnectDlg(provider);
                     dlgConnect.ShowDialog(this);
+                    dlgConnect.Dispose();
                 }
 
                 Application.DoEvents();
@@ -866,6 +867,7 @@ namespace GARRETRA.EG.JalraLin
                 {
                     fCanceled = true;
                 }
+                p.Dispose();
             }
             else
             {
@@ -882,6 +884,7 @@ namespace GARRETRA.EG.JalraLin
                 {
                     fCanceled = true;
                 }
+                p.Dispose();
             }
         }
 

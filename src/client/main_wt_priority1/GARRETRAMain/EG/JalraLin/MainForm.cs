@@ -800,7 +800,7 @@ namespace GARRETRA.EG.JalraLin
            
             filterIndex *= 2; // Move from the filter index to a filter name/filter pattern position
 
-            if((filterIndex >= 0) && (filterIndex+1 < array.GetUpperBound(0) && (tab.GetUpperBound(0)==1)))
+            if((filterIndex >= 0) && (filterIndex+1 <= array.GetUpperBound(0) && (tab.GetUpperBound(0)==1)))
             {
                 if((array[filterIndex] ==tab[0]) && (array[filterIndex+1] == tab[1]))
                 { 

@@ -107,7 +107,7 @@ namespace GARRETRA.EG.JalraLin
 
             this.tsiFileSchedule = new ToolStripMenuItem(_MenuText("File.Schedule.Format"));
             this.tsiFileSchedule.DisplayStyle = ToolStripItemDisplayStyle.Text;
-            this.tsiFileSchedule.Name = "Import Data";
+            this.tsiFileSchedule.Name = "Schedule Project";
             this.tsiFileSchedule.Click += new EventHandler(this.OnToolsScheduleProject);
 
             this.tsiFileExport = new ToolStripMenuItem(_MenuText("File.Export"));

@@ -1022,7 +1022,7 @@ namespace GARRETRA.EG.JalraLin
 			{
 				sdsServer.GARRETRAWorkspace();
 			}
-			catch (GARRETRA.EG.SDS.SDSException ex) when (ex.ErrorCode != GARRETRA.EG.SDS.eErrorCodes.USER_CANCELLED)
+			catch (Exception ex) when ((ex as GARRETRA.EG.SDS.SDSException)?.ErrorCode != GARRETRA.EG.SDS.eErrorCodes.USER_CANCELLED)
 			{
 				this.BeginInvoke(new MethodInvoker(delegate { App.ShowErrorMessage(this, ex.Message); }));
 			}

@@ -392,6 +392,8 @@ namespace GARRETRA.EG.JalraLin
 
         void RecreateView()
         {
+            if (m_Control is DownloadStubControl)
+                m_Control.Dispose();
             m_Control = null;
             // need to get validated to false in case we lost the file again
             m_Validated = false;

@@ -718,6 +718,7 @@ namespace GARRETRA.EG.JalraLin
                                 willReenable = false;
                             }
                             submitableElement.Dispose();
+                            element = eex.EGElement;
 
                             if (eex.EGElement != null)
                             {
@@ -740,8 +741,11 @@ namespace GARRETRA.EG.JalraLin
                 }
             }
 
-            programFileMru.Add(decoder);
-            this.SaveProgramFileMRU();              // Save to user profile now.
+            if (element != null)
+            {
+                programFileMru.Add(decoder);
+                this.SaveProgramFileMRU();              // Save to user profile now.
+            }
 
             return element;
         }
@@ -871,6 +875,7 @@ namespace GARRETRA.EG.JalraLin
                             }
                         }
                     }
+                    dialog.Dispose();
                 }
             }
         }
@@ -977,7 +982,7 @@ namespace GARRETRA.EG.JalraLin
             PFD parentElement = GetDefaultProcessFlow() as PFD;
             if (parentElement != null)
             {
-                Cube cubeElement = new Cube(cubeDecoder.Name, cubeDecoder, String.Empty, parentElement.ID);
+                Cube cubeElement = new Cube(cubeDecoder.Name, cubeDecoder, metadataFilterXML, parentElement.ID);
                 cubeElement.QueryViewManagerXML = queryViewManagerXML;
 
                 project.AddElement(cubeElement);
