@@ -236,6 +236,9 @@ namespace GARRETRA.EG.ProjectElementViews
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
 			base.OnFormClosing(e);
+			// The cell and the row being edited end first: their changes are the data's to save.
+			m_Grid.EndEdit();
+			m_Grid.BindingContext[m_Table].EndCurrentEdit();
 			if (m_Dirty && !e.Cancel)
 			{
 				DialogResult answer = MessageBox.Show(DialogOwner, string.Format("Save the changes to {0}?", Element.Label), Text, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
@@ -280,6 +283,9 @@ namespace GARRETRA.EG.ProjectElementViews
 		{
 			if (m_Editable)
 			{
+				// The cell and the row being edited end first: their changes are the data's to save.
+				m_Grid.EndEdit();
+				m_Grid.BindingContext[m_Table].EndCurrentEdit();
 				if (m_Dirty)
 				{
 					SaveChanges();

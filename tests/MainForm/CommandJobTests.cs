@@ -207,8 +207,13 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.ClickMenu("tsiEditProtectData");
 			Assert.True(view.Editable);
 			Assert.False(view.Grid.ReadOnly);
+			// A cell still being edited (its row not left) is written when the protection goes back on.
+			view.Grid.CurrentCell = view.Grid[1, 0];
+			view.Grid.BeginEdit(true);
+			view.Grid.EditingControl.Text = "35";
 			m_Window.ClickMenu("tsiEditProtectData");
 			Assert.False(view.Editable);
+			Assert.Equal("Oslo,35", File.ReadAllLines(Path.Combine(m_Folder, "cities.csv"))[1]);
 		}
 
 		[Fact]
