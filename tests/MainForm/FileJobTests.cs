@@ -243,6 +243,17 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 			m_Window.Call("OpenExistingProject", FileWith("bad.egp", "not a project"));
 			Assert.Contains("is not a valid project file", m_Messages.Single());
 			Assert.IsType<PFD>(m_Window.Project.GetElementList().Single());
+
+			// A damaged file, an import's output data element missing: the import opens, saying the data is gone.
+			m_Window.Call("OpenExistingProject", FileWith("damaged.egp", "<JalraLinProject Version=\"4.3\" ID=\"p\"><Elements>"
+				+ "<Element Type=\"PFD\" ContainerType=\"Pfd\" ID=\"f\" Label=\"Flow\" Container=\"\" />"
+				+ "<Element Type=\"ImportTask\" ID=\"i\" Label=\"Import\" Container=\"f\"><OutputLibrary>WORK</OutputLibrary><OutputMember>gone</OutputMember></Element>"
+				+ "<Element Type=\"Log\" ID=\"l\" Label=\"Import Log\" Container=\"f\" Parent=\"i\"><Text>1 run;</Text></Element>"
+				+ "<Element Type=\"ShortCutToData\" Leaf=\"Output\" Reference=\"gone\" ID=\"s\" Label=\"WORK.gone\" Container=\"f\" Parent=\"i\" /></Elements></JalraLinProject>"));
+			m_Messages.Clear();
+			m_Window.Call("OnProcessFlowViewEvent", m_Window.Field<ProcessFlowView>("pcsFlowView"),
+				new ProcessFlowEventArgs(ProcessFlowEventType.OpenElement, m_Window.Project.GetElementList().OfType<ImportTask>().Single(), null));
+			Assert.Contains("no longer exists", m_Messages.Single());
 		}
 
 		[Fact]
