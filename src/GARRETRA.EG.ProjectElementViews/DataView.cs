@@ -231,14 +231,21 @@ namespace GARRETRA.EG.ProjectElementViews
 		}
 
 		/// <summary>
+		/// Ends the edit of the current cell and of its row: their changes become the data's, to be saved.
+		/// </summary>
+		private void EndEdits()
+		{
+			m_Grid.EndEdit();
+			m_Grid.BindingContext[m_Table].EndCurrentEdit();
+		}
+
+		/// <summary>
 		/// Offers to write unsaved edits before the view closes.
 		/// </summary>
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
 			base.OnFormClosing(e);
-			// The cell and the row being edited end first: their changes are the data's to save.
-			m_Grid.EndEdit();
-			m_Grid.BindingContext[m_Table].EndCurrentEdit();
+			EndEdits();
 			if (m_Dirty && !e.Cancel)
 			{
 				DialogResult answer = MessageBox.Show(DialogOwner, string.Format("Save the changes to {0}?", Element.Label), Text, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
@@ -283,9 +290,7 @@ namespace GARRETRA.EG.ProjectElementViews
 		{
 			if (m_Editable)
 			{
-				// The cell and the row being edited end first: their changes are the data's to save.
-				m_Grid.EndEdit();
-				m_Grid.BindingContext[m_Table].EndCurrentEdit();
+				EndEdits();
 				if (m_Dirty)
 				{
 					SaveChanges();
