@@ -65,5 +65,11 @@ namespace GARRETRA.EG.SDS.Model
 			session.SaveObject(Key, StoredProcessType, name, sp.Content);
 			return sp;
 		}
+
+		/// <summary>Removes the stored process <paramref name="name"/> of this folder from the repository of the active profile.</summary>
+		internal void RemoveStoredProcess(string name)
+		{
+			MetadataHelper.ActiveSession.DeleteObject(Key, StoredProcessType, name);
+		}
 	}
 }

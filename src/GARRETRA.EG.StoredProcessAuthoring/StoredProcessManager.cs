@@ -267,7 +267,14 @@ namespace GARRETRA.EG.StoredProcessAuthoring
 					? "The metadata repository holds no folder to keep the stored process in."
 					: "No metadata profile is connected: there is no folder to keep the stored process in.");
 			}
-			Dna = folder.AddStoredProcess(Name, Code, m_Server).DNA;
+			StoredProcess registered = Registered();
+			StoredProcess saved = folder.AddStoredProcess(Name, Code, m_Server);
+			Dna = saved.DNA;
+			// Saved under another name or in another folder: the same stored process, so its old registration goes.
+			if (registered != null && registered.Path != saved.Path)
+			{
+				((OMFolder)registered.Parent).RemoveStoredProcess(registered.Name);
+			}
 			Settings = WriteSettings();
 		}
 

@@ -90,6 +90,14 @@ namespace GARRETRAInterop
 		}
 
 		/// <summary>
+		/// Removes an object from a folder of the repository.
+		/// </summary>
+		public void DeleteObject(string folder, string type, string name)
+		{
+			File.Delete(Path.Combine(FolderPath(folder), name + "." + type));
+		}
+
+		/// <summary>
 		/// Opens a session; only a server on this machine answers. The default top folders are made when missing.
 		/// </summary>
 		public static MetadataServer Connect(string host, int port, string user, string password)

@@ -375,9 +375,16 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				m_Window.Call("ModifyElement", m_Window.Project.GetElementList().OfType<StoredProcess>().Single());
 				Assert.Equal("/Shared Data", location);
 				Assert.Contains(Code, File.ReadAllText(shared));
+
+				// Saved under another name, it is renamed there, not copied.
+				Answer(DialogResult.OK, f => { MainWindow.All<TextBox>(f).First().Text = name + "b"; return MainWindow.Press(f, "Save"); });
+				m_Window.Call("ModifyElement", m_Window.Project.GetElementList().OfType<StoredProcess>().Single());
+				Assert.False(File.Exists(shared));
+				Assert.Contains(Code, File.ReadAllText(shared.Replace(name, name + "b")));
 			}
 			finally
 			{
+				File.Delete(shared.Replace(name, name + "b"));
 				File.Delete(Path.Combine(GARRETRAInterop.MetadataServer.RepositoryFolder, "My Folder", name + ".GARRETRA_IE_STORED_PROCESS"));
 				File.Delete(shared);
 				m_Window.ConnectProfile(false);
