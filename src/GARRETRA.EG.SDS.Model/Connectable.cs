@@ -60,10 +60,10 @@ namespace GARRETRA.EG.SDS.Model
 			{
 				return;
 			}
+			string user = Environment.UserName;
+			string password = string.Empty;
 			if (LoginStyle == eLoginStyle.USER_PASSWORD)
 			{
-				string user = Environment.UserName;
-				string password = string.Empty;
 				if (!Broker.OnCredentialsRequired(this, ref user, ref password))
 				{
 					throw new SDSException(eErrorCodes.USER_CANCELLED, string.Format("The connection to {0} was cancelled.", Name));
@@ -79,7 +79,7 @@ namespace GARRETRA.EG.SDS.Model
 				Broker.OnStateChanged(this);
 				try
 				{
-					DoConnect();
+					DoConnect(user, password);
 					m_IsConnected = true;
 				}
 				catch (Exception e)
@@ -132,8 +132,8 @@ namespace GARRETRA.EG.SDS.Model
 			}
 		}
 
-		/// <summary>Opens the session.</summary>
-		protected abstract void DoConnect();
+		/// <summary>Opens the session with the login: the one the user entered, or this machine's user.</summary>
+		protected abstract void DoConnect(string user, string password);
 
 		/// <summary>Closes the session.</summary>
 		protected abstract void DoDisconnect();

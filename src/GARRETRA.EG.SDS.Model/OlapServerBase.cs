@@ -20,7 +20,7 @@ namespace GARRETRA.EG.SDS.Model
 		}
 
 		/// <summary>Fails: the stand-in servers include no OLAP server.</summary>
-		protected override void DoConnect()
+		protected override void DoConnect(string user, string password)
 		{
 			throw new SDSException(eErrorCodes.CONNECT_FAILED, string.Format("No OLAP server answers at {0}.", Host));
 		}

@@ -149,10 +149,10 @@ namespace GARRETRA.EG.SDS.Model
 		}
 
 		/// <summary>
-		/// Starts a session: WORK in a temporary folder, then the libraries of Servers.xml (their folders
+		/// Starts a session for the login: WORK in a temporary folder, then the libraries of Servers.xml (their folders
 		/// are made when missing).
 		/// </summary>
-		protected override void DoConnect()
+		protected override void DoConnect(string user, string password)
 		{
 			if (!Workspace.IsThisMachine(Host))
 			{
@@ -167,7 +167,7 @@ namespace GARRETRA.EG.SDS.Model
 					tempRoot = Path.GetTempPath();
 				}
 				Directory.CreateDirectory(tempRoot);
-				workspace = new Workspace(tempRoot);
+				workspace = new Workspace(tempRoot, user, password);
 			}
 			catch (Exception e)
 			{

@@ -35,9 +35,10 @@ namespace GARRETRAInterop
 		private string m_StyleSheet;
 
 		/// <summary>
-		/// Starts a session: the WORK library is a new folder under <paramref name="tempRoot"/>.
+		/// Starts a session for the login <paramref name="user"/> and <paramref name="password"/> (the stand-in
+		/// accepts any): the WORK library is a new folder under <paramref name="tempRoot"/>.
 		/// </summary>
-		public Workspace(string tempRoot)
+		public Workspace(string tempRoot, string user, string password)
 		{
 			m_WorkFolder = Path.Combine(tempRoot, "GARRETRA_WORK_" + Guid.NewGuid().ToString("N").Substring(0, 12));
 			Directory.CreateDirectory(m_WorkFolder);

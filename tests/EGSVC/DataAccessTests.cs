@@ -83,7 +83,7 @@ namespace GARRETRA.EG.JalraLin.Tests.EGSVC
 		[Fact]
 		public void UniqueLibrefIsReusedForTheSameFolderAndNewOtherwise()
 		{
-			Workspace workspace = new Workspace(m_Folder);
+			Workspace workspace = new Workspace(m_Folder, null, null);
 			string libref, dataset;
 			Manager("cars.csv", "a\n1\n").AssignUniqueLibref(workspace, out libref, out dataset);
 			Assert.Equal("EGLIB1", libref);

@@ -33,7 +33,7 @@ namespace GARRETRA.EG.JalraLin.Tests.SDS
 		[Fact]
 		public void SubmittedLinesAreNumberedAcrossSubmissionsWithANoteAfterEachStep()
 		{
-			Workspace workspace = new Workspace(m_Folder);
+			Workspace workspace = new Workspace(m_Folder, null, null);
 			try
 			{
 				string first = workspace.Submit("data a;\n  x = 1;\nproc print data=a;\nrun;\n%let y=2;\n");
@@ -57,7 +57,7 @@ namespace GARRETRA.EG.JalraLin.Tests.SDS
 		[Fact]
 		public void LibnameAssignsAnExistingFolderOnlyAndCloseRemovesWork()
 		{
-			Workspace workspace = new Workspace(m_Folder);
+			Workspace workspace = new Workspace(m_Folder, null, null);
 			string work = workspace.GetLibraryPath("work");
 			Assert.True(Directory.Exists(work));
 
