@@ -38,6 +38,7 @@ namespace GARRETRA.EG.JalraLin
         private string m_Label;
         private Icon m_Icon;
         private bool m_Validated;
+        private Label m_Loading;
 
         #region Events
 
@@ -157,6 +158,13 @@ namespace GARRETRA.EG.JalraLin
             try
             {
                 Controls.Clear();
+                if (m_Loading != null)
+                {
+                    // The loading message went with the others: release it and its font.
+                    m_Loading.Font.Dispose();
+                    m_Loading.Dispose();
+                    m_Loading = null;
+                }
                 if (m_Control != null)
                     Controls.Add(m_Control);
                 if (m_MainToolStrip != null)
@@ -188,7 +196,7 @@ namespace GARRETRA.EG.JalraLin
 
         private void DisplayLoadingMessage()
         {
-            Label loading = new Label();
+            Label loading = m_Loading = new Label();
             loading.Text = SR.GetString("LoadingStatus");
             loading.Dock = DockStyle.Fill;
             loading.TextAlign = ContentAlignment.MiddleCenter;
