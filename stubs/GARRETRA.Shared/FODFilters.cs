@@ -1,5 +1,5 @@
 // Stand-in for the maker's GARRETRA.Shared library: FODFilters, the filter strings ("Name|*.ext" pairs) of the
-// program's open and save dialogs. Seeded from the first commit's src/JalraLin/FODFilters.cs.
+// program's open and save dialogs. Its filters follow the older src/GARRETRA.EG.JalraLin/FODFilters.cs.
 using System;
 using System.Text;
 using GARRETRA.EG.ProjectElements;
