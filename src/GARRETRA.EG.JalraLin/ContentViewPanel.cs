@@ -306,7 +306,7 @@ namespace GARRETRA.EG.JalraLin
                         ShortCutToData scd = m_Element as ShortCutToData;
                         if (scd != null && !string.IsNullOrEmpty(scd.Library) && !string.IsNullOrEmpty(scd.Member))
                         {
-                            title = string.Format(SR.GetString("DataDoesNotExistTitle"), ((Element)scd).Label);
+                            title = string.Format(SR.GetString("DataDoesNotExistTitle"), scd.Label);
                             string dataName = string.Format("{0}.{1}", scd.Library, scd.Member);
                             msg = string.Format(SR.GetString("OutputDataDoesNotExistWarning.Format.Text"), dataName);
                         }

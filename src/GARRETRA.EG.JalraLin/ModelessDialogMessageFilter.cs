@@ -82,7 +82,7 @@ namespace GARRETRA.EG.JalraLin
 			// (which is not done by default in a modeless dialog)
 			if(m.Msg == WM_KEYDOWN)
 			{
-				int keyPressed = ((IntPtr)m.WParam).ToInt32();
+				int keyPressed = m.WParam.ToInt32();
 
 				// Ctrl-tab is WM_KEYDOWN with 0x09 and ctrl is down (negative)
 				// Check for additional keydowns here as well VK_LEFT, VK_RIGHT, VK_DOWN, VK_UP, VK_RETURN, VK_ESCAPE

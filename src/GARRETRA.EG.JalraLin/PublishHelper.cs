@@ -166,9 +166,9 @@ namespace GARRETRA.EG.JalraLin
 
                foreach (ReportBuilderElement.ReportBuilderItem item in report.Items)
                {
-                  System.Collections.Generic.IList<Element> element = item.ODSResult.GetParents();
+                  System.Collections.Generic.IList<Element> parents = item.ODSResult.GetParents();
 
-                  foreach (Element parent in element)
+                  foreach (Element parent in parents)
                   {
                      if (parent is StoredProcess)
                      {
@@ -409,12 +409,12 @@ namespace GARRETRA.EG.JalraLin
                         if (e is SubmitableElement)
                         {
                            SubmitableElement p = e as SubmitableElement;
-                           publisher.SDSServer = (string)p.Server;
+                           publisher.SDSServer = p.Server;
                            publisher.ODSStyle = opts.HtmlStyleName;
                            publisher.AutoEncoding = true;
 
                            PackageItem item = null;
-                           item=publisher.PackageToPublish.AddItem((string)p.Label,(string)p.Label,
+                           item=publisher.PackageToPublish.AddItem(p.Label,p.Label,
                               PackageItem.eItemTypes.StoredProcess,PackageItem.eOrigin.Stp);
                            item.ProjectItemReference = elements[j].ID;
                         }
@@ -426,7 +426,7 @@ namespace GARRETRA.EG.JalraLin
                            {
                               ShortCutToData local = e.Project.GetElement(output.ToString()) as ShortCutToData;
                               string member = ((Data)local.ReferenceElement).GetLibraryAndMember(out string libName);
-                              publisher.PackageToPublish.AddItem(string.Format("{0}.{1}",libName,member), (string)local.Label,
+                              publisher.PackageToPublish.AddItem(string.Format("{0}.{1}",libName,member), local.Label,
                                  PackageItem.eItemTypes.Dataset, PackageItem.eOrigin.Data);
                            }
                            catch (Exception exception)
@@ -714,12 +714,12 @@ namespace GARRETRA.EG.JalraLin
 
             //create and add LocalFilespace
             if (ActionProxy.IsAuthorized(eProgID.Files))
-               dlg.Filespaces.Add((LocalFilespace)(new LocalFilespace()));
+               dlg.Filespaces.Add(new LocalFilespace());
 
             //create and add ServersFilespace
             ServersFilespace svr = new ServersFilespace();
             svr.CanNavigateFilesystem = ActionProxy.IsAuthorized(eProgID.Servers);
-            dlg.Filespaces.Add((ServersFilespace)svr);
+            dlg.Filespaces.Add(svr);
 
             EGProjectFilespace pce = new EGProjectFilespace();
             pce.Project = App.mainform.CurrentProject;
