@@ -43,8 +43,7 @@ namespace GARRETRA.EG.JalraLin
             { 
                 try
                 {
-                    DNADecoder decoder = new DNADecoder(value);
-                    m_srcDecoder = decoder;
+                    m_srcDecoder = new DNADecoder(value);
                     m_DM = new DataSourceManager(m_srcDecoder);
                 }
                 catch (Exception e)
@@ -108,12 +107,12 @@ namespace GARRETRA.EG.JalraLin
 
                     if (_project.CloseOutputDataAtThisLocation(dataDescriptor))
                     {
-                        Library library_Renamed = m_srcDecoder.CreateParentObject() as Library;
-                        if ((object)library_Renamed != null)
+                        Library sourceLibrary = m_srcDecoder.CreateParentObject() as Library;
+                        if (sourceLibrary != null)
                         {
-                            if (!library_Renamed.IsAssigned)
+                            if (!sourceLibrary.IsAssigned)
                             {
-                                library_Renamed.Assign();
+                                sourceLibrary.Assign();
                             }
                         }
                         Base destination = m_DestDecoder.CreateObject() as Base;
