@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace GARRETRA.EG.JalraLin
 {
     /// <summary>
-    /// Summary description for TabPageContentsGroup.
+    /// Summary description for TabPageContentGroup.
     /// </summary>
     internal class TabPageContentGroup
     {
