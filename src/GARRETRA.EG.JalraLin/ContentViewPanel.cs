@@ -68,11 +68,11 @@ namespace GARRETRA.EG.JalraLin
                 m_Element.IconChanged += OnElementIconChanged;
             }
 #if DEBUG
-            DateTime inicializeComponentsStartTime = DateTime.Now;
+            DateTime initializeComponentsStartTime = DateTime.Now;
 #endif
             InitializeComponent();
 #if DEBUG
-            Logger.LogParent("InitializeComponents", DateTime.Now.Subtract(inicializeComponentsStartTime).TotalMilliseconds);
+            Logger.LogParent("InitializeComponents", DateTime.Now.Subtract(initializeComponentsStartTime).TotalMilliseconds);
 #endif
             Dock = DockStyle.Fill;
             AssignElementView(view);
