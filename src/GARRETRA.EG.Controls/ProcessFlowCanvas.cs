@@ -192,7 +192,7 @@ namespace GARRETRA.EG.Controls
 			get
 			{
 				return this.m_Project == null || this.m_Flow == null
-					? (IList<Element>)new List<Element>() : this.m_Project.GetAllElementsInContainer(this.m_Flow.ID);
+					? new List<Element>() : this.m_Project.GetAllElementsInContainer(this.m_Flow.ID);
 			}
 		}
 
