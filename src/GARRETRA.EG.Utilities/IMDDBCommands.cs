@@ -55,7 +55,7 @@ namespace GARRETRA.EG.Utilities
 		/// <summary>OLAP command: filter.</summary>
 		void Filter();
 
-		/// <summary>OLAP command: view withmdx editor.</summary>
+		/// <summary>OLAP command: view with MDX editor.</summary>
 		void ViewWithMDXEditor();
 
 		/// <summary>OLAP command: create measure.</summary>
@@ -97,7 +97,7 @@ namespace GARRETRA.EG.Utilities
 		/// <summary>OLAP command: view explorer.</summary>
 		void ViewExplorer();
 
-		/// <summary>OLAP command: viewesri map.</summary>
+		/// <summary>OLAP command: view ESRI map.</summary>
 		void ViewESRIMap();
 
 		/// <summary>OLAP command: go back.</summary>
