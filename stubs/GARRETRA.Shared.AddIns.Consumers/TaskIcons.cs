@@ -18,7 +18,7 @@ namespace GARRETRA.Shared.AddIns.Consumers
 		/// <summary>The 16x16 icon of the task of that CLSID.</summary>
 		public Icon GetIcon(string clsid)
 		{
-			return Images.GetIcon(Images.IMAGEID.TASK, 16, 16);
+			return Images.GetIcon(Images.IMAGEID.TASK, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 		}
 	}
 }
