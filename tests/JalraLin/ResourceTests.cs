@@ -6,7 +6,7 @@ using System.Resources;
 using System.Text.RegularExpressions;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.APP
+namespace GARRETRA.EG.JalraLin.Tests.JalraLin
 {
 	/// <summary>
 	/// Every text the code reads by key (SR.GetString, _MenuText, resMessages) is in its embedded resource,

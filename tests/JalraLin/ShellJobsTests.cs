@@ -9,7 +9,7 @@ using GARRETRA.Shared;
 using GARRETRA.Shared.FileSelectionDialogs.Utilities;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.APP
+namespace GARRETRA.EG.JalraLin.Tests.JalraLin
 {
 	/// <summary>
 	/// The shell's helpers behind File > Export, Send To mail, copying a data set and the saved window settings.

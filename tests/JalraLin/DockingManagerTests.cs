@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.APP
+namespace GARRETRA.EG.JalraLin.Tests.JalraLin
 {
 	/// <summary>
 	/// The docked views of the main window: where they go, the loading messages of the tools tabs,

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.APP
+namespace GARRETRA.EG.JalraLin.Tests.JalraLin
 {
 	/// <summary>
 	/// The content tile as MainForm uses it to show a task's views: tabs and groups, the active panel,
