@@ -3,7 +3,7 @@ using GARRETRA.EG.Utilities.TaskScheduler;
 using SystemTaskScheduler;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.JOBS
+namespace GARRETRA.EG.JalraLin.Tests.Utilities
 {
 	public class SchedulerTests
 	{

@@ -6,7 +6,7 @@ using GARRETRA.EG.ProjectElements;
 using GARRETRA.EG.SDS.Model;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.JOBS
+namespace GARRETRA.EG.JalraLin.Tests.JobManagement
 {
 	[Collection("ServerModel")]
 	public class JobManagerTests
