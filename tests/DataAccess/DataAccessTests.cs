@@ -8,7 +8,7 @@ using GARRETRAInterop;
 using GARRETRA.Shared;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.EGSVC
+namespace GARRETRA.EG.JalraLin.Tests.DataAccess
 {
 	public class DataAccessTests : IDisposable
 	{

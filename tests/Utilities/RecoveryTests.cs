@@ -7,7 +7,7 @@ using GARRETRA.EG.Utilities;
 using GARRETRA.Shared;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.EGSVC
+namespace GARRETRA.EG.JalraLin.Tests.Utilities
 {
 	public class RecoveryTests : IDisposable
 	{

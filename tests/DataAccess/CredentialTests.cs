@@ -6,7 +6,7 @@ using GARRETRA.EG.DataAccess.Credentials;
 using GARRETRA.EG.DataAccess.Credentials.Forms;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.EGSVC
+namespace GARRETRA.EG.JalraLin.Tests.DataAccess
 {
 	public class CredentialTests
 	{

@@ -8,7 +8,7 @@ using GARRETRA.EG.Options.Forms;
 using GARRETRA.EG.Utilities;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.EGSVC
+namespace GARRETRA.EG.JalraLin.Tests.Options
 {
 	public class OptionsTests : IDisposable
 	{
