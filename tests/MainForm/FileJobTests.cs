@@ -114,7 +114,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region New
 
 		[Fact]
-		public void F1_NewProjectAsksToSaveTheChangesThenStartsAnEmptyProject()
+		public void NewProjectAsksToSaveTheChangesThenStartsAnEmptyProject()
 		{
 			m_Window.Click("tsiFileNewNote");
 			ProjectCollection old = m_Window.Project;
@@ -132,7 +132,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F2_NewDataAddsTheDataSetNamedInTheWizard()
+		public void NewDataAddsTheDataSetNamedInTheWizard()
 		{
 			m_Window.AnswerDialog = f =>
 			{
@@ -147,7 +147,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F3_NewProgramAddsAProgramAndOpensItsEditor()
+		public void NewProgramAddsAProgramAndOpensItsEditor()
 		{
 			m_Window.Click("tsiFileNewProgram");
 
@@ -156,7 +156,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F4_NewReportAddsAReportAndOpensIt()
+		public void NewReportAddsAReportAndOpensIt()
 		{
 			m_Window.Click("tsiFileNewReport");
 
@@ -165,7 +165,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F5_NewStoredProcessNeedsAMetadataFolderToRegisterIn()
+		public void NewStoredProcessNeedsAMetadataFolderToRegisterIn()
 		{
 			Answer(DialogResult.OK, f =>
 			{
@@ -180,7 +180,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F6_NewNoteAddsANoteToTheFlowAndOpensIt()
+		public void NewNoteAddsANoteToTheFlowAndOpensIt()
 		{
 			m_Window.Click("tsiFileNewNote");
 
@@ -190,7 +190,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F7_NewProcessFlowAddsAFlowAndMakesItActive()
+		public void NewProcessFlowAddsAFlowAndMakesItActive()
 		{
 			m_Window.Click("tsiFileNewProcessFlow");
 
@@ -205,7 +205,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F8_NewOrderedListKeepsTheItemsChosenInTheDialog()
+		public void NewOrderedListKeepsTheItemsChosenInTheDialog()
 		{
 			CodeTask program = NewProgram();
 			m_Window.AnswerDialog = f =>
@@ -226,7 +226,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Open
 
 		[Fact]
-		public void F9_OpenProjectShowsTheOpenDialogAndOpensTheChosenFile()
+		public void OpenProjectShowsTheOpenDialogAndOpensTheChosenFile()
 		{
 			DNADecoder file = SavedProject();
 			m_Window.Click("tsiFileOpenProject");
@@ -257,7 +257,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F10_OpenDataShowsTheOpenDialogAndAddsTheChosenTable()
+		public void OpenDataShowsTheOpenDialogAndAddsTheChosenTable()
 		{
 			LibraryMember member = ServerData("TYPED");
 			string shown = null;
@@ -290,7 +290,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F11_OpenProgramAddsTheProgramOfTheFileAndRemembersIt()
+		public void OpenProgramAddsTheProgramOfTheFileAndRemembersIt()
 		{
 			m_Window.Click("tsiFileOpenProgram");
 			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
@@ -303,7 +303,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F12_OpenReportAddsTheChosenReportFile()
+		public void OpenReportAddsTheChosenReportFile()
 		{
 			m_Window.Click("tsiFileOpenReport");
 			Assert.Equal(new[] { "Open" }, m_Window.ClosedDialogs);
@@ -317,7 +317,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F13_OpenStoredProcessLooksInTheMetadataFolders()
+		public void OpenStoredProcessLooksInTheMetadataFolders()
 		{
 			Assert.Equal(new[] { "GARRETRAFoldersFilespace" }, FilespacesOffered("tsiFileOpenStoredProcess"));
 			Assert.Equal(new[] { "Open Stored Process" }, m_Window.ClosedDialogs);
@@ -392,7 +392,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F16_OpeningFromExchangeOrOleDbSaysTheirProviderIsNotInstalled()
+		public void OpeningFromExchangeOrOleDbSaysTheirProviderIsNotInstalled()
 		{
 			Answer(DialogResult.OK);
 			foreach (string item in new[] { "tsiFileOpenExchange", "tsiFileOpenOledb" })
@@ -403,7 +403,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F16_OpenFromOdbcBringsTheTableIntoWorkOrSaysWhyTheSourceFails()
+		public void OpenFromOdbcBringsTheTableIntoWorkOrSaysWhyTheSourceFails()
 		{
 			string source = "Driver=SQLite3;Database=" + Path.Combine(m_Folder, "people.db");
 			using (OdbcConnection connection = new OdbcConnection(source))
@@ -431,7 +431,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F15_OpenInformationMapLooksInTheMetadataFolders()
+		public void OpenInformationMapLooksInTheMetadataFolders()
 		{
 			Assert.Equal(new[] { "GARRETRAFoldersFilespace" }, FilespacesOffered("tsiFileOpenInformationMap"));
 			Assert.Single(m_Window.Project.GetElementList());
@@ -456,7 +456,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F17_OpenOtherAddsTheChosenFile()
+		public void OpenOtherAddsTheChosenFile()
 		{
 			m_Window.Click("tsiFileOpenOther");
 			Assert.Equal(new[] { "File" }, m_Window.ClosedDialogs);
@@ -468,7 +468,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F18_RecentProjectsAndProgramsReopenTheirFiles()
+		public void RecentProjectsAndProgramsReopenTheirFiles()
 		{
 			DNADecoder project = SavedProject();
 			DNADecoder program = FileWith("recent." + CodeTask.ProgramExtension, Code);
@@ -492,7 +492,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Close, save, import, export
 
 		[Fact]
-		public void F19_CloseProjectAsksToSaveTheChangesThenClosesIt()
+		public void CloseProjectAsksToSaveTheChangesThenClosesIt()
 		{
 			CodeTask program = NewProgram();
 			Control editor = Editor;
@@ -529,7 +529,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F20_SaveProjectAsksForAFileFirstThenWritesToIt()
+		public void SaveProjectAsksForAFileFirstThenWritesToIt()
 		{
 			m_Window.Click("tsiFileSaveProject");
 			Assert.Equal(new[] { "Save As" }, m_Window.ClosedDialogs);
@@ -546,7 +546,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F21_SaveWritesTheProgramToItsFileAndSaveAsAsksForAnother()
+		public void SaveWritesTheProgramToItsFileAndSaveAsAsksForAnother()
 		{
 			DNADecoder file = FileWith("edit." + CodeTask.ProgramExtension, "run;");
 			m_Window.Call("OpenElements", new[] { file }, OpenAs.Default, true);
@@ -564,7 +564,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F22_ImportDataShowsTheOpenDialogAndImportsTheChosenFile()
+		public void ImportDataShowsTheOpenDialogAndImportsTheChosenFile()
 		{
 			DNADecoder file = FileWith("people.csv", "Name,Age\nAnn,30\n");
 			Answer(DialogResult.OK, f =>
@@ -593,7 +593,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F23_ExportAsksForTheFileAndExportAsStepAddsAnExportStep()
+		public void ExportAsksForTheFileAndExportAsStepAddsAnExportStep()
 		{
 			CodeTask program = NewProgram();
 			m_Window.ClickMenu("tsiFileExportExport");
@@ -613,7 +613,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F24_ExportAllCodeWritesTheCodeOfEveryProgramToOneFile()
+		public void ExportAllCodeWritesTheCodeOfEveryProgramToOneFile()
 		{
 			NewProgram();
 			NewProgram().SubmitString = "proc print; run;";
@@ -635,7 +635,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Send, publish, print, properties, exit
 
 		[Fact]
-		public void F25_EMailItemsAreHiddenWithoutAMailClientButAMailStepCanBeSetUp()
+		public void EMailItemsAreHiddenWithoutAMailClientButAMailStepCanBeSetUp()
 		{
 			NewProgram();
 			Answer(DialogResult.OK, f =>
@@ -652,7 +652,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F26_SendToOfficeIsHiddenWithoutOfficeAndTheSystemViewerSaysWhyItCannotOpen()
+		public void SendToOfficeIsHiddenWithoutOfficeAndTheSystemViewerSaysWhyItCannotOpen()
 		{
 			NewProgram();
 			Answer(DialogResult.OK);
@@ -665,7 +665,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F27_PublishAddsAndRunsAPublishStepForTheActiveDataOrProgram()
+		public void PublishAddsAndRunsAPublishStepForTheActiveDataOrProgram()
 		{
 			m_Window.Call("SelectElement", m_Window.Call("AddExistingData", FileWith("cities.csv", "City,Count\nOslo,1\n"), true));
 			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
@@ -695,7 +695,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F28_PrintCommandsSayThereIsNoPrinter()
+		public void PrintCommandsSayThereIsNoPrinter()
 		{
 			NewProgram();
 			Control editor = Editor;
@@ -709,7 +709,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F29_ProjectPropertiesListsTheNameAndItems()
+		public void ProjectPropertiesListsTheNameAndItems()
 		{
 			m_Window.Click("tsiFileNewNote");
 			Answer(DialogResult.OK, f => { m_Messages.Add(((LargeMessageForm)f).Message); return DialogResult.OK; });
@@ -721,7 +721,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void F30_ExitClosesTheMainWindow()
+		public void ExitClosesTheMainWindow()
 		{
 			List<CloseReason> closing = new List<CloseReason>();
 			FormClosingEventHandler keepOpen = (s, e) => { closing.Add(e.CloseReason); e.Cancel = true; };
@@ -762,7 +762,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void DD1_ServerDataAndFilesDroppedOnTheProjectAreAdded()
+		public void ServerDataAndFilesDroppedOnTheProjectAreAdded()
 		{
 			LibraryMember member = ServerData("DROPPED");
 			Answer(DialogResult.OK, f => MainWindow.Press(f, "OK"));
@@ -779,7 +779,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void DD2_ATaskDroppedOnDataIsLaunchedOnThatData()
+		public void ATaskDroppedOnDataIsLaunchedOnThatData()
 		{
 			Element data = (Element)m_Window.Call("AddExistingData", FileWith("cities.csv", "City,Count\nOslo,1\n"), true);
 			string task = TaskDragDropUtils.CreateDragDropXML(m_Window.Field<Guid>("dataFilterSortGuid"), false, null);
@@ -793,7 +793,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void DD3_FilesDroppedOnTheFlowAreAddedAndAProjectFileIsOpened()
+		public void FilesDroppedOnTheFlowAreAddedAndAProjectFileIsOpened()
 		{
 			DNADecoder project = SavedProject();
 			MethodInfo drop = typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -810,7 +810,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void DD4_ADataSetDroppedOnAnotherLibraryIsCopiedThere()
+		public void ADataSetDroppedOnAnotherLibraryIsCopiedThere()
 		{
 			LibraryMember member = ServerData("COPIED");
 			try
