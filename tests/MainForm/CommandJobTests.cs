@@ -123,7 +123,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Edit
 
 		[Fact]
-		public void E1_UndoAndRedoTheLastTyping()
+		public void UndoAndRedoTheLastTyping()
 		{
 			EnhancedEditorControl editor = NewProgram("one");
 			editor.SelectionStart = editor.TextLength;
@@ -140,7 +140,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E2_SelectAllCopyDeletePasteAndCut()
+		public void SelectAllCopyDeletePasteAndCut()
 		{
 			EnhancedEditorControl editor = NewProgram(Code + "\n");
 
@@ -156,7 +156,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E3_FormatCodeIndentsTheStatementsOfEachStep()
+		public void FormatCodeIndentsTheStatementsOfEachStep()
 		{
 			NewProgram("data a;\n  x = 1;\nrun;\n");
 
@@ -166,7 +166,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E4_ExportAsHtmlIsNotOnTheEditMenu()
+		public void ExportAsHtmlIsNotOnTheEditMenu()
 		{
 			// Its handler does nothing, and the program never puts the item on the menu (Ctrl+I is Format Code).
 			ToolStripItem item = m_Window.Field<ToolStripItem>("tsiEditExportAsHtml");
@@ -175,7 +175,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E5_CollapseAllShowsTheFirstLineOfEachStepAndExpandAllTheRest()
+		public void CollapseAllShowsTheFirstLineOfEachStepAndExpandAllTheRest()
 		{
 			EnhancedEditorControl editor = NewProgram(Code);
 
@@ -188,7 +188,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E6_ReplaceAsksTheTextsAndReplacesEveryOccurrence()
+		public void ReplaceAsksTheTextsAndReplacesEveryOccurrence()
 		{
 			NewProgram("data a;\nx = 1; y = x;\nrun;");
 			Answer("OK", "x", "z");
@@ -200,7 +200,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E7_ProtectDataTurnsTheProtectionOffAndOn()
+		public void ProtectDataTurnsTheProtectionOffAndOn()
 		{
 			DataView view = OpenData();
 
@@ -217,7 +217,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E8_InsertAsksToUnprotectAndAddsARowAboveTheCurrentOneAppendAtTheEnd()
+		public void InsertAsksToUnprotectAndAddsARowAboveTheCurrentOneAppendAtTheEnd()
 		{
 			DataView view = OpenData();
 			view.Grid.CurrentCell = view.Grid[0, 1];
@@ -239,7 +239,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E9_HideAndShowTheSelectedColumnAndRow()
+		public void HideAndShowTheSelectedColumnAndRow()
 		{
 			DataView view = OpenData();
 			view.Grid.CurrentCell = view.Grid[1, 0];
@@ -256,7 +256,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E10_AddAndRemoveTheConditionOfAProgram()
+		public void AddAndRemoveTheConditionOfAProgram()
 		{
 			NewProgram(Code);
 			CodeTask program = Program;
@@ -271,7 +271,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E11_EditCommandsFollowTheFocusAndDeleteAsksThenDeletesTheTreesItem()
+		public void EditCommandsFollowTheFocusAndDeleteAsksThenDeletesTheTreesItem()
 		{
 			EnhancedEditorControl editor = NewProgram(string.Empty);
 			Control tree = m_Window.Field<Control>("prjTreeView");
@@ -298,7 +298,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void E12_InsertColumnAsksToUnprotectAndPutsTheColumnBeforeTheCurrentOne()
+		public void InsertColumnAsksToUnprotectAndPutsTheColumnBeforeTheCurrentOne()
 		{
 			DataView view = OpenData();
 			view.Grid.CurrentCell = view.Grid[1, 0];
@@ -322,7 +322,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region View
 
 		[Fact]
-		public void V1_MaximizeWorkspaceHidesTheDockedViewsUntilClickedAgain()
+		public void MaximizeWorkspaceHidesTheDockedViewsUntilClickedAgain()
 		{
 			Control tree = m_Window.Field<Control>("prjTreeView");
 
@@ -334,7 +334,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void V2_WorkspaceLayoutSplitsTheContentAreaIntoTiles()
+		public void WorkspaceLayoutSplitsTheContentAreaIntoTiles()
 		{
 			m_Window.ClickMenu("tsiViewWorkspaceSideBySide");
 			Assert.Equal(2, MainForm.AllContentPanels.Count);
@@ -344,7 +344,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void V3_ProjectLogShowsTheRunsAndItsToolBarClearsIt()
+		public void ProjectLogShowsTheRunsAndItsToolBarClearsIt()
 		{
 			NewProgram(Code);
 			m_Window.Call("SelectElement", Program);
@@ -359,7 +359,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void V4_MacroVariablesManagesThePromptsOfTheProject()
+		public void MacroVariablesManagesThePromptsOfTheProject()
 		{
 			Answer("Save", "CITY", "Which city?");
 
@@ -370,7 +370,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void V5_ResetDockingWindowsShowsEveryDockedView()
+		public void ResetDockingWindowsShowsEveryDockedView()
 		{
 			// No control of the program calls it: the handler is run as a menu item would.
 			m_Window.ClickMenu("tsiViewMaximizeWorkspace");
@@ -382,7 +382,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void V6_CycleDockingWindowsMovesTheFocusToTheNextDockedView()
+		public void CycleDockingWindowsMovesTheFocusToTheNextDockedView()
 		{
 			// No key of the program calls it (OnMainFormKeyDown is empty): the handler is run as the key would.
 			Control tree = m_Window.Field<Control>("prjTreeView");
@@ -399,14 +399,14 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Tasks
 
 		[Fact]
-		public void T1_NoAnalysisTaskIsInstalledSoTheirMenusAreHidden()
+		public void NoAnalysisTaskIsInstalledSoTheirMenusAreHidden()
 		{
 			foreach (string menu in new[] { "tsiTasksDescribe", "tsiTasksGraph", "tsiTasksAnova", "tsiTasksRegression", "tsiTasksTimeSeries" })
 				Assert.False(m_Window.Field<ToolStripItem>(menu).Available);
 		}
 
 		[Fact]
-		public void T2_FilterAndSortMakesAFilterOfTheActiveData()
+		public void FilterAndSortMakesAFilterOfTheActiveData()
 		{
 			OpenData();
 			Answer("Save", "Count > 1", "City");
@@ -419,7 +419,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void T3_QueryBuilderMakesAQueryOfTheActiveDataOfferingTheProjectsTables()
+		public void QueryBuilderMakesAQueryOfTheActiveDataOfferingTheProjectsTables()
 		{
 			string towns = Path.Combine(m_Folder, "towns.csv");
 			File.WriteAllText(towns, "Town\nBergen\n");
@@ -442,7 +442,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void T4_AppendTableMakesAnAppendTaskOfTheActiveData()
+		public void AppendTableMakesAnAppendTaskOfTheActiveData()
 		{
 			OpenData();
 			Answer("Save");
@@ -453,7 +453,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void T5_TemplateManagerRunsATemplateAndComesBackAfterTheTask()
+		public void TemplateManagerRunsATemplateAndComesBackAfterTheTask()
 		{
 			// A template of the Query Builder, one of the window's own tasks, and one of a task not installed.
 			string query = Template("{A0E93F47-6C2B-4D15-8B7E-51F2C9D8E604}"), other = Template(Guid.NewGuid().ToString("B"));
@@ -512,7 +512,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void O1toO6AndO8_CubeViewCommandsChangeTheViewWhileItHasTheFocus()
+		public void CubeViewCommandsChangeTheViewWhileItHasTheFocus()
 		{
 			// The view shows the measure summed by the first dimension; each command changes it and what the menu shows.
 			MDDBView view = OpenCube();
@@ -549,7 +549,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void O7_CreateSliceOfTheCubeShownMakesACubeTask()
+		public void CreateSliceOfTheCubeShownMakesACubeTask()
 		{
 			MDDBView view = OpenCube();
 			Answer("Save", "SELECT {[Measures].[Sales]} ON COLUMNS FROM [Sales]");
@@ -566,7 +566,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Program
 
 		[Fact]
-		public void P1_RunSelectionRunsOnlyTheSelectedCode()
+		public void RunSelectionRunsOnlyTheSelectedCode()
 		{
 			EnhancedEditorControl editor = NewProgram("data a; run;\ndata b; run;");
 			editor.Select(0, 12);
@@ -580,7 +580,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P2_RunFlowRunsEveryProgramOfTheFlow()
+		public void RunFlowRunsEveryProgramOfTheFlow()
 		{
 			NewProgram("data a; run;");
 			CodeTask first = Program;
@@ -598,7 +598,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P3_StopCancelsTheRunningJob()
+		public void StopCancelsTheRunningJob()
 		{
 			NewProgram(Code);
 			CodeTask program = Program;
@@ -626,7 +626,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P4_SelectServerSetsTheServerOfTheProgram()
+		public void SelectServerSetsTheServerOfTheProgram()
 		{
 			NewProgram(Code);
 			CodeTask program = Program;
@@ -640,7 +640,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P5_ConnectOpensASessionOnTheServerOfTheProgram()
+		public void ConnectOpensASessionOnTheServerOfTheProgram()
 		{
 			NewProgram(Code);
 			Server server = (Server)new Broker().Root.Servers[Program.Server];
@@ -670,7 +670,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P6_AnalyzeProgramListsItsSteps()
+		public void AnalyzeProgramListsItsSteps()
 		{
 			NewProgram("data a;\nx = 1;\nrun;\nproc print data=a;\nrun;");
 			m_Window.Call("SelectElement", Program);
@@ -687,7 +687,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P7_RecordAndRunAnEditorMacro()
+		public void RecordAndRunAnEditorMacro()
 		{
 			EnhancedEditorControl editor = NewProgram(string.Empty);
 			m_Window.ClickMenu("tsiProgramMacrosRecordNew");
@@ -702,7 +702,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P8_AbbreviationsExpandAndTheKeyBindingsAreListed()
+		public void AbbreviationsExpandAndTheKeyBindingsAreListed()
 		{
 			EnhancedEditorControl editor = NewProgram(string.Empty);
 			Answer("OK", "pp", "proc print; run;");
@@ -719,7 +719,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P9_EditorOptionsSetsTheFontOfTheEditors()
+		public void EditorOptionsSetsTheFontOfTheEditors()
 		{
 			EnhancedEditorControl editor = NewProgram(Code);
 			m_Window.AnswerDialog = f =>
@@ -737,7 +737,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P10_SplitShowsTheProgramInSeveralPanes()
+		public void SplitShowsTheProgramInSeveralPanes()
 		{
 			NewProgram(Code);
 			Control view = FocusedView;
@@ -749,7 +749,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P11_ScheduleTheFlowOfASavedProject()
+		public void ScheduleTheFlowOfASavedProject()
 		{
 			NewProgram(Code);
 			Assert.Null(MainWindow.ContextItem(m_Window.Field<GARRETRA.EG.Controls.ProcessFlowView>("pcsFlowView").ProcessView, Program, "Schedule..."));
@@ -769,7 +769,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void P12_CreateCodeTemplateMakesAProgramOfTheTasksCode()
+		public void CreateCodeTemplateMakesAProgramOfTheTasksCode()
 		{
 			NewProgram(Code);
 			CodeTask program = Program;
