@@ -220,7 +220,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Tools
 
 		[Fact]
-		public void X1_AddInManagerSaysNoAddInIsInstalled()
+		public void AddInManagerSaysNoAddInIsInstalled()
 		{
 			KeepMessages();
 			m_Window.Click("tsiToolsAddInManager");
@@ -229,7 +229,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void X2_CreateHtmlDocumentAddsADocumentOfTheChosenItems()
+		public void CreateHtmlDocumentAddsADocumentOfTheChosenItems()
 		{
 			Note note = NewNote();
 			note.Text = "one\ntwo";
@@ -255,7 +255,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void X3_StyleManagerSetsTheStyleNewReportsTake()
+		public void StyleManagerSetsTheStyleNewReportsTake()
 		{
 			string mine = Path.Combine(StyleLocations.MyStylesFolder, "JobTestStyle.css");
 			Directory.CreateDirectory(StyleLocations.MyStylesFolder);
@@ -284,7 +284,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void X4_ExplorerSaysItIsNotInstalled()
+		public void ExplorerSaysItIsNotInstalled()
 		{
 			KeepMessages();
 			m_Window.Click("tsiToolsEGExplorer");
@@ -292,7 +292,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void X5_ReplaceServerMovesTheProjectsTasksToTheChosenServer()
+		public void ReplaceServerMovesTheProjectsTasksToTheChosenServer()
 		{
 			CodeTask program = NewProgram();
 			program.Server = "Old";
@@ -302,7 +302,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void X6_OpenDataIsListedAndClosedThere()
+		public void OpenDataIsListedAndClosedThere()
 		{
 			Data data = OpenData();
 			string[] listed = null;
@@ -321,7 +321,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void X7_OptionsDialogKeepsTheEditedOption()
+		public void OptionsDialogKeepsTheEditedOption()
 		{
 			EGOptions options = EGOptions.Instance;
 			int before = options.MaxMRUItems;
@@ -346,7 +346,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Help
 
 		[Fact]
-		public void H1_HelpSaysTheHelpIsNotInstalled()
+		public void HelpSaysTheHelpIsNotInstalled()
 		{
 			KeepMessages();
 			m_Window.Click("tsiHelpEGHelp");
@@ -355,7 +355,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void H2_WebPageSaysNothingOpensIt()
+		public void WebPageSaysNothingOpensIt()
 		{
 			KeepMessages();
 			m_Window.Click("tsiHelpWebEGHome");
@@ -363,7 +363,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void H3_AboutShowsTheVersion()
+		public void AboutShowsTheVersion()
 		{
 			KeepMessages();
 			m_Window.Click("tsiHelpAbout");
@@ -375,7 +375,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Contextual tool bars
 
 		[Fact]
-		public void C1_RefreshOfAResultRunsItsProgramAgainAndShowsTheNewResult()
+		public void RefreshOfAResultRunsItsProgramAgainAndShowsTheNewResult()
 		{
 			ODSResult result = RunPrint("Ann,31\n");
 			Assert.Equal(GARRETRA.EG.Controls.StyleEditor.StyleFinder.Create().Styles.Single(s => s.Name == GARRETRA.EG.Options.EGOptions.Instance.HtmlStyleName).Url, result.StyleReference);
@@ -400,7 +400,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C2_ModifyTaskOfAProgramsResultOpensTheProgram()
+		public void ModifyTaskOfAProgramsResultOpensTheProgram()
 		{
 			ODSResult result = RunPrint("Ann,31\n");
 			ClickItem(ToolbarOf(result), "Modify Task");
@@ -409,7 +409,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C3_CreateReportAndSnapshotOfAResultHoldIt()
+		public void CreateReportAndSnapshotOfAResultHoldIt()
 		{
 			ODSResult result = RunPrint("Ann,31\n");
 			ClickItem(ToolbarOf(result), "Create Report");
@@ -434,7 +434,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C2_ModifyOfAResultOpensTheStoredProcessThatMadeIt()
+		public void ModifyOfAResultOpensTheStoredProcessThatMadeIt()
 		{
 			StoredProcess process = new StoredProcess("Sales", FlowID);
 			m_Window.Project.AddElement(process);
@@ -443,7 +443,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C3_CreateReportSnapshotOfAReportCopiesItsResults()
+		public void CreateReportSnapshotOfAReportCopiesItsResults()
 		{
 			ReportBuilderElement report = NewReport(NewProgram());
 			ClickItem(ToolbarOf(report), "Create Report Snapshot");
@@ -452,7 +452,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C4_ModifyReportInsertsReordersAndStylesItsItems()
+		public void ModifyReportInsertsReordersAndStylesItsItems()
 		{
 			ReportBuilderElement report = NewReport(NewProgram());
 			ToolStrip bar = ToolbarOf(report);
@@ -483,7 +483,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C4_ExportWritesTheReportFileWhichOpensWithItsTexts()
+		public void ExportWritesTheReportFileWhichOpensWithItsTexts()
 		{
 			ReportBuilderElement report = NewReport(NewProgram());
 			report.AddText("Sales up");
@@ -513,7 +513,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C5_PageViewShowsTheReportByPages()
+		public void PageViewShowsTheReportByPages()
 		{
 			ReportBuilderElement report = NewReport(NewProgram());
 			ToolStrip bar = ToolbarOf(report);
@@ -533,7 +533,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C6_AdvancedReportingSaysTheReportBuilderIsNotInstalled()
+		public void AdvancedReportingSaysTheReportBuilderIsNotInstalled()
 		{
 			KeepMessages();
 			ClickItem(ToolbarOf(NewReport(NewProgram())), "Advanced Reporting");
@@ -541,7 +541,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C7_EditDocumentChangesItsItems()
+		public void EditDocumentChangesItsItems()
 		{
 			Note first = NewNote(), second = NewNote();
 			DocBuilderElement document = new DocBuilderElement("Summary", FlowID);
@@ -559,7 +559,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C8_NextAndPreviousProblemSelectTheLogsWarningsAndErrors()
+		public void NextAndPreviousProblemSelectTheLogsWarningsAndErrors()
 		{
 			CodeTask program = NewProgram();
 			m_Window.Call("SelectElement", program);
@@ -579,7 +579,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C9_PropertiesOfANoteShowItsNameAndFlow()
+		public void PropertiesOfANoteShowItsNameAndFlow()
 		{
 			Note note = NewNote();
 			string shown = null;
@@ -590,7 +590,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C10_ProcessFlowPropertiesCountTheFlowsItems()
+		public void ProcessFlowPropertiesCountTheFlowsItems()
 		{
 			NewNote();
 			m_Window.Call("ShowProcessFlow");
@@ -601,7 +601,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void C11_ZoomSetsTheProcessFlowsScale()
+		public void ZoomSetsTheProcessFlowsScale()
 		{
 			m_Window.Call("ShowProcessFlow");
 			ClickItem(m_Window.Field<ToolStrip>("tsProcessFlowToolStrip"), "50%");
@@ -613,7 +613,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Docked views and workspace
 
 		[Fact]
-		public void D1_SelectingAnItemInTheProjectTreeSelectsItInTheFlow()
+		public void SelectingAnItemInTheProjectTreeSelectsItInTheFlow()
 		{
 			Note note = NewNote();
 			Tree(TreeViewEventType.SelectionChanged, note);
@@ -621,7 +621,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D2_ProcessFlowButtonShowsTheChosenFlow()
+		public void ProcessFlowButtonShowsTheChosenFlow()
 		{
 			Element first = (Element)m_Window.Call("GetDefaultProcessFlow");
 			m_Window.Click("tsiFileNewProcessFlow");
@@ -632,7 +632,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D3_TaskListLaunchesTheQueryBuilderOnTheActiveData()
+		public void TaskListLaunchesTheQueryBuilderOnTheActiveData()
 		{
 			OpenData();
 			m_Window.ClickMenu("tsiViewTaskList");
@@ -644,7 +644,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D4_ServerListAddsTheOpenedDataSet()
+		public void ServerListAddsTheOpenedDataSet()
 		{
 			Data data = OpenServerData();
 			Assert.Equal("Local", data.Server);
@@ -652,7 +652,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D5_GarretraFoldersSayNoRepositoryIsConnected()
+		public void GarretraFoldersSayNoRepositoryIsConnected()
 		{
 			m_Window.ClickMenu("tsiViewGarretraFolders");
 			Control folders = m_Window.Field<Control>("garretraFolderView");
@@ -671,7 +671,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D6_TaskStatusShowsTheRunningProgram()
+		public void TaskStatusShowsTheRunningProgram()
 		{
 			CodeTask program = NewProgram();
 			EGStatusBar bar = m_Window.Field<EGStatusBar>("m_StatusBar");
@@ -685,7 +685,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D7_PromptsListBrowsesTheServersData()
+		public void PromptsListBrowsesTheServersData()
 		{
 			string server, libref, member, sbip, label;
 			bool chosen = m_Window.Field<PromptsListView>("promptsListView").BrowseForDataSource(m_Window.Form, "Pick data", "PromptData", out server, out libref, out member, out sbip, out label);
@@ -694,7 +694,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D8_TileHeaderReopensAnItemShownBefore()
+		public void TileHeaderReopensAnItemShownBefore()
 		{
 			Note first = NewNote();
 			NewNote();
@@ -707,7 +707,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D9_ClosedNoteIsOpenedFromTheTreeAndEditedInItsView()
+		public void ClosedNoteIsOpenedFromTheTreeAndEditedInItsView()
 		{
 			Note note = NewNote();
 			PanelOf(note).Close();
@@ -718,7 +718,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D10_SystemViewerSaysNothingOpensTheFile()
+		public void SystemViewerSaysNothingOpensTheFile()
 		{
 			string path = Path.Combine(SharedEnvironment.ApplicationTempFolder, "notes.txt");
 			File.WriteAllText(path, "text");
@@ -730,7 +730,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D11_OpenInEditorOffersToPublishTheItem()
+		public void OpenInEditorOffersToPublishTheItem()
 		{
 			MainWindow.ContextItem(FlowView.ProcessView, NewNote(), "Publish...").PerformClick();
 			m_Window.Pump();
@@ -738,7 +738,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D12_NaturalLanguageViewSaysTheTaskIsNotInstalled()
+		public void NaturalLanguageViewSaysTheTaskIsNotInstalled()
 		{
 			// A task of a project made where its add-in is installed (read as the project file is read).
 			EGTask task = (EGTask)Activator.CreateInstance(typeof(EGTask), true);
@@ -753,7 +753,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void D13_WriteCodeToTheStoredProcessSaysItIsNotInTheRepository()
+		public void WriteCodeToTheStoredProcessSaysItIsNotInTheRepository()
 		{
 			StoredProcess process = new StoredProcess(NewProgram());
 			m_Window.Project.AddElement(process);
@@ -796,7 +796,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void S1_DetailsPanelShowsTheTaskStatusOverAMaximizedWorkspace()
+		public void DetailsPanelShowsTheTaskStatusOverAMaximizedWorkspace()
 		{
 			m_Window.ClickMenu("tsiViewMaximizeWorkspace");
 			Assert.False(m_Window.Field<TaskStatusView>("taskStatusView").Visible);
@@ -806,7 +806,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void S2_FunctionsPanelSaysEveryFunctionIsAllowed()
+		public void FunctionsPanelSaysEveryFunctionIsAllowed()
 		{
 			KeepMessages();
 			StatusPanel(3).PerformClick();
@@ -814,7 +814,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void S3_RepositoryPanelShowsTheProfilesThenConnects()
+		public void RepositoryPanelShowsTheProfilesThenConnects()
 		{
 			StatusPanel(4).PerformClick();
 			Assert.Equal(new[] { "Connection Profiles" }, m_Window.ClosedDialogs);
@@ -826,7 +826,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		#region Other
 
 		[Fact]
-		public void Z1_SwitchingTheProfileWarnsAndClosesTheViews()
+		public void SwitchingTheProfileWarnsAndClosesTheViews()
 		{
 			Note note = NewNote();
 			ProviderChangeEventArgs change = new ProviderChangeEventArgs(MetadataHelper.Broker.MetadataConfiguration.ActiveProvider);
@@ -847,7 +847,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void Z2_AServerThatAsksForALoginConnectsWithTheCredentialsGivenInTheWindow()
+		public void AServerThatAsksForALoginConnectsWithTheCredentialsGivenInTheWindow()
 		{
 			Server server = new Server("JobTestLogin", "localhost", null, new List<KeyValuePair<string, string>>(), GARRETRA.EG.SDS.Model.Connectable.eLoginStyle.USER_PASSWORD);
 			// A server connection asks from the job's worker thread.
@@ -876,7 +876,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void Z3_RunAsksTheProjectParametersItUses()
+		public void RunAsksTheProjectParametersItUses()
 		{
 			m_Window.Project.Parameters.ParametersCollection.Add(new ParameterWrapper("CITY", "Which city?", "Rome"));
 			CodeTask program = NewProgram();
@@ -890,7 +890,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void Z4_AutosaveKeepsARecoveryCopyOfTheProject()
+		public void AutosaveKeepsARecoveryCopyOfTheProject()
 		{
 			NewNote();
 			EGProjectRecoveryManager recovery = m_Window.Field<EGProjectRecoveryManager>("m_ProjectRecoveryManager");
@@ -908,7 +908,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void Z5_OpeningAProjectRunsItsAutoexecFlowWhenTheUserAgrees()
+		public void OpeningAProjectRunsItsAutoexecFlowWhenTheUserAgrees()
 		{
 			ContainerElement autoexec = m_Window.Project.AddContainer(ContainerType.Pfd);
 			autoexec.Label = "Autoexec";
@@ -922,7 +922,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void Z6_DisconnectingAServerClosesItsData()
+		public void DisconnectingAServerClosesItsData()
 		{
 			Data data = OpenServerData();
 			Server server = (Server)new Broker().Root.Servers["Local"];
@@ -932,7 +932,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void Z7_ALargeResultIsNotDownloadedWhenTheUserSaysNo()
+		public void ALargeResultIsNotDownloadedWhenTheUserSaysNo()
 		{
 			int kept = EGOptions.Instance.ResultsSizeThreshold;
 			EGOptions.Instance.ResultsSizeThreshold = 1;
@@ -951,7 +951,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void Z8_TheWindowsPlaceIsKeptForTheNextStart()
+		public void TheWindowsPlaceIsKeptForTheNextStart()
 		{
 			string file = SharedEnvironment.ApplicationDataFolder + @"\Settings.xml";
 			Rectangle kept = m_Window.Form.Bounds;
@@ -972,7 +972,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		}
 
 		[Fact]
-		public void Z9_StopIsEnabledWhileAJobRuns()
+		public void StopIsEnabledWhileAJobRuns()
 		{
 			CodeTask program = NewProgram();
 			ToolStripItem stop = Find(ToolbarOf(program).Items, "Stop");
