@@ -13,7 +13,7 @@ namespace GARRETRA.EG.JalraLin.Tests.DataAccess
 		[Fact]
 		public void CredentialsAreAskedThroughTheDialogAndKeptPerPersistMode()
 		{
-			string table = Path.Combine(Path.GetTempPath(), "egsvc-users-" + Guid.NewGuid().ToString("N") + ".xml");
+			string table = Path.Combine(Path.GetTempPath(), "users-" + Guid.NewGuid().ToString("N") + ".xml");
 			CredentialManager.LoadUserTable(table);
 			Resource server = new Resource(ResourceType.Server, "Srv" + Guid.NewGuid().ToString("N"));
 			List<PromptEventArgs> asked = new List<PromptEventArgs>();

@@ -12,7 +12,7 @@ namespace GARRETRA.EG.JalraLin.Tests.DataAccess
 {
 	public class DataAccessTests : IDisposable
 	{
-		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "egsvc-data-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
 
 		public DataAccessTests()
 		{

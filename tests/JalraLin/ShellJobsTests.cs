@@ -16,7 +16,7 @@ namespace GARRETRA.EG.JalraLin.Tests.JalraLin
 	/// </summary>
 	public class ShellJobsTests : IDisposable
 	{
-		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "app-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "shell-" + Guid.NewGuid().ToString("N"));
 
 		public ShellJobsTests()
 		{

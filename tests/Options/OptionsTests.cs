@@ -12,7 +12,7 @@ namespace GARRETRA.EG.JalraLin.Tests.Options
 {
 	public class OptionsTests : IDisposable
 	{
-		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "egsvc-options-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "options-" + Guid.NewGuid().ToString("N"));
 
 		public OptionsTests()
 		{

@@ -14,7 +14,7 @@ namespace GARRETRA.EG.JalraLin.Tests.ProjectElements
 {
 	public class ProjectModelTests : IDisposable
 	{
-		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "pe1-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "project-" + Guid.NewGuid().ToString("N"));
 
 		public ProjectModelTests()
 		{

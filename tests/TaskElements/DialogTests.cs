@@ -15,7 +15,7 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 	{
 		private static Data NewData(ProjectCollection project, ContainerElement flow, string name)
 		{
-			string path = Path.Combine(Path.GetTempPath(), "pe2-" + Guid.NewGuid().ToString("N") + "-" + name + ".csv");
+			string path = Path.Combine(Path.GetTempPath(), "tasks-" + Guid.NewGuid().ToString("N") + "-" + name + ".csv");
 			File.WriteAllText(path, "x\n1\n");
 			Data data = new Data(DecoderFactory.Create(path));
 			project.AddData(data, false, flow.ID);

@@ -18,7 +18,7 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 	[Collection("ServerModel")]
 	public class TaskElementTests : IDisposable
 	{
-		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "pe2-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "tasks-" + Guid.NewGuid().ToString("N"));
 
 		public TaskElementTests()
 		{

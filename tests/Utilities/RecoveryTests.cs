@@ -11,7 +11,7 @@ namespace GARRETRA.EG.JalraLin.Tests.Utilities
 {
 	public class RecoveryTests : IDisposable
 	{
-		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "egsvc-recovery-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "recovery-" + Guid.NewGuid().ToString("N"));
 
 		public void Dispose()
 		{
