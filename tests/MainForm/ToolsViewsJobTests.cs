@@ -25,7 +25,6 @@ using GARRETRA.Shared;
 using GARRETRA.Shared.AddIns;
 using GARRETRA.Shared.FileSelectionDialogs.Utilities;
 using GARRETRA.Shared.Parameters;
-using GARRETRA.SharedUI.GraphicObjects;
 using Xunit;
 using Broker = GARRETRA.EG.SDS.Model.Broker;
 using Library = GARRETRA.EG.SDS.Model.Library;
@@ -605,7 +604,7 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 		{
 			m_Window.Call("ShowProcessFlow");
 			ClickItem(m_Window.Field<ToolStrip>("tsProcessFlowToolStrip"), "50%");
-			Assert.Equal(0.5, ((GraphicView)m_Window.Field<ProcessFlowView>("pcsFlowView").ProcessView).Zoom);
+			Assert.Equal(0.5, m_Window.Field<ProcessFlowView>("pcsFlowView").ProcessView.Zoom);
 		}
 
 		#endregion

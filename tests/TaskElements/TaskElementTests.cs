@@ -74,7 +74,7 @@ namespace GARRETRA.EG.JalraLin.Tests.TaskElements
 				task.OutputMember = "renamed";
 				task.GetNames = false;
 				task.PrepareRun();
-				ShortCutToData output = (ShortCutToData)project.GetElement((string)task.OutputDataList.Cast<string>().Single());
+				ShortCutToData output = (ShortCutToData)project.GetElement(task.OutputDataList.Cast<string>().Single());
 				Assert.Equal("renamed", output.Member);
 				Assert.Equal("VAR1,VAR2,VAR3", File.ReadAllLines(Path.Combine(Path.GetDirectoryName(target), "renamed.csv"))[0]);
 			}
