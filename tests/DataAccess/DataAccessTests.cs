@@ -8,11 +8,11 @@ using GARRETRAInterop;
 using GARRETRA.Shared;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.EGSVC
+namespace GARRETRA.EG.JalraLin.Tests.DataAccess
 {
 	public class DataAccessTests : IDisposable
 	{
-		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "egsvc-data-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
 
 		public DataAccessTests()
 		{

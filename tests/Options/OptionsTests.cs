@@ -8,11 +8,11 @@ using GARRETRA.EG.Options.Forms;
 using GARRETRA.EG.Utilities;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.EGSVC
+namespace GARRETRA.EG.JalraLin.Tests.Options
 {
 	public class OptionsTests : IDisposable
 	{
-		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "egsvc-options-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "options-" + Guid.NewGuid().ToString("N"));
 
 		public OptionsTests()
 		{

@@ -9,14 +9,14 @@ using GARRETRA.Shared;
 using GARRETRA.Shared.FileSelectionDialogs.Utilities;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.APP
+namespace GARRETRA.EG.JalraLin.Tests.JalraLin
 {
 	/// <summary>
 	/// The shell's helpers behind File > Export, Send To mail, copying a data set and the saved window settings.
 	/// </summary>
 	public class ShellJobsTests : IDisposable
 	{
-		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "app-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "shell-" + Guid.NewGuid().ToString("N"));
 
 		public ShellJobsTests()
 		{

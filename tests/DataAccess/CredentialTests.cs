@@ -6,14 +6,14 @@ using GARRETRA.EG.DataAccess.Credentials;
 using GARRETRA.EG.DataAccess.Credentials.Forms;
 using Xunit;
 
-namespace GARRETRA.EG.JalraLin.Tests.EGSVC
+namespace GARRETRA.EG.JalraLin.Tests.DataAccess
 {
 	public class CredentialTests
 	{
 		[Fact]
 		public void CredentialsAreAskedThroughTheDialogAndKeptPerPersistMode()
 		{
-			string table = Path.Combine(Path.GetTempPath(), "egsvc-users-" + Guid.NewGuid().ToString("N") + ".xml");
+			string table = Path.Combine(Path.GetTempPath(), "users-" + Guid.NewGuid().ToString("N") + ".xml");
 			CredentialManager.LoadUserTable(table);
 			Resource server = new Resource(ResourceType.Server, "Srv" + Guid.NewGuid().ToString("N"));
 			List<PromptEventArgs> asked = new List<PromptEventArgs>();
