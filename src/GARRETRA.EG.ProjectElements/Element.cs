@@ -1,4 +1,3 @@
-// ELEMENT-MODEL-READY
 using System;
 using System.Collections;
 using System.Collections.Generic;
