@@ -367,7 +367,7 @@ namespace GARRETRA.EG.JalraLin
         private void LoadDownloadStubForData(string title, string msg)
         {
             DownloadStubControl ctrl = new DownloadStubControl();
-            ctrl.DownLoadButtonVisible = false;
+            ctrl.DownloadButtonVisible = false;
             ctrl.Title = title;
             ctrl.Message = msg;
             ctrl.Dock = DockStyle.Fill;

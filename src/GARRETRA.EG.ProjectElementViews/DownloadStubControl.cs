@@ -85,7 +85,7 @@ namespace GARRETRA.EG.ProjectElementViews
 		/// <summary>
 		/// Whether the Download button is offered.
 		/// </summary>
-		public bool DownLoadButtonVisible
+		public bool DownloadButtonVisible
 		{
 			get { return m_DownloadVisible; }
 			set
