@@ -180,7 +180,7 @@ namespace GARRETRA.EG.ProjectElements
 		protected virtual Images.IMAGEID IconID => Images.IMAGEID.TASK;
 
 		/// <summary>The small (16x16) icon of the element.</summary>
-		public virtual Icon IconSmall => Images.GetIcon(IconID, 16, 16);
+		public virtual Icon IconSmall => Images.GetIcon(IconID, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 
 		/// <summary>The small icon as a bitmap.</summary>
 		public Bitmap BitmapSmall => IconSmall.ToBitmap();
