@@ -82,8 +82,7 @@ namespace GARRETRA.EG.ProjectElements.Forms
 			m_Message.Text = text;
 
 			m_Buttons.Controls.Clear();
-			Button cancel = DialogLayout.AddButton(m_Buttons, "Cancel", DialogResult.Cancel);
-			CancelButton = cancel;
+			CancelButton = DialogLayout.AddButton(m_Buttons, "Cancel", DialogResult.Cancel);
 			if (m_SaveMode)
 			{
 				DialogLayout.AddButton(m_Buttons, "&No", DialogResult.No);

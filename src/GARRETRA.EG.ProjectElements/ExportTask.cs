@@ -107,8 +107,7 @@ namespace GARRETRA.EG.ProjectElements
 			{
 				throw new IOException(string.Format("The file '{0}' exists and may not be replaced.", m_DestinationPath));
 			}
-			string folder = Path.GetDirectoryName(Path.GetFullPath(m_DestinationPath));
-			Directory.CreateDirectory(folder);
+			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(m_DestinationPath)));
 			IExportable exportable = source as IExportable;
 			IFileElement file = source as IFileElement;
 			if (exportable != null)

@@ -416,8 +416,7 @@ namespace GARRETRA.EG.ProjectElements
 			{
 				throw new ArgumentNullException("data");
 			}
-			Element existing = m_Elements.Find(e => e is Data && e != data && ((Data)e).IsSameData(data));
-			ThrowIfExisting(existing, data.IsNewData ? ElementExceptionType.DataPathInUse : ElementExceptionType.ElementAlreadyExists);
+			ThrowIfExisting(m_Elements.Find(e => e is Data && e != data && ((Data)e).IsSameData(data)), data.IsNewData ? ElementExceptionType.DataPathInUse : ElementExceptionType.ElementAlreadyExists);
 			return AddTo(data, containerID, fireOpenEvent);
 		}
 
