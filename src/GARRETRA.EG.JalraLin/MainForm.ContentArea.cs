@@ -401,7 +401,7 @@ namespace GARRETRA.EG.JalraLin {
                 // Adds the containers (Projects, Servers) to the dropdown
                 foreach (ContainerElement cont in containers) {
                     ToolStripMenuItem menuItem = new ToolStripMenuItem(cont.Label,
-                        (Image)cont.IconSmall.ToBitmap(), OnHeaderItemClicked);
+                        cont.IconSmall.ToBitmap(), OnHeaderItemClicked);
                     menuItem.Tag = cont;
                     m_ContentHeaderDropDownMenu.Insert(idx++, menuItem);
                 }

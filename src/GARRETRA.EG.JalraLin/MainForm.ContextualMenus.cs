@@ -116,7 +116,7 @@ namespace GARRETRA.EG.JalraLin
             tsStopContextualButton.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 	
             tsStopContextualButton.Enabled = false;
-            tsStopContextualButton.Image = (Image)Images.GetIconAsBitmap
+            tsStopContextualButton.Image = Images.GetIconAsBitmap
                 (Images.IMAGEID.Stop,
 				16, 16);
             tsStopContextualButton.Tag = el;
@@ -293,7 +293,7 @@ namespace GARRETRA.EG.JalraLin
             tsFileExportAsStepMenu.AutoToolTip = false;
             tsFileExportAsStepMenu.DisplayStyle =
             ToolStripItemDisplayStyle.ImageAndText;
-            tsFileExportAsStepMenu.Image = (Image)Images.GetIconAsBitmap
+            tsFileExportAsStepMenu.Image = Images.GetIconAsBitmap
                 (Images.IMAGEID.ExportAsStep,
                 16, 16);
             tsFileExportAsStepMenu.Tag = el;
@@ -351,7 +351,7 @@ namespace GARRETRA.EG.JalraLin
                 tsFileMailAsStepMenu.AutoToolTip = false;
                 tsFileMailMenu.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 
-                tsFileMailAsStepMenu.Image = (Image)Images.GetIconAsBitmap
+                tsFileMailAsStepMenu.Image = Images.GetIconAsBitmap
                     (Images.IMAGEID.EmailAsStep, 16, 16);
                 tsFileMailAsStepMenu.Tag = el;
 
@@ -398,7 +398,7 @@ namespace GARRETRA.EG.JalraLin
                 tsFileSendToWord.AutoToolTip = false;
                 tsFileSendToWord.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
-                tsFileSendToWord.Image = (Image)Images.GetIconAsBitmap
+                tsFileSendToWord.Image = Images.GetIconAsBitmap
                     (Images.IMAGEID.Word, 16, 16);
                 tsFileSendToWord.Tag = el;
                 tsFileSendToWord.Enabled = el.CanSendToWord && 
@@ -415,7 +415,7 @@ namespace GARRETRA.EG.JalraLin
                 tsFileSendToExcel.AutoToolTip = false;
                 tsFileSendToExcel.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
-                tsFileSendToExcel.Image = (Image)Images.GetIconAsBitmap
+                tsFileSendToExcel.Image = Images.GetIconAsBitmap
                     (Images.IMAGEID.Excel, 16, 16);
                 tsFileSendToExcel.Tag = el;
                 tsFileSendToExcel.Enabled = el.CanSendToExcel && 
@@ -432,7 +432,7 @@ namespace GARRETRA.EG.JalraLin
                 tsFileSendToPowerPoint.AutoToolTip = false;
                 tsFileSendToPowerPoint.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
-                tsFileSendToPowerPoint.Image = (Image)Images.GetIconAsBitmap
+                tsFileSendToPowerPoint.Image = Images.GetIconAsBitmap
                     (Images.IMAGEID.PowerPoint, 16, 16);
                 tsFileSendToPowerPoint.Tag = el;
                 tsFileSendToPowerPoint.Enabled = el.CanSendToPowerPoint && 
@@ -455,7 +455,7 @@ namespace GARRETRA.EG.JalraLin
                     tsFileSendToJmp.AutoToolTip = false;
                     tsFileSendToJmp.DisplayStyle =
                         ToolStripItemDisplayStyle.ImageAndText;
-                    tsFileSendToJmp.Image = (Image)Images.GetIconAsBitmap
+                    tsFileSendToJmp.Image = Images.GetIconAsBitmap
                         (Images.IMAGEID.Jmp, 16, 16);
                     tsFileSendToJmp.Tag = el;
                     tsFileSendToJmp.Enabled = 
@@ -490,7 +490,7 @@ namespace GARRETRA.EG.JalraLin
                     tmiCreateReport.DisplayStyle =
                         ToolStripItemDisplayStyle.ImageAndText;
                     tmiCreateReport.Tag = el;
-					tmiCreateReport.Image = (Image)Images.GetIconAsBitmap
+					tmiCreateReport.Image = Images.GetIconAsBitmap
                         (Images.IMAGEID.Report, 16,
                         16);
                     tmiCreateReport.Click += OnCreateReport;
@@ -504,7 +504,7 @@ namespace GARRETRA.EG.JalraLin
                     tmiCreateReportSnapshot.DisplayStyle = 
                         ToolStripItemDisplayStyle.ImageAndText;
                     tmiCreateReportSnapshot.Tag = el;
-                    tmiCreateReportSnapshot.Image = (Image)Images.GetIconAsBitmap
+                    tmiCreateReportSnapshot.Image = Images.GetIconAsBitmap
                         (Images.IMAGEID.ReportSnapshot, 16, 16);
                     tmiCreateReportSnapshot.Click += OnCreateReportSnapshot;
                     tmiCreateReportSnapshot.Enabled = result.CanCreateReportSnapshot;
@@ -531,7 +531,7 @@ namespace GARRETRA.EG.JalraLin
                     duplicateSnapshotReport.DisplayStyle =
                         ToolStripItemDisplayStyle.ImageAndText;
                     duplicateSnapshotReport.Tag = el;
-					duplicateSnapshotReport.Image = (Image)Images.GetIconAsBitmap
+					duplicateSnapshotReport.Image = Images.GetIconAsBitmap
                         (Images.IMAGEID.ReportSnapshot, 16, 16);
                     duplicateSnapshotReport.Click += OnCreateReportSnapshot;
 
@@ -547,7 +547,7 @@ namespace GARRETRA.EG.JalraLin
                     duplicateReportMenu.DisplayStyle =
                         ToolStripItemDisplayStyle.ImageAndText;
                     duplicateReportMenu.Tag = el;
-					duplicateReportMenu.Image = (Image)Images.GetIconAsBitmap
+					duplicateReportMenu.Image = Images.GetIconAsBitmap
                         (Images.IMAGEID.Report, 16, 16);
                     duplicateReportMenu.Click += OnCreateReport;
 
@@ -559,7 +559,7 @@ namespace GARRETRA.EG.JalraLin
                     snapshotReportMenu.DisplayStyle = 
                         ToolStripItemDisplayStyle.ImageAndText;
                     snapshotReportMenu.Tag = el;
-                    snapshotReportMenu.Image = (Image)Images.GetIconAsBitmap
+                    snapshotReportMenu.Image = Images.GetIconAsBitmap
                         (Images.IMAGEID.ReportSnapshot, 16, 16);
                     snapshotReportMenu.Click += OnCreateReportSnapshot;
 
@@ -582,7 +582,7 @@ namespace GARRETRA.EG.JalraLin
             tmiCreateOnStoredProcess.DisplayStyle =
                 ToolStripItemDisplayStyle.ImageAndText;
             tmiCreateOnStoredProcess.Tag = el;
-			tmiCreateOnStoredProcess.Image = (Image)Images.GetIconAsBitmap
+			tmiCreateOnStoredProcess.Image = Images.GetIconAsBitmap
                 (Images.IMAGEID.StoredProcess, 16, 16);
             tmiCreateOnStoredProcess.Click += OnCreateStoredProcess;
             tmiCreateOnStoredProcess.Enabled =
@@ -607,7 +607,7 @@ namespace GARRETRA.EG.JalraLin
                 tmiEditReportContents.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
                 tmiEditReportContents.Tag = el;
-				tmiEditReportContents.Image = (Image)Images.GetIconAsBitmap
+				tmiEditReportContents.Image = Images.GetIconAsBitmap
                     (Images.IMAGEID.Report, 16, 16);
                 tmiEditReportContents.Click += OnEditReportContents;
             }

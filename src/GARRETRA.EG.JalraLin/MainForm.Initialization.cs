@@ -472,7 +472,7 @@ namespace GARRETRA.EG.JalraLin
             this.m_StatusBar = new EGStatusBar(true);
             this.m_StatusBar.DefaultMessage = SR.GetString("DefaultStatusBarMessage");
             this.m_StatusBar.StatusImage =
-                (Image)Images.GetIconAsBitmap(Images.IMAGEID.STATUS_IMAGE_INDEX, 16, 16);
+                Images.GetIconAsBitmap(Images.IMAGEID.STATUS_IMAGE_INDEX, 16, 16);
 
             this.m_StatusBar.Dock = DockStyle.Bottom;
             this.m_StatusBar.DetailsPanelClicked += StatusBarDetailsPanelClicked;

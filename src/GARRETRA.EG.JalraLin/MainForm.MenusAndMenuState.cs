@@ -71,7 +71,7 @@ namespace GARRETRA.EG.JalraLin
 
             tsiProgramMacrosMacros = new ToolStripMenuItem(_MenuText("Program.Macros.Macros"));
             tsiProgramMacrosMacros.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            tsiProgramMacrosMacros.Image = (Image)Images.GetIconAsBitmap(IMAGEID.COMMAND_MACROS, 16, 16);
+            tsiProgramMacrosMacros.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_MACROS, 16, 16);
             tsiProgramMacrosMacros.Name = "EditorMacrosMacros";
             tsiProgramMacrosMacros.Click += new EventHandler(OnMacrosMacros);
 
@@ -122,19 +122,19 @@ namespace GARRETRA.EG.JalraLin
 
             tsiToolsCreateHtmlDocument = new ToolStripMenuItem(_MenuText("Tools.CreateHtmlDocument"));
             tsiToolsCreateHtmlDocument.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            tsiToolsCreateHtmlDocument.Image = (Image)Images.GetIconAsBitmap(IMAGEID.COMMAND_DOCUMENTBUILDER, 16, 16);
+            tsiToolsCreateHtmlDocument.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_DOCUMENTBUILDER, 16, 16);
             tsiToolsCreateHtmlDocument.Name = "ToolsDocumentBuilder";
             tsiToolsCreateHtmlDocument.Click += new EventHandler(OnShowDocumentBuilderDialog);
 
             tsiToolsStyleManager = new ToolStripMenuItem(_MenuText("Tools.StyleManager"));
             tsiToolsStyleManager.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            tsiToolsStyleManager.Image = (Image)Images.GetIconAsBitmap(IMAGEID.COMMAND_STYLEDLG, 16, 16);
+            tsiToolsStyleManager.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_STYLEDLG, 16, 16);
             tsiToolsStyleManager.Name = "ToolsStyleManager";
             tsiToolsStyleManager.Click += new EventHandler(OnShowStyleManagerDialog);
 
             tsiToolsEGExplorer = new ToolStripMenuItem(_MenuText("Tools.EGExplorer"));
             tsiToolsEGExplorer.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            tsiToolsEGExplorer.Image = (Image)Images.GetIconAsBitmap(IMAGEID.EGEXPLORERDIALOG, 16, 16);
+            tsiToolsEGExplorer.Image = Images.GetIconAsBitmap(IMAGEID.EGEXPLORERDIALOG, 16, 16);
             tsiToolsEGExplorer.Name = "ToolsEGExplorer";
             tsiToolsEGExplorer.Click += new EventHandler(OnToolsEGExplorer);
             
@@ -149,7 +149,7 @@ namespace GARRETRA.EG.JalraLin
             
             tsiToolsOptions = new ToolStripMenuItem(_MenuText("Tools.Options"));
             tsiToolsOptions.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;             
-            tsiToolsOptions.Image = (Image)Images.GetIconAsBitmap(IMAGEID.COMMAND_OPTIONS_DIALOG, 16, 16);
+            tsiToolsOptions.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_OPTIONS_DIALOG, 16, 16);
             tsiToolsOptions.Name = "ToolsOptions";
             tsiToolsOptions.Click += new EventHandler(OnShowOptionsDialog);
 
@@ -465,7 +465,7 @@ namespace GARRETRA.EG.JalraLin
                         {
                         mgt = new TaskTemplateManagement(templateFile, new TaskIcons(taskReg));
                         submenu = new ToolStripMenuItem(mgt.Name + "...");
-                        submenu.Image = (Image)mgt.TemplateIcon.ToBitmap();
+                        submenu.Image = mgt.TemplateIcon.ToBitmap();
                         submenu.Tag = templateFile;
                         submenu.Click += new EventHandler(OnTaskTemplateItemClicked);
                         menu.DropDownItems.Add(submenu);
@@ -484,7 +484,7 @@ namespace GARRETRA.EG.JalraLin
                     {
                     mgt = new TaskTemplateManagement(templateFile, new TaskIcons(taskReg));
                     submenu = new ToolStripMenuItem(mgt.Name + "...");
-                    submenu.Image = (Image)mgt.TemplateIcon.ToBitmap();
+                    submenu.Image = mgt.TemplateIcon.ToBitmap();
                     submenu.Tag = templateFile;
                     submenu.Click += new EventHandler(OnTaskTemplateItemClicked);
 
