@@ -386,7 +386,7 @@ namespace GARRETRA.EG.JalraLin
 			else if (processFlow != null)
 			{
 				Element lastActiveElement = this.pcsFlowView.ActiveElement;
-				this.pcsFlowView.ActiveElement = (Element)this.project;
+				this.pcsFlowView.ActiveElement = this.project;
 				this.pcsFlowView.ProcessView.CreateStoredProcessFromFlow();
 				this.pcsFlowView.ActiveElement = lastActiveElement;
 			}

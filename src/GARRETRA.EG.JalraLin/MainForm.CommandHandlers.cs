@@ -1353,7 +1353,7 @@ namespace GARRETRA.EG.JalraLin
                 mgr.AddLoadOption(openfile);
             }
 
-            mgr.ShowDialog((IWin32Window)parentWindow);
+            mgr.ShowDialog(parentWindow);
             mgr.Dispose();
         }
 
@@ -1411,7 +1411,7 @@ namespace GARRETRA.EG.JalraLin
                     EGMessageBox.Show(owner, SR.GetString("ImportFailed"));
                     return null;
                 }
-                return (ICanBeInputData)data;
+                return data;
             }
             return null;
         }

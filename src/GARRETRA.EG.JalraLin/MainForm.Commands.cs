@@ -667,7 +667,7 @@ namespace GARRETRA.EG.JalraLin
 		{
 			if (this.project != null)
 			{
-				((Log)this.project.ProjectLog).ClearLog();
+				this.project.ProjectLog.ClearLog();
 			}
 		}
 

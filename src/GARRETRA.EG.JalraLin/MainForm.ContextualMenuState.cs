@@ -218,7 +218,7 @@ namespace GARRETRA.EG.JalraLin
 		/// </summary>
 		private void OnZoomDropDownOpening(object sender, EventArgs e)
 		{
-			int percentage = (int)(((GraphicView)pcsFlowView.ProcessView).Zoom * 100);
+			int percentage = (int)(pcsFlowView.ProcessView.Zoom * 100);
 			var value = percentage.ToString();
 			var dropDownButton = sender as ToolStripDropDownButton;
 			foreach (ToolStripMenuItem item in dropDownButton.DropDownItems)
@@ -230,7 +230,7 @@ namespace GARRETRA.EG.JalraLin
 		/// </summary>
 		private void OnContextSensitiveZoomClicked(object sender, EventArgs e)
 		{
-			((GraphicView)pcsFlowView.ProcessView).Zoom = int.Parse(((ToolStripItem)sender).Name) / 100.0;
+			pcsFlowView.ProcessView.Zoom = int.Parse(((ToolStripItem)sender).Name) / 100.0;
 		}
 
 		void OnPfdRunDropDownOpening(object sender, EventArgs e)
@@ -261,7 +261,7 @@ namespace GARRETRA.EG.JalraLin
 			var elementList = pcsFlowView.ProcessView.GetProcessList();
 			button.Enabled = elementList.Count > 0;
 			if (pcsFlowView.ActiveFlow.Type == ElementType.ProcessFlow &&
-				((ContainerElement)pcsFlowView.ActiveFlow).TypeOfContainer == ContainerType.ProcessFlowConcurrent)
+				pcsFlowView.ActiveFlow.TypeOfContainer == ContainerType.ProcessFlowConcurrent)
 			{
 				button.Enabled = project.GetAllElementsInContainer(pcsFlowView.ActiveFlow.ID).Count > 0;
 			}
@@ -374,7 +374,7 @@ namespace GARRETRA.EG.JalraLin
 				FlowsMenuItem.DisplayStyle = ToolStripItemDisplayStyle.Text;
 				FlowsMenuItem.Click += new EventHandler(OnScheduleProcessFlow);
 
-				ToolStripMenuItem ProjectMenuItem = new ToolStripMenuItem(((Element)project).Label);
+				ToolStripMenuItem ProjectMenuItem = new ToolStripMenuItem(project.Label);
 				ProjectMenuItem.AutoToolTip = false;
 				ProjectMenuItem.DisplayStyle = ToolStripItemDisplayStyle.Text;
 				ProjectMenuItem.Click += new EventHandler(OnToolsScheduleProject);

@@ -68,15 +68,15 @@ namespace GARRETRA.EG.JalraLin
             this.tsiFileSave.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             this.tsiFileSave.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.GARRETRA_16X16_SAVE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
             this.tsiFileSave.Name = "FileSave";
-            this.tsiFileSave.ShortcutKeys = ((Keys)(((Keys.Control | Keys.Shift)
-            | Keys.S)));
+            this.tsiFileSave.ShortcutKeys = Keys.Control | Keys.Shift
+            | Keys.S;
             this.tsiFileSave.Click += new System.EventHandler(this.OnFileSave);
 
             this.tsiFileSaveProject = new ToolStripMenuItem(_MenuText("File.SaveProject"));
             this.tsiFileSaveProject.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             this.tsiFileSaveProject.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.GARRETRA_16X16_SAVE_ALL, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
             this.tsiFileSaveProject.Name = "FileSaveProject";
-            this.tsiFileSaveProject.ShortcutKeys = ((Keys)((Keys.Control | Keys.S)));
+            this.tsiFileSaveProject.ShortcutKeys = Keys.Control | Keys.S;
             this.tsiFileSaveProject.Click += new System.EventHandler(this.OnFileSaveProject);
 
             this.tsiFileSaveProjectAs = new ToolStripMenuItem(_MenuText("File.SaveProjectAs"));
@@ -143,7 +143,7 @@ namespace GARRETRA.EG.JalraLin
             this.tsiFilePrint.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             this.tsiFilePrint.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.GARRETRA_16X16_PRINT, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
             this.tsiFilePrint.Name = "FilePrint";
-            this.tsiFilePrint.ShortcutKeys = ((Keys)((Keys.Control | Keys.P)));
+            this.tsiFilePrint.ShortcutKeys = Keys.Control | Keys.P;
             this.tsiFilePrint.Click += new System.EventHandler(this.OnFilePrint);
 
             this.tsiFilePrintSeparator = new ToolStripSeparator();
@@ -260,7 +260,7 @@ namespace GARRETRA.EG.JalraLin
             this.tsiFileOpenProject.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             this.tsiFileOpenProject.Image = Images.GetIconAsBitmap(Images.IMAGEID.GARRETRA_16X16_OPEN_PROJECT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             this.tsiFileOpenProject.Name = "FileOpen";
-            this.tsiFileOpenProject.ShortcutKeys = ((Keys)((Keys.Control | Keys.O)));
+            this.tsiFileOpenProject.ShortcutKeys = Keys.Control | Keys.O;
             this.tsiFileOpenProject.Click += new System.EventHandler(this.OnFileOpenProject);
 
             this.tsiFileOpenData = new ToolStripMenuItem(_MenuText("File.Open.Data"));

@@ -132,7 +132,7 @@ namespace GARRETRA.EG.JalraLin
 			if( ActiveElement is CodeTask && sender is ToolStripItem && ((ToolStripItem)sender).Tag == null)
 			{   
 				// user selects a server from the 'Select server' SubMenu iside the right click context menu of a code task in the Process Flow
-				((SubmitableElement)(ActiveElement as CodeTask)).Server = ((ToolStripItem)sender).Name;
+				(ActiveElement as CodeTask).Server = ((ToolStripItem)sender).Name;
 			}
 			else if( sender is ToolStripItem && ((ToolStripItem)sender).Tag != null)
 			{   

@@ -58,7 +58,7 @@ namespace GARRETRA.EG.JalraLin
 			bool i_notNull = (i != null);
 			if (i_notNull && e.Type != ElementType.SQLQueryResponseRows)
 			{		
-				if (i is ICanBeInputData && !((ICanBeInputData)i).ProtectAccessor())
+				if (i is ICanBeInputData && !i.ProtectAccessor())
 					return;
 			}
 			else if (e.Type == ElementType.Log || e.Type == ElementType.Code)
@@ -119,7 +119,7 @@ namespace GARRETRA.EG.JalraLin
 					{
 						if (path.SDSParent != null)
 						{
-							GARRETRA.EG.SDS.Model.Server server = path.Server as GARRETRA.EG.SDS.Model.Server;
+							GARRETRA.EG.SDS.Model.Server server = path.Server;
 							if ((server != null) && (server.FileSystem == GARRETRA.EG.SDS.Model.Server.eFileSystem.MVS))
 							{
 								if (path.fileInfo != null)
@@ -459,7 +459,7 @@ namespace GARRETRA.EG.JalraLin
 			{
 				ToolStrip tstrip = item.Owner;
 				ContentViewPanel cvp = (ContentViewPanel)tstrip.Parent;
-				Element element = (Element)cvp.BaseElement;
+				Element element = cvp.BaseElement;
 				ModifyElement(element);
 			}
 		}
@@ -501,7 +501,7 @@ namespace GARRETRA.EG.JalraLin
             {
                 ToolStrip tstrip = item.Owner;
                 ContentViewPanel cvp = (ContentViewPanel)tstrip.Parent;
-                Element element = (Element)cvp.BaseElement;
+                Element element = cvp.BaseElement;
                 RefreshElement(element, false);
             }
         }
@@ -858,7 +858,7 @@ namespace GARRETRA.EG.JalraLin
 		private void EditorEditError(object sender, DocumentEditResultEventArgs e)
 		{
 			// Save as code task if result is read-only
-			if ((int)DocumentEditResult.ReadOnly == (int)e.DocumentEditResult)
+			if (DocumentEditResult.ReadOnly == e.DocumentEditResult)
 			{
 				EnhancedEditorView editor = sender as EnhancedEditorView;
 				CreateCodeTaskFromCode(editor);

@@ -80,7 +80,7 @@ namespace GARRETRA.EG.JalraLin
 			string originalMetadataInfo;
 			if (project.Decoder != null)
 			{
-				originalMetadataInfo = (string)project.Decoder.GetProperty(DNADecoder.eProperties.MetadataInfo);
+				originalMetadataInfo = project.Decoder.GetProperty(DNADecoder.eProperties.MetadataInfo);
 			}
 			else
 			{
