@@ -594,7 +594,7 @@ namespace GARRETRA.EG.JalraLin
                     }
                     if (rslt == ShowResult.Run)
                     {
-                        if (CheckServerConnnection(element))
+                        if (CheckServerConnection(element))
                         {
                             SubmitElement(element);
                         }

@@ -239,7 +239,7 @@ namespace GARRETRA.EG.JalraLin {
 		/// Connects to the server the task runs on unless it is connected; false when the user cancels the
 		/// login, or (and the user is told) when the server is unknown or the connection fails.
 		/// </summary>
-		private bool CheckServerConnnection(SubmitableElement se) {
+		private bool CheckServerConnection(SubmitableElement se) {
 			Server server = new Broker().Root.Servers[se.Server] as Server;
 			try {
 				if (server != null) {
@@ -253,7 +253,7 @@ namespace GARRETRA.EG.JalraLin {
 				return false;
 			}
 			catch (SDSException ex) {
-				_logger.Warn("CheckServerConnnection() - The connection failed.", ex);
+				_logger.Warn("CheckServerConnection() - The connection failed.", ex);
 			}
 			App.ShowErrorMessage(this, string.Format(resMessages.GetString("ServerConnectionFailed"), se.Server));
 			return false;
