@@ -947,7 +947,7 @@ namespace GARRETRA.EG.JalraLin
                     pcsFlowView.AddProject(project);
                     promptsListView.AddProject(project);
 
-                    SubsribeToProjectCollectionEvents(project);
+                    SubscribeToProjectCollectionEvents(project);
                     GetDefaultProcessFlow();
                     // A new project with only its default flow has nothing to save yet.
                     project.IsDirty = false;

@@ -65,7 +65,7 @@ namespace GARRETRA.EG.JalraLin
                             pcsFlowView.AddProject(project);
                             promptsListView.AddProject(project);
 
-                            this.SubsribeToProjectCollectionEvents(project);
+                            this.SubscribeToProjectCollectionEvents(project);
 
                             List<string> messages = null;
                             double versionOpened = project.OpenProject(decoder, out messages);

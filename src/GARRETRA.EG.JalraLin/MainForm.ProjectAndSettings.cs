@@ -449,7 +449,7 @@ namespace GARRETRA.EG.JalraLin
 
 		#region project collection event handling
 
-		internal void SubsribeToProjectCollectionEvents(ProjectCollection pc)
+		internal void SubscribeToProjectCollectionEvents(ProjectCollection pc)
 		{	// Use this to add these events when the project is opened
 			if (pc == null)
 			{
