@@ -255,7 +255,7 @@ namespace GARRETRA.EG.JalraLin
             Application.Idle -= HandleFirstApplicationIdle;
 
             LoadProjectMRU();
-            LoadProgramFiletMRU();
+            LoadProgramFileMRU();
             ConnectToRepository(null);
             // The profile named on the command line is for the start only.
             App.ProfileToOpen = string.Empty;

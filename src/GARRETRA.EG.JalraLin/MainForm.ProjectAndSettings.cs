@@ -644,7 +644,7 @@ namespace GARRETRA.EG.JalraLin
 		/// <summary>
 		/// Load the Locate Program MRU from the store
 		/// </summary>
-		private void LoadProgramFiletMRU()
+		private void LoadProgramFileMRU()
 		{
 			//Load the program MRU 
             string fileName = GARRETRA.Shared.SharedEnvironment.ApplicationDataFolder 
