@@ -380,13 +380,13 @@ namespace GARRETRA.EG.JalraLin
 		{
 			if (this.InvokeRequired)
 			{
-				this.BeginInvoke(new marshalJobManagerJobAddedHandler(marshalJobManagerJobAdded));
+				this.BeginInvoke(new marshalJobManagerJobAddedHandler(MarshaledJobManagerJobAdded));
 				return;
 			}
-			marshalJobManagerJobAdded();
+			MarshaledJobManagerJobAdded();
 		}
 
-		private void marshalJobManagerJobAdded()
+		private void MarshaledJobManagerJobAdded()
 		{
 			if (!tsiProgramStop.Enabled)
 				tsiProgramStop.Enabled = true;
