@@ -559,10 +559,10 @@ namespace GARRETRA.EG.JalraLin {
 			}
 
 			if (MetadataHelper.Broker.MetadataConfiguration.Status == eState.CONFIG_ERROR) {
-				string silmarillion = SR.GetString("AppName");
-				string simon = SR.GetString("ErrorReadingProfile");
-				MetadataException silmarinden = new MetadataException(eErrorCodes.CONFIG_ERROR, simon);
-				new ErrorMessageBox(silmarillion, this, silmarinden);
+				string caption = SR.GetString("AppName");
+				string message = SR.GetString("ErrorReadingProfile");
+				MetadataException exception = new MetadataException(eErrorCodes.CONFIG_ERROR, message);
+				new ErrorMessageBox(caption, this, exception);
 			}
 
 			// Set up the event handlers we're interested in
