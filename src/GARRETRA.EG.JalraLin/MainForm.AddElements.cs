@@ -53,7 +53,7 @@ namespace GARRETRA.EG.JalraLin
 
 
 			EGTask task = null;
-			Cursor nutral = Cursor.Current;
+			Cursor neutral = Cursor.Current;
 			Element newElement = null;
 			bool bOutputContainerSet = false;
 
@@ -250,7 +250,7 @@ namespace GARRETRA.EG.JalraLin
 							task.EndTask();
 						}
 					}
-					Cursor.Current = nutral;					
+					Cursor.Current = neutral;					
 				}
 			}
 		}
