@@ -161,13 +161,13 @@ namespace GARRETRA.EG.JalraLin
 				}
 
 				// Make a copy of the list of open documents so we can walk the copy since we are going to be elimintating entries from the list.
-				List<ContentViewPanel> tempList01 = new List<ContentViewPanel>();
+				List<ContentViewPanel> viewsCopy = new List<ContentViewPanel>();
 				foreach (ContentViewPanel view in m_CachedViewPanels)
 				{
-					tempList01.Add(view);
+					viewsCopy.Add(view);
 				}
 
-				foreach (ContentViewPanel view in tempList01)
+				foreach (ContentViewPanel view in viewsCopy)
 				{
 					if (!view.UnassignAndCloseElementView())
 					{
