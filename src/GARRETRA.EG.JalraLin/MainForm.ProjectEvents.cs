@@ -912,12 +912,12 @@ namespace GARRETRA.EG.JalraLin
                     if (decision != null)
                     {
                         List<Element> DecisionElementsList = decision.DecisionElementsList;
-                        Element[] decisonItems = new Element [DecisionElementsList.Count];
-                        DecisionElementsList.CopyTo(decisonItems);
+                        Element[] decisionItems = new Element [DecisionElementsList.Count];
+                        DecisionElementsList.CopyTo(decisionItems);
                         project.DecisionManager.Remove(decision);
 
                         //Tell all the elements in the decision to repaint their icons
-                        foreach (Element o in decisonItems)
+                        foreach (Element o in decisionItems)
                         {
                             SubmitableElement tmp = (SubmitableElement)o;
                             tmp.OnConditionChanged(new EventArgs());
