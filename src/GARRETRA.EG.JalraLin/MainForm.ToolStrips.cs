@@ -478,11 +478,11 @@ namespace GARRETRA.EG.JalraLin
             retVal.Items.Add(this._CreateContextualPageSetupButton(el));
             retVal.Items.Add(this._Separator);
 
-            ToolStripButton tsbI = _CreateContextualNormalViewButton(el) as ToolStripButton;
-            ToolStripButton tsbII = _CreateContextualPageViewButton(el) as ToolStripButton;
+            ToolStripButton tsbNormalView = _CreateContextualNormalViewButton(el) as ToolStripButton;
+            ToolStripButton tsbPageView = _CreateContextualPageViewButton(el) as ToolStripButton;
 
-            retVal.Items.Add(tsbI);
-            retVal.Items.Add(tsbII);
+            retVal.Items.Add(tsbNormalView);
+            retVal.Items.Add(tsbPageView);
 
             retVal.Items.Add(this._Separator);
 
@@ -511,8 +511,8 @@ namespace GARRETRA.EG.JalraLin
                 if (cvp != null)
                 {
                     GarretraReportView srv = cvp.View as GarretraReportView;
-                    tsbI.Checked = (srv.LayoutMode == GARRETRA.Report.Viewer.LayoutMode.Normal);
-                    tsbII.Checked = (srv.LayoutMode == GARRETRA.Report.Viewer.LayoutMode.Page);
+                    tsbNormalView.Checked = (srv.LayoutMode == GARRETRA.Report.Viewer.LayoutMode.Normal);
+                    tsbPageView.Checked = (srv.LayoutMode == GARRETRA.Report.Viewer.LayoutMode.Page);
                     srv.PageViewChanged -= new EventHandler(OnGarretraReportPageViewChanged);
                     srv.PageViewChanged += new EventHandler(OnGarretraReportPageViewChanged);
                     if (srv.CanDoAdvancedReporting())
@@ -549,11 +549,11 @@ namespace GARRETRA.EG.JalraLin
         {
             GarretraReportView srv = sender as GarretraReportView;
             ContentViewPanel contentViewPanel = this.FindElementViewEx(srv.Element);
-            ToolStripButton tsbI, tsbII, tsbHeaderFooter;
+            ToolStripButton tsbNormalView, tsbPageView, tsbHeaderFooter;
             ToolStripItem tsiNotInAdvanced;
 
-            tsbI = contentViewPanel.GetToolStripMenuItem("GARRETRAReport_NormalView") as ToolStripButton;
-            tsbII = contentViewPanel.GetToolStripMenuItem("GARRETRAReport_PageView") as ToolStripButton;
+            tsbNormalView = contentViewPanel.GetToolStripMenuItem("GARRETRAReport_NormalView") as ToolStripButton;
+            tsbPageView = contentViewPanel.GetToolStripMenuItem("GARRETRAReport_PageView") as ToolStripButton;
             tsbHeaderFooter = contentViewPanel.GetToolStripMenuItem("GARRETRAReport_HeaderFooter") as ToolStripButton;
             tsiNotInAdvanced = contentViewPanel.GetToolStripMenuItem("GARRETRAReport_ModifySnapshot");
             if (tsiNotInAdvanced == null)
@@ -561,7 +561,7 @@ namespace GARRETRA.EG.JalraLin
                 tsiNotInAdvanced = contentViewPanel.GetToolStripMenuItem("GARRETRAReport_ModifyReport");
             }
 
-            if (tsbI == null || tsbII == null || tsiNotInAdvanced == null || tsbHeaderFooter == null)
+            if (tsbNormalView == null || tsbPageView == null || tsiNotInAdvanced == null || tsbHeaderFooter == null)
             {
                 srv.PageViewChanged -= new EventHandler(OnGarretraReportPageViewChanged);
                 contentViewPanel.RecreateMainToolStrip(false);
@@ -570,15 +570,15 @@ namespace GARRETRA.EG.JalraLin
 
             if (srv.LayoutMode == GARRETRA.Report.Viewer.LayoutMode.Normal)
             {
-                tsbI.Checked = true;
-                tsbII.Checked = false;
+                tsbNormalView.Checked = true;
+                tsbPageView.Checked = false;
                 tsiNotInAdvanced.Enabled = true;
                 tsbHeaderFooter.Enabled = true;
             }
             else  //  page view mode
             {
-                tsbI.Checked = false;
-                tsbII.Checked = true;
+                tsbNormalView.Checked = false;
+                tsbPageView.Checked = true;
                 tsiNotInAdvanced.Enabled = false;  // in page view mode, modify is disabled
                 tsbHeaderFooter.Enabled = true;
             }
