@@ -343,7 +343,7 @@ namespace GARRETRA.EG.JalraLin
 			promptsListView.RemoveProject();
 
 			//Unsubscribe to this project's events.
-			this.UnsubsribeToProjectCollectionEvents(project);
+			this.UnsubscribeToProjectCollectionEvents(project);
 
 			//Really need a correct way of saying we have no more projects now. This is
 			//a somewhat poor indication.
@@ -472,7 +472,7 @@ namespace GARRETRA.EG.JalraLin
             pc.ShowPropertySheet += new ProjectCollection.ShowPropertySheetEventHandler(this.ShowPropertySheet);
 		}
 
-		internal void UnsubsribeToProjectCollectionEvents(ProjectCollection pc)
+		internal void UnsubscribeToProjectCollectionEvents(ProjectCollection pc)
 		{ // One to undo the above
 			if (pc == null)
 			{
