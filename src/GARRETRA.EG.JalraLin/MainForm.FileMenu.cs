@@ -91,7 +91,7 @@ namespace GARRETRA.EG.JalraLin
             this.tsiFileSaveAs.Name = "FileSaveAs";
             this.tsiFileSaveAs.Click += new System.EventHandler(this.OnFileSaveAs);
 
-            this.tsiFileSaveSeperator = new ToolStripSeparator();
+            this.tsiFileSaveSeparator = new ToolStripSeparator();
 
             this.tsiFileImportData = new ToolStripMenuItem(_MenuText("File.ImportData"));
             this.tsiFileImportData.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
@@ -175,7 +175,7 @@ namespace GARRETRA.EG.JalraLin
             tsbFile.DropDownItems.AddRange(new ToolStripItem[] 
 			            { 
                             tsiFileNew, tsiFileOpen, tsiFileCloseProject, _Separator,
-                            tsiFileSaveProject, tsiFileSaveProjectAs, tsiFileSave, tsiFileSaveAs, tsiFileSaveSeperator, tsiFileImportData,
+                            tsiFileSaveProject, tsiFileSaveProjectAs, tsiFileSave, tsiFileSaveAs, tsiFileSaveSeparator, tsiFileImportData,
                             tsiFileRun, tsiFileSchedule, tsiFileExport, tsiFileSendTo, tsiFilePublish, _Separator, 
                             tsiFilePageSetup, tsiFilePrintPreview, tsiFilePrint, tsiFilePrintSeparator, 
                             tsiFileProjectProperties, 

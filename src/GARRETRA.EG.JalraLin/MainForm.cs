@@ -186,7 +186,7 @@ namespace GARRETRA.EG.JalraLin
         private ToolStripMenuItem tsiFileSaveProject;
         private ToolStripMenuItem tsiFileSaveProjectAs;
         private ToolStripMenuItem tsiFileSaveAs;
-        private ToolStripSeparator tsiFileSaveSeperator;
+        private ToolStripSeparator tsiFileSaveSeparator;
         private ToolStripMenuItem tsiFileImportData;
         private ToolStripMenuItem tsiFileRun;
         private ToolStripMenuItem tsiFileSchedule;
