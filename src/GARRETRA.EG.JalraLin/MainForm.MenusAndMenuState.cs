@@ -698,7 +698,7 @@ namespace GARRETRA.EG.JalraLin
             tsiTasksOlapDataDimensions.Checked = hasCube && commands.IsPaneShown("Data Dimensions");
             tsiTasksOlapCustomizedItemsAndSets.Checked = hasCube && commands.IsPaneShown("Customized Items and Sets");
             tsiTasksOlapFilters.Checked = hasCube && commands.IsPaneShown("Filters");
-            tsiTasksOlapConitionalHighlights.Checked = hasCube && commands.IsPaneShown("Conditional Highlights");
+            tsiTasksOlapConditionalHighlights.Checked = hasCube && commands.IsPaneShown("Conditional Highlights");
             tsiTasksOlapBookmarks.Checked = hasCube && commands.IsPaneShown("Bookmarks");
             tsiTasksOlapCurrentView.Enabled = hasCube;
             }

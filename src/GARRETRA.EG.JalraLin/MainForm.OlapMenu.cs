@@ -349,13 +349,13 @@ namespace GARRETRA.EG.JalraLin
 
 			#endregion
 
-			#region ConitionalHighlights
+			#region ConditionalHighlights
 
-			tsiTasksOlapConitionalHighlights = new ToolStripMenuItem(_MenuText("Tasks.Olap.ConditionalHighlights"));
-			tsiTasksOlapConitionalHighlights.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapConitionalHighlights.Image = Images.GetIconAsBitmap(Images.IMAGEID.CONDITIONALHIGHLIGHTS, 16, 16);
-			tsiTasksOlapConitionalHighlights.Name = "CubeConitionalHighlights";
-			tsiTasksOlapConitionalHighlights.Click += new EventHandler(OnCubeConditionalHighlights);
+			tsiTasksOlapConditionalHighlights = new ToolStripMenuItem(_MenuText("Tasks.Olap.ConditionalHighlights"));
+			tsiTasksOlapConditionalHighlights.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+			tsiTasksOlapConditionalHighlights.Image = Images.GetIconAsBitmap(Images.IMAGEID.CONDITIONALHIGHLIGHTS, 16, 16);
+			tsiTasksOlapConditionalHighlights.Name = "CubeConitionalHighlights";
+			tsiTasksOlapConditionalHighlights.Click += new EventHandler(OnCubeConditionalHighlights);
 
 			#endregion
 
@@ -392,7 +392,7 @@ namespace GARRETRA.EG.JalraLin
 																	tsiTasksOlapBack, tsiTasksOlapForward, tsiTasksOlapEditView, tsiTasksOlapSort,
 																	tsiTasksOlapPivot, tsiTasksOlapReport, tsiTasksOlapCreateSlice, tsiTasksOlapViewOptions, _Separator, 
 																	tsiTasksOlapDataDimensions, tsiTasksOlapCustomizedItemsAndSets, tsiTasksOlapFilters, 
-																	tsiTasksOlapConitionalHighlights, tsiTasksOlapBookmarks});
+																	tsiTasksOlapConditionalHighlights, tsiTasksOlapBookmarks});
 			#endregion Create menu structure
 		}
 		#endregion

@@ -356,7 +356,7 @@ namespace GARRETRA.EG.JalraLin
         private ToolStripMenuItem tsiTasksOlapDataDimensions;
         private ToolStripMenuItem tsiTasksOlapCustomizedItemsAndSets;
         private ToolStripMenuItem tsiTasksOlapFilters;
-        private ToolStripMenuItem tsiTasksOlapConitionalHighlights;
+        private ToolStripMenuItem tsiTasksOlapConditionalHighlights;
         private ToolStripMenuItem tsiTasksOlapBookmarks;
         private ToolStripMenuItem tsiTasksOlapHolder; // This 'fake' item is just to ensure that OLAP Tasks are not null
 
