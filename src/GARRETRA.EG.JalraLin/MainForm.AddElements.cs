@@ -270,7 +270,7 @@ namespace GARRETRA.EG.JalraLin
 					{
 						this._lastNewDataLibrary = "WORK";
 					}
-					Icon wizicon = Images.GetIcon(Images.IMAGEID.IMAGE_EG_NEWDATA, new Size(16, 16));
+					Icon wizicon = Images.GetIcon(Images.IMAGEID.IMAGE_EG_NEWDATA, new Size(Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE));
 					using (NewDataWizard nwiz = new NewDataWizard(_lastNewDataServer, _lastNewDataLibrary, wizicon, project.GetDefaultElementName(ElementType.Data)))
 					{
 						if (DialogResult.OK == nwiz.ShowWizard(this))
@@ -415,11 +415,11 @@ namespace GARRETRA.EG.JalraLin
         {
             ArrayList getValuesOptions = new ArrayList(); 
 
-			System.Drawing.Icon getValuesIcon = Images.GetIcon(Images.IMAGEID.IMAGE_OPEN_16, 16, 16);
+			System.Drawing.Icon getValuesIcon = Images.GetIcon(Images.IMAGEID.IMAGE_OPEN_16, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			var getValueOptionLocal = new GetValuesOption(SR.GetString("FOD.OpenLocalFile.Title"), getValuesIcon, LoadValueOptionType.File);
 			getValuesOptions.Add(getValueOptionLocal);
 
-			getValuesIcon = Images.GetIcon(Images.IMAGEID.IMAGE_OPEN_REMOTE_16, 16, 16);
+			getValuesIcon = Images.GetIcon(Images.IMAGEID.IMAGE_OPEN_REMOTE_16, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			var getValueOptionRemote = new GetValuesOption(SR.GetString("LoadValueOption.GARRETRAServer"), getValuesIcon, LoadValueOptionType.Server);
 			getValuesOptions.Add(getValueOptionRemote);
 

@@ -1336,13 +1336,13 @@ namespace GARRETRA.EG.JalraLin
             mgr.GetValuesMethod = new GetValuesCallback(GetMacroManagerValues);
             if ((optypes & LoadValueOptionType.File) == LoadValueOptionType.File)
             {
-                System.Drawing.Icon icon = Images.GetIcon(Images.IMAGEID.GenericDataset_16, 16, 16);
+                System.Drawing.Icon icon = Images.GetIcon(Images.IMAGEID.GenericDataset_16, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 GetValuesOption openfile = new GetValuesOption(SR.GetString("FOD.OpenLocalFile.Title"), icon, LoadValueOptionType.File);
                 mgr.AddLoadOption(openfile);
             }
             if ((optypes & LoadValueOptionType.Server) == LoadValueOptionType.Server)
             {
-                System.Drawing.Icon icon = Images.GetIcon(Images.IMAGEID.GARRETRADataBase_16, 16, 16);
+                System.Drawing.Icon icon = Images.GetIcon(Images.IMAGEID.GARRETRADataBase_16, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 GetValuesOption openfile = new GetValuesOption(SR.GetString("LoadValueOption.GARRETRAServer"), icon, LoadValueOptionType.Server);
                 mgr.AddLoadOption(openfile);
             }

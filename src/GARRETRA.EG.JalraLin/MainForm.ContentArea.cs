@@ -196,15 +196,15 @@ namespace GARRETRA.EG.JalraLin {
 
                 switch (m_WindowTileOrientation) {
                     case WindowTileOrientation.Single: {
-                            tsbWorkspaceLayout.Image = SharedImages.Images.GetIconAsBitmap(SharedImages.Images.IMAGEID.SINGLE_H_24PX, 16, 16);
+                            tsbWorkspaceLayout.Image = SharedImages.Images.GetIconAsBitmap(SharedImages.Images.IMAGEID.SINGLE_H_24PX, SharedImages.Images.SMALLIMAGESIZE, SharedImages.Images.SMALLIMAGESIZE);
                             break;
                         }
                     case WindowTileOrientation.Stacked: {
-                            tsbWorkspaceLayout.Image = SharedImages.Images.GetIconAsBitmap(SharedImages.Images.IMAGEID.STACKED_V_24PX, 16, 16);
+                            tsbWorkspaceLayout.Image = SharedImages.Images.GetIconAsBitmap(SharedImages.Images.IMAGEID.STACKED_V_24PX, SharedImages.Images.SMALLIMAGESIZE, SharedImages.Images.SMALLIMAGESIZE);
                             break;
                         }
                     case WindowTileOrientation.SideBySide: {
-                            tsbWorkspaceLayout.Image = SharedImages.Images.GetIconAsBitmap(SharedImages.Images.IMAGEID.SBS_H_24PX, 16, 16);
+                            tsbWorkspaceLayout.Image = SharedImages.Images.GetIconAsBitmap(SharedImages.Images.IMAGEID.SBS_H_24PX, SharedImages.Images.SMALLIMAGESIZE, SharedImages.Images.SMALLIMAGESIZE);
                             break;
                         }
                 }

@@ -206,7 +206,7 @@ namespace GARRETRA.EG.JalraLin {
 				}
 				modifyReport.AutoToolTip = false;
 				modifyReport.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-				modifyReport.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1622, 16, 16);
+				modifyReport.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1622, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 				modifyReport.ToolTipText = _MenuText("Contextual.ModifyReport.Tooltip");
 				return modifyReport;
 			}
@@ -304,7 +304,7 @@ namespace GARRETRA.EG.JalraLin {
 				ToolStripMenuItem append = new ToolStripMenuItem(_MenuText("Tasks.Data.AppendTable"));
 				append.AutoToolTip = false;
 				append.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-				append.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1745, 16, 16);
+				append.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1745, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 				append.Click += OnDataAppendTable;
 				append.Tag = dataAppendTableGuid;
 				data.DropDownItems.Add(append);
@@ -359,7 +359,7 @@ namespace GARRETRA.EG.JalraLin {
 			logNextProblem.ToolTipText = _MenuText("Contextual.LogNextWarningOrError.Tooltip");
 			logNextProblem.DisplayStyle = ToolStripItemDisplayStyle.Image;
 			logNextProblem.Tag = el;
-			logNextProblem.Image = Images.GetIconAsBitmap((Images.IMAGEID) 801, 16, 16);
+			logNextProblem.Image = Images.GetIconAsBitmap((Images.IMAGEID) 801, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			logNextProblem.Click += OnLogNextProblem;
 			return logNextProblem;
 		}
@@ -375,7 +375,7 @@ namespace GARRETRA.EG.JalraLin {
 			logPreviousProblem.ToolTipText = _MenuText("Contextual.LogPreviousWarningOrError.Tooltip");
 			logPreviousProblem.DisplayStyle = ToolStripItemDisplayStyle.Image;
 			logPreviousProblem.Tag = el;
-			logPreviousProblem.Image = Images.GetIconAsBitmap((Images.IMAGEID) 800, 16, 16);
+			logPreviousProblem.Image = Images.GetIconAsBitmap((Images.IMAGEID) 800, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			logPreviousProblem.Click += OnLogPreviousProblem;
 			return logPreviousProblem;
 		}
@@ -416,7 +416,7 @@ namespace GARRETRA.EG.JalraLin {
 			modifyElement.AutoToolTip = false;
 			modifyElement.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 			modifyElement.ToolTipText = toolTip;
-			modifyElement.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1622, 16, 16);
+			modifyElement.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1622, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			modifyElement.Tag = el;
 			modifyElement.Click += OnModifyResults;
 			return modifyElement;
@@ -469,7 +469,7 @@ namespace GARRETRA.EG.JalraLin {
 			var filterSortData = new ToolStripButton(_MenuText("Contextual.FilterSortData"));
 			filterSortData.AutoToolTip = false;
 			filterSortData.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			filterSortData.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1800, 16, 16);
+			filterSortData.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1800, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			filterSortData.Tag = el;
 			filterSortData.Click += OnDataFilter;
 			return filterSortData;
@@ -500,7 +500,7 @@ namespace GARRETRA.EG.JalraLin {
 			var properties = new ToolStripSplitButton(_MenuText("Contextual.Properties"));
 			properties.AutoToolTip = false;
 			properties.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			properties.Image = Images.GetIconAsBitmap((Images.IMAGEID) 2604, 16, 16);
+			properties.Image = Images.GetIconAsBitmap((Images.IMAGEID) 2604, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			properties.Name = "Properties";
 			properties.ButtonClick += OnProcessFlowProperties;
 			properties.DropDownItems.AddRange(_CreateContextualPropertiesMenu());
@@ -515,7 +515,7 @@ namespace GARRETRA.EG.JalraLin {
 			var projectLog = new ToolStripButton(_MenuText("View.ProjectLog"));
 			projectLog.AutoToolTip = false;
 			projectLog.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			projectLog.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1701, 16, 16);
+			projectLog.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1701, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			projectLog.Name = "ShowProjectLog";
 			projectLog.Click += OnShowProjectLogView;
 			return projectLog;
@@ -568,7 +568,7 @@ namespace GARRETRA.EG.JalraLin {
 			var properties = new ToolStripButton(_MenuText("Contextual.Properties"));
 			properties.AutoToolTip = false;
 			properties.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			properties.Image = Images.GetIconAsBitmap((Images.IMAGEID) 2604, 16, 16);
+			properties.Image = Images.GetIconAsBitmap((Images.IMAGEID) 2604, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			properties.Tag = el;
 			properties.Click += OnFileProperties;
 			return properties;
@@ -601,7 +601,7 @@ namespace GARRETRA.EG.JalraLin {
 			var queryData = new ToolStripButton(_MenuText("Contextual.QueryBuilder"));
 			queryData.AutoToolTip = false;
 			queryData.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			queryData.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1801, 16, 16);
+			queryData.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1801, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			queryData.Tag = el;
 			queryData.Click += OnDataAdvancedQuery;
 			return queryData;
@@ -616,7 +616,7 @@ namespace GARRETRA.EG.JalraLin {
 			var refresh = new ToolStripButton(_MenuText("Contextual.Refresh"));
 			refresh.AutoToolTip = false;
 			refresh.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			refresh.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1812, 16, 16);
+			refresh.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1812, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			refresh.Tag = el;
 			refresh.Click += OnRefreshResults;
 			return refresh;
@@ -632,7 +632,7 @@ namespace GARRETRA.EG.JalraLin {
 			run.AutoToolTip = false;
 			run.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 			run.ToolTipText = _MenuText("Run.TooltipShortcut");
-			run.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1673, 16, 16);
+			run.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1673, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			run.Tag = el;
 			run.ButtonClick += OnCodeRun;
 			run.DropDownOpening += OnRunDropDownOpening;
@@ -645,7 +645,7 @@ namespace GARRETRA.EG.JalraLin {
 			var runCode = new ToolStripMenuItem(_MenuText("Program.Run"));
 			runCode.AutoToolTip = false;
 			runCode.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			runCode.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1673, 16, 16);
+			runCode.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1673, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			runCode.Tag = el;
 			runCode.Click += OnCodeRun;
 			run.DropDownItems.Add(runCode);
@@ -669,7 +669,7 @@ namespace GARRETRA.EG.JalraLin {
 			run.AutoToolTip = false;
 			run.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 			run.ToolTipText = _MenuText("Run.TooltipShortcut");
-			run.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1673, 16, 16);
+			run.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1673, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			run.Name = "Run";
 			run.DropDownItems.AddRange(_CreateContextualRunPfdMenu());
 			run.DropDownOpening += OnPfdRunDropDownOpening;
@@ -687,7 +687,7 @@ namespace GARRETRA.EG.JalraLin {
 			save.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 			save.DropDownItems.AddRange(_CreateContextualSaveMenu(el));
 			save.DropDownOpening += OnSaveDropDownOpening;
-			save.Image = Images.GetIconAsBitmap((Images.IMAGEID) 2602, 16, 16);
+			save.Image = Images.GetIconAsBitmap((Images.IMAGEID) 2602, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			save.Tag = el;
 			return save;
 		}
@@ -755,7 +755,7 @@ namespace GARRETRA.EG.JalraLin {
 			connectToServer.ToolTipText = string.Format(_MenuText("Contextual.Tooltip.ConnectToServerFormatted"),
 				serverName);
 			connectToServer.Tag = el;
-			connectToServer.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1822, 16, 16);
+			connectToServer.Image = Images.GetIconAsBitmap((Images.IMAGEID) 1822, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			// Adding a button thats not part of an ribbon group
 			//  allows us to keep track of the Connect option along with
 			//  state management

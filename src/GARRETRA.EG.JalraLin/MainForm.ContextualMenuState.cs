@@ -536,7 +536,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProcessFlowMenuItem = new ToolStripMenuItem(menuLabel);
 					ProcessFlowMenuItem.AutoToolTip = false;
 					ProcessFlowMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, 16, 16);
+					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProcessFlowMenuItem.Tag = el;
 					ProcessFlowMenuItem.Enabled = null != el as IExportable && el.CanExportAsStep;
 					ProcessFlowMenuItem.Click += new EventHandler(OnFileExportAsStep);
@@ -565,7 +565,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProjectMenuItem = new ToolStripMenuItem(_MenuText("File.Export.ExportAllCodeInProject"));
 					ProjectMenuItem.AutoToolTip = false;
 					ProjectMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, 16, 16);
+					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProjectMenuItem.Enabled = enabled;
 					ProjectMenuItem.Click += new EventHandler(OnFileExportAllCodeInProject);
 					dropDownButton.DropDownItems.Add(ProjectMenuItem);
@@ -615,7 +615,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProcessFlowMenuItem = new ToolStripMenuItem(menuLabel);
 					ProcessFlowMenuItem.AutoToolTip = false;
 					ProcessFlowMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, 16, 16);
+					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProcessFlowMenuItem.Tag = el;
 					ProcessFlowMenuItem.Enabled = null != el as IExportable && el.CanExportAsStep;
 					ProcessFlowMenuItem.Click += new EventHandler(OnFileExportAsStep);
@@ -641,7 +641,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProjectMenuItem = new ToolStripMenuItem(_MenuText("File.Export.ExportAllCodeInProject"));
 					ProjectMenuItem.AutoToolTip = false;
 					ProjectMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, 16, 16);
+					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProjectMenuItem.Enabled = enabled;
 					ProjectMenuItem.Click += new EventHandler(OnFileExportAllCodeInProject);
 					dropDownButton.DropDownItems.Add(ProjectMenuItem);
@@ -698,7 +698,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProcessFlowMenuItem = new ToolStripMenuItem(menuLabel);
 					ProcessFlowMenuItem.AutoToolTip = false;
 					ProcessFlowMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, 16, 16);
+					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProcessFlowMenuItem.Tag = el;
 					ProcessFlowMenuItem.Enabled = null != el as IExportable && el.CanExportAsStep;
 					ProcessFlowMenuItem.Click += new EventHandler(OnFileExportAsStep);
@@ -727,7 +727,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProjectMenuItem = new ToolStripMenuItem(_MenuText("File.Export.ExportAllCodeInProject"));
 					ProjectMenuItem.AutoToolTip = false;
 					ProjectMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, 16, 16);
+					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProjectMenuItem.Enabled = enabled;
 					ProjectMenuItem.Click += new EventHandler(OnFileExportAllCodeInProject);
 					dropDownButton.DropDownItems.Add(ProjectMenuItem);

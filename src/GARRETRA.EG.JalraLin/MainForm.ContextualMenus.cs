@@ -118,7 +118,7 @@ namespace GARRETRA.EG.JalraLin
             tsStopContextualButton.Enabled = false;
             tsStopContextualButton.Image = Images.GetIconAsBitmap
                 (Images.IMAGEID.Stop,
-				16, 16);
+				Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tsStopContextualButton.Tag = el;
             tsStopContextualButton.Click += OnCodeStop;
             lstContextStopButtons.Add(tsStopContextualButton);
@@ -295,7 +295,7 @@ namespace GARRETRA.EG.JalraLin
             ToolStripItemDisplayStyle.ImageAndText;
             tsFileExportAsStepMenu.Image = Images.GetIconAsBitmap
                 (Images.IMAGEID.ExportAsStep,
-                16, 16);
+                Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tsFileExportAsStepMenu.Tag = el;
 
             tsFileExportAsStepMenu.Click += OnFileExportAsStep;
@@ -352,7 +352,7 @@ namespace GARRETRA.EG.JalraLin
                 tsFileMailMenu.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 
                 tsFileMailAsStepMenu.Image = Images.GetIconAsBitmap
-                    (Images.IMAGEID.EmailAsStep, 16, 16);
+                    (Images.IMAGEID.EmailAsStep, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 tsFileMailAsStepMenu.Tag = el;
 
                 tsFileMailAsStepMenu.Click += OnFileMailAsStep;
@@ -399,7 +399,7 @@ namespace GARRETRA.EG.JalraLin
                 tsFileSendToWord.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
                 tsFileSendToWord.Image = Images.GetIconAsBitmap
-                    (Images.IMAGEID.Word, 16, 16);
+                    (Images.IMAGEID.Word, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 tsFileSendToWord.Tag = el;
                 tsFileSendToWord.Enabled = el.CanSendToWord && 
                     GARRETRA.Shared.MSOffice.OfficeEnvironment.Word.IsAvailable;
@@ -416,7 +416,7 @@ namespace GARRETRA.EG.JalraLin
                 tsFileSendToExcel.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
                 tsFileSendToExcel.Image = Images.GetIconAsBitmap
-                    (Images.IMAGEID.Excel, 16, 16);
+                    (Images.IMAGEID.Excel, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 tsFileSendToExcel.Tag = el;
                 tsFileSendToExcel.Enabled = el.CanSendToExcel && 
                     GARRETRA.Shared.MSOffice.OfficeEnvironment.Excel.IsAvailable;
@@ -433,7 +433,7 @@ namespace GARRETRA.EG.JalraLin
                 tsFileSendToPowerPoint.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
                 tsFileSendToPowerPoint.Image = Images.GetIconAsBitmap
-                    (Images.IMAGEID.PowerPoint, 16, 16);
+                    (Images.IMAGEID.PowerPoint, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 tsFileSendToPowerPoint.Tag = el;
                 tsFileSendToPowerPoint.Enabled = el.CanSendToPowerPoint && 
                     GARRETRA.Shared.MSOffice.OfficeEnvironment.PowerPoint.IsAvailable;
@@ -456,7 +456,7 @@ namespace GARRETRA.EG.JalraLin
                     tsFileSendToJmp.DisplayStyle =
                         ToolStripItemDisplayStyle.ImageAndText;
                     tsFileSendToJmp.Image = Images.GetIconAsBitmap
-                        (Images.IMAGEID.Jmp, 16, 16);
+                        (Images.IMAGEID.Jmp, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     tsFileSendToJmp.Tag = el;
                     tsFileSendToJmp.Enabled = 
                         ActionProxy.IsAuthorized(eProgID.kProgID_SendToJmp) &&
@@ -491,8 +491,8 @@ namespace GARRETRA.EG.JalraLin
                         ToolStripItemDisplayStyle.ImageAndText;
                     tmiCreateReport.Tag = el;
 					tmiCreateReport.Image = Images.GetIconAsBitmap
-                        (Images.IMAGEID.Report, 16,
-                        16);
+                        (Images.IMAGEID.Report, Images.SMALLIMAGESIZE,
+                        Images.SMALLIMAGESIZE);
                     tmiCreateReport.Click += OnCreateReport;
                     tmiCreateReport.Enabled = result.CanCreateReport;
 
@@ -505,7 +505,7 @@ namespace GARRETRA.EG.JalraLin
                         ToolStripItemDisplayStyle.ImageAndText;
                     tmiCreateReportSnapshot.Tag = el;
                     tmiCreateReportSnapshot.Image = Images.GetIconAsBitmap
-                        (Images.IMAGEID.ReportSnapshot, 16, 16);
+                        (Images.IMAGEID.ReportSnapshot, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     tmiCreateReportSnapshot.Click += OnCreateReportSnapshot;
                     tmiCreateReportSnapshot.Enabled = result.CanCreateReportSnapshot;
 
@@ -532,7 +532,7 @@ namespace GARRETRA.EG.JalraLin
                         ToolStripItemDisplayStyle.ImageAndText;
                     duplicateSnapshotReport.Tag = el;
 					duplicateSnapshotReport.Image = Images.GetIconAsBitmap
-                        (Images.IMAGEID.ReportSnapshot, 16, 16);
+                        (Images.IMAGEID.ReportSnapshot, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     duplicateSnapshotReport.Click += OnCreateReportSnapshot;
 
                     return new ToolStripItem[] { duplicateSnapshotReport };
@@ -548,7 +548,7 @@ namespace GARRETRA.EG.JalraLin
                         ToolStripItemDisplayStyle.ImageAndText;
                     duplicateReportMenu.Tag = el;
 					duplicateReportMenu.Image = Images.GetIconAsBitmap
-                        (Images.IMAGEID.Report, 16, 16);
+                        (Images.IMAGEID.Report, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     duplicateReportMenu.Click += OnCreateReport;
 
                     ToolStripMenuItem snapshotReportMenu =
@@ -560,7 +560,7 @@ namespace GARRETRA.EG.JalraLin
                         ToolStripItemDisplayStyle.ImageAndText;
                     snapshotReportMenu.Tag = el;
                     snapshotReportMenu.Image = Images.GetIconAsBitmap
-                        (Images.IMAGEID.ReportSnapshot, 16, 16);
+                        (Images.IMAGEID.ReportSnapshot, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     snapshotReportMenu.Click += OnCreateReportSnapshot;
 
                     return new ToolStripItem[] { duplicateReportMenu, 
@@ -583,7 +583,7 @@ namespace GARRETRA.EG.JalraLin
                 ToolStripItemDisplayStyle.ImageAndText;
             tmiCreateOnStoredProcess.Tag = el;
 			tmiCreateOnStoredProcess.Image = Images.GetIconAsBitmap
-                (Images.IMAGEID.StoredProcess, 16, 16);
+                (Images.IMAGEID.StoredProcess, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tmiCreateOnStoredProcess.Click += OnCreateStoredProcess;
             tmiCreateOnStoredProcess.Enabled =
                 MetadataHelper.IsActiveProviderConnected;
@@ -608,7 +608,7 @@ namespace GARRETRA.EG.JalraLin
                     ToolStripItemDisplayStyle.ImageAndText;
                 tmiEditReportContents.Tag = el;
 				tmiEditReportContents.Image = Images.GetIconAsBitmap
-                    (Images.IMAGEID.Report, 16, 16);
+                    (Images.IMAGEID.Report, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 tmiEditReportContents.Click += OnEditReportContents;
             }
 

@@ -39,21 +39,21 @@ namespace GARRETRA.EG.JalraLin
             tsiFileSendToEmail.DisplayStyle = ToolStripItemDisplayStyle.Text;
             tsiFileSendToEmail.Name = "Send To Mail Recipient";
             tsiFileSendToEmail.Click += new EventHandler(OnSendToMail);
-            tsiFileSendToEmailAsStep = new ToolStripMenuItem(_MenuText("File.SendTo.EmailAsStep"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID) EGImages.IMAGEID.NODEOFFICEDOCUMENTSTEP, 16, 16));
+            tsiFileSendToEmailAsStep = new ToolStripMenuItem(_MenuText("File.SendTo.EmailAsStep"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID) EGImages.IMAGEID.NODEOFFICEDOCUMENTSTEP, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiFileSendToEmailAsStep.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiFileSendToEmailAsStep.Name = "MailAsStep";
 			tsiFileSendToEmailAsStep.Click += new EventHandler(OnFileMailAsStep);
 
             tsiFileSendToSeparator = new ToolStripSeparator();
-            tsiFileSendToWord = new ToolStripMenuItem(_MenuText("File.SendTo.Word"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.TASKMICROSOFTWORD, 16, 16));
+            tsiFileSendToWord = new ToolStripMenuItem(_MenuText("File.SendTo.Word"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.TASKMICROSOFTWORD, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiFileSendToWord.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiFileSendToWord.Name = "Send To Microsoft Word";
             tsiFileSendToWord.Click += new EventHandler(OnSendToWord);
-            tsiFileSendToExcel = new ToolStripMenuItem(_MenuText("File.SendTo.Excel"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.TASKMICROSOFTEXCEL, 16, 16));
+            tsiFileSendToExcel = new ToolStripMenuItem(_MenuText("File.SendTo.Excel"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.TASKMICROSOFTEXCEL, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiFileSendToExcel.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiFileSendToExcel.Name = "Send To Microsoft Excel";
             tsiFileSendToExcel.Click += new EventHandler(OnSendToExcel);
-            tsiFileSendToPowerPoint = new ToolStripMenuItem(_MenuText("File.SendTo.PowerPoint"),  GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.TASKMICROSOFTPOWERPOINT, 16, 16));
+            tsiFileSendToPowerPoint = new ToolStripMenuItem(_MenuText("File.SendTo.PowerPoint"),  GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.TASKMICROSOFTPOWERPOINT, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiFileSendToPowerPoint.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiFileSendToPowerPoint.Name = "Send To Microsoft PowerPoint";
             tsiFileSendToPowerPoint.Click += new EventHandler(OnSendToPowerPoint);
@@ -79,7 +79,7 @@ namespace GARRETRA.EG.JalraLin
             tsiFileSendToSystemViewer.DisplayStyle = ToolStripItemDisplayStyle.Text;
             tsiFileSendToSystemViewer.Name = "Send To System Viewer";
             tsiFileSendToSystemViewer.Click += new EventHandler(OnSendToSystemViewer);
-            tsiFileSendToJmp = new ToolStripMenuItem(_MenuText("File.SendTo.Jmp"),  GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.TASKJMPSCRIPT, 16, 16));
+            tsiFileSendToJmp = new ToolStripMenuItem(_MenuText("File.SendTo.Jmp"),  GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.TASKJMPSCRIPT, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiFileSendToJmp.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiFileSendToJmp.Name = "Send To JMP";
             tsiFileSendToJmp.Click += new EventHandler(OnSendToJmp);
@@ -99,32 +99,32 @@ namespace GARRETRA.EG.JalraLin
         }
         private void _CreateEditMenuItems()
         {
-            tsiEditUndo = new ToolStripMenuItem(_MenuText("Edit.Undo"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEUNDO, 16, 16));
+            tsiEditUndo = new ToolStripMenuItem(_MenuText("Edit.Undo"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEUNDO, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditUndo.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditUndo.Name = "EditUndo";
             tsiEditUndo.ShortcutKeys = Keys.Z | Keys.Control;
             tsiEditUndo.Click += new EventHandler(OnEditUndo);
-            tsiEditRedo = new ToolStripMenuItem(_MenuText("Edit.Redo"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEREDO, 16, 16));
+            tsiEditRedo = new ToolStripMenuItem(_MenuText("Edit.Redo"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEREDO, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditRedo.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditRedo.Name = "EditRedo";
             tsiEditRedo.ShortcutKeys = Keys.Y | Keys.Control;
             tsiEditRedo.Click += new EventHandler(OnEditRedo);
-            tsiEditCut = new ToolStripMenuItem(_MenuText("Edit.Cut"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILECUT, 16, 16));
+            tsiEditCut = new ToolStripMenuItem(_MenuText("Edit.Cut"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILECUT, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditCut.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditCut.Name = "EditCut";
             tsiEditCut.ShortcutKeys = Keys.X | Keys.Control;
             tsiEditCut.Click += new EventHandler(OnEditCut);
-            tsiEditCopy = new ToolStripMenuItem(_MenuText("Edit.Copy"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILECOPY, 16, 16));
+            tsiEditCopy = new ToolStripMenuItem(_MenuText("Edit.Copy"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILECOPY, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditCopy.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditCopy.Name = "EditCopy";
             tsiEditCopy.ShortcutKeys = Keys.C | Keys.Control;
             tsiEditCopy.Click += new EventHandler(OnEditCopy);
-            tsiEditPaste = new ToolStripMenuItem(_MenuText("Edit.Paste"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEPASTE, 16, 16));
+            tsiEditPaste = new ToolStripMenuItem(_MenuText("Edit.Paste"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEPASTE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditPaste.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditPaste.Name = "EditPaste";
             tsiEditPaste.ShortcutKeys = Keys.V | Keys.Control;
             tsiEditPaste.Click += new EventHandler(OnEditPaste);
-            tsiEditDelete = new ToolStripMenuItem(_MenuText("Edit.Delete"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEDELETE, 16, 16));
+            tsiEditDelete = new ToolStripMenuItem(_MenuText("Edit.Delete"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEDELETE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditDelete.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditDelete.Name = "EditDelete";
             tsiEditDelete.Click += new EventHandler(OnEditDelete);
@@ -152,12 +152,12 @@ namespace GARRETRA.EG.JalraLin
             tsiEditCollapseAll = new ToolStripMenuItem(_MenuText("Edit.CollapseAll"));
             tsiEditCollapseAll.DisplayStyle = ToolStripItemDisplayStyle.Text;
             tsiEditCollapseAll.Click += new EventHandler(OnEditCollapseAll);
-            tsiEditFind = new ToolStripMenuItem(_MenuText("Edit.Find"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEFIND, 16, 16));
+            tsiEditFind = new ToolStripMenuItem(_MenuText("Edit.Find"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEFIND, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditFind.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditFind.Name = "EditFind";
             tsiEditFind.ShortcutKeys = Keys.F | Keys.Control;
             tsiEditFind.Click += new EventHandler(OnEditFind);
-            tsiEditReplace = new ToolStripMenuItem(_MenuText("Edit.Replace"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEREPLACE, 16, 16));
+            tsiEditReplace = new ToolStripMenuItem(_MenuText("Edit.Replace"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.FILEREPLACE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditReplace.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditReplace.Name = "EditReplace";
             tsiEditReplace.ShortcutKeys = Keys.H | Keys.Control;
@@ -166,9 +166,9 @@ namespace GARRETRA.EG.JalraLin
             tsiEditProtectData.DisplayStyle = ToolStripItemDisplayStyle.Text;
             tsiEditProtectData.Name = "DataReadOnly";
             tsiEditProtectData.Click += new EventHandler(OnDataReadOnly);
-            tsiEditRows = new ToolStripMenuItem(_MenuText("Edit.Rows"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDS, 16, 16));
+            tsiEditRows = new ToolStripMenuItem(_MenuText("Edit.Rows"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDS, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditRows.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            tsiEditColumns = new ToolStripMenuItem(_MenuText("Edit.Columns"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDS, 16, 16));
+            tsiEditColumns = new ToolStripMenuItem(_MenuText("Edit.Columns"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDS, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditColumns.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 
             tsiEditGoTo = new ToolStripMenuItem(_MenuText("Edit.GoTo"));
@@ -216,23 +216,23 @@ namespace GARRETRA.EG.JalraLin
        }
         private void _CreateEditRowsMenuItems()
         {
-            tsiEditRowsInsert = new ToolStripMenuItem(_MenuText("Edit.Rows.Insert"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSINSERT, 16, 16));
+            tsiEditRowsInsert = new ToolStripMenuItem(_MenuText("Edit.Rows.Insert"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSINSERT, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditRowsInsert.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditRowsInsert.Name = "RowsInsert";
             tsiEditRowsInsert.Click += new EventHandler(OnRowsInsert);
-            tsiEditRowsAppend = new ToolStripMenuItem(_MenuText("Edit.Rows.Append"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSADD, 16, 16));
+            tsiEditRowsAppend = new ToolStripMenuItem(_MenuText("Edit.Rows.Append"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSADD, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditRowsAppend.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditRowsAppend.Name = "RowsAppend";
             tsiEditRowsAppend.Click += new EventHandler(OnRowsAppend);
-            tsiEditRowsHide = new ToolStripMenuItem(_MenuText("Edit.Rows.Hide"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSHIDE, 16, 16));
+            tsiEditRowsHide = new ToolStripMenuItem(_MenuText("Edit.Rows.Hide"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSHIDE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditRowsHide.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditRowsHide.Name = "RowsHide";
             tsiEditRowsHide.Click += new EventHandler(OnRowsHide);
-            tsiEditRowsShow = new ToolStripMenuItem(_MenuText("Edit.Rows.Show"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSSHOW, 16, 16));
+            tsiEditRowsShow = new ToolStripMenuItem(_MenuText("Edit.Rows.Show"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSSHOW, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditRowsShow.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditRowsShow.Name = "RowsShow";
             tsiEditRowsShow.Click += new EventHandler(OnRowsShow);
-            tsiEditRowsHold = new ToolStripMenuItem(_MenuText("Edit.Rows.Hold"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSFROZEN, 16, 16));
+            tsiEditRowsHold = new ToolStripMenuItem(_MenuText("Edit.Rows.Hold"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSFROZEN, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditRowsHold.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditRowsHold.Name = "RowsHold";
             tsiEditRowsHold.Click += new EventHandler(OnRowsHold);
@@ -240,7 +240,7 @@ namespace GARRETRA.EG.JalraLin
             tsiEditRowsFree.DisplayStyle = ToolStripItemDisplayStyle.Text;
             tsiEditRowsFree.Name = "RowsFree";
             tsiEditRowsFree.Click += new EventHandler(OnRowsFree);
-            tsiEditRowsHeight = new ToolStripMenuItem(_MenuText("Edit.Rows.Height"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSHEIGHT, 16, 16));
+            tsiEditRowsHeight = new ToolStripMenuItem(_MenuText("Edit.Rows.Height"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODERECORDSHEIGHT, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditRowsHeight.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditRowsHeight.Name = "RowsHeight";
             tsiEditRowsHeight.Click += new EventHandler(OnRowsHeight);
@@ -263,19 +263,19 @@ namespace GARRETRA.EG.JalraLin
         }
         private void _CreateEditColumnsMenuItems()
         {
-            tsiEditColumnsInsert = new ToolStripMenuItem(_MenuText("Edit.Columns.Insert"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDSINSERT, 16, 16));
+            tsiEditColumnsInsert = new ToolStripMenuItem(_MenuText("Edit.Columns.Insert"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDSINSERT, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditColumnsInsert.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditColumnsInsert.Name = "ColumnsInsert";
             tsiEditColumnsInsert.Click += new EventHandler(OnColumnsInsert);
-            tsiEditColumnsHide = new ToolStripMenuItem(_MenuText("Edit.Columns.Hide"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDSHIDE, 16, 16));
+            tsiEditColumnsHide = new ToolStripMenuItem(_MenuText("Edit.Columns.Hide"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDSHIDE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditColumnsHide.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditColumnsHide.Name = "ColumnsHide";
             tsiEditColumnsHide.Click += new EventHandler(OnColumnsHide);
-            tsiEditColumnsShow = new ToolStripMenuItem(_MenuText("Edit.Columns.Show"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDSSHOW, 16, 16));
+            tsiEditColumnsShow = new ToolStripMenuItem(_MenuText("Edit.Columns.Show"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDSSHOW, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditColumnsShow.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditColumnsShow.Name = "ColumnsShow";
             tsiEditColumnsShow.Click += new EventHandler(OnColumnsShow);
-            tsiEditColumnsHold = new ToolStripMenuItem(_MenuText("Edit.Columns.Hold"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDSFROZEN, 16, 16));
+            tsiEditColumnsHold = new ToolStripMenuItem(_MenuText("Edit.Columns.Hold"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDSFROZEN, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditColumnsHold.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditColumnsHold.Name = "ColumnsHold";
             tsiEditColumnsHold.Click += new EventHandler(OnColumnsHold);
@@ -283,7 +283,7 @@ namespace GARRETRA.EG.JalraLin
             tsiEditColumnsFree.DisplayStyle = ToolStripItemDisplayStyle.Text;
             tsiEditColumnsFree.Name = "ColumnsFree";
             tsiEditColumnsFree.Click += new EventHandler(OnColumnsFree);
-            tsiEditColumnsWidth = new ToolStripMenuItem(_MenuText("Edit.Columns.Width"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDSWIDTH, 16, 16));
+            tsiEditColumnsWidth = new ToolStripMenuItem(_MenuText("Edit.Columns.Width"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEFIELDSWIDTH, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiEditColumnsWidth.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiEditColumnsWidth.Name = "ColumnsWidth";
             tsiEditColumnsWidth.Click += new EventHandler(OnColumnsWidth);
@@ -319,7 +319,7 @@ namespace GARRETRA.EG.JalraLin
         }
         private void _CreateViewMenuItems()
         {
-            tsiViewMaximizeWorkspace = new ToolStripMenuItem(_MenuText("View.MaximizeWorkspace"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)1737, 16, 16));
+            tsiViewMaximizeWorkspace = new ToolStripMenuItem(_MenuText("View.MaximizeWorkspace"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)1737, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiViewMaximizeWorkspace.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiViewMaximizeWorkspace.Name = "MaximizeContentView";
             tsiViewMaximizeWorkspace.ShortcutKeys = Keys.M | Keys.Control;
@@ -328,36 +328,36 @@ namespace GARRETRA.EG.JalraLin
             tsiViewWorkspaceLayout = new ToolStripMenuItem(_MenuText("View.WorkspaceLayout"));
             tsiViewWorkspaceLayout.DisplayStyle = ToolStripItemDisplayStyle.Text;
 
-            tsiViewProject = new ToolStripMenuItem(_MenuText("View.Project"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.VIEWPROJECT, 16, 16));
+            tsiViewProject = new ToolStripMenuItem(_MenuText("View.Project"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.VIEWPROJECT, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiViewProject.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiViewProject.Name = "ViewProject";
             tsiViewProject.Click += new EventHandler(OnShowProjectView);
-            tsiViewProcessFlow = new ToolStripMenuItem(_MenuText("View.ProcessFlow"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.PROCESSPROCESSFLOW, 16, 16));
+            tsiViewProcessFlow = new ToolStripMenuItem(_MenuText("View.ProcessFlow"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.PROCESSPROCESSFLOW, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiViewProcessFlow.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiViewProcessFlow.Name = "ViewProcessFlow";
             tsiViewProcessFlow.ShortcutKeys = Keys.F4;
             tsiViewProcessFlow.Click += new EventHandler(OnShowProcessFlowView);
-            tsiViewTaskList = new ToolStripMenuItem(_MenuText("View.TaskList"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODETASKS, 16, 16));
+            tsiViewTaskList = new ToolStripMenuItem(_MenuText("View.TaskList"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODETASKS, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiViewTaskList.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiViewTaskList.Name = "ViewTaskList";
             tsiViewTaskList.Click += new EventHandler(OnShowTaskListView);
-            tsiViewGarretraFolders = new ToolStripMenuItem(_MenuText("View.GarretraFolders"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEPROCESSTREE, 16, 16));
+            tsiViewGarretraFolders = new ToolStripMenuItem(_MenuText("View.GarretraFolders"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEPROCESSTREE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiViewGarretraFolders.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiViewGarretraFolders.Name = "ViewRepository";
             tsiViewGarretraFolders.Click += new EventHandler(OnShowStoredProcessListView);
-            tsiViewServerList = new ToolStripMenuItem(_MenuText("View.ServerList"),  GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.SEROVERLAY, 16, 16));
+            tsiViewServerList = new ToolStripMenuItem(_MenuText("View.ServerList"),  GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.SEROVERLAY, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiViewServerList.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiViewServerList.Name = "ViewServerList";
             tsiViewServerList.Click += new EventHandler(OnShowServerListView);
-            tsiViewMacroVariables = new ToolStripMenuItem(_MenuText("View.MacroVariables"),  GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEMACROVARIABLE, 16, 16));
+            tsiViewMacroVariables = new ToolStripMenuItem(_MenuText("View.MacroVariables"),  GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEMACROVARIABLE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiViewMacroVariables.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiViewMacroVariables.Name = "ToolsMacroManager";
             tsiViewMacroVariables.Click += new EventHandler(OnToolsMacroManager);
-            tsiViewLog = new ToolStripMenuItem(_MenuText("View.ProjectLog"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODELOG, 16, 16));
+            tsiViewLog = new ToolStripMenuItem(_MenuText("View.ProjectLog"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODELOG, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiViewLog.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiViewLog.Name = "ViewProjectLog";
             tsiViewLog.Click += new EventHandler(OnShowProjectLogView);
-            tsiViewTaskStatus = new ToolStripMenuItem(_MenuText("View.TaskStatus"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEPROJECTTASKSTATUS, 16, 16));
+            tsiViewTaskStatus = new ToolStripMenuItem(_MenuText("View.TaskStatus"), GARRETRA.SharedImages.Images.GetIconAsBitmap((GARRETRA.SharedImages.Images.IMAGEID)EGImages.IMAGEID.NODEPROJECTTASKSTATUS, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE));
             tsiViewTaskStatus.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             tsiViewTaskStatus.Name = "ViewTaskStatus";
             tsiViewTaskStatus.Click += new EventHandler(OnShowTaskStatusView);

@@ -123,7 +123,7 @@ namespace GARRETRA.EG.JalraLin
 
             this.tsiFilePublish = new ToolStripMenuItem(_MenuText("File.Publish"));
             this.tsiFilePublish.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            this.tsiFilePublish.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.GARRETRA_16X16_PUBLISH_TO_WEB, 16, 16);
+            this.tsiFilePublish.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.GARRETRA_16X16_PUBLISH_TO_WEB, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
             this.tsiFilePublish.Name = "FilePublish";
             this.tsiFilePublish.Click += new System.EventHandler(this.OnShowPublishWizard);
 

@@ -349,7 +349,7 @@ namespace GARRETRA.EG.JalraLin
 
                 if (m_ProcessFlowViewPanel == null)
                 {
-                    Icon processFlowIcon = Images.GetIcon(Images.IMAGEID.PROCESS_FLOW, 16, 16);
+                    Icon processFlowIcon = Images.GetIcon(Images.IMAGEID.PROCESS_FLOW, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     tsProcessFlowToolStrip = CreateToolStripForProcessFlow();
                     m_ProcessFlowViewPanel = new ContentViewPanel(pcsFlowView, tsProcessFlowToolStrip, headerText, processFlowIcon);
                     // Register event handlers.
@@ -472,7 +472,7 @@ namespace GARRETRA.EG.JalraLin
             this.m_StatusBar = new EGStatusBar(true);
             this.m_StatusBar.DefaultMessage = SR.GetString("DefaultStatusBarMessage");
             this.m_StatusBar.StatusImage =
-                Images.GetIconAsBitmap(Images.IMAGEID.STATUS_IMAGE_INDEX, 16, 16);
+                Images.GetIconAsBitmap(Images.IMAGEID.STATUS_IMAGE_INDEX, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 
             this.m_StatusBar.Dock = DockStyle.Bottom;
             this.m_StatusBar.DetailsPanelClicked += StatusBarDetailsPanelClicked;
@@ -484,7 +484,7 @@ namespace GARRETRA.EG.JalraLin
             }
             else
             {
-                Icon repositoryIcon = Images.GetIcon(Images.IMAGEID.SERVER, 16, 16);
+                Icon repositoryIcon = Images.GetIcon(Images.IMAGEID.SERVER, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 this.m_StatusBar.RepositoryIcon = repositoryIcon;
                 this.m_StatusBar.RepositoryPanelClicked += StatusBarRepositoryPanelClicked;
             }
@@ -652,11 +652,11 @@ namespace GARRETRA.EG.JalraLin
 
             string category = _MenuText("Tasks.Data").Replace("&", string.Empty);
             m_stdDataTasks = new List<TaskListView.StandardTaskEntry>();
-            m_stdDataTasks.Add(new TaskListView.StandardTaskEntry(dataFilterSortGuid, _MenuText("Tasks.Data.Filter"), category, Images.GetIcon(Images.IMAGEID.DATA_FILTER, 16, 16), false));
-            m_stdDataTasks.Add(new TaskListView.StandardTaskEntry(dataQueryBuilderGuid, _MenuText("Tasks.Data.AdvancedQuery"), category, Images.GetIcon(Images.IMAGEID.DATA_QUERY_ADVANCED, 16, 16), false));
+            m_stdDataTasks.Add(new TaskListView.StandardTaskEntry(dataFilterSortGuid, _MenuText("Tasks.Data.Filter"), category, Images.GetIcon(Images.IMAGEID.DATA_FILTER, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE), false));
+            m_stdDataTasks.Add(new TaskListView.StandardTaskEntry(dataQueryBuilderGuid, _MenuText("Tasks.Data.AdvancedQuery"), category, Images.GetIcon(Images.IMAGEID.DATA_QUERY_ADVANCED, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE), false));
             if (ActionProxy.IsAuthorized(eProgID.AppendTables))
             {
-                m_stdDataTasks.Add(new TaskListView.StandardTaskEntry(dataAppendTableGuid, _MenuText("Tasks.Data.AppendTable"), category, Images.GetIcon(Images.IMAGEID.DATA_APPEND, 16, 16), false));
+                m_stdDataTasks.Add(new TaskListView.StandardTaskEntry(dataAppendTableGuid, _MenuText("Tasks.Data.AppendTable"), category, Images.GetIcon(Images.IMAGEID.DATA_APPEND, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE), false));
             }
             taskListView.StandardTasks = m_stdDataTasks;
         }

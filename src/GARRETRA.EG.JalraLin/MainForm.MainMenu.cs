@@ -93,73 +93,73 @@ namespace GARRETRA.EG.JalraLin
 
 
 			tsbNew.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
-			tsbNew.Image = Images.GetIconAsBitmap( Images.IMAGEID.FILE_NEW, 16 , 16);
+			tsbNew.Image = Images.GetIconAsBitmap( Images.IMAGEID.FILE_NEW, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsbNew.Name = "FileNew";
             tsbNew.ShowDropDownArrow = true;
 			tsbNew.ToolTipText = tsbNew.Text;
 
 			tsbOpen.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
-			tsbOpen.Image = Images.GetIconAsBitmap( Images.IMAGEID.FILE_OPEN, 16 , 16);
+			tsbOpen.Image = Images.GetIconAsBitmap( Images.IMAGEID.FILE_OPEN, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
             tsbOpen.ShowDropDownArrow = true;
 			tsbOpen.ToolTipText = tsbOpen.Text;
 
 			tsbSaveProject.DisplayStyle = ToolStripItemDisplayStyle.Image  ;
-			tsbSaveProject.Image = Images.GetIconAsBitmap( Images.IMAGEID.PROJECT_SAVE, 16 , 16);
+			tsbSaveProject.Image = Images.GetIconAsBitmap( Images.IMAGEID.PROJECT_SAVE, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsbSaveProject.Name = "FileSaveProject";
 			tsbSaveProject.ToolTipText = tsbSaveProject.Text;
 			tsbSaveProject.Click += new EventHandler( OnFileSaveProject );
 
 			tsbPrint.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
-			tsbPrint.Image = Images.GetIconAsBitmap( Images.IMAGEID.FILE_PRINT, 16 , 16);
+			tsbPrint.Image = Images.GetIconAsBitmap( Images.IMAGEID.FILE_PRINT, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsbPrint.Name = "FilePrint";
 			tsbPrint.ToolTipText = tsbPrint.Text;
 			tsbPrint.Click += new EventHandler( OnFilePrint );
 
 			tsbCut.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
-			tsbCut.Image = Images.GetIconAsBitmap( Images.IMAGEID.CUT, 16 , 16);
+			tsbCut.Image = Images.GetIconAsBitmap( Images.IMAGEID.CUT, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsbCut.Name = "EditCut";
 			tsbCut.ToolTipText = tsbCut.Text;
 			tsbCut.Click += new EventHandler( OnEditCut );
 
 			tsbCopy.DisplayStyle  = ToolStripItemDisplayStyle.Image ;
-			tsbCopy.Image = Images.GetIconAsBitmap( Images.IMAGEID.COPY, 16 , 16);
+			tsbCopy.Image = Images.GetIconAsBitmap( Images.IMAGEID.COPY, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsbCopy.Name = "EditCopy";
 			tsbCopy.ToolTipText = tsbCopy.Text;
 			tsbCopy.Click += new EventHandler( OnEditCopy );	
 
 			tsbPaste.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
-			tsbPaste.Image = Images.GetIconAsBitmap( Images.IMAGEID.PASTE, 16 , 16);
+			tsbPaste.Image = Images.GetIconAsBitmap( Images.IMAGEID.PASTE, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsbPaste.Name = "EditPaste";
 			tsbPaste.ToolTipText = tsbPaste.Text;
 			tsbPaste.Click += new EventHandler( OnEditPaste );
 
 			tsbDelete.DisplayStyle  = ToolStripItemDisplayStyle.Image  ;
-			tsbDelete.Image =  Images.GetIconAsBitmap( Images.IMAGEID.EDIT_DELETE, 16 , 16);
+			tsbDelete.Image =  Images.GetIconAsBitmap( Images.IMAGEID.EDIT_DELETE, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsbDelete.Name = "EditDelete";
 			tsbDelete.ToolTipText = tsbDelete.Text;
 			tsbDelete.Click += new EventHandler( OnEditDelete );
 
 			tsbUndo.DisplayStyle = ToolStripItemDisplayStyle.Image;
-			tsbUndo.Image = Images.GetIconAsBitmap( Images.IMAGEID.UNDO, 16 , 16);
+			tsbUndo.Image = Images.GetIconAsBitmap( Images.IMAGEID.UNDO, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsbUndo.Name = "EditUndo";
 			tsbUndo.ToolTipText = tsbUndo.Text;
 			tsbUndo.Click += new EventHandler( OnEditUndo );
 
 			tsbRedo.DisplayStyle = ToolStripItemDisplayStyle.Image;
-			tsbRedo.Image = Images.GetIconAsBitmap( Images.IMAGEID.REDO, 16 , 16);
+			tsbRedo.Image = Images.GetIconAsBitmap( Images.IMAGEID.REDO, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsbRedo.Name = "EditRedo";
 			tsbRedo.ToolTipText = tsbRedo.Text;
 			tsbRedo.Click += new EventHandler( OnEditRedo );	
 			 
 			tsbWorkspaceLayout.DisplayStyle = ToolStripItemDisplayStyle.Image;
-			tsbWorkspaceLayout.Image = Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_ONE, 16 , 16);  
+			tsbWorkspaceLayout.Image = Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_ONE, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);  
 			tsbWorkspaceLayout.Name = "TileWindow";
 			tsbWorkspaceLayout.ToolTipText = tsbWorkspaceLayout.Text;
             tsbWorkspaceLayout.ShowDropDownArrow = true;
 
 			tsbProcessFlow.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 			tsbProcessFlow.ToolTipText = _MenuText( "ProcessFlow.TooltipShortcut" );
-			tsbProcessFlow.Image = Images.GetIconAsBitmap( Images.IMAGEID.PROCESS_FLOW, 16, 16 );
+			tsbProcessFlow.Image = Images.GetIconAsBitmap( Images.IMAGEID.PROCESS_FLOW, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE );
 			tsbProcessFlow.ButtonClick += new EventHandler( OnProcessFlowItemClicked );
 
 			msMainMenu.Items.AddRange( new ToolStripItem[] {
@@ -245,56 +245,56 @@ namespace GARRETRA.EG.JalraLin
 		{
 			tsiNewProject = new ToolStripMenuItem();
 			tsiNewProject.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiNewProject.Image = Images.GetIconAsBitmap( Images.IMAGEID.PROJECT, 16 , 16);
+			tsiNewProject.Image = Images.GetIconAsBitmap( Images.IMAGEID.PROJECT, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiNewProject.Name = "FileNewProject";
 			tsiNewProject.Text = _MenuText("File.New.Project"); ;  
 			tsiNewProject.Click += new EventHandler( OnNewProject );
 
 			tsiNewData = new ToolStripMenuItem();
 			tsiNewData.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiNewData.Image = Images.GetIconAsBitmap( Images.IMAGEID.DATA, 16 , 16);
+			tsiNewData.Image = Images.GetIconAsBitmap( Images.IMAGEID.DATA, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiNewData.Name = "FileNewData";
 			tsiNewData.Text = _MenuText("File.New.Data"); ;  
 			tsiNewData.Click += new EventHandler( OnNewData );
 
 			tsiNewProgram = new ToolStripMenuItem();
 			tsiNewProgram.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiNewProgram.Image = Images.GetIconAsBitmap( Images.IMAGEID.CODE, 16 , 16);
+			tsiNewProgram.Image = Images.GetIconAsBitmap( Images.IMAGEID.CODE, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiNewProgram.Name = "FileNewCode";
 			tsiNewProgram.Text = _MenuText( "File.New.Program"); ;  
 			tsiNewProgram.Click += new EventHandler( OnNewCode );
 
 			tsiNewReport = new ToolStripMenuItem();
 			tsiNewReport.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiNewReport.Image = Images.GetIconAsBitmap( Images.IMAGEID.REPORT, 16 , 16);
+			tsiNewReport.Image = Images.GetIconAsBitmap( Images.IMAGEID.REPORT, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiNewReport.Name = "FileNewReport";
 			tsiNewReport.Text = _MenuText("File.New.Report"); ;  
 			tsiNewReport.Click += new EventHandler( OnNewReport );
 
 			tsiNewStoredProcess = new ToolStripMenuItem();
 			tsiNewStoredProcess.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiNewStoredProcess.Image = Images.GetIconAsBitmap( Images.IMAGEID.STOREDPROCESS, 16, 16 );
+			tsiNewStoredProcess.Image = Images.GetIconAsBitmap( Images.IMAGEID.STOREDPROCESS, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE );
 			tsiNewStoredProcess.Name = "Stored Process";
 			tsiNewStoredProcess.Text = _MenuText( "File.New.StoredProcess" ); ;
 			tsiNewStoredProcess.Click += new EventHandler( OnFileNewStoredProcess );
 
 			tsiNewNote = new ToolStripMenuItem();
 			tsiNewNote.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiNewNote.Image = Images.GetIconAsBitmap( Images.IMAGEID.NOTE, 16 , 16);
+			tsiNewNote.Image = Images.GetIconAsBitmap( Images.IMAGEID.NOTE, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiNewNote.Name = "FileNewNote";
 			tsiNewNote.Text = _MenuText("File.New.Note"); ;  
 			tsiNewNote.Click += new EventHandler( OnNewNote );
 
 			tsiNewProcessFlow = new ToolStripMenuItem();
 			tsiNewProcessFlow.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiNewProcessFlow.Image = Images.GetIconAsBitmap( Images.IMAGEID.PROCESS_FLOW_NEW, 16 , 16);
+			tsiNewProcessFlow.Image = Images.GetIconAsBitmap( Images.IMAGEID.PROCESS_FLOW_NEW, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiNewProcessFlow.Name = "Process Flow";
 			tsiNewProcessFlow.Text = _MenuText("File.New.ProcessFlow"); ;  
 			tsiNewProcessFlow.Click += new EventHandler ( OnFileNewProcessFlow );
 
 			tsiNewOrderedList = new ToolStripMenuItem();
 			tsiNewOrderedList.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiNewOrderedList.Image = Images.GetIconAsBitmap( Images.IMAGEID.LIST, 16 , 16);
+			tsiNewOrderedList.Image = Images.GetIconAsBitmap( Images.IMAGEID.LIST, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiNewOrderedList.Name = "ToolsOrderedList";
 			tsiNewOrderedList.Text = _MenuText("File.New.OrderedList"); ;  
 			tsiNewOrderedList.Click += new EventHandler( OnCreateOrderedList );
@@ -317,70 +317,70 @@ namespace GARRETRA.EG.JalraLin
 		{
 			tsiOpenProject = new ToolStripMenuItem();
 			tsiOpenProject.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiOpenProject.Image = Images.GetIconAsBitmap( Images.IMAGEID.PROJECT_OPEN, 16 , 16);
+			tsiOpenProject.Image = Images.GetIconAsBitmap( Images.IMAGEID.PROJECT_OPEN, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiOpenProject.Name = "FileOpen";
 			tsiOpenProject.Text = _MenuText("File.Open.Project"); ;
 			tsiOpenProject.Click += new EventHandler( OnFileOpenProject );
 
 			tsiOpenData = new ToolStripMenuItem();
 			tsiOpenData.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiOpenData.Image = Images.GetIconAsBitmap( Images.IMAGEID.DATA_OPEN, 16 , 16);
+			tsiOpenData.Image = Images.GetIconAsBitmap( Images.IMAGEID.DATA_OPEN, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiOpenData.Name = "FileOpenData";
 			tsiOpenData.Text = _MenuText( "File.Open.Data"); ;
 			tsiOpenData.Click += new EventHandler( OnFileOpenData );
 
 			tsiOpenProgram = new ToolStripMenuItem();
 			tsiOpenProgram.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiOpenProgram.Image = Images.GetIconAsBitmap( Images.IMAGEID.CODE_OPEN, 16 , 16);
+			tsiOpenProgram.Image = Images.GetIconAsBitmap( Images.IMAGEID.CODE_OPEN, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiOpenProgram.Name = "FileOpenCode";
 			tsiOpenProgram.Text =_MenuText( "File.Open.Program"); ;
 			tsiOpenProgram.Click += new EventHandler( OnFileOpenCode );
 
 			tsiOpenReport = new ToolStripMenuItem();
 			tsiOpenReport.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiOpenReport.Image = Images.GetIconAsBitmap( Images.IMAGEID.REPORT_OPEN, 16 , 16);
+			tsiOpenReport.Image = Images.GetIconAsBitmap( Images.IMAGEID.REPORT_OPEN, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiOpenReport.Name = "FileOpenReport";
 			tsiOpenReport.Text = _MenuText( "File.Open.Report"); ;
 			tsiOpenReport.Click += new EventHandler( OnFileOpenReport );
 
 			tsiOpenStoredProcess = new ToolStripMenuItem();
 			tsiOpenStoredProcess.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiOpenStoredProcess.Image = Images.GetIconAsBitmap( Images.IMAGEID.STOREDPROCESS_OPEN, 16, 16 );
+			tsiOpenStoredProcess.Image = Images.GetIconAsBitmap( Images.IMAGEID.STOREDPROCESS_OPEN, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE );
 			tsiOpenStoredProcess.Name = "FileOpenStoredProcess";
 			tsiOpenStoredProcess.Text = _MenuText( "File.Open.StoredProcess" ); ;
 			tsiOpenStoredProcess.Click += new EventHandler( OnFileOpenStoredProcess );
 
 			tsiOpenOlapCube = new ToolStripMenuItem();
 			tsiOpenOlapCube.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiOpenOlapCube.Image = Images.GetIconAsBitmap( Images.IMAGEID.OLAP_CUBE, 16 , 16);
+			tsiOpenOlapCube.Image = Images.GetIconAsBitmap( Images.IMAGEID.OLAP_CUBE, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiOpenOlapCube.Name = "OLAP Cube";
 			tsiOpenOlapCube.Text = _MenuText( "File.Open.OlapCube"); ;
 			tsiOpenOlapCube.Click += new EventHandler( OnFileOpenOLAPCube );
 
 			tsiOpenInformationMap = new ToolStripMenuItem();
 			tsiOpenInformationMap.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiOpenInformationMap.Image = Images.GetIconAsBitmap( Images.IMAGEID.IMFOMAP, 16 , 16);
+			tsiOpenInformationMap.Image = Images.GetIconAsBitmap( Images.IMAGEID.IMFOMAP, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiOpenInformationMap.Name = "Information Map";
 			tsiOpenInformationMap.Text = _MenuText( "File.Open.InformationMap"); ;
 			tsiOpenInformationMap.Click += new EventHandler( OnFileOpenInfomap );
 
 			tsiOpenExchange = new ToolStripMenuItem();
 			tsiOpenExchange.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiOpenExchange.Image = Images.GetIconAsBitmap( Images.IMAGEID.EXCHANGE, 16 , 16);
+			tsiOpenExchange.Image = Images.GetIconAsBitmap( Images.IMAGEID.EXCHANGE, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiOpenExchange.Name = "Exchange";
 			tsiOpenExchange.Text = _MenuText( "File.Open.Exchange"); ;
 			tsiOpenExchange.Click += new EventHandler( OnFileOpenFromExchange );
 
 			tsiOpenOledb = new ToolStripMenuItem();
 			tsiOpenOledb.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiOpenOledb.Image = Images.GetIconAsBitmap( Images.IMAGEID.OLEDB_OPEN, 16 , 16);
+			tsiOpenOledb.Image = Images.GetIconAsBitmap( Images.IMAGEID.OLEDB_OPEN, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiOpenOledb.Name = "OLEDB";
 			tsiOpenOledb.Text = _MenuText( "File.Open.Oledb"); ;
 			tsiOpenOledb.Click += new EventHandler( OnFileOpenFromOLEDB );
 
 			tsiOpenOdbc = new ToolStripMenuItem();
 			tsiOpenOdbc.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiOpenOdbc.Image = Images.GetIconAsBitmap( Images.IMAGEID.ODBC_OPEN, 16 , 16);
+			tsiOpenOdbc.Image = Images.GetIconAsBitmap( Images.IMAGEID.ODBC_OPEN, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiOpenOdbc.Name = "ODBC";
 			tsiOpenOdbc.Text = _MenuText( "File.Open.Odbc"); ;
 			tsiOpenOdbc.Click += new EventHandler( OnFileOpenFromODBC );
@@ -414,7 +414,7 @@ namespace GARRETRA.EG.JalraLin
 			// Add the window tile button and drop down items...
 			tsiTileSingle = new ToolStripMenuItem();
 			tsiTileSingle.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTileSingle.Image = Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_ONE, 16 , 16);
+			tsiTileSingle.Image = Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_ONE, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiTileSingle.Name = "TileSingle";
 			tsiTileSingle.Text = _MenuText( "TileSingle" ); 
 			tsiTileSingle.Click += new EventHandler( OnWindowTileSingle );
@@ -423,7 +423,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTileSideBySide = new ToolStripMenuItem();
 			tsiTileSideBySide.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTileSideBySide.Image = Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_HORZ, 16 , 16);
+			tsiTileSideBySide.Image = Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_HORZ, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiTileSideBySide.Name = "WindowTileHorizontally";
 			tsiTileSideBySide.Text = _MenuText( "TileSideBySide"); 
 			tsiTileSideBySide.Click += new EventHandler( OnWindowTileSideBySide );
@@ -431,7 +431,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTileStacked= new ToolStripMenuItem();
 			tsiTileStacked.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTileStacked.Image = Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_VERT, 16 , 16);
+			tsiTileStacked.Image = Images.GetIconAsBitmap( Images.IMAGEID.WINDOW_TILE_VERT, Images.SMALLIMAGESIZE , Images.SMALLIMAGESIZE);
 			tsiTileStacked.Name = "WindowTileVertically";
 			tsiTileStacked.Text = _MenuText( "TileStacked"); 
 			tsiTileStacked.Click += new EventHandler( OnWindowTileStacked );

@@ -71,7 +71,7 @@ namespace GARRETRA.EG.JalraLin
 
             tsiProgramMacrosMacros = new ToolStripMenuItem(_MenuText("Program.Macros.Macros"));
             tsiProgramMacrosMacros.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            tsiProgramMacrosMacros.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_MACROS, 16, 16);
+            tsiProgramMacrosMacros.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_MACROS, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tsiProgramMacrosMacros.Name = "EditorMacrosMacros";
             tsiProgramMacrosMacros.Click += new EventHandler(OnMacrosMacros);
 
@@ -122,19 +122,19 @@ namespace GARRETRA.EG.JalraLin
 
             tsiToolsCreateHtmlDocument = new ToolStripMenuItem(_MenuText("Tools.CreateHtmlDocument"));
             tsiToolsCreateHtmlDocument.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            tsiToolsCreateHtmlDocument.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_DOCUMENTBUILDER, 16, 16);
+            tsiToolsCreateHtmlDocument.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_DOCUMENTBUILDER, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tsiToolsCreateHtmlDocument.Name = "ToolsDocumentBuilder";
             tsiToolsCreateHtmlDocument.Click += new EventHandler(OnShowDocumentBuilderDialog);
 
             tsiToolsStyleManager = new ToolStripMenuItem(_MenuText("Tools.StyleManager"));
             tsiToolsStyleManager.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            tsiToolsStyleManager.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_STYLEDLG, 16, 16);
+            tsiToolsStyleManager.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_STYLEDLG, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tsiToolsStyleManager.Name = "ToolsStyleManager";
             tsiToolsStyleManager.Click += new EventHandler(OnShowStyleManagerDialog);
 
             tsiToolsEGExplorer = new ToolStripMenuItem(_MenuText("Tools.EGExplorer"));
             tsiToolsEGExplorer.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            tsiToolsEGExplorer.Image = Images.GetIconAsBitmap(IMAGEID.EGEXPLORERDIALOG, 16, 16);
+            tsiToolsEGExplorer.Image = Images.GetIconAsBitmap(IMAGEID.EGEXPLORERDIALOG, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tsiToolsEGExplorer.Name = "ToolsEGExplorer";
             tsiToolsEGExplorer.Click += new EventHandler(OnToolsEGExplorer);
             
@@ -149,7 +149,7 @@ namespace GARRETRA.EG.JalraLin
             
             tsiToolsOptions = new ToolStripMenuItem(_MenuText("Tools.Options"));
             tsiToolsOptions.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;             
-            tsiToolsOptions.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_OPTIONS_DIALOG, 16, 16);
+            tsiToolsOptions.Image = Images.GetIconAsBitmap(IMAGEID.COMMAND_OPTIONS_DIALOG, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tsiToolsOptions.Name = "ToolsOptions";
             tsiToolsOptions.Click += new EventHandler(OnShowOptionsDialog);
 
@@ -444,7 +444,7 @@ namespace GARRETRA.EG.JalraLin
                 string[] templateCategories;
                 string[] templateFiles;
                 string menuEntry;
-                Image iconTemplates = SharedImages.Images.GetIconAsBitmap(IMAGEID.TASK, 16, 16);
+                Image iconTemplates = SharedImages.Images.GetIconAsBitmap(IMAGEID.TASK, SharedImages.Images.SMALLIMAGESIZE, SharedImages.Images.SMALLIMAGESIZE);
 
                 TaskTemplateUtilities.EnumerateTemplateCategories(out templateCategories);
 

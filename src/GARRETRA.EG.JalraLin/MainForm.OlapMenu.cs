@@ -49,14 +49,14 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapNewView = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView"));
 			tsiTasksOlapNewView.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapNewView.Image = Images.GetIconAsBitmap(Images.IMAGEID.LISTOFREPORTS, 16, 16);
+			tsiTasksOlapNewView.Image = Images.GetIconAsBitmap(Images.IMAGEID.LISTOFREPORTS, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapNewView.Name = "CubeNewView";
 
 			#region NewViewTable
 
 			tsiTasksOlapTable = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView.Table"));
 			tsiTasksOlapTable.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapTable.Image = Images.GetIconAsBitmap(Images.IMAGEID.OPENEDREPORT, 16, 16);
+			tsiTasksOlapTable.Image = Images.GetIconAsBitmap(Images.IMAGEID.OPENEDREPORT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapTable.Name = "CubeTable";
 			tsiTasksOlapTable.Click += new EventHandler(OnCubeTable);
 
@@ -66,7 +66,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapBarChart = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView.BarChart"));
 			tsiTasksOlapBarChart.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapBarChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.BARCHART, 16, 16);
+			tsiTasksOlapBarChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.BARCHART, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapBarChart.Name = "CubeBarChart";
 			tsiTasksOlapBarChart.Click += new EventHandler(OnCubeBarChart);
 
@@ -76,7 +76,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapLineChart = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView.LineChart"));
 			tsiTasksOlapLineChart.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapLineChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.LINECHART, 16, 16);
+			tsiTasksOlapLineChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.LINECHART, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapLineChart.Name = "CubeLineChart";
 			tsiTasksOlapLineChart.Click += new EventHandler(OnCubeLineChart);
 
@@ -86,7 +86,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapPieChart = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView.PieChart"));
 			tsiTasksOlapPieChart.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapPieChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.PIECHART, 16, 16);
+			tsiTasksOlapPieChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.PIECHART, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapPieChart.Name = "CubePieChart";
 			tsiTasksOlapPieChart.Click += new EventHandler(OnCubePieChart);
 
@@ -96,7 +96,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapAreaChart = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView.AreaChart"));
 			tsiTasksOlapAreaChart.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapAreaChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.AREACHART, 16, 16);
+			tsiTasksOlapAreaChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.AREACHART, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapAreaChart.Name = "CubeAreaChart";
 			tsiTasksOlapAreaChart.Click += new EventHandler(OnCubeAreaChart);
 
@@ -106,7 +106,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapTileChart = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView.TileChart"));
 			tsiTasksOlapTileChart.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapTileChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.OPENREPORTSANDVIEWEXPLORER, 16, 16);
+			tsiTasksOlapTileChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.OPENREPORTSANDVIEWEXPLORER, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapTileChart.Name = "CubeTileChart";
 			tsiTasksOlapTileChart.Click += new EventHandler(OnCubeTileChart);
 
@@ -116,7 +116,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapScatterPlotChart = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView.ScatterPlotChart"));
 			tsiTasksOlapScatterPlotChart.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapScatterPlotChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.SCATTERPLOTCHART, 16, 16);
+			tsiTasksOlapScatterPlotChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.SCATTERPLOTCHART, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapScatterPlotChart.Name = "CubeScatterPlotChart";
 			tsiTasksOlapScatterPlotChart.Click += new EventHandler(OnCubeScatterPlotChart);
 
@@ -126,7 +126,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapIntelligentChart = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView.IntelligentChart"));
 			tsiTasksOlapIntelligentChart.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapIntelligentChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.INTELLIGENTCHART, 16, 16);
+			tsiTasksOlapIntelligentChart.Image = Images.GetIconAsBitmap(Images.IMAGEID.INTELLIGENTCHART, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapIntelligentChart.Name = "CubeIntelligentChart";
 			tsiTasksOlapIntelligentChart.Click += new EventHandler(OnCubeIntelligentChart);
 
@@ -136,7 +136,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapExplorer = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView.Explorer"));
 			tsiTasksOlapExplorer.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapExplorer.Image = Images.GetIconAsBitmap(Images.IMAGEID.VIEWEXPLORER, 16, 16);
+			tsiTasksOlapExplorer.Image = Images.GetIconAsBitmap(Images.IMAGEID.VIEWEXPLORER, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapExplorer.Name = "CubeExplorer";
 			tsiTasksOlapExplorer.Click += new EventHandler(OnCubeExplorer);
 
@@ -146,7 +146,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapESRIMap = new ToolStripMenuItem(_MenuText("Tasks.Olap.NewView.ESRIMap"));
 			tsiTasksOlapESRIMap.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapESRIMap.Image = Images.GetIconAsBitmap(Images.IMAGEID.GEOGRAPHICREPORT, 16, 16);
+			tsiTasksOlapESRIMap.Image = Images.GetIconAsBitmap(Images.IMAGEID.GEOGRAPHICREPORT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapESRIMap.Name = "CubeESRIMap";
 			tsiTasksOlapESRIMap.Click += new EventHandler(OnCubeESRIMap);
 
@@ -180,7 +180,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapTileViews = new ToolStripMenuItem(_MenuText("Tasks.Olap.TileViews"));
 			tsiTasksOlapTileViews.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapTileViews.Image = Images.GetIconAsBitmap(Images.IMAGEID.WINDOWTILE, 16, 16);
+			tsiTasksOlapTileViews.Image = Images.GetIconAsBitmap(Images.IMAGEID.WINDOWTILE, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapTileViews.Name = "CubeTileViews";
 			tsiTasksOlapTileViews.Click += new EventHandler(OnCubeTileTabViews);
 
@@ -190,7 +190,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapTabViews = new ToolStripMenuItem(_MenuText("Tasks.Olap.TabViews"));
 			tsiTasksOlapTabViews.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapTabViews.Image = Images.GetIconAsBitmap(Images.IMAGEID.ALLREPORT, 16, 16);
+			tsiTasksOlapTabViews.Image = Images.GetIconAsBitmap(Images.IMAGEID.ALLREPORT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapTabViews.Name = "CubeTabViews";
 			tsiTasksOlapTabViews.Visible = false;
 			tsiTasksOlapTabViews.Click += new EventHandler(OnCubeTileTabViews);
@@ -203,7 +203,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapBack = new ToolStripMenuItem(_MenuText("Tasks.Olap.Back"));
 			tsiTasksOlapBack.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapBack.Image = Images.GetIconAsBitmap(Images.IMAGEID.NAVIGATELEFT, 16, 16);
+			tsiTasksOlapBack.Image = Images.GetIconAsBitmap(Images.IMAGEID.NAVIGATELEFT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapBack.Name = "CubeBack";
 			tsiTasksOlapBack.Click += new EventHandler(OnCubeBack);
 
@@ -213,7 +213,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapForward = new ToolStripMenuItem(_MenuText("Tasks.Olap.Forward"));
 			tsiTasksOlapForward.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapForward.Image = Images.GetIconAsBitmap(Images.IMAGEID.NAVIGATERIGHT, 16, 16);
+			tsiTasksOlapForward.Image = Images.GetIconAsBitmap(Images.IMAGEID.NAVIGATERIGHT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapForward.Name = "CubeForward";
 			tsiTasksOlapForward.Click += new EventHandler(OnCubeForward);
 
@@ -231,7 +231,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapEditViewViewEditor = new ToolStripMenuItem(_MenuText("Tasks.Olap.EditView.EditViewWithViewEditor"));
 			tsiTasksOlapEditViewViewEditor.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapEditViewViewEditor.Image = Images.GetIconAsBitmap(Images.IMAGEID.VIEWEDITOR, 16, 16);
+			tsiTasksOlapEditViewViewEditor.Image = Images.GetIconAsBitmap(Images.IMAGEID.VIEWEDITOR, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapEditViewViewEditor.Name = "CubeEditViewViewEditor";
 			tsiTasksOlapEditViewViewEditor.Click += new EventHandler(OnCubeViewWithViewEditor);
 
@@ -241,7 +241,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapEditViewMDXEditor = new ToolStripMenuItem(_MenuText("Tasks.Olap.EditView.EditViewWithMDXEditor"));
 			tsiTasksOlapEditViewMDXEditor.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapEditViewMDXEditor.Image = Images.GetIconAsBitmap(Images.IMAGEID.TEXT, 16, 16);
+			tsiTasksOlapEditViewMDXEditor.Image = Images.GetIconAsBitmap(Images.IMAGEID.TEXT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapEditViewMDXEditor.Name = "CubeEditViewMDXEditor";
 			tsiTasksOlapEditViewMDXEditor.Click += new EventHandler(OnCubeViewWithMDXEditor);
 
@@ -253,7 +253,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapSort = new ToolStripMenuItem(_MenuText("Tasks.Olap.Sort"));
 			tsiTasksOlapSort.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapSort.Image = Images.GetIconAsBitmap(Images.IMAGEID.PROJECTREORDER, 16, 16);
+			tsiTasksOlapSort.Image = Images.GetIconAsBitmap(Images.IMAGEID.PROJECTREORDER, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapSort.Name = "CubeSort";
 			tsiTasksOlapSort.Click += new EventHandler(OnCubeSort);
 
@@ -263,7 +263,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapPivot = new ToolStripMenuItem(_MenuText("Tasks.Olap.Pivot"));
 			tsiTasksOlapPivot.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapPivot.Image = Images.GetIconAsBitmap(Images.IMAGEID.PIVOT, 16, 16);
+			tsiTasksOlapPivot.Image = Images.GetIconAsBitmap(Images.IMAGEID.PIVOT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapPivot.Name = "CubePivot";
 			tsiTasksOlapPivot.Click += new EventHandler(OnCubePivot);
 
@@ -275,14 +275,14 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapReport = new ToolStripMenuItem(_MenuText("Tasks.Olap.Report"));
 			tsiTasksOlapReport.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapReport.Image = Images.GetIconAsBitmap(Images.IMAGEID.REPORT, 16, 16);
+			tsiTasksOlapReport.Image = Images.GetIconAsBitmap(Images.IMAGEID.REPORT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapReport.Name = "CubeReport";
 
 			#region CreateReportSnapshot
 
 			tsiTasksOlapCreateReportSnapshot = new ToolStripMenuItem(_MenuText("Tasks.Olap.Report.CreateReportSnapshot"));
 			tsiTasksOlapCreateReportSnapshot.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapCreateReportSnapshot.Image = Images.GetIconAsBitmap(Images.IMAGEID.REPORTSNAPSHOT, 16, 16);
+			tsiTasksOlapCreateReportSnapshot.Image = Images.GetIconAsBitmap(Images.IMAGEID.REPORTSNAPSHOT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapCreateReportSnapshot.Name = "CubeCreateReportSnapshot";
 			tsiTasksOlapCreateReportSnapshot.Click += new EventHandler(OnCubeCreateReportSnapshot);
 
@@ -303,7 +303,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapCreateSlice = new ToolStripMenuItem(_MenuText("Tasks.Olap.CreateSlice"));
 			tsiTasksOlapCreateSlice.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapCreateSlice.Image = Images.GetIconAsBitmap(Images.IMAGEID.VIEWINSIGHTREPORT, 16, 16);
+			tsiTasksOlapCreateSlice.Image = Images.GetIconAsBitmap(Images.IMAGEID.VIEWINSIGHTREPORT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapCreateSlice.Name = "CubeCreateSlice";
 			tsiTasksOlapCreateSlice.Click += new EventHandler(OnCubeCreateSlice);
 
@@ -313,7 +313,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapViewOptions = new ToolStripMenuItem(_MenuText("Tasks.Olap.ViewOptions"));
 			tsiTasksOlapViewOptions.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapViewOptions.Image = Images.GetIconAsBitmap(Images.IMAGEID.INFORMATION, 16, 16);
+			tsiTasksOlapViewOptions.Image = Images.GetIconAsBitmap(Images.IMAGEID.INFORMATION, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapViewOptions.Name = "CubeViewOptions";
 			tsiTasksOlapViewOptions.Click += new EventHandler(OnCubeViewOptions);
 
@@ -323,7 +323,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapDataDimensions = new ToolStripMenuItem(_MenuText("Tasks.Olap.DataDimensions"));
 			tsiTasksOlapDataDimensions.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapDataDimensions.Image = Images.GetIconAsBitmap(Images.IMAGEID.BUSINESSOBJECTS, 16, 16);
+			tsiTasksOlapDataDimensions.Image = Images.GetIconAsBitmap(Images.IMAGEID.BUSINESSOBJECTS, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapDataDimensions.Name = "CubeDataDimensions";
 			tsiTasksOlapDataDimensions.Click += new EventHandler(OnCubeDataDimensions);
 
@@ -333,7 +333,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapCustomizedItemsAndSets = new ToolStripMenuItem(_MenuText("Tasks.Olap.CustomizedItemsAndSets"));
 			tsiTasksOlapCustomizedItemsAndSets.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapCustomizedItemsAndSets.Image = Images.GetIconAsBitmap(Images.IMAGEID.PROGRAMFILES, 16, 16);
+			tsiTasksOlapCustomizedItemsAndSets.Image = Images.GetIconAsBitmap(Images.IMAGEID.PROGRAMFILES, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapCustomizedItemsAndSets.Name = "CubeCustomizedItemsAndSets";
 			tsiTasksOlapCustomizedItemsAndSets.Click += new EventHandler(OnCubeCustomizedItemsAndSets);
 
@@ -343,7 +343,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapFilters = new ToolStripMenuItem(_MenuText("Tasks.Olap.Filters"));
 			tsiTasksOlapFilters.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapFilters.Image = Images.GetIconAsBitmap(Images.IMAGEID.FILTER, 16, 16);
+			tsiTasksOlapFilters.Image = Images.GetIconAsBitmap(Images.IMAGEID.FILTER, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapFilters.Name = "CubeFilters";
 			tsiTasksOlapFilters.Click += new EventHandler(OnCubeFilters);
 
@@ -353,7 +353,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapConditionalHighlights = new ToolStripMenuItem(_MenuText("Tasks.Olap.ConditionalHighlights"));
 			tsiTasksOlapConditionalHighlights.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapConditionalHighlights.Image = Images.GetIconAsBitmap(Images.IMAGEID.CONDITIONALHIGHLIGHTS, 16, 16);
+			tsiTasksOlapConditionalHighlights.Image = Images.GetIconAsBitmap(Images.IMAGEID.CONDITIONALHIGHLIGHTS, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapConditionalHighlights.Name = "CubeConitionalHighlights";
 			tsiTasksOlapConditionalHighlights.Click += new EventHandler(OnCubeConditionalHighlights);
 
@@ -363,7 +363,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiTasksOlapBookmarks = new ToolStripMenuItem(_MenuText("Tasks.Olap.Bookmarks"));
 			tsiTasksOlapBookmarks.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksOlapBookmarks.Image = Images.GetIconAsBitmap(Images.IMAGEID.BOOKMARK, 16, 16);
+			tsiTasksOlapBookmarks.Image = Images.GetIconAsBitmap(Images.IMAGEID.BOOKMARK, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksOlapBookmarks.Name = "CubeBookmarks";
 			tsiTasksOlapBookmarks.Click += new EventHandler(OnCubeBookmarks);
 

@@ -30,19 +30,19 @@ namespace GARRETRA.EG.JalraLin
 		{
 			tsiProgramNewProgram = new ToolStripMenuItem(_MenuText("Program.New"));
 			tsiProgramNewProgram.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiProgramNewProgram.Image = Images.GetIconAsBitmap(Images.IMAGEID.NEWCODE, 16, 16);
+			tsiProgramNewProgram.Image = Images.GetIconAsBitmap(Images.IMAGEID.NEWCODE, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiProgramNewProgram.Name = "FileNewCode";
 			tsiProgramNewProgram.Click += new EventHandler(OnNewCode);
 
 			tsiProgramOpenProgram = new ToolStripMenuItem(_MenuText("Program.Open"));
 			tsiProgramOpenProgram.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiProgramOpenProgram.Image = Images.GetIconAsBitmap(Images.IMAGEID.OPENFOLDER, 16, 16);
+			tsiProgramOpenProgram.Image = Images.GetIconAsBitmap(Images.IMAGEID.OPENFOLDER, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiProgramOpenProgram.Name = "FileOpenCode";
 			tsiProgramOpenProgram.Click += new EventHandler(OnFileOpenCode);
 
 			tsiProgramRun = new ToolStripMenuItem(_MenuText("Program.Run"));
 			tsiProgramRun.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiProgramRun.Image = Images.GetIconAsBitmap(Images.IMAGEID.CODERUN, 16, 16);
+			tsiProgramRun.Image = Images.GetIconAsBitmap(Images.IMAGEID.CODERUN, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiProgramRun.Name = "CodeRun";
 			tsiProgramRun.ShortcutKeys = Keys.F8;
 			tsiProgramRun.Click += new EventHandler(OnCodeRun);
@@ -56,7 +56,7 @@ namespace GARRETRA.EG.JalraLin
 			tsiProgramStop = new ToolStripMenuItem(_MenuText("Program.Stop"));
 			tsiProgramStop.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 			tsiProgramStop.Enabled = false;
-			tsiProgramStop.Image = Images.GetIconAsBitmap(Images.IMAGEID.CODESTOP, 16, 16);
+			tsiProgramStop.Image = Images.GetIconAsBitmap(Images.IMAGEID.CODESTOP, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiProgramStop.Name = "CodeStop";
 			tsiProgramStop.Click += new EventHandler(OnCodeStop);
 
@@ -69,7 +69,7 @@ namespace GARRETRA.EG.JalraLin
 
 			tsiProgramMacros = new ToolStripMenuItem(_MenuText("Program.EditorMacros"));
 			tsiProgramMacros.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiProgramMacros.Image = Images.GetIconAsBitmap(Images.IMAGEID.MACROS, 16, 16);
+			tsiProgramMacros.Image = Images.GetIconAsBitmap(Images.IMAGEID.MACROS, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 
 			tsiProgramAddAbbreviation = new ToolStripMenuItem(_MenuText("Program.AddAbbreviation"));
 			tsiProgramAddAbbreviation.DisplayStyle = ToolStripItemDisplayStyle.Text;

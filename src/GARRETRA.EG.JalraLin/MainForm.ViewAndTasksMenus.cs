@@ -14,20 +14,20 @@ namespace GARRETRA.EG.JalraLin
 		{
 			tsiViewWorkspaceSingle = new ToolStripMenuItem(_MenuText("TileSingle"));
 			tsiViewWorkspaceSingle.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiViewWorkspaceSingle.Image = Images.GetIconAsBitmap(Images.IMAGEID.E3D_TILING_SINGLE, 16, 16);
+			tsiViewWorkspaceSingle.Image = Images.GetIconAsBitmap(Images.IMAGEID.E3D_TILING_SINGLE, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiViewWorkspaceSingle.Click += new EventHandler(OnWindowTileSingle);
 			tsiViewWorkspaceSingle.Checked = true;
 			tsiViewWorkspaceSingle.CheckOnClick = false;
 
 			tsiViewWorkspaceSideBySide = new ToolStripMenuItem(_MenuText("TileSideBySide"));
 			tsiViewWorkspaceSideBySide.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiViewWorkspaceSideBySide.Image = Images.GetIconAsBitmap(Images.IMAGEID.E3D_TILING_SIDEBYSIDE, 16, 16);
+			tsiViewWorkspaceSideBySide.Image = Images.GetIconAsBitmap(Images.IMAGEID.E3D_TILING_SIDEBYSIDE, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiViewWorkspaceSideBySide.Click += new EventHandler(OnWindowTileSideBySide);
 			tsiViewWorkspaceSideBySide.CheckOnClick = false;
 
 			tsiViewWorkspaceStacked = new ToolStripMenuItem(_MenuText("TileStacked"));
 			tsiViewWorkspaceStacked.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiViewWorkspaceStacked.Image = Images.GetIconAsBitmap(Images.IMAGEID.E3D_TILING_STACKED, 16, 16);
+			tsiViewWorkspaceStacked.Image = Images.GetIconAsBitmap(Images.IMAGEID.E3D_TILING_STACKED, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiViewWorkspaceStacked.Click += new EventHandler(OnWindowTileStacked);
 			tsiViewWorkspaceStacked.CheckOnClick = false;
 
@@ -122,20 +122,20 @@ namespace GARRETRA.EG.JalraLin
 			// Filter...
 			tsiTasksDataFilter = new ToolStripMenuItem(_MenuText("Tasks.Data.Filter"));
 			tsiTasksDataFilter.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksDataFilter.Image = Images.GetIconAsBitmap(Images.IMAGEID.DATA_FILTER, 16, 16);
+			tsiTasksDataFilter.Image = Images.GetIconAsBitmap(Images.IMAGEID.DATA_FILTER, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksDataFilter.Click += new EventHandler(OnDataFilter);
 
 			// Advanced query...
 			tsiTasksDataAdvancedQuery = new ToolStripMenuItem(_MenuText("Tasks.Data.AdvancedQuery"));
 			tsiTasksDataAdvancedQuery.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksDataAdvancedQuery.Image = Images.GetIconAsBitmap(Images.IMAGEID.DATA_QUERY_ADVANCED, 16, 16);
+			tsiTasksDataAdvancedQuery.Image = Images.GetIconAsBitmap(Images.IMAGEID.DATA_QUERY_ADVANCED, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksDataAdvancedQuery.Name = "FilterAndQuery";
 			tsiTasksDataAdvancedQuery.Click += new EventHandler(OnDataAdvancedQuery);
 
 			// Append Table
 			tsiTasksDataAppendTable = new ToolStripMenuItem(_MenuText("Tasks.Data.AppendTable"));
 			tsiTasksDataAppendTable.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-			tsiTasksDataAppendTable.Image = Images.GetIconAsBitmap(Images.IMAGEID.DATA_APPEND, 16, 16);
+			tsiTasksDataAppendTable.Image = Images.GetIconAsBitmap(Images.IMAGEID.DATA_APPEND, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			tsiTasksDataAppendTable.Click += new EventHandler(OnDataAppendTable);
 
 			tsiTasksData.DropDownItems.AddRange(new ToolStripItem[]{tsiTasksDataFilter,
