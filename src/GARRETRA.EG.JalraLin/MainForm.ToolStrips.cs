@@ -472,8 +472,7 @@ namespace GARRETRA.EG.JalraLin
 
             retVal.Items.Add(_CreateContextualModifyReportButton(el));
 
-            ToolStripItem tsi1 = this._CreateContextualHeaderAndFooterButton(el);
-            retVal.Items.Add(tsi1);
+            retVal.Items.Add(this._CreateContextualHeaderAndFooterButton(el));
 
             retVal.Items.Add(this._CreateContextualPageSetupButton(el));
             retVal.Items.Add(this._Separator);
