@@ -53,7 +53,7 @@ namespace GARRETRA.EG.JalraLin
 
 
 			EGTask task = null;
-			Cursor nutral = Cursor.Current;
+			Cursor neutral = Cursor.Current;
 			Element newElement = null;
 			bool bOutputContainerSet = false;
 
@@ -250,7 +250,7 @@ namespace GARRETRA.EG.JalraLin
 							task.EndTask();
 						}
 					}
-					Cursor.Current = nutral;					
+					Cursor.Current = neutral;					
 				}
 			}
 		}
@@ -270,7 +270,7 @@ namespace GARRETRA.EG.JalraLin
 					{
 						this._lastNewDataLibrary = "WORK";
 					}
-					Icon wizicon = Images.GetIcon(Images.IMAGEID.IMAGE_EG_NEWDATA, new Size(16, 16));
+					Icon wizicon = Images.GetIcon(Images.IMAGEID.IMAGE_EG_NEWDATA, new Size(Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE));
 					using (NewDataWizard nwiz = new NewDataWizard(_lastNewDataServer, _lastNewDataLibrary, wizicon, project.GetDefaultElementName(ElementType.Data)))
 					{
 						if (DialogResult.OK == nwiz.ShowWizard(this))
@@ -386,7 +386,7 @@ namespace GARRETRA.EG.JalraLin
 			else if (processFlow != null)
 			{
 				Element lastActiveElement = this.pcsFlowView.ActiveElement;
-				this.pcsFlowView.ActiveElement = (Element)this.project;
+				this.pcsFlowView.ActiveElement = this.project;
 				this.pcsFlowView.ProcessView.CreateStoredProcessFromFlow();
 				this.pcsFlowView.ActiveElement = lastActiveElement;
 			}
@@ -415,11 +415,11 @@ namespace GARRETRA.EG.JalraLin
         {
             ArrayList getValuesOptions = new ArrayList(); 
 
-			System.Drawing.Icon getValuesIcon = Images.GetIcon(Images.IMAGEID.IMAGE_OPEN_16, 16, 16);
+			System.Drawing.Icon getValuesIcon = Images.GetIcon(Images.IMAGEID.IMAGE_OPEN_16, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			var getValueOptionLocal = new GetValuesOption(SR.GetString("FOD.OpenLocalFile.Title"), getValuesIcon, LoadValueOptionType.File);
 			getValuesOptions.Add(getValueOptionLocal);
 
-			getValuesIcon = Images.GetIcon(Images.IMAGEID.IMAGE_OPEN_REMOTE_16, 16, 16);
+			getValuesIcon = Images.GetIcon(Images.IMAGEID.IMAGE_OPEN_REMOTE_16, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
 			var getValueOptionRemote = new GetValuesOption(SR.GetString("LoadValueOption.GARRETRAServer"), getValuesIcon, LoadValueOptionType.Server);
 			getValuesOptions.Add(getValueOptionRemote);
 

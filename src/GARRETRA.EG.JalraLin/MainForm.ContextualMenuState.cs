@@ -218,7 +218,7 @@ namespace GARRETRA.EG.JalraLin
 		/// </summary>
 		private void OnZoomDropDownOpening(object sender, EventArgs e)
 		{
-			int percentage = (int)(((GraphicView)pcsFlowView.ProcessView).Zoom * 100);
+			int percentage = (int)(pcsFlowView.ProcessView.Zoom * 100);
 			var value = percentage.ToString();
 			var dropDownButton = sender as ToolStripDropDownButton;
 			foreach (ToolStripMenuItem item in dropDownButton.DropDownItems)
@@ -230,7 +230,7 @@ namespace GARRETRA.EG.JalraLin
 		/// </summary>
 		private void OnContextSensitiveZoomClicked(object sender, EventArgs e)
 		{
-			((GraphicView)pcsFlowView.ProcessView).Zoom = int.Parse(((ToolStripItem)sender).Name) / 100.0;
+			pcsFlowView.ProcessView.Zoom = int.Parse(((ToolStripItem)sender).Name) / 100.0;
 		}
 
 		void OnPfdRunDropDownOpening(object sender, EventArgs e)
@@ -261,7 +261,7 @@ namespace GARRETRA.EG.JalraLin
 			var elementList = pcsFlowView.ProcessView.GetProcessList();
 			button.Enabled = elementList.Count > 0;
 			if (pcsFlowView.ActiveFlow.Type == ElementType.ProcessFlow &&
-				((ContainerElement)pcsFlowView.ActiveFlow).TypeOfContainer == ContainerType.ProcessFlowConcurrent)
+				pcsFlowView.ActiveFlow.TypeOfContainer == ContainerType.ProcessFlowConcurrent)
 			{
 				button.Enabled = project.GetAllElementsInContainer(pcsFlowView.ActiveFlow.ID).Count > 0;
 			}
@@ -374,7 +374,7 @@ namespace GARRETRA.EG.JalraLin
 				FlowsMenuItem.DisplayStyle = ToolStripItemDisplayStyle.Text;
 				FlowsMenuItem.Click += new EventHandler(OnScheduleProcessFlow);
 
-				ToolStripMenuItem ProjectMenuItem = new ToolStripMenuItem(((Element)project).Label);
+				ToolStripMenuItem ProjectMenuItem = new ToolStripMenuItem(project.Label);
 				ProjectMenuItem.AutoToolTip = false;
 				ProjectMenuItem.DisplayStyle = ToolStripItemDisplayStyle.Text;
 				ProjectMenuItem.Click += new EventHandler(OnToolsScheduleProject);
@@ -536,7 +536,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProcessFlowMenuItem = new ToolStripMenuItem(menuLabel);
 					ProcessFlowMenuItem.AutoToolTip = false;
 					ProcessFlowMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, 16, 16);
+					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProcessFlowMenuItem.Tag = el;
 					ProcessFlowMenuItem.Enabled = null != el as IExportable && el.CanExportAsStep;
 					ProcessFlowMenuItem.Click += new EventHandler(OnFileExportAsStep);
@@ -565,7 +565,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProjectMenuItem = new ToolStripMenuItem(_MenuText("File.Export.ExportAllCodeInProject"));
 					ProjectMenuItem.AutoToolTip = false;
 					ProjectMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, 16, 16);
+					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProjectMenuItem.Enabled = enabled;
 					ProjectMenuItem.Click += new EventHandler(OnFileExportAllCodeInProject);
 					dropDownButton.DropDownItems.Add(ProjectMenuItem);
@@ -615,7 +615,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProcessFlowMenuItem = new ToolStripMenuItem(menuLabel);
 					ProcessFlowMenuItem.AutoToolTip = false;
 					ProcessFlowMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, 16, 16);
+					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProcessFlowMenuItem.Tag = el;
 					ProcessFlowMenuItem.Enabled = null != el as IExportable && el.CanExportAsStep;
 					ProcessFlowMenuItem.Click += new EventHandler(OnFileExportAsStep);
@@ -641,7 +641,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProjectMenuItem = new ToolStripMenuItem(_MenuText("File.Export.ExportAllCodeInProject"));
 					ProjectMenuItem.AutoToolTip = false;
 					ProjectMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, 16, 16);
+					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProjectMenuItem.Enabled = enabled;
 					ProjectMenuItem.Click += new EventHandler(OnFileExportAllCodeInProject);
 					dropDownButton.DropDownItems.Add(ProjectMenuItem);
@@ -698,7 +698,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProcessFlowMenuItem = new ToolStripMenuItem(menuLabel);
 					ProcessFlowMenuItem.AutoToolTip = false;
 					ProcessFlowMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, 16, 16);
+					ProcessFlowMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.STOREDPROCESS_16x16MS, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProcessFlowMenuItem.Tag = el;
 					ProcessFlowMenuItem.Enabled = null != el as IExportable && el.CanExportAsStep;
 					ProcessFlowMenuItem.Click += new EventHandler(OnFileExportAsStep);
@@ -727,7 +727,7 @@ namespace GARRETRA.EG.JalraLin
 					ToolStripMenuItem ProjectMenuItem = new ToolStripMenuItem(_MenuText("File.Export.ExportAllCodeInProject"));
 					ProjectMenuItem.AutoToolTip = false;
 					ProjectMenuItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, 16, 16);
+					ProjectMenuItem.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.PROJECT_16X16, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
 					ProjectMenuItem.Enabled = enabled;
 					ProjectMenuItem.Click += new EventHandler(OnFileExportAllCodeInProject);
 					dropDownButton.DropDownItems.Add(ProjectMenuItem);

@@ -116,9 +116,9 @@ namespace GARRETRA.EG.JalraLin
             tsStopContextualButton.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 	
             tsStopContextualButton.Enabled = false;
-            tsStopContextualButton.Image = (Image)Images.GetIconAsBitmap
+            tsStopContextualButton.Image = Images.GetIconAsBitmap
                 (Images.IMAGEID.Stop,
-				16, 16);
+				Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tsStopContextualButton.Tag = el;
             tsStopContextualButton.Click += OnCodeStop;
             lstContextStopButtons.Add(tsStopContextualButton);
@@ -293,9 +293,9 @@ namespace GARRETRA.EG.JalraLin
             tsFileExportAsStepMenu.AutoToolTip = false;
             tsFileExportAsStepMenu.DisplayStyle =
             ToolStripItemDisplayStyle.ImageAndText;
-            tsFileExportAsStepMenu.Image = (Image)Images.GetIconAsBitmap
+            tsFileExportAsStepMenu.Image = Images.GetIconAsBitmap
                 (Images.IMAGEID.ExportAsStep,
-                16, 16);
+                Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tsFileExportAsStepMenu.Tag = el;
 
             tsFileExportAsStepMenu.Click += OnFileExportAsStep;
@@ -351,8 +351,8 @@ namespace GARRETRA.EG.JalraLin
                 tsFileMailAsStepMenu.AutoToolTip = false;
                 tsFileMailMenu.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 
-                tsFileMailAsStepMenu.Image = (Image)Images.GetIconAsBitmap
-                    (Images.IMAGEID.EmailAsStep, 16, 16);
+                tsFileMailAsStepMenu.Image = Images.GetIconAsBitmap
+                    (Images.IMAGEID.EmailAsStep, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 tsFileMailAsStepMenu.Tag = el;
 
                 tsFileMailAsStepMenu.Click += OnFileMailAsStep;
@@ -398,8 +398,8 @@ namespace GARRETRA.EG.JalraLin
                 tsFileSendToWord.AutoToolTip = false;
                 tsFileSendToWord.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
-                tsFileSendToWord.Image = (Image)Images.GetIconAsBitmap
-                    (Images.IMAGEID.Word, 16, 16);
+                tsFileSendToWord.Image = Images.GetIconAsBitmap
+                    (Images.IMAGEID.Word, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 tsFileSendToWord.Tag = el;
                 tsFileSendToWord.Enabled = el.CanSendToWord && 
                     GARRETRA.Shared.MSOffice.OfficeEnvironment.Word.IsAvailable;
@@ -415,8 +415,8 @@ namespace GARRETRA.EG.JalraLin
                 tsFileSendToExcel.AutoToolTip = false;
                 tsFileSendToExcel.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
-                tsFileSendToExcel.Image = (Image)Images.GetIconAsBitmap
-                    (Images.IMAGEID.Excel, 16, 16);
+                tsFileSendToExcel.Image = Images.GetIconAsBitmap
+                    (Images.IMAGEID.Excel, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 tsFileSendToExcel.Tag = el;
                 tsFileSendToExcel.Enabled = el.CanSendToExcel && 
                     GARRETRA.Shared.MSOffice.OfficeEnvironment.Excel.IsAvailable;
@@ -432,8 +432,8 @@ namespace GARRETRA.EG.JalraLin
                 tsFileSendToPowerPoint.AutoToolTip = false;
                 tsFileSendToPowerPoint.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
-                tsFileSendToPowerPoint.Image = (Image)Images.GetIconAsBitmap
-                    (Images.IMAGEID.PowerPoint, 16, 16);
+                tsFileSendToPowerPoint.Image = Images.GetIconAsBitmap
+                    (Images.IMAGEID.PowerPoint, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 tsFileSendToPowerPoint.Tag = el;
                 tsFileSendToPowerPoint.Enabled = el.CanSendToPowerPoint && 
                     GARRETRA.Shared.MSOffice.OfficeEnvironment.PowerPoint.IsAvailable;
@@ -455,8 +455,8 @@ namespace GARRETRA.EG.JalraLin
                     tsFileSendToJmp.AutoToolTip = false;
                     tsFileSendToJmp.DisplayStyle =
                         ToolStripItemDisplayStyle.ImageAndText;
-                    tsFileSendToJmp.Image = (Image)Images.GetIconAsBitmap
-                        (Images.IMAGEID.Jmp, 16, 16);
+                    tsFileSendToJmp.Image = Images.GetIconAsBitmap
+                        (Images.IMAGEID.Jmp, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     tsFileSendToJmp.Tag = el;
                     tsFileSendToJmp.Enabled = 
                         ActionProxy.IsAuthorized(eProgID.kProgID_SendToJmp) &&
@@ -490,9 +490,9 @@ namespace GARRETRA.EG.JalraLin
                     tmiCreateReport.DisplayStyle =
                         ToolStripItemDisplayStyle.ImageAndText;
                     tmiCreateReport.Tag = el;
-					tmiCreateReport.Image = (Image)Images.GetIconAsBitmap
-                        (Images.IMAGEID.Report, 16,
-                        16);
+					tmiCreateReport.Image = Images.GetIconAsBitmap
+                        (Images.IMAGEID.Report, Images.SMALLIMAGESIZE,
+                        Images.SMALLIMAGESIZE);
                     tmiCreateReport.Click += OnCreateReport;
                     tmiCreateReport.Enabled = result.CanCreateReport;
 
@@ -504,8 +504,8 @@ namespace GARRETRA.EG.JalraLin
                     tmiCreateReportSnapshot.DisplayStyle = 
                         ToolStripItemDisplayStyle.ImageAndText;
                     tmiCreateReportSnapshot.Tag = el;
-                    tmiCreateReportSnapshot.Image = (Image)Images.GetIconAsBitmap
-                        (Images.IMAGEID.ReportSnapshot, 16, 16);
+                    tmiCreateReportSnapshot.Image = Images.GetIconAsBitmap
+                        (Images.IMAGEID.ReportSnapshot, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     tmiCreateReportSnapshot.Click += OnCreateReportSnapshot;
                     tmiCreateReportSnapshot.Enabled = result.CanCreateReportSnapshot;
 
@@ -531,8 +531,8 @@ namespace GARRETRA.EG.JalraLin
                     duplicateSnapshotReport.DisplayStyle =
                         ToolStripItemDisplayStyle.ImageAndText;
                     duplicateSnapshotReport.Tag = el;
-					duplicateSnapshotReport.Image = (Image)Images.GetIconAsBitmap
-                        (Images.IMAGEID.ReportSnapshot, 16, 16);
+					duplicateSnapshotReport.Image = Images.GetIconAsBitmap
+                        (Images.IMAGEID.ReportSnapshot, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     duplicateSnapshotReport.Click += OnCreateReportSnapshot;
 
                     return new ToolStripItem[] { duplicateSnapshotReport };
@@ -547,8 +547,8 @@ namespace GARRETRA.EG.JalraLin
                     duplicateReportMenu.DisplayStyle =
                         ToolStripItemDisplayStyle.ImageAndText;
                     duplicateReportMenu.Tag = el;
-					duplicateReportMenu.Image = (Image)Images.GetIconAsBitmap
-                        (Images.IMAGEID.Report, 16, 16);
+					duplicateReportMenu.Image = Images.GetIconAsBitmap
+                        (Images.IMAGEID.Report, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     duplicateReportMenu.Click += OnCreateReport;
 
                     ToolStripMenuItem snapshotReportMenu =
@@ -559,8 +559,8 @@ namespace GARRETRA.EG.JalraLin
                     snapshotReportMenu.DisplayStyle = 
                         ToolStripItemDisplayStyle.ImageAndText;
                     snapshotReportMenu.Tag = el;
-                    snapshotReportMenu.Image = (Image)Images.GetIconAsBitmap
-                        (Images.IMAGEID.ReportSnapshot, 16, 16);
+                    snapshotReportMenu.Image = Images.GetIconAsBitmap
+                        (Images.IMAGEID.ReportSnapshot, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                     snapshotReportMenu.Click += OnCreateReportSnapshot;
 
                     return new ToolStripItem[] { duplicateReportMenu, 
@@ -582,8 +582,8 @@ namespace GARRETRA.EG.JalraLin
             tmiCreateOnStoredProcess.DisplayStyle =
                 ToolStripItemDisplayStyle.ImageAndText;
             tmiCreateOnStoredProcess.Tag = el;
-			tmiCreateOnStoredProcess.Image = (Image)Images.GetIconAsBitmap
-                (Images.IMAGEID.StoredProcess, 16, 16);
+			tmiCreateOnStoredProcess.Image = Images.GetIconAsBitmap
+                (Images.IMAGEID.StoredProcess, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             tmiCreateOnStoredProcess.Click += OnCreateStoredProcess;
             tmiCreateOnStoredProcess.Enabled =
                 MetadataHelper.IsActiveProviderConnected;
@@ -607,8 +607,8 @@ namespace GARRETRA.EG.JalraLin
                 tmiEditReportContents.DisplayStyle =
                     ToolStripItemDisplayStyle.ImageAndText;
                 tmiEditReportContents.Tag = el;
-				tmiEditReportContents.Image = (Image)Images.GetIconAsBitmap
-                    (Images.IMAGEID.Report, 16, 16);
+				tmiEditReportContents.Image = Images.GetIconAsBitmap
+                    (Images.IMAGEID.Report, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
                 tmiEditReportContents.Click += OnEditReportContents;
             }
 

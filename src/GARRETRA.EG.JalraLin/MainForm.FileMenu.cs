@@ -68,15 +68,15 @@ namespace GARRETRA.EG.JalraLin
             this.tsiFileSave.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             this.tsiFileSave.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.GARRETRA_16X16_SAVE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
             this.tsiFileSave.Name = "FileSave";
-            this.tsiFileSave.ShortcutKeys = ((Keys)(((Keys.Control | Keys.Shift)
-            | Keys.S)));
+            this.tsiFileSave.ShortcutKeys = Keys.Control | Keys.Shift
+            | Keys.S;
             this.tsiFileSave.Click += new System.EventHandler(this.OnFileSave);
 
             this.tsiFileSaveProject = new ToolStripMenuItem(_MenuText("File.SaveProject"));
             this.tsiFileSaveProject.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             this.tsiFileSaveProject.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.GARRETRA_16X16_SAVE_ALL, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
             this.tsiFileSaveProject.Name = "FileSaveProject";
-            this.tsiFileSaveProject.ShortcutKeys = ((Keys)((Keys.Control | Keys.S)));
+            this.tsiFileSaveProject.ShortcutKeys = Keys.Control | Keys.S;
             this.tsiFileSaveProject.Click += new System.EventHandler(this.OnFileSaveProject);
 
             this.tsiFileSaveProjectAs = new ToolStripMenuItem(_MenuText("File.SaveProjectAs"));
@@ -91,7 +91,7 @@ namespace GARRETRA.EG.JalraLin
             this.tsiFileSaveAs.Name = "FileSaveAs";
             this.tsiFileSaveAs.Click += new System.EventHandler(this.OnFileSaveAs);
 
-            this.tsiFileSaveSeperator = new ToolStripSeparator();
+            this.tsiFileSaveSeparator = new ToolStripSeparator();
 
             this.tsiFileImportData = new ToolStripMenuItem(_MenuText("File.ImportData"));
             this.tsiFileImportData.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
@@ -123,7 +123,7 @@ namespace GARRETRA.EG.JalraLin
 
             this.tsiFilePublish = new ToolStripMenuItem(_MenuText("File.Publish"));
             this.tsiFilePublish.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
-            this.tsiFilePublish.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.GARRETRA_16X16_PUBLISH_TO_WEB, 16, 16);
+            this.tsiFilePublish.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.GARRETRA_16X16_PUBLISH_TO_WEB, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
             this.tsiFilePublish.Name = "FilePublish";
             this.tsiFilePublish.Click += new System.EventHandler(this.OnShowPublishWizard);
 
@@ -143,7 +143,7 @@ namespace GARRETRA.EG.JalraLin
             this.tsiFilePrint.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             this.tsiFilePrint.Image = GARRETRA.SharedImages.Images.GetIconAsBitmap(GARRETRA.SharedImages.Images.IMAGEID.GARRETRA_16X16_PRINT, GARRETRA.SharedImages.Images.SMALLIMAGESIZE, GARRETRA.SharedImages.Images.SMALLIMAGESIZE);
             this.tsiFilePrint.Name = "FilePrint";
-            this.tsiFilePrint.ShortcutKeys = ((Keys)((Keys.Control | Keys.P)));
+            this.tsiFilePrint.ShortcutKeys = Keys.Control | Keys.P;
             this.tsiFilePrint.Click += new System.EventHandler(this.OnFilePrint);
 
             this.tsiFilePrintSeparator = new ToolStripSeparator();
@@ -175,7 +175,7 @@ namespace GARRETRA.EG.JalraLin
             tsbFile.DropDownItems.AddRange(new ToolStripItem[] 
 			            { 
                             tsiFileNew, tsiFileOpen, tsiFileCloseProject, _Separator,
-                            tsiFileSaveProject, tsiFileSaveProjectAs, tsiFileSave, tsiFileSaveAs, tsiFileSaveSeperator, tsiFileImportData,
+                            tsiFileSaveProject, tsiFileSaveProjectAs, tsiFileSave, tsiFileSaveAs, tsiFileSaveSeparator, tsiFileImportData,
                             tsiFileRun, tsiFileSchedule, tsiFileExport, tsiFileSendTo, tsiFilePublish, _Separator, 
                             tsiFilePageSetup, tsiFilePrintPreview, tsiFilePrint, tsiFilePrintSeparator, 
                             tsiFileProjectProperties, 
@@ -260,7 +260,7 @@ namespace GARRETRA.EG.JalraLin
             this.tsiFileOpenProject.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             this.tsiFileOpenProject.Image = Images.GetIconAsBitmap(Images.IMAGEID.GARRETRA_16X16_OPEN_PROJECT, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             this.tsiFileOpenProject.Name = "FileOpen";
-            this.tsiFileOpenProject.ShortcutKeys = ((Keys)((Keys.Control | Keys.O)));
+            this.tsiFileOpenProject.ShortcutKeys = Keys.Control | Keys.O;
             this.tsiFileOpenProject.Click += new System.EventHandler(this.OnFileOpenProject);
 
             this.tsiFileOpenData = new ToolStripMenuItem(_MenuText("File.Open.Data"));

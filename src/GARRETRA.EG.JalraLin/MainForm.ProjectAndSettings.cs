@@ -80,7 +80,7 @@ namespace GARRETRA.EG.JalraLin
 			string originalMetadataInfo;
 			if (project.Decoder != null)
 			{
-				originalMetadataInfo = (string)project.Decoder.GetProperty(DNADecoder.eProperties.MetadataInfo);
+				originalMetadataInfo = project.Decoder.GetProperty(DNADecoder.eProperties.MetadataInfo);
 			}
 			else
 			{
@@ -343,7 +343,7 @@ namespace GARRETRA.EG.JalraLin
 			promptsListView.RemoveProject();
 
 			//Unsubscribe to this project's events.
-			this.UnsubsribeToProjectCollectionEvents(project);
+			this.UnsubscribeToProjectCollectionEvents(project);
 
 			//Really need a correct way of saying we have no more projects now. This is
 			//a somewhat poor indication.
@@ -449,7 +449,7 @@ namespace GARRETRA.EG.JalraLin
 
 		#region project collection event handling
 
-		internal void SubsribeToProjectCollectionEvents(ProjectCollection pc)
+		internal void SubscribeToProjectCollectionEvents(ProjectCollection pc)
 		{	// Use this to add these events when the project is opened
 			if (pc == null)
 			{
@@ -472,7 +472,7 @@ namespace GARRETRA.EG.JalraLin
             pc.ShowPropertySheet += new ProjectCollection.ShowPropertySheetEventHandler(this.ShowPropertySheet);
 		}
 
-		internal void UnsubsribeToProjectCollectionEvents(ProjectCollection pc)
+		internal void UnsubscribeToProjectCollectionEvents(ProjectCollection pc)
 		{ // One to undo the above
 			if (pc == null)
 			{
@@ -644,7 +644,7 @@ namespace GARRETRA.EG.JalraLin
 		/// <summary>
 		/// Load the Locate Program MRU from the store
 		/// </summary>
-		private void LoadProgramFiletMRU()
+		private void LoadProgramFileMRU()
 		{
 			//Load the program MRU 
             string fileName = GARRETRA.Shared.SharedEnvironment.ApplicationDataFolder 
