@@ -593,7 +593,7 @@ namespace GARRETRA.EG.JalraLin
             dlg.AllowMultipleSelection = false;
             dlg.Filter = FODFilters.Filter(Filters.FileDisplayFilter);
             dlg.FilterIndex = 0;
-            dlg.Icon = Images.GetIcon(Images.IMAGEID.FileServerMDIIcon16, 16, 16);
+            dlg.Icon = Images.GetIcon(Images.IMAGEID.FileServerMDIIcon16, Images.SMALLIMAGESIZE, Images.SMALLIMAGESIZE);
             dlg.Title = SR.GetString("Open");
             dlg.StartPosition = FormStartPosition.CenterParent;
             try
