@@ -777,15 +777,15 @@ namespace GARRETRA.EG.JalraLin
                      System.Collections.Generic.IList<Element> egprojectitems = App.mainform.CurrentProject.GetAllElementsOfType(ElementType.ShortCutToData);
 
                      bool bIsProjectItem = false;
-                     foreach (ShortCutToElement itme in egprojectitems)
+                     foreach (ShortCutToElement projectItem in egprojectitems)
                      {
-                        ShortCutToData test = itme as ShortCutToData;
-                        if (test != null)
+                        ShortCutToData dataShortcut = projectItem as ShortCutToData;
+                        if (dataShortcut != null)
                         {
-                           if (test.Decoder.Equals(item))
+                           if (dataShortcut.Decoder.Equals(item))
                            {
                               bIsProjectItem = true;
-                              elements[i] = itme;
+                              elements[i] = projectItem;
 
                            }
                         }
