@@ -196,7 +196,12 @@ namespace GARRETRA.EG.JalraLin.Tests.MainWindowJobs
 				if (form.Modal)
 				{
 					ClosedDialogs.Add(form.Text);
-					form.DialogResult = AnswerDialog == null ? DialogResult.Cancel : AnswerDialog(form);
+					// A dialog shown on a thread of its own (a login asked for a worker) is answered on that thread.
+					Action answer = () => form.DialogResult = AnswerDialog == null ? DialogResult.Cancel : AnswerDialog(form);
+					if (form.InvokeRequired)
+						form.Invoke(answer);
+					else
+						answer();
 				}
 			}
 		}
